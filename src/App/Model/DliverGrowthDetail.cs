@@ -1,0 +1,11 @@
+using App.Cache;
+
+namespace App.Model
+{
+    public class DliverGrowthDetail : ModelBase
+    {
+        public long id;
+        public string name;
+        public string description;
+    }
+}

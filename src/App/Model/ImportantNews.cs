@@ -1,0 +1,8 @@
+namespace App.Model
+{
+	public class ImportantNews : ModelBase
+	{
+		public int news_id;
+		public int importance;
+	}
+}

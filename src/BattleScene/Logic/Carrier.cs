@@ -1,0 +1,13 @@
+using UnityEngine;
+using BattleScene.UI;
+using BattleScene.Debugs;
+
+namespace BattleScene.Logic
+{
+	/// <summary>
+	/// Battle object type that declares no members of its own.
+	/// </summary>
+	public class Carrier : BattleObject
+	{
+	}
+}

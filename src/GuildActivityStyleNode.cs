@@ -1,0 +1,34 @@
+using UnityEngine;
+using UnityEngine.UI;
+using App.Model;
+
+/// <summary>
+/// ギルドスタイル選択ノード
+/// </summary>
+public class GuildActivityStyleNode : ScrollListNode {
+
+  [SerializeField] private Text     title;
+  [SerializeField] private Button   button;
+  [SerializeField] private GameObject onObject;
+
+	public App.Model.GuildCondition baseData;
+
+	// Use this for initialization
+	void Awake () {
+		// Shows only this node's marker; this listener turns off no other node.
+		this.button.onClick.AddListener(() => this.SelectNode(true));
+	}
+
+	// UIの更新
+	protected override void UpdateNodeInner( object data ) {
+		// The popup matches baseData.id against the initial selection id.
+		this.baseData = data as App.Model.GuildCondition;
+
+	 	title.text = baseData.description;
+	}
+
+  public void SelectNode (bool enable) {
+    this.onObject.SetActive(enable);
+  }
+
+}

@@ -1,0 +1,9 @@
+namespace Resource
+{
+    /// <summary>
+    /// ダウンロードサービス基底クラス.
+    /// </summary>
+    public abstract class DownloadService
+    {
+    }
+}
