@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.Networking;
 using Resource;
 using App.Core;
 using UI;
