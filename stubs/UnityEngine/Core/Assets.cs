@@ -181,6 +181,7 @@ namespace UnityEngine
         public static void SetGlobalFloat(string name, float value) { }
         public static void SetGlobalColor(string name, Color value) { }
         public bool isSupported { get { return true; } }
+        public int renderQueue { get; set; } = 2000;
     }
 
     public class Material : Object

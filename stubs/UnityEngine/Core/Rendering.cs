@@ -114,6 +114,7 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
         public Transform rootBone { get; set; }
+        public bool updateWhenOffscreen { get; set; }
         public Transform[] bones { get; set; } = new Transform[0];
         public void BakeMesh(Mesh mesh) { if (sharedMesh != null) { mesh.vertices = sharedMesh.vertices; mesh.triangles = sharedMesh.triangles; mesh.uv = sharedMesh.uv; } }
     }
