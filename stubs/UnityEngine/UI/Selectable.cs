@@ -1,0 +1,99 @@
+// Unity UI stand-in (UnityEngine.UI): Selectable, the base of the interactive controls, and its
+// ColorBlock. Interactability follows the control's flag and any CanvasGroup above it, as in
+// Unity; state colors are kept but nothing is tinted or drawn.
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    [System.Serializable]
+    public struct ColorBlock
+    {
+        [SerializeField] private Color m_NormalColor;
+        [SerializeField] private Color m_HighlightedColor;
+        [SerializeField] private Color m_PressedColor;
+        [SerializeField] private Color m_DisabledColor;
+
+        public Color normalColor { get { return m_NormalColor; } set { m_NormalColor = value; } }
+        public Color highlightedColor { get { return m_HighlightedColor; } set { m_HighlightedColor = value; } }
+        public Color pressedColor { get { return m_PressedColor; } set { m_PressedColor = value; } }
+        public Color disabledColor { get { return m_DisabledColor; } set { m_DisabledColor = value; } }
+
+        public static ColorBlock defaultColorBlock
+        {
+            get
+            {
+                var block = new ColorBlock();
+                block.m_NormalColor = new Color(1f, 1f, 1f, 1f);
+                block.m_HighlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f);
+                block.m_PressedColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 1f);
+                block.m_DisabledColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 0.5f);
+                return block;
+            }
+        }
+    }
+
+    public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
+    {
+        [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+        [SerializeField] private Graphic m_TargetGraphic;
+        [SerializeField] private bool m_Interactable = true;
+
+        public ColorBlock colors
+        {
+            get { return m_Colors; }
+            set { m_Colors = value; }
+        }
+
+        public Graphic targetGraphic
+        {
+            get { return m_TargetGraphic; }
+            set { m_TargetGraphic = value; }
+        }
+
+        public Image image
+        {
+            get { return m_TargetGraphic as Image; }
+            set { m_TargetGraphic = value; }
+        }
+
+        public bool interactable
+        {
+            get { return m_Interactable; }
+            set
+            {
+                m_Interactable = value;
+                if (!m_Interactable && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
+                    EventSystem.current.SetSelectedGameObject(null);
+            }
+        }
+
+        protected override void Awake()
+        {
+            if (m_TargetGraphic == null)
+                m_TargetGraphic = GetComponent<Graphic>();
+        }
+
+        // The control's own flag, and no CanvasGroup up to the first one that ignores its parents
+        // turns interaction off.
+        public virtual bool IsInteractable()
+        {
+            if (!m_Interactable)
+                return false;
+            for (Transform t = transform; t != null; t = t.parent)
+            {
+                var group = t.GetComponent<CanvasGroup>();
+                if (group == null)
+                    continue;
+                if (!group.interactable)
+                    return false;
+                if (group.ignoreParentGroups)
+                    break;
+            }
+            return true;
+        }
+
+        public virtual void OnSelect(BaseEventData eventData) { }
+
+        public virtual void OnDeselect(BaseEventData eventData) { }
+    }
+}
