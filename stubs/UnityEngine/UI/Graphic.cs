@@ -26,9 +26,25 @@ namespace UnityEngine.UI
             set { m_RaycastTarget = value; }
         }
 
+        private static Material s_DefaultUI;
+
+        // The shared "UI/Default" material that a graphic with no material of its own reads, as in
+        // Unity.
+        public static Material defaultGraphicMaterial
+        {
+            get
+            {
+                if (s_DefaultUI == null)
+                    s_DefaultUI = new Material(Shader.Find("UI/Default"));
+                return s_DefaultUI;
+            }
+        }
+
+        public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
+
         public virtual Material material
         {
-            get { return m_Material; }
+            get { return m_Material != null ? m_Material : defaultMaterial; }
             set { m_Material = value; }
         }
 
