@@ -61,6 +61,8 @@ namespace UnityEngine.UI
             get { return m_Interactable; }
             set
             {
+                if (m_Interactable == value)
+                    return;
                 m_Interactable = value;
                 if (!m_Interactable && EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject)
                     EventSystem.current.SetSelectedGameObject(null);
@@ -73,8 +75,8 @@ namespace UnityEngine.UI
                 m_TargetGraphic = GetComponent<Graphic>();
         }
 
-        // The control's own flag, and no CanvasGroup up to the first one that ignores its parents
-        // turns interaction off.
+        // The control's own flag, and no enabled CanvasGroup up to the first one that ignores its
+        // parents turns interaction off.
         public virtual bool IsInteractable()
         {
             if (!m_Interactable)
@@ -84,7 +86,7 @@ namespace UnityEngine.UI
                 var group = t.GetComponent<CanvasGroup>();
                 if (group == null)
                     continue;
-                if (!group.interactable)
+                if (group.enabled && !group.interactable)
                     return false;
                 if (group.ignoreParentGroups)
                     break;
