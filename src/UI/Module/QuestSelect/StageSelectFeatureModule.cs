@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using App;
 using App.Model;
-using DG.Tweening;
 using GameCore;
 using UI.Button;
 using UnityEngine;

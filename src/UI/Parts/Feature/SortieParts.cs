@@ -1,5 +1,4 @@
 using System;
-using UIExtensions;
 using UnityEngine;
 using UnityEngine.UI;
 
