@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Resources = UnityEngine.Resources;
 using GarlaraModel;
-using SpriteStudio;
 
 namespace App
 {
