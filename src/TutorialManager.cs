@@ -6,7 +6,6 @@ using UI.Module.Tutorial;
 using App.Service;
 using App.Core;
 using App.Util;
-using App.Data;
 using UI.Module.Common.Popup;
 
 /// <summary>

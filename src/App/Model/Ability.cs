@@ -1,4 +1,3 @@
-using App.Data;
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,3 @@
-using App.Data;
 using System.Collections.Generic;
 
 namespace App.Model

@@ -1,10 +1,8 @@
 using System;
 
-using App.Cache;
 using UnityEngine;
 
 using System.Collections.Generic;
-using App.Data;
 using App.Util;
 
 namespace App.Model

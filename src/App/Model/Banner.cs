@@ -1,5 +1,4 @@
 using System;
-using App.Data;
 using App.Util;
 using UnityEngine;
 

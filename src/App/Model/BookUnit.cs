@@ -1,5 +1,4 @@
 using System;
-using App.Cache;
 
 namespace App.Model
 {

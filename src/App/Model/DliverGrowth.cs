@@ -1,7 +1,5 @@
 using System;
 
-using App.Cache;
-using App.Data;
 
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using App.Cache;
 
 namespace App.Model
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using App.Cache;
 
 namespace App.Model
 {

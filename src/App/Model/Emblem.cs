@@ -1,7 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
 
-using App.Cache;
 using UnityEngine;
 using App.Util;
 

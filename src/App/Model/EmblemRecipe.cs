@@ -1,6 +1,5 @@
 using System;
 
-using App.Cache;
 using UnityEngine;
 
 namespace App.Model

@@ -1,4 +1,3 @@
-using App.Data;
 using UnityEngine;
 
 namespace App.Model

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using App.Data;
 using App.Util;
 
 namespace App.Model

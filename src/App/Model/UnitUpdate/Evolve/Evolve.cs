@@ -1,4 +1,3 @@
-using Data;
 using App.Model;
 using App.Service;
 

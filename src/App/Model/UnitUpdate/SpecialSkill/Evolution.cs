@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Data;
 using App.Model.UnitUpdate.Enhance;
 using App.Service;
 
