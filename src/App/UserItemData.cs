@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using App.Model;
-using Logic = App.Logic;
 
 // Auto Generated.
 // TableName: App.Models.UserItem

@@ -1,5 +1,4 @@
 using System;
-using Logic = App.Logic;
 
 // Auto Generated.
 // TableName: App.Models.Broadcast

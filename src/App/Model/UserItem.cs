@@ -1,6 +1,5 @@
 using System;
 using App.Util;
-using Logic = App.Logic;
 
 // Auto Generated.
 // TableName: App.Models.UserItem
