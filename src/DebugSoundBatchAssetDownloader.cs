@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using App;
-using App.Resource;
 using App.Util;
 
 /// <summary>

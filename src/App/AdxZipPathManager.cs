@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using App.Resource;
 
 namespace App
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using App;
-using App.Resource;
 using App.Util;
 using UI;
 

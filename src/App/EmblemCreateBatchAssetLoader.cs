@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 
 using App;
-using App.Resource;
 using App.Util;
 
 namespace App

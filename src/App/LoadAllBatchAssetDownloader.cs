@@ -3,8 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 
 using App;
-using App.Resource;
 using App.Util;
+using Resource;
 using UI.Module.Common;
 
 namespace App

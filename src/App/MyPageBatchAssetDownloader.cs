@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 
 using App;
-using App.Resource;
 using App.Util;
 using UI;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using Resources = UnityEngine.Resources;
-using GarlaraModel;
 
 namespace App
 {

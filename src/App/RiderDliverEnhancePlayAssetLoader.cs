@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using Resources = UnityEngine.Resources;
-using GarlaraModel;
 using App.Model.UnitUpdate.Dliver;
 
 namespace App

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using Resources = UnityEngine.Resources;
-using GarlaraModel;
 using App.Model.UnitUpdate.Enhance;
 
 namespace App

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Linq;
-using Cutt;
 using App.Core;
 
 namespace Resource

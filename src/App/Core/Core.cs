@@ -1,4 +1,3 @@
-using App.Game;
 using UnityEngine;
 
 namespace App.Core{

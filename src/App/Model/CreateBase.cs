@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using WebAPI.Response;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

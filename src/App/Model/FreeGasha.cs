@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using App.Util;
-using App.Network;
 
 namespace App.Model
 {

@@ -1,5 +1,4 @@
 using App.Service;
-using App.Service.Response;
 
 namespace App.Model.MasterAssets
 {
