@@ -24,6 +24,16 @@ namespace App
 		private Action<ErrorCode> onFail;
 		private Action<int> onComplete;
 
+		/// <summary>
+		/// Drops everything downloaded so far (asset bundle cache and ADX files), so it is fetched
+		/// again.
+		/// </summary>
+		public static void ClearAllDownloadData()
+		{
+			Caching.ClearCache();
+			Singleton<ResourceManager>.Instance.AdxAssetLoader.ClearCacheFile();
+		}
+
 		public virtual void Initialize(Hashtable sceneParams)
 		{
 			this.sceneParams = sceneParams;
