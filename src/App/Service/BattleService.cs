@@ -1,6 +1,5 @@
 using App.Data;
 using App.Model;
-using Networks.Http;
 using System;
 using System.Collections;
 using System.Collections.Generic;

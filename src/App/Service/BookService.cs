@@ -17,7 +17,7 @@ namespace App.Service
 
 		public IEnumerator RequestRiderList()
 		{
-			yield return RequestList(App.Service.BookType.Unit);
+			yield return RequestList(App.BookType.Unit);
 		}
 
 		public IEnumerator RequestEnemyList()
@@ -28,7 +28,7 @@ namespace App.Service
 		/// <summary>
 		/// The type parameter is the enum name in lower case.
 		/// </summary>
-		protected IEnumerator RequestList(App.Service.BookType bookType)
+		protected IEnumerator RequestList(App.BookType bookType)
 		{
 			var requestParams = new Dictionary<string, string>();
 			requestParams.Add("type", bookType.ToString().ToLower());
@@ -50,11 +50,11 @@ namespace App.Service
 			}
 
 			// Only Unit and Enemy update a cache; other types are fetched and dropped.
-			if (bookType == App.Service.BookType.Unit)
+			if (bookType == App.BookType.Unit)
 			{
 				UserData.RiderBookList = result.list;
 			}
-			else if (bookType == App.Service.BookType.Enemy)
+			else if (bookType == App.BookType.Enemy)
 			{
 				UserData.EnemyBookList = result.list;
 			}

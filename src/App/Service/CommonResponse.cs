@@ -1,6 +1,25 @@
 namespace App.Service
 {
     /// <summary>
+    /// Fields every reply carries: the server clock, and the error block the server sends with a
+    /// failed request.
+    /// </summary>
+    public class CommonResponse
+    {
+        /// <summary>サーバーの現在時刻。</summary>
+        public System.DateTime server_time;
+
+        /// <summary>エラー情報。成功時は null。</summary>
+        public PhpErrorMessage error;
+
+        /// <summary>The reply is an error when the server sent an error block.</summary>
+        public bool IsError { get { return error != null; } }
+    }
+}
+
+namespace App.Service
+{
+    /// <summary>
     ///   <para>通信レスポンスのベース。</para>
     /// </summary>
     public class CommonResponse<T> : CommonResponse
