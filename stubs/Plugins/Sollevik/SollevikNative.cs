@@ -1,0 +1,359 @@
+// Stand-in for the native side of the Sollevik platform SDK (the Android library the game's
+// Sollevik services call): a plain local sign-in and billing service. The device account and its
+// session are kept in PlayerPrefs; replies go back through the SDK's handler objects the way the
+// native library sends them (handler method + JSON). Billing answers unpaid: a purchase passes only
+// for a product a test has marked paid with PurchaseAndroidService.SetPaid.
+using System;
+using System.Collections.Generic;
+using JsonFx;
+using UnityEngine;
+
+namespace Sollevik
+{
+	/// <summary>State of the native SDK stand-in and the way it replies to the handlers.</summary>
+	public static class SollevikNative
+	{
+		public const string DeviceGuidKey = "sollevik.device.guid";
+		public const string DeviceSessionKey = "sollevik.device.session";
+		public const string AppId = "standin";
+
+		/// <summary>The session of the last sign-in, null before one.</summary>
+		public static Session CurrentSession;
+
+		/// <summary>Inherit codes issued: code to (account guid, password).</summary>
+		public static readonly Dictionary<string, KeyValuePair<string, string>> InheritCodes = new Dictionary<string, KeyValuePair<string, string>>();
+
+		public static void Reset()
+		{
+			CurrentSession = null;
+			InheritCodes.Clear();
+			PurchaseAndroidService.ClearPaid();
+		}
+
+		/// <summary>Signs the device in: its stored account, or a new guest account on first use.</summary>
+		public static Session SignInDevice()
+		{
+			string guid = PlayerPrefs.GetString(DeviceGuidKey, string.Empty);
+			string sessionId = PlayerPrefs.GetString(DeviceSessionKey, string.Empty);
+			if (string.IsNullOrEmpty(guid) || string.IsNullOrEmpty(sessionId))
+			{
+				guid = Guid.NewGuid().ToString();
+				sessionId = Guid.NewGuid().ToString("N");
+				PlayerPrefs.SetString(DeviceGuidKey, guid);
+				PlayerPrefs.SetString(DeviceSessionKey, sessionId);
+				PlayerPrefs.Save();
+			}
+			CurrentSession = new Session { SessionId = sessionId, Guid = guid, AppId = AppId };
+			return CurrentSession;
+		}
+
+		/// <summary>Hands a reply to the named SDK handler, as the native library does.</summary>
+		public static void Send<THandler>(Action<THandler> reply) where THandler : Component
+		{
+			GameObject go = GameObject.Find(typeof(THandler).Name);
+			THandler handler = go != null ? go.GetComponent<THandler>() : null;
+			if (handler == null)
+			{
+				Debug.LogError("[Sollevik native] no handler " + typeof(THandler).Name);
+				return;
+			}
+			reply(handler);
+		}
+
+		public static string Json(object model)
+		{
+			return JsonWriter.Serialize(model);
+		}
+
+		public static string ErrorJson(int code, string message)
+		{
+			return Json(new Error(code, message));
+		}
+	}
+
+	public class PlatformAndroidService : IPlatform
+	{
+		private bool initialized;
+
+		public void Init()
+		{
+			initialized = true;
+		}
+
+		public Session GetSession()
+		{
+			return SollevikNative.CurrentSession;
+		}
+
+		public string GetGuid()
+		{
+			return Guid.NewGuid().ToString();
+		}
+
+		public string GetLanguage() { return "ja"; }
+
+		public string GetStore() { return "googleplay"; }
+
+		public string GetAppVersion() { return Application.version; }
+
+		public string GetCountry() { return "JP"; }
+
+		/// <summary>The stand-in device grants every permission.</summary>
+		public void hasPermission(Permission[] permission, Action<PermissionRequest[]> onResult)
+		{
+			PermissionHandler.didHasPermissionEvent += onResult;
+			var results = new PermissionRequest[permission.Length];
+			for (int i = 0; i < permission.Length; i++) results[i] = new PermissionRequest(permission[i], true);
+			SollevikNative.Send<PermissionHandler>(h => h.DidHasPermission(SollevikNative.Json(results)));
+		}
+
+		public void requestPermission(Permission[] permissions, Action<PermissionRequest> onResult)
+		{
+			PermissionHandler.didRequestPermissionEvent += onResult;
+			foreach (var p in permissions)
+			{
+				SollevikNative.Send<PermissionHandler>(h => h.DidRequestPermission(SollevikNative.Json(new PermissionRequest(p, true))));
+			}
+			SollevikNative.Send<PermissionHandler>(h => h.DidFinishRequestPermission(string.Empty));
+		}
+	}
+
+	public class AuthorizationAndroidService : IAuthorizationService
+	{
+		private static void Listen(Action<Session> onSuccess, Action onCancel, Action<Error> onError)
+		{
+			AuthorizationHandler.didAuthorizeEvent += onSuccess;
+			AuthorizationHandler.didCancelEvent += onCancel;
+			AuthorizationHandler.didFailEvent += onError;
+		}
+
+		private static void Fail(int code, string message)
+		{
+			SollevikNative.Send<AuthorizationHandler>(h => h.DidFail(SollevikNative.ErrorJson(code, message)));
+		}
+
+		public void AuthorizeWithDevice(string lang, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
+		{
+			Listen(onSuccess, onCancel, onError);
+			Session session = SollevikNative.SignInDevice();
+			SollevikNative.Send<AuthorizationHandler>(h => h.DidAuthorize(SollevikNative.Json(session)));
+		}
+
+		public void AuthorizeWithAccount(string lang, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
+		{
+			Listen(onSuccess, onCancel, onError);
+			Fail(Error.NOT_AUTHENTICATED, "account sign-in is not available");
+		}
+
+		public void AuthorizeWithCode(string code, string password, string lang, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
+		{
+			AuthorizeWithCode(code, password, false, lang, onSuccess, onCancel, onError);
+		}
+
+		/// <summary>A code issued on this SDK with its password moves the device to that account.</summary>
+		public void AuthorizeWithCode(string code, string password, bool isExclusive, string lang, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
+		{
+			Listen(onSuccess, onCancel, onError);
+			KeyValuePair<string, string> entry;
+			if (code == null || !SollevikNative.InheritCodes.TryGetValue(code, out entry) || entry.Value != password)
+			{
+				Fail(Error.INVALID_CREDENTIALS, "invalid code or password");
+				return;
+			}
+			PlayerPrefs.SetString(SollevikNative.DeviceGuidKey, entry.Key);
+			PlayerPrefs.SetString(SollevikNative.DeviceSessionKey, Guid.NewGuid().ToString("N"));
+			PlayerPrefs.Save();
+			Session session = SollevikNative.SignInDevice();
+			SollevikNative.Send<AuthorizationHandler>(h => h.DidAuthorize(SollevikNative.Json(session)));
+		}
+
+		public void Reset(string resetToken, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
+		{
+			Listen(onSuccess, onCancel, onError);
+			Fail(Error.INVALID_ACCOUNT_RECOVERY_TOKEN, "invalid reset token");
+		}
+
+		public void LoginByFacebook(string lang, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
+		{
+			Listen(onSuccess, onCancel, onError);
+			Fail(Error.INVALID_SNS_CREDENTIAL, "facebook sign-in is not available");
+		}
+
+		public void LoginByTwitter(string lang, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
+		{
+			Listen(onSuccess, onCancel, onError);
+			Fail(Error.INVALID_SNS_CREDENTIAL, "twitter sign-in is not available");
+		}
+
+		public void LoginByMailAddress(string lang, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
+		{
+			Listen(onSuccess, onCancel, onError);
+			Fail(Error.NOT_AUTHENTICATED, "mail sign-in is not available");
+		}
+
+		/// <summary>There is no settings page; it closes at once.</summary>
+		public void AccountSetting(Action onSuccess, Action onCancel, Action<Error> onError)
+		{
+			AuthorizationHandler.didCloseAccountSettingEvent += onSuccess;
+			AuthorizationHandler.didCancelEvent += onCancel;
+			AuthorizationHandler.didFailEvent += onError;
+			SollevikNative.Send<AuthorizationHandler>(h => h.DidCloseAccountSetting(string.Empty));
+		}
+	}
+
+	/// <summary>The store: a product catalog, and purchases that stay unpaid.</summary>
+	public class PurchaseAndroidService : IPurchaseService
+	{
+		private static readonly HashSet<string> paid = new HashSet<string>();
+
+		public static readonly List<Product> Catalog = new List<Product> {
+			new Product { ProductId = "coin_001", Name = "coin x5", Type = ProductType.Consumable, Currency = 5, Payment = 120f, price = "120", priceLocale = "JPY" },
+			new Product { ProductId = "coin_002", Name = "coin x30", Type = ProductType.Consumable, Currency = 30, Payment = 600f, price = "600", priceLocale = "JPY" },
+		};
+
+		/// <summary>Marks one payment for the product as made (tests only); one purchase uses it up.</summary>
+		public static void SetPaid(string productId) { paid.Add(productId); }
+
+		public static void ClearPaid() { paid.Clear(); }
+
+		public void GetProductList(Action<ModelList<Product>> onSuccess, Action<Error> onError)
+		{
+			GetProductList(PurchaseTypes.Normal, onSuccess, onError);
+		}
+
+		public void GetProductList(PurchaseTypes types, Action<ModelList<Product>> onSuccess, Action<Error> onError)
+		{
+			PurchaseHandler.didGetProductListEvent += onSuccess;
+			PurchaseHandler.didFailEvent += onError;
+			var list = new ModelList<Product> { TotalCount = Catalog.Count, List = new List<Product>(Catalog) };
+			SollevikNative.Send<PurchaseHandler>(h => h.DidGetProductList(SollevikNative.Json(list)));
+		}
+
+		public void GetAllProductList(Action<ModelList<Product>> onSuccess, Action<Error> onError)
+		{
+			GetProductList(PurchaseTypes.All, onSuccess, onError);
+		}
+
+		public void GetAllProductList(PurchaseTypes types, Action<ModelList<Product>> onSuccess, Action<Error> onError)
+		{
+			GetProductList(types, onSuccess, onError);
+		}
+
+		public void Create(string productId, Action<CurrencyInfo> onSuccess, Action<Error> onError)
+		{
+			PurchaseHandler.didCreateEvent += onSuccess;
+			PurchaseHandler.didFailEvent += onError;
+			Product product = Catalog.Find(p => p.ProductId == productId);
+			if (product == null)
+			{
+				SollevikNative.Send<PurchaseHandler>(h => h.DidFail(SollevikNative.ErrorJson(Error.INVALID_PRODUCT, "no such product")));
+				return;
+			}
+			if (!paid.Remove(productId))
+			{
+				SollevikNative.Send<PurchaseHandler>(h => h.DidFail(SollevikNative.ErrorJson(Error.INVALID_RECEIPT, "payment not completed")));
+				return;
+			}
+			var receipt = new CurrencyInfo {
+				OrderId = Guid.NewGuid().ToString("N"),
+				ProductId = productId,
+				Currency = new Currency { PaidQuantity = product.Currency, FreeQuantity = 0 },
+			};
+			SollevikNative.Send<PurchaseHandler>(h => h.DidCreate(SollevikNative.Json(receipt)));
+		}
+
+		/// <summary>No purchase is ever left pending here.</summary>
+		public void ResumePendingList()
+		{
+		}
+	}
+
+	public class AgeVerificationAndroidService : IAgeVerificationService
+	{
+		private static string Key()
+		{
+			Session session = SollevikNative.CurrentSession;
+			return "sollevik.birthmonth." + (session != null ? session.Guid : string.Empty);
+		}
+
+		public void Verify(Action<AgeVerification> onVerified, Action onNotVerified, Action<Error> onError)
+		{
+			AgeVerificationHandler.didVerifyEvent += onVerified;
+			AgeVerificationHandler.didNotVerifyEvent += onNotVerified;
+			AgeVerificationHandler.didFailEvent += onError;
+			string birthmonth = PlayerPrefs.GetString(Key(), string.Empty);
+			if (string.IsNullOrEmpty(birthmonth))
+			{
+				SollevikNative.Send<AgeVerificationHandler>(h => h.DidNotVerify(string.Empty));
+				return;
+			}
+			var model = new AgeVerification { Birthmonth = birthmonth };
+			SollevikNative.Send<AgeVerificationHandler>(h => h.DidVerify(SollevikNative.Json(model)));
+		}
+
+		public void Register(string birthmonth, Action<AgeVerification> onSuccess, Action<Error> onError)
+		{
+			AgeVerificationHandler.didRegisterEvent += onSuccess;
+			AgeVerificationHandler.didFailEvent += onError;
+			PlayerPrefs.SetString(Key(), birthmonth);
+			PlayerPrefs.Save();
+			var model = new AgeVerification { Birthmonth = birthmonth };
+			SollevikNative.Send<AgeVerificationHandler>(h => h.DidRegister(SollevikNative.Json(model)));
+		}
+	}
+
+	/// <summary>Action log: written to the log, nothing is sent.</summary>
+	public class ActionLogAndroidService : IActionLogService
+	{
+		private string userId;
+
+		public SendableStatus Sendable { get { return SendableStatus.Yes; } }
+
+		public void SetUserId(string userId) { this.userId = userId; }
+
+		public void LogBoot() { Debug.Log("[Sollevik actlog] boot user=" + userId); }
+
+		public void LogTap(string src, string dst) { Debug.Log("[Sollevik actlog] tap " + src + " -> " + dst); }
+
+		public void LogEvent(string type, Dictionary<string, string> parameters)
+		{
+			var parts = new List<string>();
+			if (parameters != null) foreach (var kv in parameters) parts.Add(kv.Key + "=" + kv.Value);
+			Debug.Log("[Sollevik actlog] " + type + " " + string.Join(" ", parts.ToArray()));
+		}
+	}
+
+	public class InheritCodeAndroidService : IInheritCodeService
+	{
+		public void CreateWithPassword(string password, Action<InheritCode> onSuccess, Action<Error> onError)
+		{
+			InheritCodeHandler.didCreateWithPasswordEvent += onSuccess;
+			InheritCodeHandler.didFailEvent += onError;
+			Session session = SollevikNative.CurrentSession;
+			if (session == null)
+			{
+				SollevikNative.Send<InheritCodeHandler>(h => h.DidFail(SollevikNative.ErrorJson(Error.NOT_AUTHENTICATED, "not signed in")));
+				return;
+			}
+			string code = Guid.NewGuid().ToString("N").Substring(0, 10).ToUpperInvariant();
+			SollevikNative.InheritCodes[code] = new KeyValuePair<string, string>(session.Guid, password);
+			var model = new InheritCode { Code = code, Available = true };
+			SollevikNative.Send<InheritCodeHandler>(h => h.DidCreateWithPassword(SollevikNative.Json(model)));
+		}
+
+		public void UpdatePassword(string inhertCode, string password, Action<InheritCode> onSuccess, Action<Error> onError)
+		{
+			InheritCodeHandler.didResetPasswordEvent += onSuccess;
+			InheritCodeHandler.didFailEvent += onError;
+			KeyValuePair<string, string> entry;
+			if (inhertCode == null || !SollevikNative.InheritCodes.TryGetValue(inhertCode, out entry))
+			{
+				SollevikNative.Send<InheritCodeHandler>(h => h.DidFail(SollevikNative.ErrorJson(Error.NOT_FOUND, "no such code")));
+				return;
+			}
+			SollevikNative.InheritCodes[inhertCode] = new KeyValuePair<string, string>(entry.Key, password);
+			var model = new InheritCode { Code = inhertCode, Available = true };
+			SollevikNative.Send<InheritCodeHandler>(h => h.DidResetPassword(SollevikNative.Json(model)));
+		}
+	}
+}
