@@ -14,6 +14,9 @@ namespace App.Service
 
         /// <summary>The reply is an error when the server sent an error block.</summary>
         public bool IsError { get { return error != null; } }
+
+        /// <summary>An error whose action is Return: the player goes back to the previous screen.</summary>
+        public bool IsErrorReturn { get { return error != null && error.IsErrorActionReturn; } }
     }
 }
 
