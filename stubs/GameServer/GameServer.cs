@@ -54,6 +54,7 @@ namespace GameServerStandIn
 		public string Status = "tmp";
 		public DateTime OpenDate;
 		public List<ItemState> Items = new List<ItemState>();
+		public HashSet<long> Follows = new HashSet<long>();
 	}
 
 	/// <summary>A request as the server received it (kept for logs and tests).</summary>
@@ -293,6 +294,17 @@ namespace GameServerStandIn
 				case "user/useicon": user.IconId = GetInt(form, "icon_id"); return Ok();
 				case "user/changefavorite": user.FavoriteId = GetInt(form, "favorite_id"); return Ok();
 				case "user/open": user.Status = "open"; return Ok();
+				case "user/profile":
+				{
+					long target;
+					UserState other;
+					if (!long.TryParse(Get(form, "target_uid"), out target) || !users.TryGetValue(target, out other))
+					{
+						status = 400;
+						return ErrorBody("400", "no such user", "Return");
+					}
+					return Ok(new Dictionary<string, object> { { "profile", FriendOf(other, "other") } });
+				}
 				case "user/coinrefresh":
 					user.Coin = user.FreeCoin + user.PayCoin;
 					return Ok(new Dictionary<string, object> { { "coin", user.Coin }, { "pay_coin", user.PayCoin }, { "free_coin", user.FreeCoin } });
@@ -322,7 +334,36 @@ namespace GameServerStandIn
 				case "present/list":
 					return Ok(new Dictionary<string, object> { { "presents", new object[0] } });
 				case "book/list":
-					return Ok(new Dictionary<string, object> { { "list", new long[0] } });
+				case "achievement/list":
+				case "feature/news":
+					return Ok(new Dictionary<string, object> { { "list", new object[0] } });
+				case "friend/follows":
+				case "friend/followers":
+				case "friend/recommend":
+				{
+					var list = new List<Dictionary<string, object>>();
+					if (path == "friend/follows")
+						foreach (var uid in user.Follows) list.Add(FriendOf(users[uid], "follow"));
+					else if (path == "friend/followers")
+						foreach (var other in users.Values) if (other.Follows.Contains(user.Uid)) list.Add(FriendOf(other, "follower"));
+					return Ok(new Dictionary<string, object> { { "list", list }, { "last_page", 1 }, { "total", list.Count } });
+				}
+				case "friend/follow":
+				case "friend/unfollow":
+				case "friend/search":
+				{
+					long target;
+					UserState other;
+					if (!long.TryParse(Get(form, "target_uid"), out target) || !users.TryGetValue(target, out other) || target == user.Uid)
+					{
+						status = 400;
+						return ErrorBody("400", "no such user", "Return");
+					}
+					if (path == "friend/search")
+						return Ok(new Dictionary<string, object> { { "user", FriendOf(other, user.Follows.Contains(target) ? "follow" : "other") } });
+					if (path == "friend/follow") user.Follows.Add(target); else user.Follows.Remove(target);
+					return Ok(new Dictionary<string, object> { { "follow_num", user.Follows.Count } });
+				}
 			}
 			if (KnownPaths.Contains(path)) return Ok();
 			status = 404;
@@ -388,6 +429,13 @@ namespace GameServerStandIn
 			return Ok(new Dictionary<string, object> { { "result", true }, { "uid", a.Uid } });
 		}
 
+		private static Dictionary<string, object> FriendOf(UserState u, string relation)
+		{
+			return new Dictionary<string, object> {
+				{ "uid", u.Uid }, { "level", u.Level }, { "nickname", u.Nickname }, { "comment", u.Comment },
+				{ "icon_id", u.IconId }, { "last_login_date", Now() }, { "relation", relation } };
+		}
+
 		private static Dictionary<string, object> WhatsNew(UserState u)
 		{
 			return new Dictionary<string, object> {
@@ -449,7 +497,11 @@ namespace GameServerStandIn
 			"present/receiveAll", "present/receiveOne", "quest/feature", "review/decline", "review/increase",
 			"review/reward", "review/show", "shop/extendMaxUnitNum", "shop/mark", "shop/purchase", "shop/recoverap",
 			"skill/commitEvolve", "skill/execEvolve", "term/accept", "term/bbsaccept", "unit/enhance",
-			"unit/evolve", "unit/lock", "unit/sell", "user/inherit", "user/profile", "user/reset" };
+			"unit/evolve", "unit/lock", "unit/sell", "user/inherit", "user/reset",
+			"friend/thank", "friend/thanksall", "friend/unitstatus", "friend/report",
+			"feature/gvgPortal", "feature/gvgLoad", "feature/gcLoad", "feature/gcSupplyList", "feature/gcSupply",
+			"feature/gcFloorInfo", "feature/gcContributions", "feature/gvgRescueRequest", "feature/gvgRescueList",
+			"feature/gvgRescueStart", "feature/gvgRescueCancel", "feature/gvgRescueContributions", "feature/gvgDone" };
 	}
 
 	public static class Program
