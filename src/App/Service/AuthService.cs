@@ -31,7 +31,7 @@ namespace App.Service
             {
                 isBridegeAuthed = true;
                 Debug.LogError("Auth is Canceled");
-            }, (Error err) =>
+            }, (Sollevik.Error err) =>
             {
                 response.Value = new AuthResponse{ error = err};
                 Debug.LogError(err.Message + "\n" + err.Code);
@@ -68,6 +68,6 @@ namespace App.Service
     public class AuthResponse
     {
         public Session session;
-        public Error error;
+        public Sollevik.Error error;
     }
 }

@@ -1,4 +1,3 @@
-using App.Data;
 using App.Model;
 using System;
 using System.Collections;

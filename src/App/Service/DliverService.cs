@@ -33,7 +33,7 @@ namespace App.Service
         /// <summary>
         /// Post parameters come entirely from the enhance object.
         /// </summary>
-        public IEnumerator RequestDliverLevelup(UnitUpdate.Dliver.Enhance enhance)
+        public IEnumerator RequestDliverLevelup(App.Model.UnitUpdate.Dliver.Enhance enhance)
         {
             var request = new HttpClient<ResponseDliverLevelup>("dliver/levelup");
 

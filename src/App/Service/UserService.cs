@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Collections;
 using App;
 using App.Model;
-using Sollevik;
 
 namespace App.Service
 {

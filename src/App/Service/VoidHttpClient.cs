@@ -1,5 +1,3 @@
-using AssetBundles;
-
 namespace App.Service
 {
 	/// <summary>
