@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+using App.Util;
+using Xunit;
+using Seq = InitializeSequence.Sequence;
+
+namespace Game.Tests.Net
+{
+	public class InitializeSequenceTests
+	{
+		[Fact]
+		public void BootCheckAndUserLoadAreAnsweredByTheServer()
+		{
+			var server = NetTestServer.Server;
+			NetTestServer.ResetEngine();
+			Sollevik.SollevikNative.Reset();
+			Sollevik.Service.Initialize();
+			server.MasterVersion = 7;
+
+			var sequence = InitializeSequence.Instance;
+			sequence.Init();
+			var steps = new List<Seq> { Seq.MaintenanceCheck, Seq.AuthBridge, Seq.AuthApp, Seq.BootCheck, Seq.MasterVersionCheck, Seq.CreateUser, Seq.LoadUser };
+			Assert.True(NetTestServer.Run(sequence.ExecuteSequences(steps)));
+
+			Assert.False(sequence.IsError);
+			Assert.Equal(7, Versions.Master);
+			var held = server.FindUser(UserData.OwnUser.uid);
+			Assert.NotNull(held);
+			Assert.Equal(held.Guid, UserData.OwnUser.guid);
+		}
+	}
+}
