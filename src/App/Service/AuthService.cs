@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Networks.Http;
 using App.Core;
 using Sollevik;
 
@@ -32,7 +31,7 @@ namespace App.Service
             {
                 isBridegeAuthed = true;
                 Debug.LogError("Auth is Canceled");
-            }, (Error err) =>
+            }, (Sollevik.Error err) =>
             {
                 response.Value = new AuthResponse{ error = err};
                 Debug.LogError(err.Message + "\n" + err.Code);
@@ -69,6 +68,6 @@ namespace App.Service
     public class AuthResponse
     {
         public Session session;
-        public Error error;
+        public Sollevik.Error error;
     }
 }
