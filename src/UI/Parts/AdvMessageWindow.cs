@@ -1,5 +1,4 @@
 using UnityEngine;
-using ModuleCommon;
 using UnityEngine.UI;
 
 namespace UI.Parts

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using ModuleCommon;
 using System.Collections;
 
 namespace UI.TransitionEffect

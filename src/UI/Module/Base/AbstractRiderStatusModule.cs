@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using System;
 using UI.Module.Rider.Common;
-using ModuleCommon;
 using UI.Module.Common;
 using App.Model;
 using UI.Parts.Unit.Common;
