@@ -186,7 +186,7 @@ public class SceneTable
         // エンブレム装着画面
         { SceneLabel.RiderEmblemEquip, new SceneData()
             {
-                packageName = "RiderEmblemEquip",
+                packageName = "UnitEmblemEquip",
                 unitySceneName = "MainMenu",
                 backGroundFileName = "Rider_CP",
                 isHeaderMenu = true,

@@ -3,20 +3,20 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using Sollevik.UI;
-using Sollevik.UI.Module;
-using Sollevik.UI.Module.Inherit;
-using Sollevik.UI.Module.Title;
-using Sollevik.UI.Module.Common;
-using Sollevik.UI.Module.Common.Popup;
-using Sollevik.UI.Module.WebView;
-using Sollevik.BattleScene.Logic;
-using Sollevik.App;
-using Sollevik.App.Core;
-using Sollevik.App.Data;
-using Sollevik.App.Service;
-using Sollevik.App.Util;
-using Sollevik.Resource;
+using UI;
+using UI.Module;
+using UI.Module.Inherit;
+using UI.Module.Title;
+using UI.Module.Common;
+using UI.Module.Common.Popup;
+using UI.Module.WebView;
+using BattleScene.Logic;
+using App;
+using App.Core;
+using App.Data;
+using App.Service;
+using App.Util;
+using Resource;
 
 namespace Sollevik
 {
@@ -950,7 +950,7 @@ namespace Sollevik
 			{
 				return;
 			}
-			if (popup.Result == ConfirmPopup.ConfirmResult.OK)
+			if (popup.Result == ConfirmPopup.ConfirmResult.Yes)
 			{
 				StartCoroutine(ClearCacheAction(delegate
 				{
