@@ -1,5 +1,4 @@
 using System.Collections;
-using Assets.Scripts.Common.SceneNames;
 using UI;
 using UI.Module.Common.Header;
 using UI.Module.Common.Popup;

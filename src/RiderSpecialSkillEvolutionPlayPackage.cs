@@ -1,5 +1,4 @@
 using System.Collections;
-using Assets.Scripts.Common.SceneNames;
 using App;
 using App.Model.UnitUpdate.SpecialSkill;
 using App.View.Direction;
