@@ -1,5 +1,5 @@
 using System;
-using UI.Module.Battle.EventResultPopup;
+using static UI.Module.Battle.EventResultPopup;
 using UI.Parts.Common.Icon;
 using UnityEngine;
 using UnityEngine.UI;

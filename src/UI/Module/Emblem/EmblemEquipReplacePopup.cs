@@ -31,7 +31,7 @@ namespace UI.Module.Emblem
 			}
 		}
 		
-		public UnitUpdate.Equip Equip { protected get; set; }
+		public App.Model.UnitUpdate.Equip Equip { protected get; set; }
 		
 		private bool isInputDisabled;
 		
@@ -60,7 +60,7 @@ namespace UI.Module.Emblem
 				return;
 			}
 			
-			UnitUpdate.EmblemEquip equip = datas[Keys.EmblemEquip] as UnitUpdate.EmblemEquip;
+			App.Model.UnitUpdate.EmblemEquip equip = datas[Keys.EmblemEquip] as App.Model.UnitUpdate.EmblemEquip;
 			Dictionary<long, UserEmblem> emblems = new Dictionary<long, UserEmblem>();//valueに入っているものだけが表示
 			// Emblems already placed on the unit are left out; only the first emblem per rider is
 			// kept.

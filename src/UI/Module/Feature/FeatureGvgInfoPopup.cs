@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using App.Model;
-using App.Model.GvgMatch;
+using static App.Model.GvgMatch;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using App.Model.GvgMatch;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System.Collections;
 using App;
 using App.Model;
-using App.Model.Emblem;
 using App.Model.UnitUpdate;
 using UI.Module.Common;
 using UI.Module.Common.Popup;

@@ -1,6 +1,6 @@
 using App;
 using App.Data;
-using App.Model.Emblem;
+using static App.Model.Emblem;
 using UI.Parts.Common.Icon;
 using UnityEngine;
 using UnityEngine.Events;

@@ -37,7 +37,7 @@ namespace UI.Parts.Unit.Common {
 			UpdateView (unit.GetEmblems (), unit.unit.GetEmblemSlotCategories ());
 		}
 
-		public void UpdateView (UnitUpdate.Equip equip)
+		public void UpdateView (App.Model.UnitUpdate.Equip equip)
 		{
 			UpdateView (equip.GetTmpEmblemList (), equip.GetBase().unit.GetEmblemSlotCategories ());
 		}

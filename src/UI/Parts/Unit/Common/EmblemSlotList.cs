@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using App.Model;
-using App.Model.Emblem;
+using static App.Model.Emblem;
 using UnityEngine;
 
 namespace UI.Parts.Unit.Common
@@ -30,7 +30,7 @@ namespace UI.Parts.Unit.Common
             UpdateView(unit.GetEmblems(), unit.unit.GetEmblemSlotCategories());
         }
 
-        public void UpdateView(UnitUpdate.Equip equip)
+        public void UpdateView(App.Model.UnitUpdate.Equip equip)
         {
             UpdateView(equip.GetTmpEmblemList(), equip.GetBase().unit.GetEmblemSlotCategories());
         }

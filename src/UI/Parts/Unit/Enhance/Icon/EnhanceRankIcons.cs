@@ -1,5 +1,4 @@
 using App;
-using App.Model.Emblem;
 using UnityEngine;
 using UnityEngine.UI;
 
