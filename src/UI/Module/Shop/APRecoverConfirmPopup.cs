@@ -6,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
-using UI.Module.Quest;
 using App;
 using App.Data;
 using App.Service;
