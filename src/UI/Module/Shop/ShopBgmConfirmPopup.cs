@@ -1,26 +1,10 @@
-using UnityEngine;
-
 namespace UI.Module.Shop
 {
 	/// <summary>
-	/// Purchase confirmation for a music item: the same purchase as any shop item, with a button to
-	/// hear the track first.
+	/// Purchase confirmation for a music item. It buys like any shop item; only its prefab (the
+	/// track's artwork and credits) differs.
 	/// </summary>
 	public class ShopBgmConfirmPopup : ShopPurchaseConfirmPopup
 	{
-		public void OnClickListen()
-		{
-			if (userShop == null)
-			{
-				return;
-			}
-			Singleton<App.SoundManager>.Instance.PlayBGM("BGM_Game", string.Format("BGM{0:D4}", userShop.icon_id), false);
-		}
-
-		protected override void OnStartHide()
-		{
-			Singleton<App.SoundManager>.Instance.PlayBGM("BGM_Game", SceneTable.GetSceneData(SceneLabel.Shop).bgm, false);
-			base.OnStartHide();
-		}
 	}
 }
