@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using BattleScene.Utility;
 using BattleScene.UI;
-using BattleScene.Data;
 using UI.Parts.Common;
 
 public class SummonButton : SSAnimationButton

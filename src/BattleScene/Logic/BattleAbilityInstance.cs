@@ -1,5 +1,4 @@
 using App.Model;
-using Domain.Enums;
 using Detail = App.Model.AbilityDetail;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using App.Model.Unit;
+using static App.Model.Unit;
 using UnityEngine;
 
 namespace BattleScene.Logic

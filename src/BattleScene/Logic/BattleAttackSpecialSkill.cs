@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using static BattleTargetUtility.Attack;
+using static BattleScene.Logic.BattleTargetUtility.Attack;
 using BattleScene.UI;
 
 namespace BattleScene.Logic

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using BattleScene.UI;
-using BattleScene.UI.Dialogs;
 using BattleScene.Logic;
 
 namespace BattleScene.Logic

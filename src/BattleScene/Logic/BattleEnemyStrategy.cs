@@ -87,7 +87,7 @@ namespace BattleScene.Logic
             }
 
             // 非アクティブ予約だったら.
-            if (this.isDeactivateReserved && this.battleEnemyTactics[this.currentTacticSequence].GetState() == BattleEnemyTactic.State.WaitTrigger)
+            if (this.isDeactivateReserved && this.battleEnemyTactics[this.currentTacticSequence].GetState() == BattleEnemyTactic.State.Wait)
             {
                 // 初期化して終了.
                 this.Deactivate();

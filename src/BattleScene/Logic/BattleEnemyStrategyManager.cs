@@ -1,4 +1,3 @@
-using Piece.Core;
 using System;
 using System.Collections.Generic;
 using App.Model;

@@ -1,11 +1,6 @@
-using Piece.Core;
 using BattleScene.Logic;
 using BattleScene.UI;
-using Rotation.Utility;
-using B2Network;
-using BattleScene.Logic.AbilityFilter;
 using App.Model;
-using BattleScene.TerrainObject;
 
 namespace BattleScene.Logic
 {

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using App.Model;
-using Domain.Enums;
 using BattleScene.UI;
-using BattleScene.Paramer;
 
 namespace BattleScene.Logic
 {

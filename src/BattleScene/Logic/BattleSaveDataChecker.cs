@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using BattleScene.UI;
-using BattleScene.UI.Dialogs;
 
 namespace BattleScene.Logic
 {

@@ -12,7 +12,7 @@ namespace BattleScene.Logic
             : base(enemy, spAction, strategySequence, tacticSequence, chainCount)
         {
             // A type mismatch is only logged. The action is still built and can still execute.
-            if (this.specialAcition.special_action_type != (int)App.Model.SpecialAction.EffectType.Standby)
+            if (this.specialAcition.special_action_type != (int)App.Model.SpecialAction.SpecialActionType.Standby)
             {
                 UnityEngine.Debug.LogError("special_action_type != Standby");
             }
@@ -43,7 +43,7 @@ namespace BattleScene.Logic
         public BattleSpecialActionAttack(EnemyCharacter enemy, App.Model.SpecialAction spAction, int strategySequence, int tacticSequence, int chainCount)
             : base(enemy, spAction, strategySequence, tacticSequence, chainCount)
         {
-            if (this.specialAcition.special_action_type != (int)App.Model.SpecialAction.EffectType.Attack)
+            if (this.specialAcition.special_action_type != (int)App.Model.SpecialAction.SpecialActionType.Attack)
             {
                 UnityEngine.Debug.LogError("special_action_type != Attack");
             }
@@ -201,7 +201,7 @@ namespace BattleScene.Logic
         public BattleSpecialActionHeal(EnemyCharacter enemy, App.Model.SpecialAction spAction, int strategySequence, int tacticSequence, int chainCount)
             : base(enemy, spAction, strategySequence, tacticSequence, chainCount)
         {
-            if (this.specialAcition.special_action_type != (int)App.Model.SpecialAction.EffectType.Heal)
+            if (this.specialAcition.special_action_type != (int)App.Model.SpecialAction.SpecialActionType.Heal)
             {
                 UnityEngine.Debug.LogError("special_action_type != Heal");
             }
@@ -284,7 +284,7 @@ namespace BattleScene.Logic
         public BattleSpecialActionAssist(EnemyCharacter enemy, App.Model.SpecialAction spAction, int strategySequence, int tacticSequence, int chainCount)
             : base(enemy, spAction, strategySequence, tacticSequence, chainCount)
         {
-            if (this.specialAcition.special_action_type != (int)App.Model.SpecialAction.EffectType.AssistSkill)
+            if (this.specialAcition.special_action_type != (int)App.Model.SpecialAction.SpecialActionType.Assist)
             {
                 UnityEngine.Debug.LogError("special_action_type != Assist");
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using App.Model;
-using Domain.Enums;
 using Logic = BattleScene.Logic;
 
 namespace BattleScene.Logic

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using App.Model;
-using App.Model.Unit;
-using App.Model.UnitAction;
+using static App.Model.Unit;
 
 namespace BattleScene.Logic
 {

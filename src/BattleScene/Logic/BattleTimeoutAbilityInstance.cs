@@ -1,4 +1,3 @@
-using BattleScene.Ability;
 
 namespace BattleScene.Logic
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using BattleScene.UI;
-using BattleScene.Debugs;
 
 namespace BattleScene.Logic
 {

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using BattleScene.UI;
 using App;
 using App.Model;
-using App.Model.Enums;
-using BattleScene.UI.BattleStatus;
 
 namespace BattleScene.Logic
 {

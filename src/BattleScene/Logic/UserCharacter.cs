@@ -4,7 +4,7 @@ using UI.Module.Battle;
 using UI.Module.Rider.Common;
 using System;
 using BattleScene.UI;
-using BattleScene.UI.BattleEffect;
+using static BattleScene.UI.BattleEffect;
 using App.Model;
 
 namespace BattleScene.Logic

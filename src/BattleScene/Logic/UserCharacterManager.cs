@@ -4,7 +4,6 @@ using App.Model;
 using UI.Module.Rider.Common;
 using UI.Module.Battle;
 using BattleScene.UI;
-using Judge = BattleScene.Judge;
 
 namespace BattleScene.Logic
 {
@@ -1101,7 +1100,7 @@ namespace BattleScene.Logic
 
 			public bool IsAvailable(App.Model.BattleStateRate rate, BattleStateRateManager.IBattleStateRateOwner owner)
 			{
-				if (rate.type == (int)Judge.StateRateType.AppearedRiderNum)
+				if (rate.type == (int)App.Model.BattleStateRate.Type.AppearedRiderNum)
 				{
 					return true;
 				}

@@ -2,7 +2,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Effect;
-using SceneControl;
 
 namespace BattleScene.UI
 {

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using BattleScene.Data;
 using BattleScene.Logic;
-using BattleScene.Utility;
 using UI.Parts.Common;
 
 namespace BattleScene.UI
