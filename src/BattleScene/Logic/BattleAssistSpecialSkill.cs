@@ -29,7 +29,7 @@ namespace BattleScene.Logic
             int comboId)
             : base(character, skill, skillEvolution, chainCreator)
         {
-            if (skill.special_skill_type != App.Model.SpecialSkill.SpecialSkillType.SupportSkill)
+            if ((App.Model.SpecialSkill.SpecialSkillType)skill.special_skill_type != App.Model.SpecialSkill.SpecialSkillType.SupportSkill)
             {
                 Debug.LogError("skill.special_skill_type != App.Model.SpecialSkill.SpecialSkillType.SupportSkill");
             }

@@ -20,7 +20,7 @@ namespace BattleScene.Logic
             BattleDamageContext.IAttacable attacable)
             : base(character, skill, skillEvolution, chainCreator)
         {
-            if (skill.special_skill_type != App.Model.SpecialSkill.SpecialSkillType.AttackSkill)
+            if ((App.Model.SpecialSkill.SpecialSkillType)skill.special_skill_type != App.Model.SpecialSkill.SpecialSkillType.AttackSkill)
             {
                 UnityEngine.Debug.LogError("skill.special_skill_type != App.Model.SpecialSkill.SpecialSkillType.AttackSkill");
             }

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using UI.Module.Battle;
-using UI.Module.Common.CardComboUIController;
+using static UI.Module.Common.CardComboUIController;
 
 namespace BattleScene.Logic
 {
