@@ -1,7 +1,7 @@
 using UnityEngine;
 using App;
 using BattleScene.Logic;
-using BattleScene.Logic.BattleResourceManager;
+using static BattleScene.Logic.BattleResourceManager;
 
 namespace BattleScene.UI
 {

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using BattleScene.Logic.BattleResourceManager;
+using static BattleScene.Logic.BattleResourceManager;
 using UnityEngine;
 
-using App.Model.AbilityDetail;
+using static App.Model.AbilityDetail;
 using BattleScene.Logic;
 
 namespace BattleScene.UI

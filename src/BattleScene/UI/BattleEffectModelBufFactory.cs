@@ -1,7 +1,7 @@
-using BattleScene.Logic.BattleResourceManager;
+using static BattleScene.Logic.BattleResourceManager;
 using UnityEngine;
 
-using App.Model.AbilityDetail;
+using static App.Model.AbilityDetail;
 using BattleScene.Logic;
 
 namespace BattleScene.UI

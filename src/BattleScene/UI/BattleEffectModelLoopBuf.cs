@@ -1,9 +1,9 @@
 using App.Util;
-using BattleScene.Logic.BattleResourceManager;
+using static BattleScene.Logic.BattleResourceManager;
 using Effect;
 using UnityEngine;
 
-using App.Model.AbilityDetail;
+using static App.Model.AbilityDetail;
 using BattleScene.Logic;
 
 namespace BattleScene.UI

@@ -1,4 +1,4 @@
-using App.Model.AbilityDetail;
+using static App.Model.AbilityDetail;
 using BattleScene.Logic;
 using System.Collections.Generic;
 using UnityEngine;
