@@ -1,5 +1,5 @@
 using App.Model;
-using BattleScene.Logic.BattleTargetUtility;
+using static BattleScene.Logic.BattleTargetUtility;
 using BattleScene.UI;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using BattleScene.Logic.BattleGameTimeController;
+using static BattleScene.Logic.BattleGameTimeController;
 using UnityEngine;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;

@@ -6,7 +6,6 @@ namespace BattleScene.UI
 	using App.View;
 	using BattleScene.Logic;
 	using Effect;
-	using SyncPlay;
 	using System;
 	using System.Collections;
 	using System.Collections.Generic;

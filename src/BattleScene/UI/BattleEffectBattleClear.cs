@@ -5,7 +5,7 @@ using UnityEngine;
 using BattleScene.Logic;
 using App;
 using App.Model;
-using App.Model.Round;
+using static App.Model.Round;
 using Effect;
 
 namespace BattleScene.UI
@@ -44,7 +44,7 @@ namespace BattleScene.UI
 
         private Action OnComplete = null; // 演出完了時に呼ぶコールバック
 
-        private WinCondition winCondition = null; // 勝利条件
+        private WinCondition winCondition; // 勝利条件
 
         private Vector3 carrierPosition = Vector3.zero; // キャリアの位置
 
