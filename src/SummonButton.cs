@@ -48,11 +48,11 @@ public class SummonButton : SSAnimationButton
 	}
 
 	/// <summary>
-	/// When any animation ends, the button goes back to the Normal animation.
+	/// When any animation ends, the button goes back to the Off animation.
 	/// </summary>
 	public override bool PlayEndSSAnimation (Script_SpriteStudio_Root root, GameObject ObjectControl)
 	{
-		this.SetAnimation ((int)SSAnimTypeButton.Normal, 0);
+		this.SetAnimation ((int)SSAnimTypeLevelUpButton.Off, 0);
 		return true;
 	}
 

@@ -194,7 +194,7 @@ public class UIBattleRadar : MonoBehaviour
             scheduleUnits.Sort((RoundUnit a, RoundUnit b) => { return b.horizontal_position - a.horizontal_position; });
 
             // 先頭インデックスのキャラの横位置を終了地点として取得
-            BattleIndexes index = new BattleIndexes(scheduleUnits[0].horizontal_position);
+            BattleIndexes index = new BattleIndexes(scheduleUnits[0].horizontal_position, 0);
             distanceToGoal = index.ToPosition().x;
 
             // 存在する敵アイコン全部分の情報をまとめて作成しておく
@@ -481,7 +481,7 @@ public class UIBattleRadar : MonoBehaviour
                 attribute.Add(current_attribute, num);
             }
 
-            var index = new BattleIndexes(unit.horizontal_position);
+            var index = new BattleIndexes(unit.horizontal_position, 0);
             // The icon sits at the farthest unit of the group. With no units, posx stays at
             // float.MinValue.
             if (index.ToPosition().x > posx)

@@ -8,7 +8,7 @@ namespace BattleScene
 		/// Only logs an error when value equals the forbidden value; it never throws or stops
 		/// execution.
 		/// </summary>
-		public static void UnexpectedCheck<T>(T value, T unexpectedValue)
+		public static void UnexpectedCheck<T>(T value, T unexpectedValue = default(T))
 		{
 			if (Equals(value, unexpectedValue))
 			{

@@ -265,7 +265,7 @@ namespace BattleScene.Logic
                 case AbilityDetail.Type.LesserDamageUp:
                 case AbilityDetail.Type.BossDamageUp:
                 case AbilityDetail.Type.DetectedPriorityUp:
-                case AbilityDetail.Type.DecelerationStepUp:
+                case (AbilityDetail.Type)37: // DecelerationStepUp
                 case AbilityDetail.Type.ExtraActionRate:
                     return true;
 

@@ -477,7 +477,7 @@ namespace BattleScene.Logic
 				{
 					// 例外の排除・絞込み
 					if (ability.Character != null &&												// キャラが存在している
-						ability.GetConditionType(1) == ConditionType.Off &&						// 追加条件がなし
+						ability.GetConditionType(1) == ConditionType.Permanent &&						// 追加条件がなし
 						ability.IsApplicableTo(target) &&										// スキル対象者
 						ability.Character != target &&											// 自分じゃない
 						ability.IsActive)														// 常時能力が活性化している

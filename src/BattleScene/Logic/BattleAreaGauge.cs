@@ -498,7 +498,7 @@ namespace BattleScene.Logic
 				{
 					// FreeRunかwaitの時は探す必要がある
 					if (obj.GetState() == Character.CharacterState.FreeRun
-						|| obj.GetState() == Character.CharacterState.Wait)
+						|| obj.GetState() == Character.CharacterState.None)
 					{
 						// 登録されていなければ登録する
 						top = top.UpdateWithNewCharacter(obj);

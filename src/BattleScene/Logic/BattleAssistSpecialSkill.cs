@@ -68,7 +68,7 @@ namespace BattleScene.Logic
             {
                 // Only details triggered by DoAssistSpecialSkill may hang off an assist ability;
                 // any other detail is logged and skipped, not registered.
-                if (abilityDetail.condition_type != App.Model.AbilityDetail.ConditionType.DoAssistSpecialSkill)
+                if (abilityDetail.condition_type != (int)App.Model.AbilityDetail.ConditionType.DoAssistSpecialSkill)
                 {
                     Debug.LogErrorFormat("AbilityDetail which is set by [special_skill::assist_ability_id] must be [condition_type=" + App.Model.AbilityDetail.ConditionType.DoAssistSpecialSkill + "]!");
                     continue;

@@ -371,7 +371,7 @@ namespace BattleScene.Logic
                 return leaderCharacter.GetAttackAttribute();
             }
 
-            return CharacterState.AttributeType.None;
+            return (int)App.Model.Unit.Attribute.None;
         }
 
         #region IBattleDamageContextAttacable implements
@@ -418,7 +418,7 @@ namespace BattleScene.Logic
             public bool IsAvailable(App.Model.BattleStateRate rate, BattleStateRateManager.IBattleStateRateOwner owner)
             {
                 // Only the combo skill's own self-targeted state rates use this provider.
-                if (object.ReferenceEquals(owner, parent.battleSpecialSkill) && rate.type == App.Model.BattleStateRate.TargetTypeOneself)
+                if (object.ReferenceEquals(owner, parent.battleSpecialSkill) && rate.type == (int)App.Model.BattleStateRate.Type.RemainedHpRate)
                 {
                     return true;
                 }

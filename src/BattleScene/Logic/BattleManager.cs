@@ -1119,7 +1119,7 @@ namespace BattleScene.Logic
 		/// If bIgnoreStop is true, the wait ignores pauses and game speed. Otherwise it follows
 		/// game speed.
 		/// </summary>
-		public static void TimeWaitCoroutine( Action action, float time, bool bIgnoreStop)
+		public static void TimeWaitCoroutine( Action action, float time, bool bIgnoreStop = false)
 		{
 			if (bIgnoreStop) {
 				NonStopTimeWaitCoroutine (action, time);

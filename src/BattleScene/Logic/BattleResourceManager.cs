@@ -21,6 +21,7 @@ namespace BattleScene.Logic
 
         private BattleLoadedAssets loadedAssets;
         private BatchAssetLoader batchAssetLoader;
+        private UnityEngine.Coroutine batchAssetLoading;
         private App.BattleBatchAssetLoader.DownloadList downloadList;
 
         private BattleInstanceCacheController cacheController;
@@ -166,8 +167,9 @@ namespace BattleScene.Logic
             hashtable.Add("Deck", userDeck);
 
             batchAssetLoader.Initialize(hashtable);
-            batchAssetLoader.StartLoad(null, OnLoadFailedCallback, () =>
+            batchAssetLoading = StartCoroutine(batchAssetLoader.Load(null, OnLoadFailedCallback, () =>
             {
+                batchAssetLoading = null;
                 // The download list is cleared only on success, so characters added for this round
                 // are not requested again for the next one. After a failure they stay queued.
                 downloadList.Clear();
@@ -177,7 +179,7 @@ namespace BattleScene.Logic
                     action();
                 }
             }
-            );
+            ));
 
         }
 
@@ -194,7 +196,7 @@ namespace BattleScene.Logic
 		/// アセットのロードが失敗した際の処理
 		/// </summary>
 		/// <param name="error">エラーコード</param>
-		private void OnLoadFailedCallback(ErrorCode error)
+		private void OnLoadFailedCallback(string error)
 		{
 			Debug.LogError("error: " + error.ToString());
 		}
@@ -624,9 +626,10 @@ namespace BattleScene.Logic
 			{
 				// An unfinished load is stopped so its completion callback does not run against a
 				// destroyed manager.
-				if( batchAssetLoader.IsWorking )
+				if( batchAssetLoading != null )
 				{
-					batchAssetLoader.Stop();
+					StopCoroutine(batchAssetLoading);
+					batchAssetLoading = null;
 				}
 				batchAssetLoader = null;
 			}

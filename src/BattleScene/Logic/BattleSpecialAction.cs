@@ -301,8 +301,8 @@ namespace BattleScene.Logic
             // numbers, so that only they are fired later.
             this.abilityOwner = new SpecialActionAbilityOwner(this.enemyCharacter, this.specialAcition, this.strategySequence, this.tacticSequence);
 
-            // Only the details of the SpecialSkillTrigger type are registered.
-            var details = ability.GetAbilityDetail((int)App.Model.Ability.Type.SpecialSkillTrigger);
+            // The level-1 details are given; RegisterAbilities keeps the DoAssistSpecialSkill ones.
+            var details = ability.GetAbilityDetail(1);
             this.RegisterAbilities(this.abilityOwner, details);
         }
 

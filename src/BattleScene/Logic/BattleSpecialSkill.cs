@@ -244,9 +244,9 @@ namespace BattleScene.Logic
 				List<BattleObject> targetCache = GetTargetCache();
 				if( null != targetCache )
 				{
-					// In Own mode, this skill's targets go ahead of targets already collected. The
+					// In Chain mode, this skill's targets go ahead of targets already collected. The
 					// chain is then appended after them.
-					if( App.Model.SpecialSkill.PreCalcFindTarget.Own == this.skill.ChainSpecialSkillPreTarget && 0 < targetList.Count )
+					if( App.Model.SpecialSkill.PreCalcFindTarget.Chain == this.skill.ChainSpecialSkillPreTarget && 0 < targetList.Count )
 					{
 						targetList.InsertRange( 0, targetCache );
 					}

@@ -146,7 +146,7 @@ namespace BattleScene.Logic
                     {
                        var ability = rider.Unit.GetLeaderAbility();
                         if (ability != null)
-                            work.AddRange(ability.GetAbilityDetail((int)Ability.SkillType.Leader));
+                            work.AddRange(ability.GetAbilityDetail(1));
                     }
 
                     // 抽出
@@ -235,25 +235,25 @@ namespace BattleScene.Logic
                         valid = this.rider == target;
                         break;
                     case AbilityDetail.TargetType.BalanceMembers:
-                        valid = target.Unit.battle_style == AttackPatternType.BALANCE;
+                        valid = target.Unit.battle_style == (int)Unit.BattleStyle.Balance;
                         break;
                     case AbilityDetail.TargetType.AttackMembers:
-                        valid = target.Unit.battle_style == AttackPatternType.ATTACKER;
+                        valid = target.Unit.battle_style == (int)Unit.BattleStyle.Atk;
                         break;
                     case AbilityDetail.TargetType.GuardMembers:
-                        valid = target.Unit.battle_style == AttackPatternType.SUBATTACKER;
+                        valid = target.Unit.battle_style == (int)Unit.BattleStyle.Def;
                         break;
                     case AbilityDetail.TargetType.ShootMembers:
-                        valid = target.Unit.battle_style == AttackPatternType.SNIPER;
+                        valid = target.Unit.battle_style == (int)Unit.BattleStyle.Shooter;
                         break;
                     case AbilityDetail.TargetType.Attribute1:
-                        valid = target.Unit.attribute == (int)CharacterAttributeType.RED;
+                        valid = target.Unit.attribute == 1;
                         break;
                     case AbilityDetail.TargetType.Attribute2:
-                        valid = target.Unit.attribute == (int)CharacterAttributeType.BLUE;
+                        valid = target.Unit.attribute == 2;
                         break;
                     case AbilityDetail.TargetType.Attribute3:
-                        valid = target.Unit.attribute == (int)CharacterAttributeType.YELLOW;
+                        valid = target.Unit.attribute == 3;
                         break;
                     case AbilityDetail.TargetType.AllMember:
                         valid = true;

@@ -93,7 +93,7 @@ namespace BattleScene.Logic
                 List<Character> areaTargets = null;
                 // An attacker targets the opposite side. Any tag other than User or Enemy returns
                 // null, so callers must handle a null list.
-                if (info.OwnerTag == BattleManager.BattleObjectTags.User)
+                if (info.OwnerTag == BattleManager.BattleObjectTags.UserRider)
                     areaTargets = BattleAreaManager.Instance.GetEnemyList();
                 else if (info.OwnerTag == BattleManager.BattleObjectTags.Enemy)
                     areaTargets = BattleAreaManager.Instance.GetUserList();
@@ -570,7 +570,7 @@ namespace BattleScene.Logic
 
                 // A heal targets the owner's own side, which is the reverse of
                 // Attack.GetAreaTargets. Other tags return null.
-                if (info.GetTag() == BattleManager.BattleObjectTags.User)
+                if (info.GetTag() == BattleManager.BattleObjectTags.UserRider)
                     areaTargets = BattleAreaManager.Instance.GetUserList();
                 else if (info.GetTag() == BattleManager.BattleObjectTags.Enemy)
                     areaTargets = BattleAreaManager.Instance.GetEnemyList();

@@ -118,7 +118,7 @@ namespace BattleScene.Logic
             }
             public bool IsAvailable(BattleStateRate rate, BattleStateRateManager.IBattleStateRateOwner owner)
             {
-                if (this.availableOwnerList.Contains(owner) && rate.type == BattleStateRate.BASE_RATE_TYPE_REMAINED_HP)
+                if (this.availableOwnerList.Contains(owner) && rate.type == (int)BattleStateRate.Type.RemainedHpRate)
                 {
                     return true;
                 }
@@ -1357,7 +1357,7 @@ namespace BattleScene.Logic
 
                 // Negative heal values show as poison. The effect depends on whether the change
                 // came from auto-heal or a direct heal.
-                damageNumber = Singleton<BattleUIManager>.Instance.BattleEffect.CreateDamageNumber(battleModel, this, (request.Value < 0) ? BattleEffect.DamageColorType.Poison : BattleEffect.DamageColorType.Heal, false, false, request.Value);
+                damageNumber = Singleton<BattleUIManager>.Instance.BattleEffect.CreateDamageNumber(battleModel, this, (request.Value < 0) ? BattleEffect.DamageColorType.OwnDamage : BattleEffect.DamageColorType.Heal, false, false, request.Value);
                 if (request.Value < 0)
                 {
                     switch (request.Type)
@@ -1439,8 +1439,8 @@ namespace BattleScene.Logic
                 Debug.LogError("UnitAttribute Table is not found : id " + attrID);
             }
 
-            this.attackAttr = attrListFromTable.Find((App.Model.UnitAttribute attr) => { return attr.vs_type == (int)AttributeVsType.Attack; });
-            this.criticalAttr = attrListFromTable.Find((App.Model.UnitAttribute attr) => { return attr.vs_type == (int)AttributeVsType.Critical; });
+            this.attackAttr = attrListFromTable.Find((App.Model.UnitAttribute attr) => { return attr.vs_type == (int)App.Model.UnitAttribute.UnitAttributeType.DamageRate; });
+            this.criticalAttr = attrListFromTable.Find((App.Model.UnitAttribute attr) => { return attr.vs_type == (int)App.Model.UnitAttribute.UnitAttributeType.CriticalRate; });
 
             GetBattleModel().CreateAttributeChip(attrID);
 
@@ -2035,7 +2035,7 @@ namespace BattleScene.Logic
             }
             // スキル演出登録(状態異常のみ)
             var EffectId = ability.GetSrcAbility().EffectId;
-            if (EffectId != AbilityDetail.EffectId.None)
+            if (EffectId != AbilityDetail.EffectId.NoEffect)
             {
                 battleModel.AddStatusBufEffect(ability, EffectId);
             }
@@ -2365,11 +2365,11 @@ namespace BattleScene.Logic
             new BattleAbility.UniqueType(AbilityDetail.Type.LesserDamageUp),
             new BattleAbility.UniqueType(AbilityDetail.Type.BossDamageUp),
             new BattleAbility.UniqueType(AbilityDetail.Type.AttackDamageUp, (int)TypeInfoAttackDamageUp.SubType.None),
-            new BattleAbility.UniqueType(AbilityDetail.Type.AttackDamageUp, (int)TypeInfoAttackDamageUp.SubType.TargetBattleStyle, (int)App.Model.Unit.BattleStyle.Long),
-            new BattleAbility.UniqueType(AbilityDetail.Type.AttackDamageUp, (int)TypeInfoAttackDamageUp.SubType.TargetBattleStyle, (int)App.Model.Unit.BattleStyle.Short1),
-            new BattleAbility.UniqueType(AbilityDetail.Type.AttackDamageUp, (int)TypeInfoAttackDamageUp.SubType.TargetBattleStyle, (int)App.Model.Unit.BattleStyle.Short2),
-            new BattleAbility.UniqueType(AbilityDetail.Type.AttackDamageUp, (int)TypeInfoAttackDamageUp.SubType.TargetBattleStyle, (int)App.Model.Unit.BattleStyle.Middle1),
-            new BattleAbility.UniqueType(AbilityDetail.Type.AttackDamageUp, (int)TypeInfoAttackDamageUp.SubType.TargetBattleStyle, (int)App.Model.Unit.BattleStyle.Middle2),
+            new BattleAbility.UniqueType(AbilityDetail.Type.AttackDamageUp, (int)TypeInfoAttackDamageUp.SubType.TargetBattleStyle, (int)App.Model.Unit.BattleStyle.Shooter),
+            new BattleAbility.UniqueType(AbilityDetail.Type.AttackDamageUp, (int)TypeInfoAttackDamageUp.SubType.TargetBattleStyle, (int)App.Model.Unit.BattleStyle.Atk),
+            new BattleAbility.UniqueType(AbilityDetail.Type.AttackDamageUp, (int)TypeInfoAttackDamageUp.SubType.TargetBattleStyle, (int)App.Model.Unit.BattleStyle.Def),
+            new BattleAbility.UniqueType(AbilityDetail.Type.AttackDamageUp, (int)TypeInfoAttackDamageUp.SubType.TargetBattleStyle, (int)App.Model.Unit.BattleStyle.Balance),
+            new BattleAbility.UniqueType(AbilityDetail.Type.AttackDamageUp, (int)TypeInfoAttackDamageUp.SubType.TargetBattleStyle, (int)App.Model.Unit.BattleStyle.None),
             new BattleAbility.UniqueType(AbilityDetail.Type.AttackDamageUp, (int)TypeInfoAttackDamageUp.SubType.TargetAttribute, 0),
             new BattleAbility.UniqueType(AbilityDetail.Type.AttackDamageUp, (int)TypeInfoAttackDamageUp.SubType.TargetAttribute, 1),
             new BattleAbility.UniqueType(AbilityDetail.Type.AttackDamageUp, (int)TypeInfoAttackDamageUp.SubType.TargetAttribute, 2),

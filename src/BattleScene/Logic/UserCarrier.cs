@@ -250,7 +250,7 @@ namespace BattleScene.Logic {
 				this.damageNumber = BattleUIManager.Instance.BattleEffect.CreateDamageNumber(
 					battleCarrier, this,
 					// ダメージが負の値の場合はタメージ、正の値の場合は回復
-					(request.Value < 0) ? BattleScene.UI.BattleEffect.DamageColorType.Damage : BattleScene.UI.BattleEffect.DamageColorType.Heal,
+					(request.Value < 0) ? BattleScene.UI.BattleEffect.DamageColorType.OwnDamage : BattleScene.UI.BattleEffect.DamageColorType.Heal,
                     false, false, request.Value
 				);
 			}
@@ -463,7 +463,7 @@ namespace BattleScene.Logic {
 
 		public override Int32 GetTag()
 		{
-			return (Int32)Tag.UserCarrier;
+			return (Int32)BattleManager.BattleObjectTags.Carrier;
 		}
 
 		public override Single GetSpeed()

@@ -151,7 +151,7 @@ namespace BattleScene.Logic
 			{
 				battleStartEffect.OnBattleStartEffectEvent += OnBattleStartEffectEvent;
 				appearEffectTime = 2.633f;
-				SetPos(new Vector2(BattleCamera.CalcFocusOffset(null, GetBattleModel().GetPos()).x + BattleCamera.MainCamera.transform.position.x + BattleModel.CharOffset.x, GetPos().y));
+				SetPos(new Vector2(BattleCamera.CalcFocusOffset(null, GetBattleModel().GetPos()).x + BattleCamera.MainCamera.transform.position.x + BattleModel.CharOffset.x, GetPos().y), true);
 				GetBattleModel().SetMovieMode(true);
 			}
 			else
@@ -253,7 +253,7 @@ namespace BattleScene.Logic
 			// The fighter respawns on its own chip line at the appear position that derives from
 			// the carrier.
 			BattleIndexes appearIndexes = BattleAreaManager.Instance.GetAppearIndexByChipLine(GetChipLine(), carrierIndexes);
-			SetPos(appearIndexes.ToPosition());
+			SetPos(appearIndexes.ToPosition(), true);
 		}
 
 		public void OnSetNextRound(int roundNum)

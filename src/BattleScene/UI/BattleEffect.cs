@@ -1011,7 +1011,7 @@ namespace BattleScene.UI
 			ReuseManager xffectReuse = effect.GetComponent<ReuseManager>();
 			if (xffectReuse != null)
 			{
-				xffectReuse.UpdateXfxCompoScale();
+				xffectReuse.UpdateXfxCompoScale(true);
 			}
 		}
 
@@ -1577,7 +1577,7 @@ namespace BattleScene.UI
 			// Clearing first re-enables every object and removes old markers before the new
 			// targets are applied.
 			HideSpecialAreaTarget();
-			Singleton<BattleObjectList>.Instance.ForEach((obj) =>
+			Singleton<BattleObjectList>.Instance.ForEach<BattleObject>((obj) =>
 			{
 				obj.SetEnable(false);
 			});
@@ -1609,7 +1609,7 @@ namespace BattleScene.UI
 
 		public void HideSpecialAreaTarget()
 		{
-			Singleton<BattleObjectList>.Instance.ForEach((obj) =>
+			Singleton<BattleObjectList>.Instance.ForEach<BattleObject>((obj) =>
 			{
 				obj.SetEnable(true);
 			});

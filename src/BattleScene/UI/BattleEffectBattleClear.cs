@@ -662,7 +662,7 @@ namespace BattleScene.UI
         {
             model.SetAnimation(BattleModelForEffectAnim.AnimationType.StepBack, (type, eventType, length) =>
                 {
-                    if (eventType == BattleModelForEffectAnim.AnimationEventType.Ready)
+                    if (eventType == BattleModelForEffectAnim.AnimationEventType.Start)
                     {
                         // The move lasts the animation length minus StepBackReadyTime, and
                         // StepBackTo first waits StepBackReadyTime, so the slide ends with the
@@ -673,7 +673,7 @@ namespace BattleScene.UI
                     }
                     else
                     {
-                        // Every event other than Ready counts as completion, and the caller's
+                        // Every event other than Start counts as completion, and the caller's
                         // counter relies on this to reach zero.
                         action?.Invoke();
                     }
@@ -685,9 +685,9 @@ namespace BattleScene.UI
         {
             model.SetAnimation(BattleModelForEffectAnim.AnimationType.Move, (type, eventType, length) =>
                 {
-                    if (eventType == BattleModelForEffectAnim.AnimationEventType.Ready)
+                    if (eventType == BattleModelForEffectAnim.AnimationEventType.Start)
                     {
-                        // Only the Ready event starts the move, and this animation has no
+                        // Only the Start event starts the move, and this animation has no
                         // completion callback. MoveUserCharacters waits a fixed time instead.
                         StartCoroutine(MoveTo(model, UserCharactersMoveToVariation, UserCharactersMoveToTime));
                     }

@@ -79,10 +79,10 @@ namespace BattleScene.UI
                 case EffectObjectController.RangeType.Near:
                     // Near and far attacks push the caster back along X by their offset; unique
                     // attacks keep the caster in place.
-                    backX = this.nearOffset;
+                    backX = nearOffset;
                     break;
                 case EffectObjectController.RangeType.Far:
-                    backX = this.farOffset;
+                    backX = farOffset;
                     break;
                 case EffectObjectController.RangeType.Unique:
                 default:
