@@ -229,7 +229,7 @@ namespace BattleScene.Logic
 				}
 			};
 			// Each ability is listed in both maps, once under its primary condition type and once
-			// under its additional one. When there is no additional condition, that type is Off.
+			// under its additional one. When there is no additional condition, that type is Permanent.
 			RegisterCondition.Invoke(0);
 			RegisterCondition.Invoke(1);
 			

@@ -40,24 +40,10 @@ public class BattleDamageRuleTests : System.IDisposable
         public float GetEffectiveDamageUpRate(BattleAbility.UniqueType uniqueType, int value, BattleDamageContext context) { return EffectiveUp; }
     }
 
-    static Constant IntConstant(string key, int value)
-    {
-        return new Constant
-        {
-            key = key, value = value.ToString(), type = Constant.TypeInt,
-            start_date = "2000-01-01 00:00:00", end_date = "2099-12-31 23:59:59",
-            start_time = "00:00:00", end_time = "23:59:59", status = "USE",
-        };
-    }
-
     public BattleDamageRuleTests()
     {
         EngineLoop.Reset();
-        App.Data.Level.InitFromArray(new[] { new Level { level = 1, summon_id = 1 } });
-        App.Data.Summon.InitFromArray(new[] { new Summon { id = 1, level = 1, cost = 10, max_point = 100 } });
-        App.Data.Constant.InitFromArray(new[] { IntConstant("battle_knockback_rate", 10000) });
-        Singleton<BattleUserState>.Instance.Constant = new BattleUserStateConstant(
-            new User { level = 1 }, new Stage(), new App.Model.Battle(), 1, null, null, 0, null, null);
+        BattleMasterData.SetupBattleConstant(BattleMasterData.IntConstant("battle_knockback_rate", 10000));
     }
 
     public void Dispose()
