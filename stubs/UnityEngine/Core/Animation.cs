@@ -233,6 +233,7 @@ namespace UnityEngine
     }
 
     public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
 
     /// Holds parameters and the state last played; a state's time runs with Time.time. Without an
     /// animator asset its states have no length, so a played state counts as finished at once.
@@ -246,6 +247,7 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
+        public AnimatorUpdateMode updateMode { get; set; }
         public bool isInitialized { get { return runtimeAnimatorController != null; } }
         public int layerCount { get { return 1; } }
 
@@ -294,6 +296,8 @@ namespace UnityEngine
         }
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
         public bool IsInTransition(int layerIndex) { return false; }
+        /// Without an animator asset there are no states.
+        public bool HasState(int layerIndex, int stateID) { return false; }
     }
 
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }

@@ -124,6 +124,16 @@ namespace UnityEngine
             Debug.LogError("The AssetBundle '" + this.name + "' has no asset '" + name + "'.");
             return null;
         }
+        public Object[] LoadAssetWithSubAssets(string name) { return LoadAssetWithSubAssets(name, typeof(Object)); }
+        public T[] LoadAssetWithSubAssets<T>(string name) where T : Object { return LoadAssetWithSubAssets(name, typeof(T)).Cast<T>().ToArray(); }
+        public Object[] LoadAssetWithSubAssets(string name, Type type)
+        {
+            var asset = LoadAsset(name, type);
+            return asset == null ? new Object[0] : new[] { asset };
+        }
+        public AssetBundleRequest LoadAssetWithSubAssetsAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
+        public AssetBundleRequest LoadAssetWithSubAssetsAsync<T>(string name) { return LoadAssetAsync(name, typeof(T)); }
+        public AssetBundleRequest LoadAssetWithSubAssetsAsync(string name, Type type) { return LoadAssetAsync(name, type); }
         public T[] LoadAllAssets<T>() where T : Object { return new T[0]; }
         public Object[] LoadAllAssets() { return new Object[0]; }
         public Object[] LoadAllAssets(Type type) { return new Object[0]; }
@@ -159,6 +169,7 @@ namespace UnityEngine
     public class AssetBundleManifest : Object
     {
         public string[] GetAllAssetBundles() { return new string[0]; }
+        public string[] GetAllAssetBundlesWithVariant() { return new string[0]; }
         public string[] GetAllDependencies(string assetBundleName) { return new string[0]; }
         public string[] GetDirectDependencies(string assetBundleName) { return new string[0]; }
         public Hash128 GetAssetBundleHash(string assetBundleName) { return new Hash128(); }
