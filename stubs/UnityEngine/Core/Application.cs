@@ -16,27 +16,46 @@ namespace UnityEngine
 
     public static class Application
     {
-        static string s_DataRoot;
+        static string s_DataRoot, s_OwnedTemp, s_Persistent, s_Cache, s_Data;
 
-        /// The folder under which this run's data, persistent and cache folders lie.
-        public static string dataRoot { get { return s_DataRoot; } }
-        public static string persistentDataPath { get; private set; }
-        public static string temporaryCachePath { get; private set; }
-        public static string dataPath { get; private set; }
+        static string Root(ref string path) { if (s_DataRoot == null) SetDataRoot(null); return path; }
+
+        /// The folder under which this run's data, persistent and cache folders lie (EngineLoop.Reset sets it;
+        /// until then a fresh temp folder).
+        public static string dataRoot { get { return Root(ref s_DataRoot); } }
+        public static string persistentDataPath { get { return Root(ref s_Persistent); } }
+        public static string temporaryCachePath { get { return Root(ref s_Cache); } }
+        public static string dataPath { get { return Root(ref s_Data); } }
         public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 
+        /// A null root makes a fresh temp folder; the temp folder made before is deleted.
         internal static void SetDataRoot(string root)
         {
-            if (root == null) root = Path.Combine(Path.GetTempPath(), "unity-standin-" + Guid.NewGuid().ToString("N"));
+            if (s_OwnedTemp != null)
+            {
+                try { Directory.Delete(s_OwnedTemp, true); } catch (IOException) { } catch (UnauthorizedAccessException) { }
+                s_OwnedTemp = null;
+            }
+            if (root == null)
+            {
+                root = s_OwnedTemp = Path.Combine(Path.GetTempPath(), "unity-standin-" + Guid.NewGuid().ToString("N"));
+                if (!s_CleanupHooked)
+                {
+                    s_CleanupHooked = true;
+                    AppDomain.CurrentDomain.ProcessExit += (s, e) => { if (s_OwnedTemp != null) try { Directory.Delete(s_OwnedTemp, true); } catch (Exception) { } };
+                }
+            }
             s_DataRoot = Path.GetFullPath(root);
-            persistentDataPath = Path.Combine(s_DataRoot, "persistent");
-            temporaryCachePath = Path.Combine(s_DataRoot, "cache");
-            dataPath = Path.Combine(s_DataRoot, "data");
-            Directory.CreateDirectory(persistentDataPath);
-            Directory.CreateDirectory(temporaryCachePath);
-            Directory.CreateDirectory(dataPath);
+            s_Persistent = Path.Combine(s_DataRoot, "persistent");
+            s_Cache = Path.Combine(s_DataRoot, "cache");
+            s_Data = Path.Combine(s_DataRoot, "data");
+            Directory.CreateDirectory(s_Persistent);
+            Directory.CreateDirectory(s_Cache);
+            Directory.CreateDirectory(s_Data);
             isQuitting = false;
         }
+
+        static bool s_CleanupHooked;
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static string version { get; set; } = "1.0";

@@ -31,8 +31,6 @@ namespace UnityEngine
 
         class InvokeEntry { public MonoBehaviour Owner; public string Method; public float Time; public float Rate; }
 
-        static EngineLoop() { Application.SetDataRoot(null); }
-
         /// Destroys all objects, stops coroutines and invokes, resets Time and the scene state, and points
         /// Application.persistentDataPath/temporaryCachePath/dataPath under dataRoot (a fresh temp folder when null).
         public static void Reset(string dataRoot = null)
@@ -184,7 +182,7 @@ namespace UnityEngine
 
         static MethodInfo FindMethod(Type type, string name, object arg)
         {
-            string key = type.AssemblyQualifiedName + ":" + name + ":" + (arg != null);
+            string key = type.AssemblyQualifiedName + ":" + name + ":" + (arg == null ? "" : arg.GetType().FullName);
             MethodInfo found;
             if (s_Methods.TryGetValue(key, out found)) return found;
             for (var t = type; t != null && found == null; t = t.BaseType)
