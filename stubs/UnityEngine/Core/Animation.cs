@@ -352,6 +352,32 @@ namespace UnityEngine
         internal ParticleSystemMinMaxCurve m_StartLifetime = 5f, m_StartSpeed = 5f, m_StartSize = 1f, m_Rate = 10f;
         internal ParticleSystemMinMaxGradient m_StartColor = Color.white;
 
+        public struct Particle
+        {
+            public Vector3 position { get; set; }
+            public Vector3 velocity { get; set; }
+            public Color32 startColor { get; set; }
+            public float startSize { get; set; }
+            public float rotation { get; set; }
+            public float remainingLifetime { get; set; }
+            public float startLifetime { get; set; }
+        }
+
+        Particle[] m_Particles = new Particle[0];
+
+        /// No particles are emitted here; the ones SetParticles gave are read back.
+        public int GetParticles(Particle[] particles)
+        {
+            int n = Math.Min(particles.Length, m_Particles.Length);
+            Array.Copy(m_Particles, particles, n);
+            return n;
+        }
+        public void SetParticles(Particle[] particles, int size)
+        {
+            m_Particles = new Particle[Math.Min(size, particles.Length)];
+            Array.Copy(particles, m_Particles, m_Particles.Length);
+        }
+
         public MainModule main { get { return new MainModule { m_System = this }; } }
         public EmissionModule emission { get { return new EmissionModule { m_System = this }; } }
         public float duration { get { return m_Duration; } }
@@ -362,7 +388,7 @@ namespace UnityEngine
         public float startSpeed { get { return m_StartSpeed.constant; } set { m_StartSpeed = value; } }
         public float playbackSpeed { get { return m_SimulationSpeed; } set { m_SimulationSpeed = value; } }
         public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
-        public int particleCount { get { return 0; } }
+        public int particleCount { get { return m_Particles.Length; } }
         public float time { get { return m_PlayStart < 0 ? 0 : Time.time - m_PlayStart; } set { } }
 
         public bool isPlaying { get { return m_PlayStart >= 0 && !m_Paused && (m_Loop || time < m_Duration + m_StartLifetime.constant); } }
@@ -381,8 +407,8 @@ namespace UnityEngine
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { Stop(withChildren); }
         public void Pause() { Pause(true); }
         public void Pause(bool withChildren) { foreach (var p in WithChildren(withChildren)) p.m_Paused = true; }
-        public void Clear() { }
-        public void Clear(bool withChildren) { }
+        public void Clear() { Clear(true); }
+        public void Clear(bool withChildren) { foreach (var p in WithChildren(withChildren)) p.m_Particles = new Particle[0]; }
         public void Simulate(float t) { }
         public void Simulate(float t, bool withChildren) { }
         public void Simulate(float t, bool withChildren, bool restart) { }
