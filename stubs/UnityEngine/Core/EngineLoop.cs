@@ -42,6 +42,7 @@ namespace UnityEngine
             s_Coroutines.Clear();
             s_Invokes.Clear();
             s_PendingDestroy.Clear();
+            s_Resources.Clear();
             Exceptions.Clear();
             s_InFrame = false;
             Time.ResetState();
@@ -128,9 +129,50 @@ namespace UnityEngine
 
         internal static void ParentChanged(Transform t)
         {
+            var go = t.gameObject;
+            if (t.parent != null && t.parent.gameObject.m_IsAsset && !go.m_IsAsset) MarkAsset(go);
+            if (go.m_IsAsset) return;
             if (t.parent == null) { if (!s_Roots.Contains(t)) s_Roots.Add(t); }
             else s_Roots.Remove(t);
-            RefreshActive(t.gameObject);
+            RefreshActive(go);
+        }
+
+        static void MarkAsset(GameObject go)
+        {
+            go.m_IsAsset = true;
+            s_GameObjects.Remove(go);
+            s_Roots.Remove(go.transform);
+            foreach (var c in go.transform.m_Children) MarkAsset(c.gameObject);
+        }
+
+        // ---- prefabs and resources (not Unity API: these stand for the project's asset files) ----
+
+        static readonly Dictionary<string, Object> s_Resources = new Dictionary<string, Object>();
+
+        /// A prefab asset: a GameObject outside the scene that gets no messages and no Find finds.
+        /// Components added to it (and children parented to it, before their components) do not Awake;
+        /// Instantiate copies it into the scene, where the copies run.
+        public static GameObject NewPrefab(string name, params Type[] components)
+        {
+            bool rect = components.Any(c => typeof(RectTransform).IsAssignableFrom(c));
+            var go = new GameObject(name, rect, true);
+            foreach (var c in components)
+                if (!typeof(Transform).IsAssignableFrom(c)) go.AddComponent(c);
+            return go;
+        }
+
+        /// Puts an asset (a prefab, a Sprite, a TextAsset...) where Resources.Load(path) finds it, before the
+        /// resources folder. Reset forgets these.
+        public static void AddResource(string path, Object asset) { s_Resources[path] = asset; }
+
+        internal static Object FindResource(string path, Type type)
+        {
+            Object asset;
+            if (!s_Resources.TryGetValue(path, out asset) || asset == null) return null;
+            if (type.IsInstanceOfType(asset)) return asset;
+            var go = asset as GameObject;
+            if (go != null && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
+            return null;
         }
 
         internal static Component CreateComponent(Type type)
@@ -167,7 +209,7 @@ namespace UnityEngine
 
         internal static void RefreshActive(GameObject go)
         {
-            if (go.m_Destroyed) return;
+            if (go.m_Destroyed || go.m_IsAsset) return;
             bool active = go.activeInHierarchy;
             foreach (var c in go.m_Components.ToArray())
             {
@@ -399,7 +441,7 @@ namespace UnityEngine
 
         static GameObject CopyTree(GameObject src, Dictionary<Object, Object> map)
         {
-            var go = new GameObject(src.name, src.transform is RectTransform);
+            var go = new GameObject(src.name, src.transform is RectTransform, false);
             go.m_ActiveSelf = src.m_ActiveSelf;
             go.layer = src.layer;
             go.tag = src.tag;

@@ -15,6 +15,8 @@ namespace UnityEngine
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_ActiveSelf = true;
         internal bool m_DontDestroyOnLoad;
+        /// A prefab asset (EngineLoop.NewPrefab): outside the scene, gets no messages.
+        internal bool m_IsAsset;
         internal Scene m_Scene;
         Transform m_Transform;
 
@@ -33,13 +35,14 @@ namespace UnityEngine
                     if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
         }
 
-        internal GameObject(string name, bool rect)
+        internal GameObject(string name, bool rect, bool asset)
         {
             this.name = name;
             m_Transform = rect ? new RectTransform() : new Transform();
             m_Transform.m_GameObject = this;
             m_Components.Add(m_Transform);
-            EngineLoop.Register(this);
+            m_IsAsset = asset;
+            if (!asset) EngineLoop.Register(this);
         }
 
         public Transform transform { get { return m_Transform; } }
@@ -80,7 +83,7 @@ namespace UnityEngine
             var c = EngineLoop.CreateComponent(componentType);
             c.m_GameObject = this;
             m_Components.Add(c);
-            if (activeInHierarchy) EngineLoop.Activate(c);
+            if (activeInHierarchy && !m_IsAsset) EngineLoop.Activate(c);
             return c;
         }
 

@@ -7,12 +7,15 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 
 namespace UnityEngine
 {
     public static class JsonUtility
     {
+        static readonly JsonSerializerOptions s_Text = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
+
         static IEnumerable<FieldInfo> Fields(Type t)
         {
             var chain = new List<Type>();
@@ -61,7 +64,7 @@ namespace UnityEngine
                 if (!first) sb.Append(',');
                 first = false;
                 Indent(sb, pretty, level + 1);
-                sb.Append(JsonSerializer.Serialize(f.Name)).Append(pretty ? ": " : ":");
+                sb.Append(JsonSerializer.Serialize(f.Name, s_Text)).Append(pretty ? ": " : ":");
                 WriteValue(sb, f.GetValue(obj), f.FieldType, pretty, level + 1);
             }
             if (!first) Indent(sb, pretty, level);
@@ -70,7 +73,7 @@ namespace UnityEngine
 
         static void WriteValue(StringBuilder sb, object v, Type t, bool pretty, int level)
         {
-            if (t == typeof(string)) { sb.Append(JsonSerializer.Serialize((string)v ?? "")); return; }
+            if (t == typeof(string)) { sb.Append(JsonSerializer.Serialize((string)v ?? "", s_Text)); return; }
             if (t == typeof(bool)) { sb.Append((bool)v ? "true" : "false"); return; }
             if (t.IsEnum) { sb.Append(Convert.ToInt64(v).ToString(CultureInfo.InvariantCulture)); return; }
             if (t == typeof(float)) { sb.Append(((float)v).ToString("R", CultureInfo.InvariantCulture)); return; }

@@ -1,5 +1,6 @@
-// Unity engine stand-in: Resources.Load from the folder Application.dataPath/Resources (a TextAsset
-// from any file there; a Texture2D from .png/.jpg; null where there is no such file), and AssetBundle
+// Unity engine stand-in: Resources.Load of the assets EngineLoop.AddResource put at a path, else from the
+// folder Application.dataPath/Resources (a TextAsset from any file there; a Texture2D or Sprite from
+// .png/.jpg; null where there is no such file), and AssetBundle
 // loading, which reports an error where no bundle file exists.
 using System;
 using System.Collections.Generic;
@@ -42,6 +43,8 @@ namespace UnityEngine
         public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static Object Load(string path, Type systemTypeInstance)
         {
+            var added = EngineLoop.FindResource(path, systemTypeInstance);
+            if (added != null) return added;
             var file = FindFile(path);
             return file == null ? null : FromFile(file, systemTypeInstance);
         }
