@@ -419,8 +419,16 @@ namespace UnityEngine
             var srcGo = original as GameObject ?? (original is Component ? ((Component)original).gameObject : null);
             if (srcGo == null)
             {
-                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, copy, new Dictionary<Object, Object>(), 0);
+                var type = original.GetType();
+                var copyCtor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { type }, null);
+                Object copy;
+                if (copyCtor != null) copy = (Object)copyCtor.Invoke(new object[] { original });
+                else
+                {
+                    copy = (Object)(type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                        ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type));
+                    CopyFields(original, copy, new Dictionary<Object, Object>(), 0);
+                }
                 copy.name = original.name + "(Clone)";
                 if (copy is ScriptableObject) { CallMessage(copy, "Awake", null); CallMessage(copy, "OnEnable", null); }
                 return copy;
