@@ -77,7 +77,7 @@ namespace UnityEngine
                     if (!c.m_Done && c.m_Wait is WaitForEndOfFrame && Time.frameCount >= c.m_ResumeFrame) Advance(c);
                 s_Coroutines.RemoveAll(c => c.m_Done);
                 foreach (var p in s_PendingDestroy.ToArray())
-                    if (p.Value <= Time.time + 1e-5f) { s_PendingDestroy.Remove(p); DestroyNow(p.Key); }
+                    if (p.Value <= Time.time + 1e-5f) { s_PendingDestroy.RemoveAll(x => ReferenceEquals(x.Key, p.Key) && x.Value == p.Value); DestroyNow(p.Key); }
             }
             finally { s_InFrame = false; }
         }
@@ -104,6 +104,13 @@ namespace UnityEngine
         public static GameObject[] GameObjects { get { return LiveGameObjects(); } }
 
         // ---- object registry ----
+
+        /// Removes by reference: destroyed Objects compare equal to one another.
+        internal static void RemoveRef<T>(List<T> list, T item) where T : class
+        {
+            int i = list.FindIndex(x => ReferenceEquals(x, item));
+            if (i >= 0) list.RemoveAt(i);
+        }
 
         internal static void Register(GameObject go)
         {
@@ -132,16 +139,16 @@ namespace UnityEngine
             var go = t.gameObject;
             if (t.parent != null && t.parent.gameObject.m_IsAsset && !go.m_IsAsset) MarkAsset(go);
             if (go.m_IsAsset) return;
-            if (t.parent == null) { if (!s_Roots.Contains(t)) s_Roots.Add(t); }
-            else s_Roots.Remove(t);
+            if (t.parent == null) { if (!s_Roots.Any(x => ReferenceEquals(x, t))) s_Roots.Add(t); }
+            else RemoveRef(s_Roots, t);
             RefreshActive(go);
         }
 
         static void MarkAsset(GameObject go)
         {
             go.m_IsAsset = true;
-            s_GameObjects.Remove(go);
-            s_Roots.Remove(go.transform);
+            RemoveRef(s_GameObjects, go);
+            RemoveRef(s_Roots, go.transform);
             foreach (var c in go.transform.m_Children) MarkAsset(c.gameObject);
         }
 
@@ -374,7 +381,7 @@ namespace UnityEngine
             {
                 if (c is Transform) { Debug.LogError("Can't destroy Transform component of '" + c.name + "'."); return; }
                 DestroyComponent(c);
-                if (c.m_GameObject != null) c.m_GameObject.m_Components.Remove(c);
+                if (c.m_GameObject != null) RemoveRef(c.m_GameObject.m_Components, c);
                 return;
             }
             if (obj is ScriptableObject)
@@ -405,9 +412,9 @@ namespace UnityEngine
                 if (!c.m_Destroyed) DestroyComponent(c);
             go.m_Destroyed = true;
             var t = go.transform;
-            if (t.m_Parent != null) t.m_Parent.m_Children.Remove(t);
-            s_Roots.Remove(t);
-            s_GameObjects.Remove(go);
+            if (t.m_Parent != null) RemoveRef(t.m_Parent.m_Children, t);
+            RemoveRef(s_Roots, t);
+            RemoveRef(s_GameObjects, go);
         }
 
         // ---- Instantiate ----
@@ -466,7 +473,7 @@ namespace UnityEngine
             foreach (var child in src.transform.m_Children)
             {
                 var cg = CopyTree(child.gameObject, map);
-                s_Roots.Remove(cg.transform);
+                RemoveRef(s_Roots, cg.transform);
                 cg.transform.m_Parent = go.transform;
                 go.transform.m_Children.Add(cg.transform);
             }

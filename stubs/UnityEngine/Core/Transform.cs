@@ -106,10 +106,10 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (ReferenceEquals(p, null) || p.m_Destroyed) p = null;
-            if (m_Parent == p) return;
+            if (ReferenceEquals(m_Parent, p)) return;
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
-            if (m_Parent != null) m_Parent.m_Children.Remove(this);
+            if (m_Parent != null) EngineLoop.RemoveRef(m_Parent.m_Children, this);
             m_Parent = p;
             if (p != null) p.m_Children.Add(this);
             if (worldPositionStays)
@@ -152,11 +152,11 @@ namespace UnityEngine
         }
 
         List<Transform> Siblings { get { return m_Parent != null ? m_Parent.m_Children : EngineLoop.RootsOf(this); } }
-        public int GetSiblingIndex() { return Siblings.IndexOf(this); }
+        public int GetSiblingIndex() { return Siblings.FindIndex(x => ReferenceEquals(x, this)); }
         public void SetSiblingIndex(int index)
         {
             var s = Siblings;
-            s.Remove(this);
+            EngineLoop.RemoveRef(s, this);
             s.Insert(Mathf.Clamp(index, 0, s.Count), this);
         }
         public void SetAsFirstSibling() { SetSiblingIndex(0); }
