@@ -1,5 +1,14 @@
-// Unity engine stand-in: EngineLoop, the frame loop that replaces Unity's player loop. The start
-// program and the tests call Step/Run/RunUntil; Reset clears all engine state between runs.
+// Unity engine stand-in: EngineLoop, the frame loop that replaces Unity's player loop (not Unity API).
+//   Reset(dataRoot = null)  destroys every object, forgets coroutines, invokes, scenes and resources, sets
+//                           Time to 0 and Application's data/persistent/cache folders under dataRoot (a
+//                           fresh temp folder when null); PlayerPrefs are read from persistentDataPath.
+//   Step()                  one frame of FrameSeconds (1/60 s) x Time.timeScale: scene loads, Start for new
+//                           components, FixedUpdate, Update, Invokes, coroutines, LateUpdate, end-of-frame
+//                           coroutines, delayed Destroys.
+//   Run(frames), RunUntil(done, maxFrames)   several frames; RunUntil says whether done() came true.
+//   NewPrefab(name, types), AddResource(path, asset)   assets for Instantiate and Resources.Load.
+//   Exceptions              what the project's messages and coroutines threw (also logged).
+// Scenes for SceneManager.LoadScene(Async) are named with SceneManager.RegisterScene(name, build).
 using System;
 using System.Collections;
 using System.Collections.Generic;
