@@ -15,6 +15,7 @@ namespace UnityEngine.UI
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         [SerializeField] private RectTransform m_Content;
+        [SerializeField] private RectTransform m_Viewport;
         [SerializeField] private bool m_Horizontal = true;
         [SerializeField] private bool m_Vertical = true;
         [SerializeField] private Scrollbar m_HorizontalScrollbar;
@@ -28,6 +29,7 @@ namespace UnityEngine.UI
         private Bounds m_PrevViewBounds;
 
         public RectTransform content { get { return m_Content; } set { m_Content = value; } }
+        public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
         public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
         public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
 
@@ -59,7 +61,8 @@ namespace UnityEngine.UI
 
         public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
-        protected RectTransform viewRect { get { return transform as RectTransform; } }
+        // The viewport, or the scroll rect's own rectangle when it has none, as in Unity.
+        protected RectTransform viewRect { get { return m_Viewport != null ? m_Viewport : transform as RectTransform; } }
 
         public Vector2 normalizedPosition
         {
