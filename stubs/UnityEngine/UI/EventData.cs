@@ -10,7 +10,6 @@ namespace UnityEngine.EventSystems
 
         public virtual bool used { get { return m_Used; } }
         public virtual void Use() { m_Used = true; }
-        public virtual void Reset() { m_Used = false; }
     }
 
     public class BaseEventData : AbstractEventData

@@ -54,7 +54,6 @@ namespace UnityEngine.UI
         }
 
         public int currentVertCount { get { return m_Positions.Count; } }
-        public int currentIndexCount { get { return m_Indices.Count; } }
 
         public void Clear()
         {
@@ -78,13 +77,6 @@ namespace UnityEngine.UI
             m_Uv0S.Add(v.uv0);
             m_Uv1S.Add(v.uv1);
             m_Normals.Add(v.normal);
-        }
-
-        public void AddTriangle(int idx0, int idx1, int idx2)
-        {
-            m_Indices.Add(idx0);
-            m_Indices.Add(idx1);
-            m_Indices.Add(idx2);
         }
 
         // One vertex per triangle corner, in index order.
@@ -133,13 +125,6 @@ namespace UnityEngine.UI
 
     public abstract class BaseMeshEffect : UIBehaviour
     {
-        [NonSerialized] private Graphic m_Graphic;
-
-        protected Graphic graphic
-        {
-            get { return m_Graphic ?? (m_Graphic = GetComponent<Graphic>()); }
-        }
-
         public virtual void ModifyMesh(Mesh mesh)
         {
             using (var vh = new VertexHelper(mesh))
@@ -160,7 +145,6 @@ namespace UnityEngine.UI
 
         public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; } }
         public Vector2 effectDistance { get { return m_EffectDistance; } set { m_EffectDistance = value; } }
-        public bool useGraphicAlpha { get { return m_UseGraphicAlpha; } set { m_UseGraphicAlpha = value; } }
 
         // The vertices in [start, end) become the shadow copy, moved by (x, y) and colored; the
         // originals are appended after the list, so they lie on top.

@@ -11,12 +11,10 @@ namespace UnityEngine.UI
         [SerializeField] private Color m_NormalColor;
         [SerializeField] private Color m_HighlightedColor;
         [SerializeField] private Color m_PressedColor;
-        [SerializeField] private Color m_DisabledColor;
 
         public Color normalColor { get { return m_NormalColor; } set { m_NormalColor = value; } }
         public Color highlightedColor { get { return m_HighlightedColor; } set { m_HighlightedColor = value; } }
         public Color pressedColor { get { return m_PressedColor; } set { m_PressedColor = value; } }
-        public Color disabledColor { get { return m_DisabledColor; } set { m_DisabledColor = value; } }
 
         public static ColorBlock defaultColorBlock
         {
@@ -26,7 +24,6 @@ namespace UnityEngine.UI
                 block.m_NormalColor = new Color(1f, 1f, 1f, 1f);
                 block.m_HighlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f);
                 block.m_PressedColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 1f);
-                block.m_DisabledColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 0.5f);
                 return block;
             }
         }

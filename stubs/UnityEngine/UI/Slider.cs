@@ -28,12 +28,6 @@ namespace UnityEngine.UI
             set { if (m_MaxValue != value) { m_MaxValue = value; Set(m_Value); } }
         }
 
-        public bool wholeNumbers
-        {
-            get { return m_WholeNumbers; }
-            set { if (m_WholeNumbers != value) { m_WholeNumbers = value; Set(m_Value); } }
-        }
-
         public virtual float value
         {
             get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
@@ -49,7 +43,7 @@ namespace UnityEngine.UI
         private float ClampValue(float input)
         {
             float newValue = Mathf.Clamp(input, minValue, maxValue);
-            if (wholeNumbers)
+            if (m_WholeNumbers)
                 newValue = Mathf.Round(newValue);
             return newValue;
         }

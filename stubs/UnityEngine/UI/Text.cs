@@ -6,7 +6,6 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         [SerializeField] protected string m_Text = string.Empty;
-        [SerializeField] private Font m_Font;
         [SerializeField] private int m_FontSize = 14;
         [SerializeField] private float m_LineSpacing = 1f;
 
@@ -16,22 +15,10 @@ namespace UnityEngine.UI
             set { m_Text = string.IsNullOrEmpty(value) ? string.Empty : value; }
         }
 
-        public Font font
-        {
-            get { return m_Font; }
-            set { m_Font = value; }
-        }
-
         public int fontSize
         {
             get { return m_FontSize; }
             set { m_FontSize = value; }
-        }
-
-        public float lineSpacing
-        {
-            get { return m_LineSpacing; }
-            set { m_LineSpacing = value; }
         }
 
         public virtual float preferredWidth
