@@ -2,8 +2,10 @@
 // handing the work to Newtonsoft.Json. As JsonFx does, it reads and writes public instance fields
 // and public properties with both a getter and a setter, names members by [JsonName], writes enums
 // by name (reading names or numbers), and reads untyped values (object, Hashtable items) as plain
-// .NET values: Dictionary<string, object>, object[], string, bool, int/long/double, null.
+// .NET values: Dictionary<string, object>, object[], string, bool, int/long/double, null (a
+// Hashtable gets its entries the same way).
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -122,12 +124,17 @@ namespace JsonFx
 
 		public override bool CanConvert(Type objectType)
 		{
-			return objectType == typeof(object);
+			return objectType == typeof(object) || objectType == typeof(Hashtable);
 		}
 
 		public override object ReadJson(Newtonsoft.Json.JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
 		{
-			return ReadValue(reader);
+			object value = ReadValue(reader);
+			if (objectType == typeof(Hashtable) && value is Dictionary<string, object>)
+			{
+				return new Hashtable((Dictionary<string, object>)value);
+			}
+			return value;
 		}
 
 		public override void WriteJson(Newtonsoft.Json.JsonWriter writer, object value, JsonSerializer serializer)
