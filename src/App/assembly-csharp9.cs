@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System.IO.Compression;
-using ICSharpCode.SharpZipLib.Zip;
 
 namespace App
 {
