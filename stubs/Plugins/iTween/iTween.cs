@@ -63,6 +63,8 @@ public class iTween : MonoBehaviour
 	private object to;
 	private Vector3 shakeOrigin;
 	private Vector3 fromOrigin;
+	private bool relative;
+	private Vector3 applied;
 	private System.Random shakeRandom;
 	private readonly List<object> colorTargets = new List<object>();
 
@@ -276,6 +278,16 @@ public class iTween : MonoBehaviour
 			case Kind.Scale:
 			case Kind.Rotate:
 			{
+				if (method == "by" || method == "add")
+				{
+					// As in iTween, MoveBy and RotateAdd move by the amount step by step
+					// (Translate/Rotate in "space", Self by default), not to a fixed end.
+					relative = true;
+					applied = Vector3.zero;
+					from = Vector3.zero;
+					to = Amount(Vector3.zero);
+					break;
+				}
 				Vector3 current = Read();
 				from = current;
 				to = method == "from" ? fromOrigin : Target(current);
@@ -363,6 +375,23 @@ public class iTween : MonoBehaviour
 		}
 	}
 
+	private void Step(Vector3 delta)
+	{
+		Space space = args.ContainsKey("space") ? (Space)args["space"] : Space.Self;
+		if (kind == Kind.Rotate)
+		{
+			transform.Rotate(delta, space);
+		}
+		else if (isAnchors && transform is RectTransform)
+		{
+			((RectTransform)transform).anchoredPosition3D += delta;
+		}
+		else
+		{
+			transform.Translate(delta, space);
+		}
+	}
+
 	private Vector3 Amount(Vector3 start)
 	{
 		Vector3 amount = args.ContainsKey("amount") ? (Vector3)args["amount"] : start;
@@ -374,10 +403,6 @@ public class iTween : MonoBehaviour
 
 	private Vector3 Target(Vector3 current)
 	{
-		if (method == "by" || method == "add")
-		{
-			return current + Amount(Vector3.zero);
-		}
 		string key = kind == Kind.Move ? "position" : (kind == Kind.Scale ? "scale" : "rotation");
 		Vector3 target = current;
 		if (args.ContainsKey(key))
@@ -435,7 +460,16 @@ public class iTween : MonoBehaviour
 			case Kind.Move:
 			case Kind.Scale:
 			case Kind.Rotate:
-				Write(Lerp((Vector3)from, (Vector3)to, t));
+				if (relative)
+				{
+					Vector3 value = Lerp((Vector3)from, (Vector3)to, t);
+					Step(value - applied);
+					applied = value;
+				}
+				else
+				{
+					Write(Lerp((Vector3)from, (Vector3)to, t));
+				}
 				break;
 			case Kind.Shake:
 			{
