@@ -2,7 +2,6 @@ using UnityEngine;
 
 namespace App
 {
-    using UnityEngine.Networking;
 
     public class AssetLoader :
 		MonoBehaviour

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using Gaml;	// Libraries/Gaml
 
 namespace App
 {

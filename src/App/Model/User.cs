@@ -10,7 +10,6 @@ using System.Linq;
 namespace App.Model
 {
 	using UnityEngine;
-	using UI.Common;
 	/// <summary>
 	/// This is the player account model. Currency adds are capped by constants loaded once, and the
 	/// AP values are cached until ResetApCache is called.
