@@ -7,7 +7,6 @@ using App.Service;
 using App.Util;
 using Util;
 using Sollevik;
-using Response;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
 
