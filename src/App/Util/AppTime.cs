@@ -81,9 +81,13 @@ namespace App.Util
 			return IsBefore(Now, date);
 		}
 
+		/// <summary>
+		/// start &lt;= now &lt;= end. An unset end (DateTime.MinValue, what an empty date string reads
+		/// as) leaves the range open.
+		/// </summary>
 		public static bool IsDateInRange(DateTime now, DateTime start, DateTime end)
 		{
-			return start <= now && now <= end;
+			return start <= now && (end == DateTime.MinValue || now <= end);
 		}
 
 		public static bool IsDateInRange(DateTime start, DateTime end)
@@ -92,14 +96,14 @@ namespace App.Util
 		}
 
 		/// <summary>
-		/// Time of day in [start, end]; a start after the end spans midnight. An invalid Hms is never
-		/// in range.
+		/// Time of day in [start, end]; a start after the end spans midnight. Without a valid start
+		/// and end (empty time strings) there is no time window.
 		/// </summary>
 		public static bool IsTimeInRange(DateTime now, Hms start, Hms end)
 		{
 			if (!start.IsValid() || !end.IsValid())
 			{
-				return false;
+				return true;
 			}
 			var t = now.TimeOfDay;
 			var s = new TimeSpan(start.Hour, start.Minute, start.Second);
