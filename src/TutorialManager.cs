@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using UI.Module.Tutorial;
 using App.Service;
 using App.Core;
+using Coroutine = App.Core.Coroutine;
 using App.Util;
 using UI.Module.Common.Popup;
 

@@ -11,7 +11,7 @@ public class URL
 	{
 		// vつけるかどうか
 		var url = string.Empty;
-		if (App.Core.AppConfig.BuildLevel.Release == App.Core.Core.Config.buildLevel)
+		if (App.Core.ConfigLevel.Production == App.Core.Core.Config.buildLevel)
 		{
 			url = string.Format("{0}://{1}/v{2}/{3}", protocol, domain, Versions.App.Replace(".", "_"), path);
 		}

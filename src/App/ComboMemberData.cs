@@ -75,13 +75,13 @@ namespace App
         {
             switch (member.target_type)
             {
-                case (int)BaseModel.ValidComboMemberType.Unit:
+                case (int)ComboMember.ComboMemberType.Unit:
                     if (member.target_id == unit_id)
                     {
                         return true;
                     }
                     break;
-                case (int)BaseModel.ValidComboMemberType.ComboCategory:
+                case (int)ComboMember.ComboMemberType.Category:
                     // A unit missing from the Unit table never matches a category member.
                     Unit unit = Data.Unit.GetByKey(unit_id);
                     // A missing unit is possible, so the null check comes before the rarity test.
@@ -122,14 +122,14 @@ namespace App
             List<App.Model.Unit> result = new List<Unit>();
             switch (member.target_type)
             {
-                case (int)BaseModel.ValidComboMemberType.Unit:
+                case (int)ComboMember.ComboMemberType.Unit:
                     App.Model.Unit unit = Data.Unit.GetByKey(member.target_id);
                     if (unit != null)
                     {
                         result.Add(unit);
                     }
                     break;
-                case (int)BaseModel.ValidComboMemberType.ComboCategory:
+                case (int)ComboMember.ComboMemberType.Category:
                     // Category members expand to every rider in that category whose rarity is at
                     // least 3.
                     List<App.Model.Unit> units = Data.Unit.GetRiderListByComboCategoly((int)member.target_id);

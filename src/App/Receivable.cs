@@ -30,6 +30,7 @@ namespace App
 			GuildAbility     = 11, // ギルドアビリティ(ギルド用紋章に変換される)
 			Medal            = 12, // メダル
 			Bgm			 = 13, // BGM
+			ToBeSoledUnit    = 14, // 売却予定ライダー(一括受け取りの対象外)
 		}
 
 		/// <summary>

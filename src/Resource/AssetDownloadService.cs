@@ -69,7 +69,7 @@ namespace Resource
             var downloadErrorMsg = string.Empty;
             yield return Coroutine.BeginCoroutine(Download(bundleName, resourcePath,
             null, new Action<string>((s) => downloadErrorMsg = s),
-            response, false, useErrorHandling), Resource.Singleton<Resource.ResourceManager>.Instance);
+            response, false, useErrorHandling), Singleton<ResourceManager>.Instance);
 
             // Only a download failure message ends here; a null operation with no message falls
             // through to the null check below.
@@ -93,7 +93,7 @@ namespace Resource
 
                 string path = GetAssetPath(bundleName, resourcePath);
                 var reqResoponse = new CoroutineResponse<T>();
-                yield return Coroutine.BeginCoroutine(GetResultByOperationAsync(response.Value, path, reqResoponse), Resource.Singleton<Resource.ResourceManager>.Instance);
+                yield return Coroutine.BeginCoroutine(GetResultByOperationAsync(response.Value, path, reqResoponse), Singleton<ResourceManager>.Instance);
                 obj = reqResoponse.Value;
             } else {
                 // In editor simulation assets come straight from the simulation operation,
@@ -131,7 +131,7 @@ namespace Resource
             // isMultiple is true so the bundle is loaded for sub-asset access.
             yield return Coroutine.BeginCoroutine(Download(bundleName, resourcePath,
             null, new Action<string>((s) => downloadErrorMsg = s),
-            response, true, useErrorHandling), Resource.Singleton<Resource.ResourceManager>.Instance);
+            response, true, useErrorHandling), Singleton<ResourceManager>.Instance);
             if(!string.IsNullOrEmpty(downloadErrorMsg)) {
                 FinishTimeReport(reportKey, 0);
                 onFail?.Invoke(downloadErrorMsg);
@@ -144,7 +144,7 @@ namespace Resource
 
                 string path = GetAssetPath(bundleName, resourcePath);
                 var reqResoponse = new CoroutineResponse<T[]>();
-                yield return Coroutine.BeginCoroutine(GetResultByOperationWithSubAsset(response.Value, path, reqResoponse), Resource.Singleton<Resource.ResourceManager>.Instance);
+                yield return Coroutine.BeginCoroutine(GetResultByOperationWithSubAsset(response.Value, path, reqResoponse), Singleton<ResourceManager>.Instance);
                 objects = reqResoponse.Value;
             } else {
                 objects = GetResultsBySimulateOperation<T>(response.Value);
@@ -182,7 +182,7 @@ namespace Resource
             var downloadErrorMsg = string.Empty;
             yield return Coroutine.BeginCoroutine(Download(bundleName, string.Empty,
             null, new Action<string>((s) => downloadErrorMsg = s),
-            response, false, useErrorHandling), Resource.Singleton<Resource.ResourceManager>.Instance);
+            response, false, useErrorHandling), Singleton<ResourceManager>.Instance);
             if(!string.IsNullOrEmpty(downloadErrorMsg)) {
                 FinishTimeReport(reportKey, 0);
                 onFail?.Invoke(downloadErrorMsg);
@@ -194,7 +194,7 @@ namespace Resource
             if(!AssetBundleManager.SimulateAssetBundleInEditor) {
 
                 var reqResoponse = new CoroutineResponse<T[]>();
-                yield return Coroutine.BeginCoroutine(GetAllResultByOperationAsync(response.Value, reqResoponse), Resource.Singleton<Resource.ResourceManager>.Instance);
+                yield return Coroutine.BeginCoroutine(GetAllResultByOperationAsync(response.Value, reqResoponse), Singleton<ResourceManager>.Instance);
                 objects = reqResoponse.Value;
             } else {
                 objects = GetResultsBySimulateOperation<T>(response.Value);
@@ -314,19 +314,19 @@ namespace Resource
         {
             // Once the main page is reached nothing more is recorded; the Finish methods skip too,
             // so keys started earlier stay open.
-            if (Resource.Singleton<GameManager>.Instance.IsReachMypage) return;
+            if (Singleton<GameManager>.Instance.IsReachMypage) return;
             Singleton<App.Util.TimeReportManager>.Instance.Record(reportKey);
         }
 
         /// <summary>レポート終了通知</summary>
         void FinishTimeReport(string reportKey, int fileNum = 0)
         {
-            if (Resource.Singleton<GameManager>.Instance.IsReachMypage) return;
+            if (Singleton<GameManager>.Instance.IsReachMypage) return;
             Singleton<App.Util.TimeReportManager>.Instance.Finish(reportKey);
         }
         void FinishTimeReport(string reportKey, IDownloadOperation op, bool isSuccess = true)
         {
-            if (Resource.Singleton<GameManager>.Instance.IsReachMypage) return;
+            if (Singleton<GameManager>.Instance.IsReachMypage) return;
             // In simulation, or on a retry, the file count stays 0.
             int fileNum = 0;
             // SimulateAssetBundleInEditor は static な AssetBundle にロードしていないので件数取れず

@@ -35,6 +35,10 @@ namespace App.Model
             G = 2,
             B = 3,
             Y = 4,
+            /// <summary>
+            /// No slot type maps to it (GetCategoryByType), so no emblem is of this category.
+            /// </summary>
+            Jump = 5,
             All = 10,
         }
 

@@ -59,13 +59,13 @@ namespace App.Model
             var reward = GetReward(index);
             if (reward != null)
             {
-                // Only Rice, Item and Ap rewards report a count; every other reward type reports 0
+                // Only coin (stone), item and AP rewards report a count; every other reward type reports 0
                 // even when count is set.
-                switch ((Reward.Type)reward.type)
+                switch ((Receivable.Type)reward.type)
                 {
-                    case Reward.Type.Rice:
-                    case Reward.Type.Item:
-                    case Reward.Type.Ap:
+                    case Receivable.Type.Coin:
+                    case Receivable.Type.Item:
+                    case Receivable.Type.Ap:
                         return reward.count;
                     default:
                         break;

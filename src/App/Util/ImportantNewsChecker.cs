@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using App.Model;
+using UnityEngine;
 
 namespace App.Util
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using static App.Data;
 
 namespace App.Util {
 	public class Platform

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using App.Core;
+using Coroutine = App.Core.Coroutine;
 using App.Service;
 
 using UI.Module.Common;

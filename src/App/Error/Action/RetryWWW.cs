@@ -4,6 +4,7 @@ using System.Collections;
 using UnityEngine;
 
 using App.Core;
+using Coroutine = App.Core.Coroutine;
 
 namespace App.Error.Action {
 
