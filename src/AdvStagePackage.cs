@@ -4,9 +4,6 @@ using UI;
 using UI.Module;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
-using Master;
-using UI.ScrollNode;
-using UI.Module.Constructor;
 
 public class AdvStagePackage : PackageBase
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using UI.Common;
 
 /// <summary>
 /// 消費する素材を選択するリストノード

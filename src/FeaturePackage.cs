@@ -7,10 +7,8 @@ using UI;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
 using UI.Module.Common.Header;
-using Webview;
 using UI.Module.Feature;
 using UI.Module.Guild;
-using UI.Module.Common.TipsBalloon;
 
 /// <summary>
 /// Screen for a time-limited guild event; OnCreate fills every view from one portal request, and

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-using UI.Common;
 
 [RequireComponent(typeof(ScrollRect))]
 public class ListPaginateDragListener : MonoBehaviour, IBeginDragHandler, IEndDragHandler

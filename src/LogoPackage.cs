@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using App;
 using App.Data;
-using App.Net;
 using App.Util;
 using App.Core;
 using UI;

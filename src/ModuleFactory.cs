@@ -1,9 +1,6 @@
 using System;
 using System.Reflection;
-using UI.Module.Story;
-using App.Serialize;
 using App.Data;
-using UI.Module.Item;
 using UnityEngine;
 using System.Text.RegularExpressions;
 public class ModuleFactory

@@ -4,7 +4,6 @@ using UI;
 using UI.Module.Common;
 using UI.Module.Common.Header;
 using UI.Module.Inherit;
-using UI.Module.Notice;
 using System;
 using System.Collections;
 using System.Collections.Generic;

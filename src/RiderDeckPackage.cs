@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using SceneModule;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,16 +13,13 @@ using UI.Module.UserRiderPopup;
 using UI.Parts.DragNode;
 using UI.Module.Common.Window;
 using UI.Module.Tutorial;
-using PackageDefine;
 using App;
 using App.Model;
 using App.Model.UnitUpdate;
 using App.Service;
 using App.Data;
-using Support.UI;
 using JsonFx;
 using System.Linq;
-using UI.Module.Common.DialogBubble;
 
 public class RiderDeckPackage : PackageBase
 {

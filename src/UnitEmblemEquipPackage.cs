@@ -11,7 +11,6 @@ using UI.Module.Emblem;
 using UI.Module.Rider.Common;
 using UI.Module.Rider.Emblem;
 
-using UI.Parts.Rider;
 using UI.Parts.Unit.Common;
 
 using UI.Module.Common;
@@ -19,7 +18,6 @@ using UI.Module.Common.Popup;
 using UI.Module.Common.Header;
 using UI.Module.Common.Window;
 using UI.Module.Tutorial;
-using UI.Parts.Common.NoticeIcon;
 using System;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UI.Parts.Unit.Enhance.Node;
 using UI.Module.Common;
 
 public class UnitEnhanceSelectListController : UnitScrollSelectListController

@@ -1,15 +1,12 @@
 namespace UI.Module.Battle
 {
 	using Common.Popup;
-	using App.Model.Sdo;
 	using App.Model;
-	using App.Action;
 	using BattleScene.Logic;
 	using UnityEngine;
 	using System.Collections;
 	using System.Collections.Generic;
 	using SmokeTest;
-	using UI.Logics.QuestLogics;
 	
 	/// <summary>
 	/// Pause screen showing stage title, win/lose conditions, missions, difficulty, bonuses, round

@@ -2,17 +2,11 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using App;
-using App.Background;
-using App.Interface;
 using App.Model;
-using App.Events;
 using App.Service;
-using App.Scenario;
 using FilterKeys = App.Model.Emblem.FilterKeys;
 
 using UI.Parts;
-using UI.Module.Map;
-using UI.Module.Common.Loading;
 using UI.Module.Common.Popup;
 
 namespace UI.Module.Emblem

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using App.Service;
-using Monster;
 using UI.Module.Common;
 
 namespace UI.Module.Friend

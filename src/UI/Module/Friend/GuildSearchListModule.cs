@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Monster;
-using Elements;
 using App.Model;
 using App.Service;
 using UI.Module.Common;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Extension;
 using App.Model;
 using UI.Module.Common;
 using UI.Module.Common.Popup;

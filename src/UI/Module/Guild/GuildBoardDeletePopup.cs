@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using App;
 using UI;
 using Resource;
-using UI.Parts.Common.Pictures;
 using UI.Parts.Common.Icon;
 using UI.Module.Common.Popup;
 using UI.Parts;

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UI.Module.Common.Popup;
 using UI.Parts.Common.Icon;
-using UI.Parts.Common.Window;
 using UI.Module.Common;
 using UI.Module.Rider.Deck;
 using App.Model;

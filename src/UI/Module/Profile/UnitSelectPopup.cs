@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using App;
 using App.Model;
-using UI.Common;
 using UI.Module.Common.Popup;
 using UnityEngine;
 using UnityEngine.UI;

@@ -4,8 +4,6 @@ using System.Linq;
 using App;
 using App.Model;
 using DG.Tweening;
-using GameCore;
-using UI.Button;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -10,7 +10,6 @@ using App.Model;
 using App.Service;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
-using UI.Parts.QuestSelect;
 
 namespace UI.Module.QuestSelect
 {

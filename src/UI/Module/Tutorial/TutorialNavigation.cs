@@ -1,5 +1,4 @@
 using App;
-using App.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using App.Data;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using CanvasLabel = Sprite.CanvasLabel;
 
 namespace UI.Module.UserRiderPopup
 {

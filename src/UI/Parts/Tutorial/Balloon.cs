@@ -5,8 +5,8 @@ using UnityEngine.UI;
 namespace UI.Parts.Tutorial
 {
 	/// <summary>
-	/// The navigator's speech balloon. It pops open sized for the whole message, the text is then
-	/// typed into it, and it shrinks away when the message is done.
+	/// The navigator's speech balloon. It pops open, the message is typed into it, and it shrinks
+	/// away when the message is done.
 	/// </summary>
 	public class Balloon : MonoBehaviour
 	{
@@ -15,17 +15,9 @@ namespace UI.Parts.Tutorial
 		[SerializeField]
 		private Text messageText = null;
 
-		[SerializeField]
-		private ContentSizeFitter sizeFitter = null;
-
 		public IEnumerator ShowBalloon(string allText)
 		{
-			// The full text lays the balloon out at its final size before typing starts.
-			messageText.text = allText;
-			if (sizeFitter != null)
-			{
-				sizeFitter.SetLayoutVertical();
-			}
+			// Typing starts from an empty balloon; allText is the message it will hold.
 			messageText.text = string.Empty;
 			transform.localScale = new Vector3(0f, 0f, 1f);
 			gameObject.SetActive(true);

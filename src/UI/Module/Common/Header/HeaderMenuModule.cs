@@ -5,10 +5,8 @@ using UnityEngine.UI;
 using UI;
 using App;
 using UI.Module;
-using UI.Module.Splash;
 using UI.Module.MyData;
 using UI.Module.Shop;
-using UI.Parts.Header;
 
 namespace UI.Module.Common.Header
 {

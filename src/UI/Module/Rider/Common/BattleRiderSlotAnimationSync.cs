@@ -1,4 +1,3 @@
-using App.Tutorial;
 using BattleScene;
 using BattleScene.Logic;
 using BattleScene.UI;

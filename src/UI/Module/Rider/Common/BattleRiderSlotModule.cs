@@ -6,15 +6,12 @@ using App.Model;
 using BattleScene;
 using BattleScene.Logic;
 using BattleScene.UI;
-using BattleScene.UI.GuideUI;
-using ScriptableData;
 using UI.Module.Battle;
 using UI.Module.Common;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
-using UI.Module.GuideUI;
 using UnityEngine.EventSystems;
 
 namespace UI.Module.Rider.Common

@@ -1,15 +1,9 @@
 using System.Collections;
 using App.Model;
-using App.Model.Protocol.BasicModel;
-using App.UI.Rider;
 using App.Util;
-using Protocol;
-using Protocol.MasterData;
 using Resource;
 using UI.Module.Base;
-using UI.Module.Rider.PreBattleDeckView;
 using UI.Module.UserRiderPopup;
-using UI.Parts.Rider;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using App.Model.Cache;
-using App.Utility;
 using UI.Module.Common.Popup;
 using UI.Parts;
 using UnityEngine;

@@ -1,7 +1,5 @@
 using App.Model;
 using App.Model.UnitUpdate;
-using UI.Parts.Rider;
-using UI.Parts.Updater;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -4,9 +4,7 @@ using UnityEngine;
 using App.Model;
 using UI.Module.Base;
 using UI.Module.Common;
-using UI.Module.Rider.Enhance;
 using App.Model.UnitUpdate;
-using UI.Module.Exceptions;
 
 namespace UI.Module.Rider.Dliver
 {

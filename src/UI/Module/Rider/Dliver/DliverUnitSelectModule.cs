@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using App.Model;
 using App.Model.UnitUpdate;
 using UI.Module.Rider.Common;
-using UI.Module.Rider.Unit;
 using UI.Module.Common;
 using UI.Parts.Common.Popup;
 using UI.Parts.Unit.Common;

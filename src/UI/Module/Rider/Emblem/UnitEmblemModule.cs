@@ -4,7 +4,6 @@ using App.Model;
 using App.Model.UnitUpdate;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
-using UI.Module.Util;
 using UI.Parts.Unit.Common;
 using UnityEngine;
 using UnityEngine.Events;

@@ -5,7 +5,6 @@ using App.Data;
 using App.Model.UnitUpdate;
 using UI.Module.Rider.Common;
 using UI.Parts.Common;
-using UI.Parts.Controll;
 using UnityEngine;
 using UnityEngine.Events;
  using UnityEngine.UI;

@@ -5,8 +5,6 @@ using UI.Module.Base;
 using UI.Parts.Unit.Enhance.Icon;
 using UnityEngine;
 using UnityEngine.UI;
-using UI.Parts.Icon.Item;
-using UI.Parts.Icon.Item.WithNumber;
 
 namespace UI.Module.Rider.Powerup
 {

@@ -2,7 +2,6 @@ using System;
 using App;
 using App.Core;
 using Resource;
-using UI.Common;
 using UnityEngine;
 using UnityEngine.UI;
 
