@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UI.Module.Common;
 using UI.Module.Common.Header;
+using UI.Module.Common.Popup;
 using UI.Module.Common.Window;
 using UI.Module.Shop;
 using UnityEngine;
