@@ -21,7 +21,7 @@ namespace UI.Parts {
 		/// <summary>
 		/// A null unit hides all three icons rather than loading any sprite.
 		/// </summary>
-		public void SetProperties (Unit unit)
+		public void SetProperties (App.Model.Unit unit)
 		{
 			if (unit == null) {
 				attributeImage.enabled = false;

@@ -37,7 +37,7 @@ namespace UI.Module.Common {
         private UnityEngine.UI.Button nextButton;
 
         [SerializeField]
-        private global::LoopEffectSyncer expirationEmblemEffectSyncer;
+        private LoopEffectSyncer expirationEmblemEffectSyncer;
 
         private CardDisplayType dispType;
 

@@ -20,11 +20,11 @@ namespace UI.Module.Profile
 		/// <summary>
 		/// Static, so the chosen filter is shared by every instance and survives closing the menu.
 		/// </summary>
-		private static List<Emblem.Category> filterCategories = new List<Emblem.Category>() {
-			Emblem.Category.R,
-			Emblem.Category.G,
-			Emblem.Category.B,
-			Emblem.Category.Y,
+		private static List<App.Model.Emblem.Category> filterCategories = new List<App.Model.Emblem.Category>() {
+			App.Model.Emblem.Category.R,
+			App.Model.Emblem.Category.G,
+			App.Model.Emblem.Category.B,
+			App.Model.Emblem.Category.Y,
 		};
 
 		//所持エンブレムリスト
@@ -75,7 +75,7 @@ namespace UI.Module.Profile
 		/// <summary>
 		/// Type descending, then category, series and id ascending.
 		/// </summary>
-		private int OriginalSort(Emblem a, Emblem b)
+		private int OriginalSort(App.Model.Emblem a, App.Model.Emblem b)
 		{
 			//種類順
 			if (a.type != b.type) {
@@ -133,18 +133,18 @@ namespace UI.Module.Profile
 			Singleton<SceneManager>.Instance.AddPopup(detailPopup, parameters);
 		}
 
-		private List<Emblem.Category> GetActiveCategoryTypes()
+		private List<App.Model.Emblem.Category> GetActiveCategoryTypes()
 		{
 			// Returns the shared list itself, not a copy.
 			return filterCategories;
 		}
 
-		private bool IsActiveCategory(Emblem.Category category)
+		private bool IsActiveCategory(App.Model.Emblem.Category category)
 		{
 			return filterCategories.Contains(category);
 		}
 
-		private void SetActiveCategory(List<Emblem.Category> activeCategoryList)
+		private void SetActiveCategory(List<App.Model.Emblem.Category> activeCategoryList)
 		{
 			// Copies the filter popup's selection into the shared list.
 			filterCategories.Clear();

@@ -25,7 +25,7 @@ namespace UI.Module.QuestSelect
 
 		public Action<DifficultyPlate> onSelect;
 
-		public Battle battle { get; private set; }
+		public App.Model.Battle battle { get; private set; }
 
 		public bool IsOn { get; private set; }
 
@@ -34,7 +34,7 @@ namespace UI.Module.QuestSelect
 			button.onClick.AddListener(OnClick);
 		}
 
-		public void Draw(Battle battle)
+		public void Draw(App.Model.Battle battle)
 		{
 			this.battle = battle;
 			apCostText.text = battle.ap_cost.ToString();

@@ -380,7 +380,7 @@ namespace UI.Module.QuestSelect
             }
         }
 
-        private void UpdateBattles(List<Battle> battles)
+        private void UpdateBattles(List<App.Model.Battle> battles)
         {
             selectBattle = null;
             foreach (DifficultyPlate plate in difficultyPlates)
@@ -389,13 +389,13 @@ namespace UI.Module.QuestSelect
             }
 
             // sort by difficult.
-            battles.Sort((Battle a, Battle b) =>
+            battles.Sort((App.Model.Battle a, App.Model.Battle b) =>
             {
                 return a.difficult_level - b.difficult_level;
             });
 
             bool isDone = false;
-            foreach (Battle battle in battles)
+            foreach (App.Model.Battle battle in battles)
             {
                 // difficult_level is 1-based: level 1 maps to plate 0 and level 3 to plate 2.
                 // Levels above the plate count are logged and skipped. A level of 0 or below gives

@@ -21,7 +21,7 @@ namespace UI.Module.QuestSelect
         private class FeaturePlates
         {
             public FeatureInfoPlateBase plate;
-            public Feature.Type type = Feature.Type.Raid;
+            public App.Model.Feature.Type type = App.Model.Feature.Type.Raid;
         }
         /// <summary>
         /// Each entry pairs a panel with an event type; Show activates the panel whose lowercased
@@ -63,7 +63,7 @@ namespace UI.Module.QuestSelect
             this.listStage = listStage;
         }
 
-        public void Show(Quest quest, Feature feature, Action<string> onChangeTitle, Action<string> onLoadStageImage)
+        public void Show(Quest quest, App.Model.Feature feature, Action<string> onChangeTitle, Action<string> onLoadStageImage)
         {
             if (feature == null)
             {

@@ -245,7 +245,7 @@ namespace UI.Module.QuestSelect
         /// True only when an area is set, its quest is a feature quest and the feature exists in
         /// master data.
         /// </summary>
-        protected bool TryGetFeature(out Feature fet)
+        protected bool TryGetFeature(out App.Model.Feature fet)
         {
             fet = null;
             if (area != null && area.Quest.IsFeature())

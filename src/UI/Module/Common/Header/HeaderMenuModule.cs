@@ -109,7 +109,6 @@ namespace UI.Module.Common.Header
         private App.Model.Level level;
         private App.Model.Level nextLevel;
 
-        [SerializeField]
         public UnityEngine.Events.UnityAction MenuButtonClickCallback
         {
             private get;

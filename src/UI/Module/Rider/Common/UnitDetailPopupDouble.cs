@@ -33,7 +33,7 @@ namespace UI.Module.Rider.Common
 			title = Singleton<LocaleTextManager>.Instance.GetText("SPECIALSKILL");
 			if (userRider.HasSpecialSkill())
 			{
-				SpecialSkill s = userRider.GetSpeciakSkill();
+				SpecialSkill s = userRider.GetSpecialSkill();
 				// Example: a skill named Slash at level 3 shows "Slash Lv.3".
 				contentTitle = string.Format ("{0} Lv.{1}", s.name, s.level);
 				contentBody = s.description;
