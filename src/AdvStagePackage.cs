@@ -22,7 +22,7 @@ public class AdvStagePackage : PackageBase
         // The Adv package reads this label as a string to open the stage list.
         next_params.Add(AdvPackage.Keys.NextSceneLabel, SceneLabel.AdvStage.ToString());
 
-        Singleton<SceneManager>.Instance.NextScene(SceneLabel.Adv, true, TransitionEffect.EffectType.None, next_params, false);
+        Singleton<SceneManager>.Instance.NextScene(SceneLabel.Adv, true, UI.TransitionEffect.EffectType.None, next_params, false);
     }
     #endregion
     #region 戻るボタン

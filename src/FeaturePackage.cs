@@ -176,7 +176,7 @@ public class FeaturePackage : PackageBase
 
 		if (isApiFailed)
 		{
-			Singleton<SceneManager>.Instance.NextScene (SceneLabel.MyPage, true, TransitionEffect.EffectType.Wipe);
+			Singleton<SceneManager>.Instance.NextScene (SceneLabel.MyPage, true, UI.TransitionEffect.EffectType.Wipe);
 		}
 		else
 		{
@@ -244,7 +244,7 @@ public class FeaturePackage : PackageBase
 				{ QuestSelectPackage.Keys.FeatureId.ToString (), userFeature.feature_id.ToString () },
 			};
 			Singleton<SceneManager>.Instance.NextScene (
-				SceneLabel.QuestSelect, true, TransitionEffect.EffectType.Wipe, sceneParams);
+				SceneLabel.QuestSelect, true, UI.TransitionEffect.EffectType.Wipe, sceneParams);
 		});
 
 		this.guildButton.onClick.AddListener (() => {
@@ -252,7 +252,7 @@ public class FeaturePackage : PackageBase
 				{MyPagePackage.Keys.FriendPopup, true }
 			};
 			Singleton<SceneManager>.Instance.NextScene (
-				SceneLabel.MyPage, true, TransitionEffect.EffectType.Wipe, sceneParams);
+				SceneLabel.MyPage, true, UI.TransitionEffect.EffectType.Wipe, sceneParams);
 		});
 
 		this.guildBoardButton.onClick.AddListener (() => {
@@ -433,7 +433,7 @@ public class FeaturePackage : PackageBase
 				{FeaturePackage.Keys.FeatureId.ToString(), userFeature.feature_id}
 			};
 			// Reloads this scene with the same feature id to get fresh state from the server.
-			Singleton<SceneManager>.Instance.NextScene (SceneLabel.Feature, true, TransitionEffect.EffectType.Wipe, sceneParams);
+			Singleton<SceneManager>.Instance.NextScene (SceneLabel.Feature, true, UI.TransitionEffect.EffectType.Wipe, sceneParams);
 		}, CanvasLabel.ForeFront, param);
 	}
 }

@@ -56,7 +56,7 @@ public class LoadAllPackage : PackageBase
                 nextScene = this.param != null && this.param.ContainsKey(NextSceneKey)
                             ? (SceneLabel)this.param[NextSceneKey]
                             : Singleton<SceneManager>.Instance.GetSceneLabel(1);
-                Singleton<SceneManager>.Instance.NextScene(nextScene, true, TransitionEffect.EffectType.Fade);
+                Singleton<SceneManager>.Instance.NextScene(nextScene, true, UI.TransitionEffect.EffectType.Fade);
             },
             popData
             );

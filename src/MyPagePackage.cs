@@ -431,7 +431,7 @@ public class MyPagePackage : PackageBase
 		datas["Battle"] = UserData.QuestDefense.battle;
 		datas["DeckId"] = UserData.OwnUser.active_deck;
 
-		SceneManager.Instance.NextScene(SceneLabel.BattlePreload, true, TransitionEffect.EffectType.TelevisionStart, datas);
+		SceneManager.Instance.NextScene(SceneLabel.BattlePreload, true, UI.TransitionEffect.EffectType.TelevisionStart, datas);
 	}
 
 	private void UpdateDefenseQuest()
@@ -609,7 +609,7 @@ public class MyPagePackage : PackageBase
 			evolution.SetUpdated(gradeRider);
 			Hashtable data = new Hashtable() { { "Update", evolution }, };
 			data.Add("Revert", true);
-			SceneManager.Instance.NextScene(SceneLabel.RiderSpecialSkillEvolutionResult, true, TransitionEffect.EffectType.TelevisionStart, data);
+			SceneManager.Instance.NextScene(SceneLabel.RiderSpecialSkillEvolutionResult, true, UI.TransitionEffect.EffectType.TelevisionStart, data);
 		}
 		else
 		{
@@ -1165,7 +1165,7 @@ public class MyPagePackage : PackageBase
 		{
 			var questData = new Hashtable();
 			questData.Add(QuestSelectPackage.Keys.FeatureId.ToString(), userFeature.feature_id.ToString());
-			SceneManager.Instance.NextScene(SceneLabel.QuestSelect, true, TransitionEffect.EffectType.None, questData);
+			SceneManager.Instance.NextScene(SceneLabel.QuestSelect, true, UI.TransitionEffect.EffectType.None, questData);
 		}
 	}
 

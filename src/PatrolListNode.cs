@@ -209,7 +209,7 @@ public class PatrolListNode : ListNode<ModelBase>
 			if(thumbnail == null) return;
 			thumbnail.sprite = sp;
 			thumbnail.enabled=true;
-		}));
+		}, null));
 	}
 
 	private void SetPatrolingImage(bool isActive){

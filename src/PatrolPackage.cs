@@ -480,7 +480,7 @@ public class PatrolPackage : PackageBase
 		yield return StartCoroutine(service.GetThumb<Texture2D>(id, (tex) =>
 		{
 			result.Value = tex;
-		}));
+		}, null));
 	}
 
 	private List<Patrol> GetClearPatrols()

@@ -497,7 +497,7 @@ public partial class QuestSelectPackage : PackageBase
 		ShowErrorPopup("ERROR", datas, _ => {
 			var param = new Hashtable();
 			param.Add(MyPagePackage.Keys.FriendPopup, true);
-			Singleton<SceneManager>.Instance.NextScene(SceneLabel.MyPage, true, TransitionEffect.EffectType.Wipe, param, false);
+			Singleton<SceneManager>.Instance.NextScene(SceneLabel.MyPage, true, UI.TransitionEffect.EffectType.Wipe, param, false);
 		});
 	}
 

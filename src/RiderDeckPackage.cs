@@ -644,11 +644,11 @@ public class RiderDeckPackage : PackageBase
 		{
 			Hashtable args = new Hashtable();
 			args.Add(QuestSelectPackage.Keys.StageId.ToString(), backStageId.ToString());
-			SceneManager.Instance.NextScene(SceneLabel.QuestSelect, true, TransitionEffect.EffectType.Wipe, args, false);
+			SceneManager.Instance.NextScene(SceneLabel.QuestSelect, true, UI.TransitionEffect.EffectType.Wipe, args, false);
 		}
 		else
 		{
-			SceneManager.Instance.NextScene(SceneLabel.Rider, true, TransitionEffect.EffectType.Wipe);
+			SceneManager.Instance.NextScene(SceneLabel.Rider, true, UI.TransitionEffect.EffectType.Wipe);
 		}
 	}
 

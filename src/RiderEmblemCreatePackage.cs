@@ -215,7 +215,7 @@ public class RiderEmblemCreatePackage : PackageBase
 
         if (!IsViewTypeCollection())
         {
-            SceneManager.Instance.NextScene(SceneLabel.Rider, true, TransitionEffect.EffectType.Wipe);
+            SceneManager.Instance.NextScene(SceneLabel.Rider, true, UI.TransitionEffect.EffectType.Wipe);
         }
         else
         {
@@ -239,7 +239,7 @@ public class RiderEmblemCreatePackage : PackageBase
                     }
                 }
             }
-            SceneManager.Instance.NextScene(backScene, true, TransitionEffect.EffectType.Wipe, param);
+            SceneManager.Instance.NextScene(backScene, true, UI.TransitionEffect.EffectType.Wipe, param);
         }
     }
 

@@ -87,7 +87,7 @@ public class RiderEvolutionPackage : PackageBase {
             .PlaySE(SeId.CancelOrBack);
         Singleton<SceneManager>.Instance
             .NextScene(SceneLabel.Rider, true,
-                       TransitionEffect.EffectType.Wipe);
+                       UI.TransitionEffect.EffectType.Wipe);
     }
 
     private void OnClickUnitIconButton(UnitMaterial um,
@@ -172,7 +172,7 @@ public class RiderEvolutionPackage : PackageBase {
         Singleton<SceneManager>.Instance
             .NextScene(SceneLabel.RiderEvolutionPlay,
                        true,
-                       TransitionEffect.EffectType.None,
+                       UI.TransitionEffect.EffectType.None,
                        evolve.GetAnimationParams());
     }
 

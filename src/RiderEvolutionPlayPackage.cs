@@ -137,7 +137,7 @@ public class RiderEvolutionPlayPackage : PackageBase {
         Singleton<SceneManager>.Instance
             .NextScene(SceneLabel.RiderEvolutionResult,
                        true,
-                       TransitionEffect.EffectType.None,
+                       UI.TransitionEffect.EffectType.None,
                        evolveParams);
     }
 

@@ -225,7 +225,7 @@ public class RiderPackage : PackageBase {
         }
         Singleton<SceneManager>
             .Instance
-            .NextScene(label, true, TransitionEffect.EffectType.Noise);
+            .NextScene(label, true, UI.TransitionEffect.EffectType.Noise);
     }
 
 

@@ -394,7 +394,7 @@ public class RiderPowerupPackage : PackageBase {
 	private void OnReturnButton()
 	{
 		Singleton<SoundManager>.Instance.PlaySE(SeId.CancelOrBack);
-		Singleton<SceneManager>.Instance.NextScene(SceneLabel.Rider, true, TransitionEffect.EffectType.Wipe);
+		Singleton<SceneManager>.Instance.NextScene(SceneLabel.Rider, true, UI.TransitionEffect.EffectType.Wipe);
 	}
 
 	private void OnIconBaseButton(UnitMaterial um, bool isSelected)
@@ -620,7 +620,7 @@ public class RiderPowerupPackage : PackageBase {
 		{
 			return;
 		}
-		Singleton<SceneManager>.Instance.NextScene(SceneLabel.RiderPowerupPlay, true, TransitionEffect.EffectType.None, this.enhance.GetAnimationParams(), false);
+		Singleton<SceneManager>.Instance.NextScene(SceneLabel.RiderPowerupPlay, true, UI.TransitionEffect.EffectType.None, this.enhance.GetAnimationParams(), false);
 	}
 
 	public override void OnFinishOutAnimation()

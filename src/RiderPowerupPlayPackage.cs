@@ -150,7 +150,7 @@ public class RiderPowerupPlayPackage : PackageBase {
         Singleton<SceneManager>.Instance
             .NextScene(SceneLabel.RiderPowerupResult,
                        true,
-                       TransitionEffect.EffectType.None,
+                       UI.TransitionEffect.EffectType.None,
                        powerupParams);
     }
 

@@ -60,7 +60,7 @@ public class RiderPowerupResultPackage : PackageBase {
         };
         Singleton<SceneManager>.Instance
             .NextScene(nextScene, true,
-                       TransitionEffect.EffectType.None,parameter);
+                       UI.TransitionEffect.EffectType.None,parameter);
     }
     
     IEnumerator TryPlayFuncTutorialNavigation(){

@@ -184,7 +184,7 @@ public class ScrollList : Controller
 	private float MaxOffset()
 	{
 		float viewSize = 0f;
-		var viewport = scrollRect.viewport != null ? scrollRect.viewport : RectTransform;
+		var viewport = scrollRect.transform as RectTransform;
 		if (viewport != null)
 		{
 			viewSize = isVertical ? viewport.rect.height : viewport.rect.width;

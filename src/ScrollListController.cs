@@ -30,7 +30,7 @@ public class ScrollListController : MonoBehaviour
         scrollList.maxCount = count;
     }
 
-    public virtual void Initialize(IList list)
+    public virtual void Initialize(IList list = null)
     {
         SetList(list);
 
@@ -40,7 +40,7 @@ public class ScrollListController : MonoBehaviour
         scrollList.Initialize();
     }
 
-    public void UpdateList(IList list)
+    public void UpdateList(IList list = null)
     {
         // An empty update while already empty is skipped, so the scroll is not reset. An empty
         // list after a non-empty one still clears it.

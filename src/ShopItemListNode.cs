@@ -122,7 +122,7 @@ public class ShopItemListNode : ScrollListNode
 		if (userShop.IsUseRewardIcon())
 		{
 			// Requires at least one reward whenever IsUseRewardIcon is true.
-			App.Receivable receivable = App.Receivable.Create(userShop.rewards[0]);
+			App.IReceivable receivable = App.Receivable.Create(userShop.rewards[0]);
 			receivable.SetIcon(shopItemIcon);
 		}
 		else

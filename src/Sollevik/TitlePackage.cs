@@ -494,7 +494,7 @@ namespace Sollevik
 					}
 				};
 			}
-			SceneManager.Instance.NextScene(nextScene, true, TransitionEffect.EffectType.None, args, true);
+			SceneManager.Instance.NextScene(nextScene, true, UI.TransitionEffect.EffectType.None, args, true);
 			isProcessing = false;
 		}
 

@@ -345,6 +345,20 @@ namespace UI.Module.Adv
             return true;
         }
 
+        // "255","128","0" 形式の RGB (0-255) のパース結果取得
+        private bool TryParseRGBString(string rStr, string gStr, string bStr, out Color color)
+        {
+            byte r, g, b;
+            if (!byte.TryParse(rStr, out r) || !byte.TryParse(gStr, out g) || !byte.TryParse(bStr, out b))
+            {
+                Debug.LogErrorFormat("rgb parse failed:{0},{1},{2}.", rStr, gStr, bStr);
+                color = Color.black;
+                return false;
+            }
+            color = new Color(r / 255f, g / 255f, b / 255f, 1.0f);
+            return true;
+        }
+
         // render textureの背景を設定して返す
         private RawImage LoadBackground(string channel)
         {

@@ -81,7 +81,7 @@ namespace UI.Module.Base
          var param = new Hashtable();
          // The "Item" key must match the key that ItemDropPlacePopup.UpdateView reads.
          param.Add("Item", item);
-         Singleton<SceneManager>.Instance.AddPopup(this.informationPopup, string.Empty, null, ModuleBase.CanvasLabel.ForeFront, param);
+         Singleton<SceneManager>.Instance.AddPopup(this.informationPopup, string.Empty, null, CanvasLabel.ForeFront, param);
       }
    }
 } // end of UI.Module.Base

@@ -458,7 +458,7 @@ namespace UI.Module.Base
             param.Add(DetailPopup.Keys.ContentTitle, title);
             param.Add(DetailPopup.Keys.Content, description);
             // The DetailPopup is cached and shared by the ability and special skill popups.
-            Singleton<SceneManager>.Instance.AddPopup(this.GetDetailPopup(), Singleton<LocaleTextManager>.Instance.GetText("ABILITY"), null, ModuleBase.CanvasLabel.Overlay, param);
+            Singleton<SceneManager>.Instance.AddPopup(this.GetDetailPopup(), Singleton<LocaleTextManager>.Instance.GetText("ABILITY"), null, CanvasLabel.Overlay, param);
         }
 
         /// <summary>
@@ -480,7 +480,7 @@ namespace UI.Module.Base
             var param = new Hashtable();
             param.Add(DetailPopup.Keys.ContentTitle, title);
             param.Add(DetailPopup.Keys.Content, description);
-            Singleton<SceneManager>.Instance.AddPopup(this.GetDetailPopup(), Singleton<LocaleTextManager>.Instance.GetText("SPECIALSKILL"), null, ModuleBase.CanvasLabel.Overlay, param);
+            Singleton<SceneManager>.Instance.AddPopup(this.GetDetailPopup(), Singleton<LocaleTextManager>.Instance.GetText("SPECIALSKILL"), null, CanvasLabel.Overlay, param);
         }
 
         /// <summary>

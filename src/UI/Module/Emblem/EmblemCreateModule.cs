@@ -222,7 +222,7 @@ namespace UI.Module.Emblem
                 emblemCreatePopup.onCreateEmblem = OnCreateEmblem;
             }
             emblemCreatePopup.SetIsTutorial(isTutorial);
-            Singleton<SceneManager>.Instance.AddPopup(emblemCreatePopup, datas: datas, finishCallback: (ev) =>
+            Singleton<SceneManager>.Instance.AddPopup(emblemCreatePopup, datas: datas, onClose: (ev) =>
             {
                 isPoppedEmblemCreate = false;
             });

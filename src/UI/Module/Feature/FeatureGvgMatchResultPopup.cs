@@ -1,5 +1,6 @@
 using UI.Module.Common;
 using UI.Module.Common.Popup;
+using static App.Model.GvgMatch;
 using UnityEngine;
 using UnityEngine.UI;
 

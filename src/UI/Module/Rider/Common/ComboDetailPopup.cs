@@ -31,7 +31,7 @@ namespace UI.Module.Rider.Common
             if (comboInfoList == null)
             {
                 List<Unit> currentUnits = new List<Unit>();
-                Deck activeDeck = UserData.OwnUser.GetActiveDeck();
+                App.Model.Deck activeDeck = UserData.OwnUser.GetActiveDeck();
                 if (activeDeck != null)
                 {
                     // Empty rider slots and riders without a unit are skipped.

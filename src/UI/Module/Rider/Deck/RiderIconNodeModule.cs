@@ -165,20 +165,17 @@ namespace UI.Module.Rider.Deck
             this.propertyIcons.gameObject.SetActive (false);
 
 			switch (display) {
-			case CardDisplayType.Normal:
+			case CardDisplayType.Lv:
 				this.SetVisibleLevel (true);
 				break;
 
-			case CardDisplayType.HitPoint:
+			case CardDisplayType.Hp:
 				break;
 
 			case CardDisplayType.Attr:
                     SetVisibleCost(true);
                 this.propertyIcons.gameObject.SetActive (true);
 				this.LoadUnitProperty ();
-				break;
-
-			case CardDisplayType.Skill:
 				break;
 
 			default:

@@ -49,8 +49,8 @@ namespace UI.Module.Rider.Powerup
 					SetUnit (enhance.GetBase (), false);
 					ShowStatus (enhance.GetBase ());
 				}
-				// The select-base state offers Close; later states offer Remove to drop the base.
-				var type = state == RiderPowerupPackage.eState.SelectBase ? ButtonType.Close : ButtonType.Remove;
+				// The select-base state offers Detail; later states offer Change to pick another base.
+				var type = state == RiderPowerupPackage.eState.SelectBase ? ButtonType.Detail : ButtonType.Change;
 				SetButtonType (type);
 			} else {
 				SetEmpty(string.Empty);
