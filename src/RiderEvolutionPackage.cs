@@ -183,7 +183,7 @@ public class RiderEvolutionPackage : PackageBase {
         }
         // The navigation needs an evolvable unit to point at. Without one it is skipped and the
         // overlay is never enabled.
-        UserRider target = UserData.Unit.GetCanEvolveUnit();
+        App.Model.UserRider target = UserData.Unit.GetCanEvolveUnit();
         if(target == null) {
             yield break;
         }

@@ -167,7 +167,7 @@ namespace UI.Parts.Feature
             App.Model.GvgMatch.MatchStatus matchStatus = userFeature.match.status;
             // After the round, a missing match or no opponent shows the disabled button instead of
             // a win or loss.
-            if (matchStatus == App.Model.GvgMatch.MatchStatus.Missing || !details.HasTarget())
+            if (matchStatus == App.Model.GvgMatch.MatchStatus.none || !details.HasTarget())
             {
                 return SortieAnimeNo.Disabled;
             }
