@@ -1,6 +1,4 @@
-using App.Data;
 using App.Model;
-using Networks.Http;
 using System;
 using System.Collections;
 using System.Collections.Generic;
