@@ -8,24 +8,15 @@ using App.Model.UnitUpdate.Enhance;
 using App.Service;
 using App.View;
 using App.View.Direction;
-using App.View.Module;
-using App.View.Tutorial;
 using Extensions.Web;
-using Network;
 using UI;
 using UI.Module;
 using UI.Module.Common;
 using UI.Module.Common.Header;
 using UI.Module.Common.Popup;
 using UI.Module.Rider.Powerup;
-using UI.Module.Unit.List;
 using UI.Parts;
-using UI.Parts.Button;
-using UI.Parts.SpriteStudio;
 using UI.Parts.Unit.Enhance.Icon;
-using UI.Parts.Unit.List;
-using UI.Parts.Unit.List.Filter;
-using UI.Parts.Unit.Status;
 using UI.TransitionEffect;
 using UnityEngine;
 using UnityEngine.Events;
@@ -234,7 +225,7 @@ public class RiderPackage : PackageBase {
         }
         Singleton<SceneManager>
             .Instance
-            .NextScene(label, true, TransitionEffect.EffectType.Noise);
+            .NextScene(label, true, UI.TransitionEffect.EffectType.Noise);
     }
 
 
