@@ -1,7 +1,7 @@
 // Unity UI stand-in (UnityEngine.UI): InputField. Setting text applies the character limit and
 // invokes onValueChanged; ActivateInputField focuses the field on the next LateUpdate (selecting it
-// in the current EventSystem); leaving the
-// field (deselect, disable) invokes onEndEdit with the text. Nothing is drawn.
+// in the current EventSystem and opening the touch keyboard where one is supported); leaving the
+// field (deselect, keyboard done, disable) invokes onEndEdit with the text. Nothing is drawn.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -16,6 +16,8 @@ namespace UnityEngine.UI
         [Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
 
+        protected TouchScreenKeyboard m_Keyboard;
+
         [SerializeField] protected string m_Text = string.Empty;
         [SerializeField] private int m_CharacterLimit = 0;
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
@@ -23,6 +25,8 @@ namespace UnityEngine.UI
 
         private bool m_AllowInput;
         private bool m_ShouldActivateNextUpdate;
+        private bool m_WasCanceled;
+        private string m_OriginalText = string.Empty;
 
         public string text
         {
@@ -34,6 +38,8 @@ namespace UnityEngine.UI
                 if (value == null)
                     value = string.Empty;
                 m_Text = m_CharacterLimit > 0 && value.Length > m_CharacterLimit ? value.Substring(0, m_CharacterLimit) : value;
+                if (m_Keyboard != null)
+                    m_Keyboard.text = m_Text;
                 m_OnValueChanged.Invoke(m_Text);
             }
         }
@@ -62,6 +68,11 @@ namespace UnityEngine.UI
         {
             if (!IsActive() || !IsInteractable())
                 return;
+            if (isFocused && m_Keyboard != null && !m_Keyboard.active)
+            {
+                m_Keyboard.active = true;
+                m_Keyboard.text = m_Text;
+            }
             m_ShouldActivateNextUpdate = true;
         }
 
@@ -71,7 +82,11 @@ namespace UnityEngine.UI
                 return;
             if (EventSystem.current.currentSelectedGameObject != gameObject)
                 EventSystem.current.SetSelectedGameObject(gameObject);
+            if (TouchScreenKeyboard.isSupported)
+                m_Keyboard = TouchScreenKeyboard.Open(m_Text);
             m_AllowInput = true;
+            m_OriginalText = text;
+            m_WasCanceled = false;
         }
 
         public void DeactivateInputField()
@@ -79,6 +94,13 @@ namespace UnityEngine.UI
             if (!m_AllowInput)
                 return;
             m_AllowInput = false;
+            if (m_WasCanceled)
+                text = m_OriginalText;
+            if (m_Keyboard != null)
+            {
+                m_Keyboard.active = false;
+                m_Keyboard = null;
+            }
             m_OnEndEdit.Invoke(m_Text);
         }
 
@@ -93,6 +115,19 @@ namespace UnityEngine.UI
                     return;
                 }
                 m_ShouldActivateNextUpdate = false;
+            }
+
+            if (!isFocused || m_Keyboard == null)
+                return;
+
+            if (m_Keyboard.text != m_Text)
+                text = m_Keyboard.text;
+
+            if (m_Keyboard.done)
+            {
+                if (m_Keyboard.wasCanceled)
+                    m_WasCanceled = true;
+                OnDeselect(null);
             }
         }
 
@@ -114,7 +149,7 @@ namespace UnityEngine.UI
             base.OnDeselect(eventData);
         }
 
-        // Keystrokes would arrive here; no keyboard sends any.
+        // Keystrokes would arrive here; the touch keyboard's text is taken over in LateUpdate.
         public virtual void OnUpdateSelected(BaseEventData eventData)
         {
             if (!isFocused)
