@@ -10,16 +10,8 @@ using UI.Module;
 using UI.Module.Common;
 using UI.Module.Common.Header;
 using UI.Module.Common.Popup;
-using UI.Module.Rider.Conclusion;
 using UI.Module.Rider.Powerup;
-using UI.Module.Unit;
-using UI.Module.Unit.List;
 using UI.Parts;
-using UI.Parts.Button;
-using UI.Parts.SpriteStudio;
-using UI.Parts.Unit.List;
-using UI.Parts.Unit.List.Filter;
-using UI.Parts.Unit.Status;
 using UI.TransitionEffect;
 using UnityEngine;
 using UnityEngine.Events;
@@ -158,7 +150,7 @@ public class RiderPowerupPlayPackage : PackageBase {
         Singleton<SceneManager>.Instance
             .NextScene(SceneLabel.RiderPowerupResult,
                        true,
-                       TransitionEffect.EffectType.None,
+                       UI.TransitionEffect.EffectType.None,
                        powerupParams);
     }
 

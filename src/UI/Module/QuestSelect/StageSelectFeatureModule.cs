@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using App;
 using App.Model;
-using GameCore;
-using UI.Button;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -22,7 +20,7 @@ namespace UI.Module.QuestSelect
         private class FeaturePlates
         {
             public FeatureInfoPlateBase plate;
-            public Feature.Type type = Feature.Type.Raid;
+            public App.Model.Feature.Type type = App.Model.Feature.Type.Raid;
         }
         /// <summary>
         /// Each entry pairs a panel with an event type; Show activates the panel whose lowercased
@@ -64,7 +62,7 @@ namespace UI.Module.QuestSelect
             this.listStage = listStage;
         }
 
-        public void Show(Quest quest, Feature feature, Action<string> onChangeTitle, Action<string> onLoadStageImage)
+        public void Show(Quest quest, App.Model.Feature feature, Action<string> onChangeTitle, Action<string> onLoadStageImage)
         {
             if (feature == null)
             {
