@@ -24,12 +24,20 @@ public static partial class Library_SpriteStudio
 			public string Text = "";
 		}
 
-		/// <summary>One animation of a root: its name, length in frames, speed and user-data keys.</summary>
+		/// <summary>A named frame of an animation.</summary>
+		public class Label
+		{
+			public string Name = "";
+			public int FrameNo;
+		}
+
+		/// <summary>One animation of a root: its name, length in frames, speed, labels and user-data keys.</summary>
 		public class Animation
 		{
 			public string Name = "";
 			public int CountFrame = 1;
 			public int FramePerSecond = 60;
+			public Label[] Labels = new Label[0];
 			public AttributeUserData[] UserData = new AttributeUserData[0];
 		}
 	}

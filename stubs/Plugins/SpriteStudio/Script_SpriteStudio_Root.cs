@@ -3,7 +3,9 @@
 // frame through the engine's frame loop (Update), calls FunctionUserData for the user-data keys it
 // passes and FunctionPlayEnd when the play ends (destroying the object when that returns false).
 // ListAnimation is the animation data the prefab carries; an index without data plays one frame.
-// A root starts its animation on Start unless a play was asked for before, as the player does.
+// A play runs from its start label to its end label ("_start" and "_end" are the first and last
+// frames, other labels come from the data) plus the offsets. A root starts its animation on Start
+// unless FlagAnimationStopInitial is set or a play was asked for before, as the player does.
 using UnityEngine;
 
 public class Script_SpriteStudio_Root : MonoBehaviour
@@ -22,6 +24,7 @@ public class Script_SpriteStudio_Root : MonoBehaviour
 	/// <summary>Plays of the animation before it ends; 0 plays it for ever.</summary>
 	public int TimesPlay = 1;
 	public float RateSpeed = 1.0f;
+	public bool FlagAnimationStopInitial;
 
 	public Library_SpriteStudio.FunctionCallBackPlayEnd FunctionPlayEnd;
 	public Library_SpriteStudio.FunctionCallBackUserData FunctionUserData;
@@ -31,6 +34,8 @@ public class Script_SpriteStudio_Root : MonoBehaviour
 	private bool wayBack;
 	private int timesLeft;
 	private float frame;
+	private int frameStart;
+	private int frameEnd;
 
 	public int IndexAnimation { get; private set; }
 	public int FrameNoNow { get { return (int)frame; } }
@@ -40,7 +45,7 @@ public class Script_SpriteStudio_Root : MonoBehaviour
 
 	private void Start()
 	{
-		if (!playRequested)
+		if (!playRequested && !FlagAnimationStopInitial)
 		{
 			AnimationPlay();
 		}
@@ -69,7 +74,9 @@ public class Script_SpriteStudio_Root : MonoBehaviour
 			flagPingPong = KindStylePlay == PlayStyle.PINGPONG;
 		}
 		int count = CountFrame();
-		frame = FrameInitial >= 0 ? Mathf.Min(FrameInitial, count - 1) : 0;
+		frameStart = Mathf.Clamp(LabelFrame(string.IsNullOrEmpty(LabelStart) ? "_start" : LabelStart, count) + (FrameOffsetStart == int.MinValue ? 0 : FrameOffsetStart), 0, count - 1);
+		frameEnd = Mathf.Clamp(LabelFrame(string.IsNullOrEmpty(LabelEnd) ? "_end" : LabelEnd, count) + (FrameOffsetEnd == int.MaxValue ? 0 : FrameOffsetEnd), frameStart, count - 1);
+		frame = FrameInitial >= 0 ? Mathf.Clamp(frameStart + FrameInitial, frameStart, frameEnd) : frameStart;
 		timesLeft = this.TimesPlay;
 		wayBack = false;
 		playRequested = true;
@@ -99,7 +106,7 @@ public class Script_SpriteStudio_Root : MonoBehaviour
 		return IsPlaying;
 	}
 
-	public bool HideSetForce(int IDParts, bool FlagSwitch, bool FlagSetChild = false)
+	public bool HideSetForce(int IDParts, bool FlagSwitch = false, bool FlagSetChild = false)
 	{
 		FlagHideForce = FlagSwitch;
 		return true;
@@ -125,6 +132,30 @@ public class Script_SpriteStudio_Root : MonoBehaviour
 		return null;
 	}
 
+	private int LabelFrame(string label, int count)
+	{
+		if (label == "_start")
+		{
+			return 0;
+		}
+		if (label == "_end")
+		{
+			return count - 1;
+		}
+		Library_SpriteStudio.Data.Animation data = Data();
+		if (data != null && data.Labels != null)
+		{
+			foreach (Library_SpriteStudio.Data.Label item in data.Labels)
+			{
+				if (item.Name == label)
+				{
+					return item.FrameNo;
+				}
+			}
+		}
+		return 0;
+	}
+
 	private int CountFrame()
 	{
 		Library_SpriteStudio.Data.Animation data = Data();
@@ -139,26 +170,26 @@ public class Script_SpriteStudio_Root : MonoBehaviour
 		}
 		Library_SpriteStudio.Data.Animation data = Data();
 		int fps = data == null ? 60 : data.FramePerSecond;
-		int count = CountFrame();
 		float step = Time.deltaTime * fps * RateSpeed;
 		float next = wayBack ? frame - step : frame + step;
 		CallUserData(data, frame, next);
 
-		if (!wayBack && next >= count)
+		// A play covers the frames frameStart..frameEnd, each shown for one frame time.
+		if (!wayBack && next >= frameEnd + 1)
 		{
 			if (flagPingPong)
 			{
 				wayBack = true;
-				frame = Mathf.Max(0, 2 * (count - 1) - next);
+				frame = Mathf.Max(frameStart, 2 * frameEnd - next);
 				return;
 			}
-			EndOfPlay(next - count);
+			EndOfPlay(next - (frameEnd + 1));
 			return;
 		}
-		if (wayBack && next < 0f)
+		if (wayBack && next < frameStart)
 		{
 			wayBack = false;
-			EndOfPlay(-next);
+			EndOfPlay(frameStart - next);
 			return;
 		}
 		frame = next;
@@ -169,10 +200,10 @@ public class Script_SpriteStudio_Root : MonoBehaviour
 	{
 		if (TimesPlay == 0 || --timesLeft > 0)
 		{
-			frame = Mathf.Min(over, CountFrame() - 1);
+			frame = Mathf.Min(frameStart + over, frameEnd);
 			return;
 		}
-		frame = flagPingPong ? 0 : CountFrame() - 1;
+		frame = flagPingPong ? frameStart : frameEnd;
 		IsPlaying = false;
 		if (FunctionPlayEnd != null)
 		{
@@ -193,8 +224,8 @@ public class Script_SpriteStudio_Root : MonoBehaviour
 		float high = Mathf.Max(from, to);
 		foreach (Library_SpriteStudio.Data.AttributeUserData key in data.UserData)
 		{
-			// Keys between the last frame (exclusive, except at the very start) and this one.
-			bool passed = key.FrameNo > low && key.FrameNo <= high || key.FrameNo == (int)from && from == 0f && !wayBack;
+			// Keys between the last frame (exclusive, except at the play's start) and this one.
+			bool passed = key.FrameNo > low && key.FrameNo <= high || key.FrameNo == (int)from && from == frameStart && !wayBack;
 			if (passed)
 			{
 				FunctionUserData(this, key.PartsName, key.PartsID, IndexAnimation, key.FrameNo, key.FrameNo, key, wayBack);
