@@ -1,5 +1,6 @@
-// Unity engine stand-in: Resources.Load from the folder Application.dataPath/Resources (a TextAsset
-// from any file there; a Texture2D from .png/.jpg; null where there is no such file), and AssetBundle
+// Unity engine stand-in: Resources.Load of the assets EngineLoop.AddResource put at a path, else from the
+// folder Application.dataPath/Resources (a TextAsset from any file there; a Texture2D or Sprite from
+// .png/.jpg; null where there is no such file), and AssetBundle
 // loading, which reports an error where no bundle file exists.
 using System;
 using System.Collections.Generic;
@@ -42,6 +43,8 @@ namespace UnityEngine
         public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static Object Load(string path, Type systemTypeInstance)
         {
+            var added = EngineLoop.FindResource(path, systemTypeInstance);
+            if (added != null) return added;
             var file = FindFile(path);
             return file == null ? null : FromFile(file, systemTypeInstance);
         }
@@ -124,6 +127,16 @@ namespace UnityEngine
             Debug.LogError("The AssetBundle '" + this.name + "' has no asset '" + name + "'.");
             return null;
         }
+        public Object[] LoadAssetWithSubAssets(string name) { return LoadAssetWithSubAssets(name, typeof(Object)); }
+        public T[] LoadAssetWithSubAssets<T>(string name) where T : Object { return LoadAssetWithSubAssets(name, typeof(T)).Cast<T>().ToArray(); }
+        public Object[] LoadAssetWithSubAssets(string name, Type type)
+        {
+            var asset = LoadAsset(name, type);
+            return asset == null ? new Object[0] : new[] { asset };
+        }
+        public AssetBundleRequest LoadAssetWithSubAssetsAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
+        public AssetBundleRequest LoadAssetWithSubAssetsAsync<T>(string name) { return LoadAssetAsync(name, typeof(T)); }
+        public AssetBundleRequest LoadAssetWithSubAssetsAsync(string name, Type type) { return LoadAssetAsync(name, type); }
         public T[] LoadAllAssets<T>() where T : Object { return new T[0]; }
         public Object[] LoadAllAssets() { return new Object[0]; }
         public Object[] LoadAllAssets(Type type) { return new Object[0]; }
@@ -159,6 +172,7 @@ namespace UnityEngine
     public class AssetBundleManifest : Object
     {
         public string[] GetAllAssetBundles() { return new string[0]; }
+        public string[] GetAllAssetBundlesWithVariant() { return new string[0]; }
         public string[] GetAllDependencies(string assetBundleName) { return new string[0]; }
         public string[] GetDirectDependencies(string assetBundleName) { return new string[0]; }
         public Hash128 GetAssetBundleHash(string assetBundleName) { return new Hash128(); }
