@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using UI;
 using UI.Module;
 using UI.Module.Common;
-using UI.Module.Common.Announce;
 using UI.Module.Common.Popup;
 using UI.Module.Common.Header;
 using UI.Module.Friend;
@@ -17,12 +16,9 @@ using UI.Module.MyData;
 using UI.Module.WebView;
 using UI.Parts;
 using UI.Parts.MyPage;
-using UI.View.Parts.Guild;
-using UI.Widget;
 using App;
 using App.Model;
 using App.Service;
-using App.Timer;
 using App.View.Direction;
 using App.Util;
 using BattleScene.Logic;
@@ -435,7 +431,7 @@ public class MyPagePackage : PackageBase
 		datas["Battle"] = UserData.QuestDefense.battle;
 		datas["DeckId"] = UserData.OwnUser.active_deck;
 
-		SceneManager.Instance.NextScene(SceneLabel.BattlePreload, true, TransitionEffect.EffectType.TelevisionStart, datas);
+		SceneManager.Instance.NextScene(SceneLabel.BattlePreload, true, UI.TransitionEffect.EffectType.TelevisionStart, datas);
 	}
 
 	private void UpdateDefenseQuest()
@@ -613,7 +609,7 @@ public class MyPagePackage : PackageBase
 			evolution.SetUpdated(gradeRider);
 			Hashtable data = new Hashtable() { { "Update", evolution }, };
 			data.Add("Revert", true);
-			SceneManager.Instance.NextScene(SceneLabel.RiderSpecialSkillEvolutionResult, true, TransitionEffect.EffectType.TelevisionStart, data);
+			SceneManager.Instance.NextScene(SceneLabel.RiderSpecialSkillEvolutionResult, true, UI.TransitionEffect.EffectType.TelevisionStart, data);
 		}
 		else
 		{
@@ -1169,7 +1165,7 @@ public class MyPagePackage : PackageBase
 		{
 			var questData = new Hashtable();
 			questData.Add(QuestSelectPackage.Keys.FeatureId.ToString(), userFeature.feature_id.ToString());
-			SceneManager.Instance.NextScene(SceneLabel.QuestSelect, true, TransitionEffect.EffectType.None, questData);
+			SceneManager.Instance.NextScene(SceneLabel.QuestSelect, true, UI.TransitionEffect.EffectType.None, questData);
 		}
 	}
 
