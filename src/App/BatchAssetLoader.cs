@@ -115,9 +115,14 @@ namespace App
 			AddPreloadCoroutine(new BannerBgDownloadService().Get(name, onSuccess, OnLoadError));
 		}
 
-		protected void AddPreloadPrafab3dChar(long resourceUnitId, Action<GameObject> onSuccess)
+		protected void AddPreloadChara3DModel(long resourceUnitId, Action<GameObject> onSuccess)
 		{
 			AddPreloadCoroutine(new CharacterDownloadService().GetModel(resourceUnitId, onSuccess, OnLoadError));
+		}
+
+		protected void AddPreloadPrafab3dChar(long resourceUnitId, Action<GameObject> onSuccess)
+		{
+			AddPreloadChara3DModel(resourceUnitId, onSuccess);
 		}
 
 		protected void AddPreloadCharaDeckSprite(long resourceUnitId, Action<Sprite> onSuccess)
@@ -128,6 +133,11 @@ namespace App
 		protected void AddPreloadAtlasImage(ImageBundleType bundleType, string atlasName, string spriteName, Action<Sprite> onSuccess)
 		{
 			AddPreloadCoroutine(new ImageDownloadService().GetAtlasSprite(bundleType, atlasName, spriteName, onSuccess, OnLoadError));
+		}
+
+		protected void AddPreloadTexture2D(string bundleName, string imageName, AccessType accessType, DownloadType downloadType, Action<Texture2D> onSuccess)
+		{
+			AddPreloadCoroutine(new ImageDownloadService().GetTexture2D(bundleName, imageName, accessType, downloadType, onSuccess, OnLoadError));
 		}
 
 		protected void AddPreloadSSTexture2D(string pathName, string imageName, Action<Texture2D> onSuccess)
