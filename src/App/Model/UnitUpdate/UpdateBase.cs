@@ -74,6 +74,17 @@ namespace App.Model.UnitUpdate
 			this.materials = list ?? new List<ConsumeMaterial>();
 		}
 
+		/// <summary>
+		/// The material is among those chosen: the same user unit, or an item of the same id.
+		/// </summary>
+		public bool IsInMaterial(UnitMaterial mat)
+		{
+			if (mat == null) return false;
+			if (mat.IsUnit) return this.materials.Any(m => m.IsUnit && m.idUser == mat.unit.id);
+			if (mat.IsItem) return this.materials.Any(m => m.IsItem && m.idMaster == mat.item.item_id);
+			return false;
+		}
+
 		public List<ConsumeMaterial> GetMaterials()
 		{
 			return this.materials;
