@@ -13,8 +13,10 @@ namespace UnityEngine
     public struct Keyframe
     {
         public float time, value, inTangent, outTangent;
-        public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0; outTangent = 0; }
-        public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
+        /// Kept as given; Evaluate uses the tangents.
+        public int tangentMode { get; set; }
+        public Keyframe(float time, float value) : this() { this.time = time; this.value = value; }
+        public Keyframe(float time, float value, float inTangent, float outTangent) : this() { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
 
     [Serializable]
@@ -233,6 +235,7 @@ namespace UnityEngine
     }
 
     public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
+    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
 
     /// Holds parameters and the state last played; a state's time runs with Time.time. Without an
     /// animator asset its states have no length, so a played state counts as finished at once.
@@ -246,6 +249,7 @@ namespace UnityEngine
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
+        public AnimatorUpdateMode updateMode { get; set; }
         public bool isInitialized { get { return runtimeAnimatorController != null; } }
         public int layerCount { get { return 1; } }
 
@@ -294,6 +298,8 @@ namespace UnityEngine
         }
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
         public bool IsInTransition(int layerIndex) { return false; }
+        /// Without an animator asset there are no states.
+        public bool HasState(int layerIndex, int stateID) { return false; }
     }
 
     public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
@@ -348,6 +354,32 @@ namespace UnityEngine
         internal ParticleSystemMinMaxCurve m_StartLifetime = 5f, m_StartSpeed = 5f, m_StartSize = 1f, m_Rate = 10f;
         internal ParticleSystemMinMaxGradient m_StartColor = Color.white;
 
+        public struct Particle
+        {
+            public Vector3 position { get; set; }
+            public Vector3 velocity { get; set; }
+            public Color32 startColor { get; set; }
+            public float startSize { get; set; }
+            public float rotation { get; set; }
+            public float remainingLifetime { get; set; }
+            public float startLifetime { get; set; }
+        }
+
+        Particle[] m_Particles = new Particle[0];
+
+        /// No particles are emitted here; the ones SetParticles gave are read back.
+        public int GetParticles(Particle[] particles)
+        {
+            int n = Math.Min(particles.Length, m_Particles.Length);
+            Array.Copy(m_Particles, particles, n);
+            return n;
+        }
+        public void SetParticles(Particle[] particles, int size)
+        {
+            m_Particles = new Particle[Math.Min(size, particles.Length)];
+            Array.Copy(particles, m_Particles, m_Particles.Length);
+        }
+
         public MainModule main { get { return new MainModule { m_System = this }; } }
         public EmissionModule emission { get { return new EmissionModule { m_System = this }; } }
         public float duration { get { return m_Duration; } }
@@ -358,7 +390,7 @@ namespace UnityEngine
         public float startSpeed { get { return m_StartSpeed.constant; } set { m_StartSpeed = value; } }
         public float playbackSpeed { get { return m_SimulationSpeed; } set { m_SimulationSpeed = value; } }
         public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
-        public int particleCount { get { return 0; } }
+        public int particleCount { get { return m_Particles.Length; } }
         public float time { get { return m_PlayStart < 0 ? 0 : Time.time - m_PlayStart; } set { } }
 
         public bool isPlaying { get { return m_PlayStart >= 0 && !m_Paused && (m_Loop || time < m_Duration + m_StartLifetime.constant); } }
@@ -377,8 +409,8 @@ namespace UnityEngine
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { Stop(withChildren); }
         public void Pause() { Pause(true); }
         public void Pause(bool withChildren) { foreach (var p in WithChildren(withChildren)) p.m_Paused = true; }
-        public void Clear() { }
-        public void Clear(bool withChildren) { }
+        public void Clear() { Clear(true); }
+        public void Clear(bool withChildren) { foreach (var p in WithChildren(withChildren)) p.m_Particles = new Particle[0]; }
         public void Simulate(float t) { }
         public void Simulate(float t, bool withChildren) { }
         public void Simulate(float t, bool withChildren, bool restart) { }

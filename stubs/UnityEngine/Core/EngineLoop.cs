@@ -1,5 +1,14 @@
-// Unity engine stand-in: EngineLoop, the frame loop that replaces Unity's player loop. The start
-// program and the tests call Step/Run/RunUntil; Reset clears all engine state between runs.
+// Unity engine stand-in: EngineLoop, the frame loop that replaces Unity's player loop (not Unity API).
+//   Reset(dataRoot = null)  destroys every object, forgets coroutines, invokes, scenes and resources, sets
+//                           Time to 0 and Application's data/persistent/cache folders under dataRoot (a
+//                           fresh temp folder when null); PlayerPrefs are read from persistentDataPath.
+//   Step()                  one frame of FrameSeconds (1/60 s) x Time.timeScale: scene loads, Start for new
+//                           components, FixedUpdate, Update, Invokes, coroutines, LateUpdate, end-of-frame
+//                           coroutines, delayed Destroys.
+//   Run(frames), RunUntil(done, maxFrames)   several frames; RunUntil says whether done() came true.
+//   NewPrefab(name, types), AddResource(path, asset)   assets for Instantiate and Resources.Load.
+//   Exceptions              what the project's messages and coroutines threw (also logged).
+// Scenes for SceneManager.LoadScene(Async) are named with SceneManager.RegisterScene(name, build).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -31,8 +40,6 @@ namespace UnityEngine
 
         class InvokeEntry { public MonoBehaviour Owner; public string Method; public float Time; public float Rate; }
 
-        static EngineLoop() { Application.SetDataRoot(null); }
-
         /// Destroys all objects, stops coroutines and invokes, resets Time and the scene state, and points
         /// Application.persistentDataPath/temporaryCachePath/dataPath under dataRoot (a fresh temp folder when null).
         public static void Reset(string dataRoot = null)
@@ -44,6 +51,7 @@ namespace UnityEngine
             s_Coroutines.Clear();
             s_Invokes.Clear();
             s_PendingDestroy.Clear();
+            s_Resources.Clear();
             Exceptions.Clear();
             s_InFrame = false;
             Time.ResetState();
@@ -78,7 +86,7 @@ namespace UnityEngine
                     if (!c.m_Done && c.m_Wait is WaitForEndOfFrame && Time.frameCount >= c.m_ResumeFrame) Advance(c);
                 s_Coroutines.RemoveAll(c => c.m_Done);
                 foreach (var p in s_PendingDestroy.ToArray())
-                    if (p.Value <= Time.time + 1e-5f) { s_PendingDestroy.Remove(p); DestroyNow(p.Key); }
+                    if (p.Value <= Time.time + 1e-5f) { s_PendingDestroy.RemoveAll(x => ReferenceEquals(x.Key, p.Key) && x.Value == p.Value); DestroyNow(p.Key); }
             }
             finally { s_InFrame = false; }
         }
@@ -106,6 +114,13 @@ namespace UnityEngine
 
         // ---- object registry ----
 
+        /// Removes by reference: destroyed Objects compare equal to one another.
+        internal static void RemoveRef<T>(List<T> list, T item) where T : class
+        {
+            int i = list.FindIndex(x => ReferenceEquals(x, item));
+            if (i >= 0) list.RemoveAt(i);
+        }
+
         internal static void Register(GameObject go)
         {
             s_GameObjects.Add(go);
@@ -130,9 +145,50 @@ namespace UnityEngine
 
         internal static void ParentChanged(Transform t)
         {
-            if (t.parent == null) { if (!s_Roots.Contains(t)) s_Roots.Add(t); }
-            else s_Roots.Remove(t);
-            RefreshActive(t.gameObject);
+            var go = t.gameObject;
+            if (t.parent != null && t.parent.gameObject.m_IsAsset && !go.m_IsAsset) MarkAsset(go);
+            if (go.m_IsAsset) return;
+            if (t.parent == null) { if (!s_Roots.Any(x => ReferenceEquals(x, t))) s_Roots.Add(t); }
+            else RemoveRef(s_Roots, t);
+            RefreshActive(go);
+        }
+
+        static void MarkAsset(GameObject go)
+        {
+            go.m_IsAsset = true;
+            RemoveRef(s_GameObjects, go);
+            RemoveRef(s_Roots, go.transform);
+            foreach (var c in go.transform.m_Children) MarkAsset(c.gameObject);
+        }
+
+        // ---- prefabs and resources (not Unity API: these stand for the project's asset files) ----
+
+        static readonly Dictionary<string, Object> s_Resources = new Dictionary<string, Object>();
+
+        /// A prefab asset: a GameObject outside the scene that gets no messages and no Find finds.
+        /// Components added to it (and children parented to it, before their components) do not Awake;
+        /// Instantiate copies it into the scene, where the copies run.
+        public static GameObject NewPrefab(string name, params Type[] components)
+        {
+            bool rect = components.Any(c => typeof(RectTransform).IsAssignableFrom(c));
+            var go = new GameObject(name, rect, true);
+            foreach (var c in components)
+                if (!typeof(Transform).IsAssignableFrom(c)) go.AddComponent(c);
+            return go;
+        }
+
+        /// Puts an asset (a prefab, a Sprite, a TextAsset...) where Resources.Load(path) finds it, before the
+        /// resources folder. Reset forgets these.
+        public static void AddResource(string path, Object asset) { s_Resources[path] = asset; }
+
+        internal static Object FindResource(string path, Type type)
+        {
+            Object asset;
+            if (!s_Resources.TryGetValue(path, out asset) || asset == null) return null;
+            if (type.IsInstanceOfType(asset)) return asset;
+            var go = asset as GameObject;
+            if (go != null && typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type);
+            return null;
         }
 
         internal static Component CreateComponent(Type type)
@@ -169,7 +225,7 @@ namespace UnityEngine
 
         internal static void RefreshActive(GameObject go)
         {
-            if (go.m_Destroyed) return;
+            if (go.m_Destroyed || go.m_IsAsset) return;
             bool active = go.activeInHierarchy;
             foreach (var c in go.m_Components.ToArray())
             {
@@ -184,7 +240,7 @@ namespace UnityEngine
 
         static MethodInfo FindMethod(Type type, string name, object arg)
         {
-            string key = type.AssemblyQualifiedName + ":" + name + ":" + (arg != null);
+            string key = type.AssemblyQualifiedName + ":" + name + ":" + (arg == null ? "" : arg.GetType().FullName);
             MethodInfo found;
             if (s_Methods.TryGetValue(key, out found)) return found;
             for (var t = type; t != null && found == null; t = t.BaseType)
@@ -334,7 +390,7 @@ namespace UnityEngine
             {
                 if (c is Transform) { Debug.LogError("Can't destroy Transform component of '" + c.name + "'."); return; }
                 DestroyComponent(c);
-                if (c.m_GameObject != null) c.m_GameObject.m_Components.Remove(c);
+                if (c.m_GameObject != null) RemoveRef(c.m_GameObject.m_Components, c);
                 return;
             }
             if (obj is ScriptableObject)
@@ -365,9 +421,9 @@ namespace UnityEngine
                 if (!c.m_Destroyed) DestroyComponent(c);
             go.m_Destroyed = true;
             var t = go.transform;
-            if (t.m_Parent != null) t.m_Parent.m_Children.Remove(t);
-            s_Roots.Remove(t);
-            s_GameObjects.Remove(go);
+            if (t.m_Parent != null) RemoveRef(t.m_Parent.m_Children, t);
+            RemoveRef(s_Roots, t);
+            RemoveRef(s_GameObjects, go);
         }
 
         // ---- Instantiate ----
@@ -379,8 +435,16 @@ namespace UnityEngine
             var srcGo = original as GameObject ?? (original is Component ? ((Component)original).gameObject : null);
             if (srcGo == null)
             {
-                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, copy, new Dictionary<Object, Object>(), 0);
+                var type = original.GetType();
+                var copyCtor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { type }, null);
+                Object copy;
+                if (copyCtor != null) copy = (Object)copyCtor.Invoke(new object[] { original });
+                else
+                {
+                    copy = (Object)(type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                        ? Activator.CreateInstance(type, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type));
+                    CopyFields(original, copy, new Dictionary<Object, Object>(), 0);
+                }
                 copy.name = original.name + "(Clone)";
                 if (copy is ScriptableObject) { CallMessage(copy, "Awake", null); CallMessage(copy, "OnEnable", null); }
                 return copy;
@@ -401,7 +465,7 @@ namespace UnityEngine
 
         static GameObject CopyTree(GameObject src, Dictionary<Object, Object> map)
         {
-            var go = new GameObject(src.name, src.transform is RectTransform);
+            var go = new GameObject(src.name, src.transform is RectTransform, false);
             go.m_ActiveSelf = src.m_ActiveSelf;
             go.layer = src.layer;
             go.tag = src.tag;
@@ -418,7 +482,7 @@ namespace UnityEngine
             foreach (var child in src.transform.m_Children)
             {
                 var cg = CopyTree(child.gameObject, map);
-                s_Roots.Remove(cg.transform);
+                RemoveRef(s_Roots, cg.transform);
                 cg.transform.m_Parent = go.transform;
                 go.transform.m_Children.Add(cg.transform);
             }
