@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using System.Linq;
+using App.Service;
+using Game.Tests.Net;
+using Xunit;
+using Data = App.Data;
+using Seq = InitializeSequence.Sequence;
+
+namespace Game.Tests.AppLayer
+{
+	/// <summary>
+	/// The LoadMasterForTitle boot step, run through the frame loop as the game runs it: it loads
+	/// the constant, book unit and banner tables, and stops at the first table that fails.
+	/// </summary>
+	public class BootStepTests
+	{
+		[Fact]
+		public void LoadMasterForTitleFillsTheConstantTable()
+		{
+			var server = NetTestServer.Server;
+			NetTestServer.ResetEngine();
+
+			var sequence = InitializeSequence.Instance;
+			sequence.Init();
+			Assert.True(NetTestServer.Run(sequence.ExecuteSequences(new List<Seq> { Seq.LoadMasterForTitle })));
+
+			Assert.False(sequence.IsError);
+			Assert.Equal(9999, Data.Constant.GetIntValue(App.Model.Constant.ItemMax));
+			Assert.Equal(300, Data.Constant.GetIntValue(App.Model.Constant.RecoverApSec));
+		}
+
+		[Fact]
+		public void LoadMasterForTitleStopsAtTheFirstTableThatFails()
+		{
+			var server = NetTestServer.Server;
+			NetTestServer.ResetEngine();
+			var common = HttpClient.CoroutineCommonResponseSequence;
+			HttpClient.CoroutineCommonResponseSequence = null;
+			int before = server.Requests.Count;
+			server.Maintenance = true;
+			try
+			{
+				var sequence = InitializeSequence.Instance;
+				sequence.Init();
+				Assert.True(NetTestServer.Run(sequence.ExecuteSequences(new List<Seq> { Seq.LoadMasterForTitle })));
+
+				Assert.True(sequence.IsError);
+				Assert.True(sequence.HasLoadMasterError());
+				var paths = server.Requests.Skip(before).Select(r => r.Path).ToList();
+				Assert.Contains("master/loadall/constant", paths);
+				Assert.DoesNotContain("master/loadall/book_unit", paths);
+			}
+			finally
+			{
+				server.Maintenance = false;
+				HttpClient.CoroutineCommonResponseSequence = common;
+			}
+		}
+	}
+}
