@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using App.Core;
 using Resource;
 
 namespace App
@@ -20,10 +21,16 @@ namespace App
 		private int errorNum;
 
 		private Action<float> onProgress;
-		private Action<string> onFail;
+		private Action<ErrorCode> onFail;
 		private Action onComplete;
+		private Coroutine loading;
 
 		public int ErrorNum { get { return errorNum; } }
+
+		/// <summary>
+		/// True from StartLoad until the load ends or is stopped.
+		/// </summary>
+		public bool IsWorking { get; private set; }
 
 		public virtual void Initialize(Hashtable sceneParams)
 		{
@@ -41,11 +48,33 @@ namespace App
 			return this.preloadList.Count > 0;
 		}
 
-		public IEnumerator Load(Action<float> progress, Action<string> fail, Action complete)
+		/// <summary>
+		/// Runs Load on this component.
+		/// </summary>
+		public void StartLoad(Action<float> progress, Action<ErrorCode> fail, Action complete)
+		{
+			this.loading = StartCoroutine(Load(progress, fail, complete));
+		}
+
+		/// <summary>
+		/// Stops a running load; its completion callback is not called.
+		/// </summary>
+		public void Stop()
+		{
+			if (this.loading != null)
+			{
+				StopCoroutine(this.loading);
+				this.loading = null;
+			}
+			this.IsWorking = false;
+		}
+
+		public IEnumerator Load(Action<float> progress, Action<ErrorCode> fail, Action complete)
 		{
 			this.onProgress = progress;
 			this.onFail = fail;
 			this.onComplete = complete;
+			this.IsWorking = true;
 
 			int allNum = this.preloadList.Count;
 			// New entries a preload adds while running are run as well.
@@ -59,12 +88,18 @@ namespace App
 					this.onProgress(this.loadedNum / (float)allNum);
 				}
 			}
+			this.IsWorking = false;
+			this.loading = null;
 			FinishAll();
 		}
 
+		/// <summary>
+		/// The completion callback runs only when every preload succeeded; a failure has already
+		/// gone to the fail callback (and to the common error handling of the download).
+		/// </summary>
 		protected virtual void FinishAll()
 		{
-			if (this.onComplete != null)
+			if (this.errorNum == 0 && this.onComplete != null)
 			{
 				this.onComplete();
 			}
@@ -76,7 +111,7 @@ namespace App
 			Debug.LogWarning("preload error: " + error);
 			if (this.onFail != null)
 			{
-				this.onFail(error);
+				this.onFail(AppError.WWWError2ErrorCode(error));
 			}
 		}
 

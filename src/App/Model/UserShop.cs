@@ -27,6 +27,8 @@ namespace App.Model
         public int shop_type;
         public int price_type;
         public int price;
+        /// <summary>display order, ascending</summary>
+        public int priority;
         public int stock;
         public int user_stock;
         public int restock_days;
@@ -54,6 +56,10 @@ namespace App.Model
         public bool IsStartdash() { return shop_type == ShopTypeStartdash; }
         public bool IsChoiceShop() { return shop_type == ShopTypeChoice; }
         public bool IsBgmShop() { return shop_type == ShopTypeBgm; }
+        public bool IsChoice() { return IsChoiceShop(); }
+
+        /// <summary>A plain shop item paid with coins (not start-dash or choice).</summary>
+        public bool IsCoin() { return shop_type == ShopTypeNormal && IsUseCoin(); }
 
         /// <summary>Paid with coins, the paid-only kind included.</summary>
         public bool IsUseCoin() { return price_type == PriceTypeCoin || price_type == PriceTypePayCoin; }

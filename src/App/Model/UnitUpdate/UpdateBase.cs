@@ -101,6 +101,22 @@ namespace App.Model.UnitUpdate
 		}
 
 		/// <summary>
+		/// The chosen materials as list entries: one per unit, one per item used.
+		/// </summary>
+		public List<UnitMaterial> GetUnitMaterials()
+		{
+			return this.materials.SelectMany(mat => mat.ConvertToUnitMaterials()).ToList();
+		}
+
+		/// <summary>
+		/// A rare unit is among the material units.
+		/// </summary>
+		public bool HasMaterialUnitRare()
+		{
+			return GetMaterialUnits().Any(mat => mat.masterUnit != null && mat.masterUnit.IsRare());
+		}
+
+		/// <summary>
 		/// Each unit counts once, each item by its use count.
 		/// </summary>
 		public int GetMaterialCount()
