@@ -23,7 +23,7 @@ namespace App
 		private Action<float> onProgress;
 		private Action<ErrorCode> onFail;
 		private Action onComplete;
-		private Coroutine loading;
+		private UnityEngine.Coroutine loading;
 
 		public int ErrorNum { get { return errorNum; } }
 
