@@ -199,14 +199,18 @@ namespace App.Model.UnitUpdate
 		}
 
 		/// <summary>
-		/// Applies the server's result to the user data: the consumed units are removed, the items
-		/// used up, and the base is replaced by the updated unit.
+		/// Applies the server's result to the user data: the consumed user units are removed, the
+		/// items used up, and the base is replaced by the updated unit. Unit materials named only by
+		/// a recipe (no user unit, idUser 0) are left to the server's unit list.
 		/// </summary>
 		protected void Updated()
 		{
 			foreach (var mat in GetMaterialUnits())
 			{
-				UserData.Unit.RemoveById(mat.idUser);
+				if (mat.idUser != 0)
+				{
+					UserData.Unit.RemoveById(mat.idUser);
+				}
 			}
 			foreach (var mat in GetMaterialItems())
 			{
