@@ -9,12 +9,8 @@ using UI.Module.Common.Header;
 using UI.Module.Common.Popup;
 using UI.Module.Common.Window;
 using UI.Module.Rider.Powerup;
-using UI.Module.Unit.List;
-using UI.Parts.Unit.Card.Icon;
 using UI.Parts.Unit.Common;
 using UI.Parts.Unit.Enhance.Icon;
-using UI.Parts.Unit.List;
-using UI.Parts.Unit.Status;
 using UI.TransitionEffect;
 using UnityEngine;
 using UnityEngine.Events;
@@ -64,7 +60,7 @@ public class RiderPowerupResultPackage : PackageBase {
         };
         Singleton<SceneManager>.Instance
             .NextScene(nextScene, true,
-                       TransitionEffect.EffectType.None,parameter);
+                       UI.TransitionEffect.EffectType.None,parameter);
     }
     
     IEnumerator TryPlayFuncTutorialNavigation(){
