@@ -1,16 +1,17 @@
 using System;
 using System.Collections;
 using System.IO;
-using App.Core;
 using GameServerStandIn;
 using UnityEngine;
 
 namespace Game.Tests.Net
 {
 	/// <summary>
-	/// One game-server stand-in for the test run. The client reads its domain once (App.Core.Core
-	/// loads LevelConfig on first use), so the server is started and its domain saved with
-	/// LevelConfig.Save before anything touches Core.
+	/// One game-server stand-in for the test run, reached through the client's own domain setting,
+	/// App.Core.Core.LevelConfig.Domain. (LevelConfig.Save cannot write a file LevelConfig.Load reads
+	/// back under .NET: the code's Cryptographer refuses the 24-character placeholder key, and its
+	/// 256-bit Rijndael block is not available, so Load would fail on such a file. The domain is set
+	/// on the LevelConfig that Core loaded instead.)
 	/// </summary>
 	public static class NetTestServer
 	{
@@ -26,15 +27,8 @@ namespace Game.Tests.Net
 					server = new GameServer();
 					server.Start();
 					EngineLoop.Reset(root);
-					ConfigLevel level = AppConfig.Load().buildLevel;
-					string path = LevelConfig.GetPath(level);
-					Directory.CreateDirectory(Path.GetDirectoryName(path));
-					LevelConfig.Save(level, new LevelConfig { Domain = server.Domain });
-					if (App.Core.Core.LevelConfig.Domain != server.Domain)
-					{
-						throw new InvalidOperationException("App.Core.Core read its LevelConfig before the test server's domain was saved");
-					}
 				}
+				App.Core.Core.LevelConfig.Domain = server.Domain;
 				return server;
 			}
 		}
