@@ -52,6 +52,8 @@ namespace GameServerStandIn
 		public int IconId;
 		public int FavoriteId;
 		public string Status = "tmp";
+		public int TutorialStep;
+		public List<int> DoneNavigationIds = new List<int>();
 		public DateTime OpenDate;
 		public List<ItemState> Items = new List<ItemState>();
 		public HashSet<long> Follows = new HashSet<long>();
@@ -457,6 +459,7 @@ namespace GameServerStandIn
 				{ "last_login_date", Now() }, { "open_date", date }, { "platform", "android" },
 				{ "active_deck", 1 }, { "term_accepted", true }, { "termbbs_accepted", true },
 				{ "option", new Dictionary<string, object> { { "push_system", 1 }, { "push_ap", 1 }, { "push_patrol", 1 }, { "push_friend", 1 }, { "push_guild_rival_pop", 1 }, { "bgm", 5 }, { "se", 5 } } },
+				{ "tutorial", new Dictionary<string, object> { { "done_navigation_ids", u.DoneNavigationIds }, { "step", u.TutorialStep }, { "default_name", "Player" + u.Uid } } },
 				{ "purchased_coin", u.PayCoin > 0 }, { "guild_id", 0 } };
 			var items = u.Items.Select((i, n) => new Dictionary<string, object> {
 				{ "id", n + 1 }, { "item_id", i.ItemId }, { "count", i.Count }, { "has_master_expiry", 0 } }).ToList();
