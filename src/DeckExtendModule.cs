@@ -3,7 +3,7 @@ using System.Collections;
 using UnityEngine;
 
 using App.Core;
-using App.Data;
+using static App.Data;
 
 using UI.Module.Common.Popup;
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using App;
-using App.Data;
+using static App.Data;
 using App.Util;
 using App.Core;
 using UI;

@@ -1,6 +1,6 @@
 using System;
 using System.Reflection;
-using App.Data;
+using static App.Data;
 using UnityEngine;
 using System.Text.RegularExpressions;
 public class ModuleFactory

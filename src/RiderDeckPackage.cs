@@ -17,7 +17,7 @@ using App;
 using App.Model;
 using App.Model.UnitUpdate;
 using App.Service;
-using App.Data;
+using static App.Data;
 using JsonFx;
 using System.Linq;
 

@@ -1,7 +1,7 @@
 using App;
 using System;
 using System.Linq;
-using App.Data;
+using static App.Data;
 using App.Model;
 using App.Service;
 using App.Model.UnitUpdate;

@@ -13,7 +13,7 @@ using UI.Module.WebView;
 using BattleScene.Logic;
 using App;
 using App.Core;
-using App.Data;
+using static App.Data;
 using App.Service;
 using App.Util;
 using Resource;

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using UI.Module.Common.Popup;
 using UnityEngine.UI;
-using App.Data;
+using static App.Data;
 using App.Model;
 using System.Collections.Generic;
 

@@ -6,7 +6,7 @@ namespace UI.Module.Emblem {
 	using UnityEngine;
 
 	using App.Core;
-	using App.Data;
+	using static App.Data;
 	using App.Model;
 	using App.Service;
 

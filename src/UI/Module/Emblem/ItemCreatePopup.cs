@@ -6,7 +6,7 @@ namespace UI.Module.Emblem {
 	using UnityEngine.UI;
 
 	using App.Model;
-    using App.Data;
+    using static App.Data;
 
 	using UI.Parts;
 	using UI.Module.Common;

@@ -2,7 +2,7 @@ namespace UI.Module.Friend
 {
     using System.Collections;
     using System.Collections.Generic;
-    using App.Data;
+    using static App.Data;
     using App.Model;
 
     using UI.Module.Common.Popup;

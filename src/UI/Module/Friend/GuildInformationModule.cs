@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
 using App.Service;
-using App.Data;
+using static App.Data;
 using App.Model;
 using UI.Module.Guild;
 using UI.Module.MyData;

@@ -1,7 +1,7 @@
 namespace UI.Module.Friend
 {
     using App.Model;
-    using App.Data;
+    using static App.Data;
     using UI.Parts.Common.Icon;
     using UnityEngine;
     using UI.Parts;

@@ -3,7 +3,7 @@ namespace UI.Module.Profile
     using System.Collections;
     using System.Collections.Generic;
     using App.Core;
-    using App.Data;
+    using static App.Data;
     using App.Model;
     using App.Service;
     using App.Util;

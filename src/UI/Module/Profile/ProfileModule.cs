@@ -12,7 +12,7 @@ using App;
 using App.Model;
 using App.Service;
 using App.Util;
-using App.Data;
+using static App.Data;
 using App.View.Common;
 
 namespace UI.Module.Profile

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
 using App;
-using App.Data;
+using static App.Data;
 using App.Service;
 using SmokeTest;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using App.Data;
+using static App.Data;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -1,5 +1,5 @@
 using System.Collections;
-using App.Data;
+using static App.Data;
 using App.Model;
 using UI.Module.Common.Popup;
 using UnityEngine;

@@ -1,4 +1,4 @@
-using App.Data;
+using static App.Data;
 using App.Model;
 using App.Model.UnitUpdate;
 using UI.Module.Common;

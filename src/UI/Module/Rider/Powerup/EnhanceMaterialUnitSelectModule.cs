@@ -1,7 +1,7 @@
  using System.Collections.Generic;
 using System.Linq;
 using App;
-using App.Data;
+using static App.Data;
 using App.Model.UnitUpdate;
 using UI.Module.Rider.Common;
 using UI.Parts.Common;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using App.Data;
+using static App.Data;
 using App.Model.UnitUpdate.Enhance;
 using UI.Module.Base;
 using UI.Parts.Unit.Enhance.Icon;

@@ -1,5 +1,5 @@
 using App;
-using App.Data;
+using static App.Data;
 using App.Model.UnitUpdate;
 using System;
 using System.Collections;

@@ -1,5 +1,5 @@
 using App;
-using App.Data;
+using static App.Data;
 using static App.Model.Emblem;
 using UI.Parts.Common.Icon;
 using UnityEngine;
