@@ -4,7 +4,6 @@ using UnityEngine;
 using UI;
 using UI.Module.Gasha;
 using App;
-using App.Resource;
 using App.View.Direction;
 
 using UserRider = App.Model.UserRider;

@@ -10,7 +10,6 @@ using UI.Module.Rider.Dliver;
 using UI.Parts.Unit.Common;
 using App.Model.UnitUpdate.Dliver;
 using App.Service;
-using EnumDliverGrade = App.Master.DliverMaster.EnumDliverGrade;
 
 public class RiderDliverEnhancePackage : PackageBase {
 	protected enum ViewState

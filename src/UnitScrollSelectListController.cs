@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using App.Model;
-using App.Model.Cache;
 using App.Model.UnitUpdate;
 using SortKeys = App.Model.UnitUpdate.UnitSort.Keys;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using App.DataDefine;
 using UI.TransitionEffect;
 using UI.Module.Common;
 using UI.Module.Common.Popup;

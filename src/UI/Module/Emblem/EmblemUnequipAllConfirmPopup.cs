@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using App;
 using App.Model;
-using App.Model.Cache;
 using App.Service;
 using UI.Module.Common.Popup;
 using UI.Module.Rider.Common;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using OptionInfo = App.Data.MasterDB.Model.Option;
 using App.Model.UnitUpdate.Enhance;
 using App.Model.UnitUpdate;
 
