@@ -11,7 +11,7 @@ namespace UI.Module.QuestSelect
 	/// <summary>
 	/// The rewards of a finished guild-battle rival (FeatureService.ResponseGvgDone under
 	/// Keys.Result): what everyone got, what the player got for their own contribution, and the
-	/// top-contributor rewards. The rewards are received into the player's data when shown.
+	/// top-contributor rewards.
 	/// </summary>
 	public class FeatureContributionRewardPopup : PopupBase
 	{
@@ -32,15 +32,18 @@ namespace UI.Module.QuestSelect
 				rewardText.text = string.Empty;
 				return;
 			}
+			// The plate has already received these; the popup only lists them.
 			var received = new List<IReceivable>();
 			foreach (var rewards in new[] { result.all_rewards, result.own_rewards, result.rank1_rewards, result.rank2_rewards })
 			{
-				if (rewards != null)
+				if (rewards != null && rewards.rewards != null)
 				{
-					received.AddRange(Receivable.Receive(rewards));
+					foreach (var reward in rewards.rewards)
+					{
+						received.Add(Receivable.Create(reward));
+					}
 				}
 			}
-			UserData.NotifyChangeOwnUser();
 
 			var lines = new List<string>();
 			foreach (var r in received)
