@@ -46,7 +46,7 @@ public class BgmListNode : ScrollSelectListNode {
 		if (isCategoryNode())
 		{
 			// カテゴリに応じた名前にする。
-			categoryName.text = Series.GetByKey(bgm.series_id).title;
+			categoryName.text = App.Data.Series.GetByKey(bgm.series_id).title;
 		}
 		else
 		{

@@ -55,10 +55,10 @@ public class ModuleFactory
         return go;
     }
 
-    public static ModuleBase CreateModule<T>()
+    public static T CreateModule<T>() where T : ModuleBase
     {
         GameObject prefab = Create(typeof(T));
-        return GetModuleComponent(prefab);
+        return GetModuleComponent(prefab) as T;
     }
 
     public static ModuleBase GetModuleComponent(GameObject module)

@@ -386,7 +386,7 @@ public class PatrolPackage : PackageBase
 	/// </summary>
 	protected override void Update ()
 	{
-		if (UI.Module.Tutorial.TutorialManager.Instance.HasNavi())
+		if (TutorialManager.Instance.HasNavi())
 			return;
 		
 		if (this.existClearPatrol)

@@ -172,11 +172,11 @@ public class RiderDeckPackage : PackageBase
 
 		this.recommandCoefficient = new RecommandCoefficient()
 		{
-			hp = Constant.GetIntValue("recommend_hp"),
-			attack = Constant.GetIntValue("recommend_attack"),
-			attack_cool_time = Constant.GetIntValue("recommend_attack_cool_time"),
-			defense = Constant.GetIntValue("recommend_diffense"),
-			move_speed = Constant.GetIntValue("recommend_move_speed")
+			hp = App.Data.Constant.GetIntValue("recommend_hp"),
+			attack = App.Data.Constant.GetIntValue("recommend_attack"),
+			attack_cool_time = App.Data.Constant.GetIntValue("recommend_attack_cool_time"),
+			defense = App.Data.Constant.GetIntValue("recommend_diffense"),
+			move_speed = App.Data.Constant.GetIntValue("recommend_move_speed")
 		};
 
 		// フィルター対象の保存情報を読み込み

@@ -752,11 +752,11 @@ public class RiderPowerupPackage : PackageBase {
 	protected IEnumerator FuncTutorialToSelect()
 	{
 		UserItem uItem = new UserItem();
-		uItem.item_id = Constant.GetIntValue("tutorial_enhance_item_id", 0);
+		uItem.item_id = App.Data.Constant.GetIntValue("tutorial_enhance_item_id", 0);
 		this.tutorialMaterials = new List<UnitMaterial>();
 		// Builds tutorial_enhance_item_num copies that all refer to one UserItem. With a count of
 		// 0 the list is empty.
-		for (int i = 0; i < Constant.GetIntValue("tutorial_enhance_item_num", 0); i++)
+		for (int i = 0; i < App.Data.Constant.GetIntValue("tutorial_enhance_item_num", 0); i++)
 		{
 			this.tutorialMaterials.Add(UnitMaterial.Create(uItem));
 		}

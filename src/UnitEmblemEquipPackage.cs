@@ -633,7 +633,7 @@ public class UnitEmblemEquipPackage : PackageBase
 
 		switch (ret)
 		{
-			case ConfirmPopup.ConfirmResult.OK:
+			case ConfirmPopup.ConfirmResult.Yes:
 				// Yes saves to the server first and only then continues to moveAction.
 				yield return StartCoroutine(ExecuteEquip());
 				break;

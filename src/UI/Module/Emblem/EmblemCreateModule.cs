@@ -153,7 +153,7 @@ namespace UI.Module.Emblem
                     onFinish();
                 }
             };
-            Singleton<SceneManager>.Instance.AddPopup(emblemCreateResultPopup, datas: datas);
+            Singleton<SceneManager>.Instance.AddPopup(emblemCreateResultPopup, datas);
             // Resets the count after a successful creation so it does not carry over to the next
             // one.
             emblemCreate.ResetCreateCount();
@@ -176,7 +176,7 @@ namespace UI.Module.Emblem
             datas.Add(EmblemFilterPopup.TextKeys.CanText, Singleton<LocaleTextManager>.Instance.GetText("EMBLEM_FILTER_POPUP_CAN_CREATE"));
             datas.Add(EmblemFilterPopup.TextKeys.CanNotText, Singleton<LocaleTextManager>.Instance.GetText("EMBLEM_FILTER_POPUP_CAN_NOT_CREATE"));
             datas.Add(EmblemFilterPopup.TextKeys.TagText, Singleton<LocaleTextManager>.Instance.GetText("EMBLEM_FILTER_CREATE_PROPERTY"));
-            Singleton<SceneManager>.Instance.AddPopup(emblemFilterPopup, datas: datas);
+            Singleton<SceneManager>.Instance.AddPopup(emblemFilterPopup, datas);
         }
 
         public void DestroyPopup()
@@ -222,7 +222,7 @@ namespace UI.Module.Emblem
                 emblemCreatePopup.onCreateEmblem = OnCreateEmblem;
             }
             emblemCreatePopup.SetIsTutorial(isTutorial);
-            Singleton<SceneManager>.Instance.AddPopup(emblemCreatePopup, datas: datas, onClose: (ev) =>
+            Singleton<SceneManager>.Instance.AddPopup(emblemCreatePopup, datas, (ev) =>
             {
                 isPoppedEmblemCreate = false;
             });

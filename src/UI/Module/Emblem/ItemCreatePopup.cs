@@ -103,11 +103,11 @@ namespace UI.Module.Emblem {
 			createButton.interactable = itemCreate.CanCreate();
 			createButtonText.color = createButton.interactable ? Color.white : App.Colors.Disable;
 			string resKey = itemCreate.recipe.IsNormal() ? "CREATE" : "ITEM_EXCHANGE_BUTTON_TEXT";
-			createButtonText.text = Singleton<Common.LocaleTextManager>.Instance.GetText(resKey);
+			createButtonText.text = Singleton<LocaleTextManager>.Instance.GetText(resKey);
 			string termKey = itemCreate.recipe.IsNormal() ? "ITEM_CREATE_TERM" : "ITEM_EXCHANGE_TERM";
-			termTitle.text = Singleton<Common.LocaleTextManager>.Instance.GetText(termKey);
+			termTitle.text = Singleton<LocaleTextManager>.Instance.GetText(termKey);
 			string countKey = itemCreate.recipe.IsNormal() ? "ITEM_CREATE_NUM" : "ITEM_EXCHANGE_NUM";
-			countTtitle.text = Singleton<Common.LocaleTextManager>.Instance.GetText(countKey);
+			countTtitle.text = Singleton<LocaleTextManager>.Instance.GetText(countKey);
 			if (detailButton != null) {
 				detailButton.gameObject.SetActive((itemCreate.recipe.IsUnit()) ? true : false);
 			}
@@ -178,12 +178,12 @@ namespace UI.Module.Emblem {
 			bool canExpand = UserData.OwnUser.CanExpandMaxUnit();
 			// When the limit can't be expanded, only OK is offered, and IsOk leads to the expand
 			// flow.
-			ConfirmPopup.PresetKey presetKey = canExpand ? ConfirmPopup.PresetKey.YesNo : ConfirmPopup.PresetKey.OkOnly;
+			ConfirmPopup.PresetKey presetKey = canExpand ? ConfirmPopup.PresetKey.SimpleConfirm : ConfirmPopup.PresetKey.SimpleMessage;
 			Hashtable datas = ConfirmPopup.GetPreset(presetKey);
 			string noteKey = canExpand ? "ITEM_CREATE_UNIT_MAX_EXPANDABLE" : "ITEM_CREATE_UNIT_MAX";
-			datas[ConfirmPopup.keys.Note] = Singleton<Common.LocaleTextManager>.Instance.GetText(noteKey);
+			datas[ConfirmPopup.keys.Note] = Singleton<LocaleTextManager>.Instance.GetText(noteKey);
 			datas[ConfirmPopup.keys.CloseDisp] = true;
-			Singleton<SceneManager>.Instance.AddPopup(deckExtendConrimfPopup, Singleton<Common.LocaleTextManager>.Instance.GetText("CONFIRM"), (p) => {
+			Singleton<SceneManager>.Instance.AddPopup(deckExtendConrimfPopup, Singleton<LocaleTextManager>.Instance.GetText("CONFIRM"), (p) => {
 				ConfirmPopup popup = p as ConfirmPopup;
 				if (popup.IsOk()) {
 					ShowUnitExendPopup();

@@ -132,7 +132,7 @@ namespace UI.Module.Friend
 			guildBuffListModuleScript.Initialize();
 			// The maximum comes from a constant, not from the guild, so it is the same for every
 			// guild.
-			memberMax.text = Constant.GetIntValue("guild_member_max").ToString();
+			memberMax.text = App.Data.Constant.GetIntValue("guild_member_max").ToString();
 
 			tabButtonController.Initialize();
 			tabButtonController.OnChangeSelect = OnChangeTab;
@@ -234,9 +234,9 @@ namespace UI.Module.Friend
 			guildName.text = guildCommon.guildInfo.name;
 			memberNum.text = guildCommon.guildInfo.member_count.ToString ();
 			comment.text = guildCommon.guildInfo.comment;
-			style.text = GuildCondition.GetFirstDataDescription(GuildCondition.GuildConditionCategoryID.Style, guildCommon.guildInfo.condition_style_id);
+			style.text = App.Data.GuildCondition.GetFirstDataDescription(App.Model.GuildCondition.GuildConditionCategoryID.Style, guildCommon.guildInfo.condition_style_id);
 
-			if (Icon.IsEnableId (guildCommon.guildInfo.series_icon_id)) {
+			if (App.Data.Icon.IsEnableId (guildCommon.guildInfo.series_icon_id)) {
 				icon.SetIcon(guildCommon.guildInfo.series_icon_id);
 			}
 

@@ -58,7 +58,7 @@ namespace UI.Module.Inherit
 
 				string message = Singleton<LocaleTextManager>.Instance.GetText("DATA_INHERIT_ERROR_SETTING_PW");
 				App.Core.AppError error = new App.Core.AppError (
-					App.Core.ErrorCode.InvalidInput, message, App.Core.ErrorActionType.Return);
+					App.Core.ErrorCode.InvalidInput, message, App.Core.ErrorActionType.Return, null, null);
 
 				var popupParams = new Hashtable ();
 				popupParams.Add(ErrorPopup.Keys.Error, error);

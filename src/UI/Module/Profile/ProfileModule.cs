@@ -163,7 +163,7 @@ namespace UI.Module.Profile
 			// Works on a clone, so edits to this copy do not touch UserData.OwnUser; saved changes
 			// are written to OwnUser directly.
 			user = UserData.OwnUser.Clone() as User;
-			this.apRecoverSec = Constant.GetIntValue("user_recovery_sec_ap", 0);
+			this.apRecoverSec = App.Data.Constant.GetIntValue("user_recovery_sec_ap", 0);
 			// 表示更新しないと表示が更新されないので、表示も操作
 			if (actionPoint != null) {
 				actionPoint.text = string.Format(Singleton<LocaleTextManager>.Instance.GetText("PROFILE_AP"),

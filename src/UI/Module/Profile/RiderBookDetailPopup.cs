@@ -91,7 +91,7 @@ namespace UI.Module.Profile
 			{
 				foreach (var bookItem in bookList)
 				{
-					var unit = Data.Unit.GetByKey(bookItem);
+					var unit = App.Data.Unit.GetByKey(bookItem);
 					if (unit != null)
 					{
 						this.unitBookList.Add(unit);

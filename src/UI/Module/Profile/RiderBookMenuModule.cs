@@ -201,7 +201,7 @@ namespace UI.Module.Profile
 		public void UpdateBookList()
 		{
 			//　該当の全ライダーリストを取得
-			if (this.bookType == BookType.RIDER)
+			if (this.bookType == BookType.Unit)
 			{
 				// ライダー
 				this.allUnitList = App.Data.Unit.GetRiderList();
@@ -258,7 +258,7 @@ namespace UI.Module.Profile
 				});
 
 			// ユーザーが保持しているライダーの図鑑リストを取得
-			if (this.bookType == BookType.RIDER)
+			if (this.bookType == BookType.Unit)
 			{
 				// The same list instance is passed to the detail popup as "BookList".
 				this.unitBookList = UserData.RiderBookList;

@@ -211,7 +211,7 @@ namespace UI.Module.QuestSelect
 
                 // The cached terms popup is cast back from the close argument to read the player's
                 // answer.
-                Singleton<SceneManager>.Instance.AddPopup(this.guildBoardTermsPopup, region: string.Empty, onClose: p =>
+                Singleton<SceneManager>.Instance.AddPopup(this.guildBoardTermsPopup, title: string.Empty, onClose: p =>
                 {
                     var popup = p as Guild.GuildBoardTermsPopup;
                     if (popup.IsAgreed)
@@ -236,7 +236,7 @@ namespace UI.Module.QuestSelect
                 this.guildBoardPopup = ModuleFactory.CreateModule<Guild.GuildBoardPopup>();
             }
 
-            Singleton<SceneManager>.Instance.AddPopup(this.guildBoardPopup, region: string.Empty, onClose: _ => this.isDisabledInput = false);
+            Singleton<SceneManager>.Instance.AddPopup(this.guildBoardPopup, title: string.Empty, onClose: _ => this.isDisabledInput = false);
             if (this.guildBoardNoticeIcon.activeSelf) this.guildBoardNoticeIcon.SetActive(false);
         }
 
@@ -249,7 +249,7 @@ namespace UI.Module.QuestSelect
 
             var datas = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);
             datas[ConfirmPopup.keys.Note] = text;
-            Singleton<SceneManager>.Instance.AddPopup(this.confirmPopup, region: Singleton<LocaleTextManager>.Instance.GetText("ERROR"), onClose: onClose, datas: datas);
+            Singleton<SceneManager>.Instance.AddPopup(this.confirmPopup, title: Singleton<LocaleTextManager>.Instance.GetText("ERROR"), onClose: onClose, datas: datas);
         }
 
         /// <summary>
@@ -551,7 +551,7 @@ namespace UI.Module.QuestSelect
                 { Feature.FeatureGcFloorInfoPopup.Keys.FloorInfo.ToString(), this.floorInfoCache },
             };
             // The lock is cleared only when the popup closes.
-            Singleton<SceneManager>.Instance.AddPopup(this.floorInfoPopup, region: string.Empty, onClose: p =>
+            Singleton<SceneManager>.Instance.AddPopup(this.floorInfoPopup, title: string.Empty, onClose: p =>
             {
                 onDone();
             }, datas: datas);

@@ -26,7 +26,7 @@ public class StageBoostBalloonsManager : BoostBalloonsManager
 						var targetLevel = App.Data.Constant.GetIntValue("boost_target_level", 0);
 
 						// 対象レベル以下の場合のみ表示
-						if (targetLevel == 0 || App.Model.UserData.OwnUser.level <= targetLevel)
+						if (targetLevel == 0 || UserData.OwnUser.level <= targetLevel)
 						{
 								if (App.Data.Constant.IsExist("boost_factor_exp"))
 								{

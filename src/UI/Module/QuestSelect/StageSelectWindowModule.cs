@@ -524,7 +524,7 @@ namespace UI.Module.QuestSelect
             {
                 var hash = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);
                 hash[ConfirmPopup.keys.Note] = Singleton<LocaleTextManager>.Instance.GetText("QUEST_STAGE_GVG_UNCONFIRMED_RESULT");
-                package.ShowErrorPopup("ERROR", hash);
+                package.ShowErrorPopup("ERROR", hash, null);
                 return;
             }
 
@@ -613,7 +613,7 @@ namespace UI.Module.QuestSelect
         // 討伐情報の取得
         protected IEnumerator TryInitFeatureGvgData()
         {
-            Feature fet;
+            App.Model.Feature fet;
             if (!TryGetFeature(out fet) || !fet.IsGvg())
             {
                 yield break;
@@ -639,7 +639,7 @@ namespace UI.Module.QuestSelect
         // GC討伐戦情報の取得
         protected IEnumerator TryInitFeatureGcData()
         {
-            Feature fet;
+            App.Model.Feature fet;
             if (!TryGetFeature(out fet) || !fet.IsGc())
             {
                 yield break;
@@ -677,7 +677,7 @@ namespace UI.Module.QuestSelect
             int rivalId = featureGcRivalIdCache;
             featureGcRivalIdCache = -1;
 
-            Feature fet;
+            App.Model.Feature fet;
             if (!TryGetFeature(out fet) || !fet.IsGc())
             {
                 yield break;

@@ -78,9 +78,9 @@ namespace UI.Module.Shop
             // 石
             recoverItemList.Add(new APRecoverItem(0));
             // AP回復薬リスト
-            List<Model.Item> apItemList = Data.Item.GetList().FindAll(item => item.IsApMedicine());
+            List<App.Model.Item> apItemList = Data.Item.GetList().FindAll(item => item.IsApMedicine());
             // アイテム
-            foreach(Model.Item item in apItemList)
+            foreach(App.Model.Item item in apItemList)
             {
                 recoverItemList.Add(new APRecoverItem(item.id));
             }

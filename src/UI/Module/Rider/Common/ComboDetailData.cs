@@ -36,7 +36,7 @@ namespace UI.Module.Rider.Common
 
                 // A member counts as owned if the user owns any one of its matching units.
                 hasMember[ i ] = units.Exists(unit => {
-                    return App.UserData.Unit.List.Exists( userUnit => userUnit.resource_unit_id == unit.id );
+                    return UserData.Unit.List.Exists( userUnit => userUnit.resource_unit_id == unit.id );
                 });
                 // The display name comes from the first unit, so units must not be empty.
                 memberName[ i ] = App.Data.Unit.GetByKey( units[0].resource_unit_id ).GetFormattedName( " " );

@@ -145,7 +145,7 @@ namespace UI.Module.Rider.Common
 			var imgDownload = new ImageDownloadService ();
 			// itemStatus becomes visible only once the icon loads; on failure it stays hidden
 			// after AllHide.
-			StartCoroutine (imgDownload.GetAtlasSprite (ImageBundleType.Global, Util.AtlasNameManager.ConvertItemIconAtlasName (item.icon_id), string.Format ("icon_{0}", item.icon_id), 
+			StartCoroutine (imgDownload.GetAtlasSprite (ImageBundleType.Global, App.Util.AtlasNameManager.ConvertItemIconAtlasName (item.icon_id), string.Format ("icon_{0}", item.icon_id), 
 				(sp)=> {
 					if (itemImage != null) {
 						itemImage.sprite = sp;

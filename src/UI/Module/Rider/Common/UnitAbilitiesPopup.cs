@@ -58,7 +58,7 @@ namespace UI.Module.Rider.Common
 		{
 			// Visibility of the leader ability section follows a server constant and defaults to
 			// hidden.
-			bool isShowLeaderAbility = Constant.GetBoolValue ("unit_show_leader_ability", false);
+			bool isShowLeaderAbility = App.Data.Constant.GetBoolValue ("unit_show_leader_ability", false);
 			leaderAbilityObj.SetActive (isShowLeaderAbility);
 
 			// The character is passed under the "Unit" key; without it the texts keep earlier

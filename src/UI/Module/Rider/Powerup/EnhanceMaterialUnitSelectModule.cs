@@ -203,7 +203,7 @@ namespace UI.Module.Rider.Powerup
                 // them.
                 modelList.Add(material);
             }
-            List.AddList(tutorialMaterials);
+            List.AddList(tutorialMaterials, true);
             autoSelectText.text = Singleton<LocaleTextManager>.Instance.GetText("SELECT_AUTO");
         }
 

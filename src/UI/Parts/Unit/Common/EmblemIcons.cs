@@ -57,8 +57,8 @@ namespace UI.Parts.Unit.Common {
 			}
 				
 			for (int i = 0; i < slotCategories.Count; i++) {
-				// A NONE category disables the slot, whatever emblem sits at that index.
-				if (slotCategories [i] == Emblem.Category.NONE) {
+				// A None category disables the slot, whatever emblem sits at that index.
+				if (slotCategories [i] == Emblem.Category.None) {
 					icons [i].SetDisable ();
 					continue;
 				}

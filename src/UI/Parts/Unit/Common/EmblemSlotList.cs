@@ -52,7 +52,7 @@ namespace UI.Parts.Unit.Common
             for (var i = 0; i < nodes.Count; i++)
             {
                 // 初期状態で追加スロットをスロットを付けられないようにしておく
-                if (slotCategories[i] == Category.Disable)
+                if (slotCategories[i] == Category.None)
                 {
                     nodes[i].SetDisable();
                     continue;
