@@ -43,9 +43,9 @@ namespace UI.Module.Emblem {
 			itemNode.Draw(itemCreate, false);
 
 			if (itemCreate.recipe.IsNormal()) {
-				subtitle.text = Singleton<Common.LocaleTextManager>.Instance.GetText("ITEM_CREATE_SUCCESS");
+				subtitle.text = Singleton<LocaleTextManager>.Instance.GetText("ITEM_CREATE_SUCCESS");
 			} else {
-                subtitle.text = Singleton<Common.LocaleTextManager>.Instance.GetText("ITEM_EXCHANGE_RESULT_SUBTITLE");
+                subtitle.text = Singleton<LocaleTextManager>.Instance.GetText("ITEM_EXCHANGE_RESULT_SUBTITLE");
 			}
 		}
 
