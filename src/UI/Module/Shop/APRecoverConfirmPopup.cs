@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
 using App;
-using App.Data;
+using static App.Data;
 using App.Service;
 using SmokeTest;
 
@@ -78,9 +78,9 @@ namespace UI.Module.Shop
             // 石
             recoverItemList.Add(new APRecoverItem(0));
             // AP回復薬リスト
-            List<Model.Item> apItemList = Data.Item.GetList().FindAll(item => item.IsApMedicine());
+            List<App.Model.Item> apItemList = Data.Item.GetList().FindAll(item => item.IsApMedicine());
             // アイテム
-            foreach(Model.Item item in apItemList)
+            foreach(App.Model.Item item in apItemList)
             {
                 recoverItemList.Add(new APRecoverItem(item.id));
             }
