@@ -12,16 +12,11 @@ using UI.Module.Common;
 using UI.Module.Common.Header;
 using UI.Module.Common.Popup;
 using UI.Module.Common.Window;
-using UI.Module.Rider.Conclusion;
 using UI.Module.Rider.Evolution;
-using UI.Module.Rider.LimitBreak;
 using UI.Module.Rider.Powerup;
 using UI.Module.Rider.SpecialSkillEvolution;
-using UI.Parts.Unit.Card.Icon;
 using UI.Parts.Unit.Common;
 using UI.Parts.Unit.Enhance.Icon;
-using UI.Parts.Unit.List;
-using UI.Parts.Unit.Status;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -92,7 +87,7 @@ public class RiderEvolutionPackage : PackageBase {
             .PlaySE(SeId.CancelOrBack);
         Singleton<SceneManager>.Instance
             .NextScene(SceneLabel.Rider, true,
-                       TransitionEffect.EffectType.Wipe);
+                       UI.TransitionEffect.EffectType.Wipe);
     }
 
     private void OnClickUnitIconButton(UnitMaterial um,
@@ -177,7 +172,7 @@ public class RiderEvolutionPackage : PackageBase {
         Singleton<SceneManager>.Instance
             .NextScene(SceneLabel.RiderEvolutionPlay,
                        true,
-                       TransitionEffect.EffectType.None,
+                       UI.TransitionEffect.EffectType.None,
                        evolve.GetAnimationParams());
     }
 
@@ -188,7 +183,7 @@ public class RiderEvolutionPackage : PackageBase {
         }
         // The navigation needs an evolvable unit to point at. Without one it is skipped and the
         // overlay is never enabled.
-        UserRider target = UserData.Unit.GetCanEvolveUnit();
+        App.Model.UserRider target = UserData.Unit.GetCanEvolveUnit();
         if(target == null) {
             yield break;
         }

@@ -13,7 +13,7 @@ using UI.Module.WebView;
 using BattleScene.Logic;
 using App;
 using App.Core;
-using App.Data;
+using static App.Data;
 using App.Service;
 using App.Util;
 using Resource;
@@ -494,7 +494,7 @@ namespace Sollevik
 					}
 				};
 			}
-			SceneManager.Instance.NextScene(nextScene, true, TransitionEffect.EffectType.None, args, true);
+			SceneManager.Instance.NextScene(nextScene, true, UI.TransitionEffect.EffectType.None, args, true);
 			isProcessing = false;
 		}
 

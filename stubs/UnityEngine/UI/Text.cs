@@ -6,8 +6,8 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         [SerializeField] protected string m_Text = string.Empty;
-        [SerializeField] private Font m_Font;
         [SerializeField] private int m_FontSize = 14;
+        [SerializeField] private TextAnchor m_Alignment = TextAnchor.UpperLeft;
         [SerializeField] private float m_LineSpacing = 1f;
 
         public virtual string text
@@ -16,22 +16,16 @@ namespace UnityEngine.UI
             set { m_Text = string.IsNullOrEmpty(value) ? string.Empty : value; }
         }
 
-        public Font font
-        {
-            get { return m_Font; }
-            set { m_Font = value; }
-        }
-
         public int fontSize
         {
             get { return m_FontSize; }
             set { m_FontSize = value; }
         }
 
-        public float lineSpacing
+        public TextAnchor alignment
         {
-            get { return m_LineSpacing; }
-            set { m_LineSpacing = value; }
+            get { return m_Alignment; }
+            set { m_Alignment = value; }
         }
 
         public virtual float preferredWidth

@@ -10,7 +10,6 @@ using App.Model;
 using App.Service;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
-using UI.Parts.QuestSelect;
 
 namespace UI.Module.QuestSelect
 {
@@ -246,7 +245,7 @@ namespace UI.Module.QuestSelect
         /// True only when an area is set, its quest is a feature quest and the feature exists in
         /// master data.
         /// </summary>
-        protected bool TryGetFeature(out Feature fet)
+        protected bool TryGetFeature(out App.Model.Feature fet)
         {
             fet = null;
             if (area != null && area.Quest.IsFeature())
@@ -525,7 +524,7 @@ namespace UI.Module.QuestSelect
             {
                 var hash = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);
                 hash[ConfirmPopup.keys.Note] = Singleton<LocaleTextManager>.Instance.GetText("QUEST_STAGE_GVG_UNCONFIRMED_RESULT");
-                package.ShowErrorPopup("ERROR", hash);
+                package.ShowErrorPopup("ERROR", hash, null);
                 return;
             }
 
@@ -614,7 +613,7 @@ namespace UI.Module.QuestSelect
         // 討伐情報の取得
         protected IEnumerator TryInitFeatureGvgData()
         {
-            Feature fet;
+            App.Model.Feature fet;
             if (!TryGetFeature(out fet) || !fet.IsGvg())
             {
                 yield break;
@@ -640,7 +639,7 @@ namespace UI.Module.QuestSelect
         // GC討伐戦情報の取得
         protected IEnumerator TryInitFeatureGcData()
         {
-            Feature fet;
+            App.Model.Feature fet;
             if (!TryGetFeature(out fet) || !fet.IsGc())
             {
                 yield break;
@@ -678,7 +677,7 @@ namespace UI.Module.QuestSelect
             int rivalId = featureGcRivalIdCache;
             featureGcRivalIdCache = -1;
 
-            Feature fet;
+            App.Model.Feature fet;
             if (!TryGetFeature(out fet) || !fet.IsGc())
             {
                 yield break;

@@ -1,11 +1,10 @@
  using System.Collections.Generic;
 using System.Linq;
 using App;
-using App.Data;
+using static App.Data;
 using App.Model.UnitUpdate;
 using UI.Module.Rider.Common;
 using UI.Parts.Common;
-using UI.Parts.Controll;
 using UnityEngine;
 using UnityEngine.Events;
  using UnityEngine.UI;
@@ -204,7 +203,7 @@ namespace UI.Module.Rider.Powerup
                 // them.
                 modelList.Add(material);
             }
-            List.AddList(tutorialMaterials);
+            List.AddList(tutorialMaterials, true);
             autoSelectText.text = Singleton<LocaleTextManager>.Instance.GetText("SELECT_AUTO");
         }
 
