@@ -290,9 +290,22 @@ namespace BattleScene.Logic
 			return AddBufValue(new BattleAbility.UniqueType(AbilityDetail.Type.SpeedUp, 0, 0L), Character.GetBaseSpeed(roundUnit.speed));
 		}
 
+		/// <summary>
+		/// Riders in reach come first; with none, the user carrier is attacked once it is within
+		/// the enemy's carrier search length.
+		/// </summary>
 		protected override List<BattleObject> OnFindTargets()
 		{
-			return FindTargetCharacters<UserCharacter>();
+			var targets = FindTargetCharacters<UserCharacter>();
+			if (targets.Count == 0)
+			{
+				var carrier = Singleton<BattleObjectList>.Instance.Find<UserCarrier>().Find(obj => obj.IsTargetable() && !obj.IsDefeat());
+				if (carrier != null && SearchForCarrier(BattleIndexes.CreateFrom(carrier.GetPos()).IndexX))
+				{
+					targets.Add(carrier);
+				}
+			}
+			return targets;
 		}
 
 		protected override int GetConcurrentAttackCount()
