@@ -30,7 +30,7 @@ namespace UnityEngine
         static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
         static readonly List<KeyValuePair<Object, float>> s_PendingDestroy = new List<KeyValuePair<Object, float>>();
-        static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string, Type), MethodInfo> s_Methods = new Dictionary<(Type, string, Type), MethodInfo>();
         static bool s_InFrame;
         internal static int s_PendingIo;
 
@@ -240,7 +240,7 @@ namespace UnityEngine
 
         static MethodInfo FindMethod(Type type, string name, object arg)
         {
-            string key = type.AssemblyQualifiedName + ":" + name + ":" + (arg == null ? "" : arg.GetType().FullName);
+            var key = (type, name, arg == null ? null : arg.GetType());
             MethodInfo found;
             if (s_Methods.TryGetValue(key, out found)) return found;
             for (var t = type; t != null && found == null; t = t.BaseType)
