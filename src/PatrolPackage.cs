@@ -386,7 +386,7 @@ public class PatrolPackage : PackageBase
 	/// </summary>
 	protected override void Update ()
 	{
-		if (UI.Module.Tutorial.TutorialManager.Instance.HasNavi())
+		if (TutorialManager.Instance.HasNavi())
 			return;
 		
 		if (this.existClearPatrol)
@@ -480,7 +480,7 @@ public class PatrolPackage : PackageBase
 		yield return StartCoroutine(service.GetThumb<Texture2D>(id, (tex) =>
 		{
 			result.Value = tex;
-		}));
+		}, null));
 	}
 
 	private List<Patrol> GetClearPatrols()

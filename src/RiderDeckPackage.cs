@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using SceneModule;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,16 +13,13 @@ using UI.Module.UserRiderPopup;
 using UI.Parts.DragNode;
 using UI.Module.Common.Window;
 using UI.Module.Tutorial;
-using PackageDefine;
 using App;
 using App.Model;
 using App.Model.UnitUpdate;
 using App.Service;
-using App.Data;
-using Support.UI;
+using static App.Data;
 using JsonFx;
 using System.Linq;
-using UI.Module.Common.DialogBubble;
 
 public class RiderDeckPackage : PackageBase
 {
@@ -176,11 +172,11 @@ public class RiderDeckPackage : PackageBase
 
 		this.recommandCoefficient = new RecommandCoefficient()
 		{
-			hp = Constant.GetIntValue("recommend_hp"),
-			attack = Constant.GetIntValue("recommend_attack"),
-			attack_cool_time = Constant.GetIntValue("recommend_attack_cool_time"),
-			defense = Constant.GetIntValue("recommend_diffense"),
-			move_speed = Constant.GetIntValue("recommend_move_speed")
+			hp = App.Data.Constant.GetIntValue("recommend_hp"),
+			attack = App.Data.Constant.GetIntValue("recommend_attack"),
+			attack_cool_time = App.Data.Constant.GetIntValue("recommend_attack_cool_time"),
+			defense = App.Data.Constant.GetIntValue("recommend_diffense"),
+			move_speed = App.Data.Constant.GetIntValue("recommend_move_speed")
 		};
 
 		// フィルター対象の保存情報を読み込み
@@ -648,11 +644,11 @@ public class RiderDeckPackage : PackageBase
 		{
 			Hashtable args = new Hashtable();
 			args.Add(QuestSelectPackage.Keys.StageId.ToString(), backStageId.ToString());
-			SceneManager.Instance.NextScene(SceneLabel.QuestSelect, true, TransitionEffect.EffectType.Wipe, args, false);
+			SceneManager.Instance.NextScene(SceneLabel.QuestSelect, true, UI.TransitionEffect.EffectType.Wipe, args, false);
 		}
 		else
 		{
-			SceneManager.Instance.NextScene(SceneLabel.Rider, true, TransitionEffect.EffectType.Wipe);
+			SceneManager.Instance.NextScene(SceneLabel.Rider, true, UI.TransitionEffect.EffectType.Wipe);
 		}
 	}
 

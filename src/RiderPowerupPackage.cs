@@ -1,7 +1,7 @@
 using App;
 using System;
 using System.Linq;
-using App.Data;
+using static App.Data;
 using App.Model;
 using App.Service;
 using App.Model.UnitUpdate;
@@ -394,7 +394,7 @@ public class RiderPowerupPackage : PackageBase {
 	private void OnReturnButton()
 	{
 		Singleton<SoundManager>.Instance.PlaySE(SeId.CancelOrBack);
-		Singleton<SceneManager>.Instance.NextScene(SceneLabel.Rider, true, TransitionEffect.EffectType.Wipe);
+		Singleton<SceneManager>.Instance.NextScene(SceneLabel.Rider, true, UI.TransitionEffect.EffectType.Wipe);
 	}
 
 	private void OnIconBaseButton(UnitMaterial um, bool isSelected)
@@ -620,7 +620,7 @@ public class RiderPowerupPackage : PackageBase {
 		{
 			return;
 		}
-		Singleton<SceneManager>.Instance.NextScene(SceneLabel.RiderPowerupPlay, true, TransitionEffect.EffectType.None, this.enhance.GetAnimationParams(), false);
+		Singleton<SceneManager>.Instance.NextScene(SceneLabel.RiderPowerupPlay, true, UI.TransitionEffect.EffectType.None, this.enhance.GetAnimationParams(), false);
 	}
 
 	public override void OnFinishOutAnimation()
@@ -752,11 +752,11 @@ public class RiderPowerupPackage : PackageBase {
 	protected IEnumerator FuncTutorialToSelect()
 	{
 		UserItem uItem = new UserItem();
-		uItem.item_id = Constant.GetIntValue("tutorial_enhance_item_id", 0);
+		uItem.item_id = App.Data.Constant.GetIntValue("tutorial_enhance_item_id", 0);
 		this.tutorialMaterials = new List<UnitMaterial>();
 		// Builds tutorial_enhance_item_num copies that all refer to one UserItem. With a count of
 		// 0 the list is empty.
-		for (int i = 0; i < Constant.GetIntValue("tutorial_enhance_item_num", 0); i++)
+		for (int i = 0; i < App.Data.Constant.GetIntValue("tutorial_enhance_item_num", 0); i++)
 		{
 			this.tutorialMaterials.Add(UnitMaterial.Create(uItem));
 		}

@@ -11,7 +11,6 @@ using UI.Module.Emblem;
 using UI.Module.Rider.Common;
 using UI.Module.Rider.Emblem;
 
-using UI.Parts.Rider;
 using UI.Parts.Unit.Common;
 
 using UI.Module.Common;
@@ -19,7 +18,6 @@ using UI.Module.Common.Popup;
 using UI.Module.Common.Header;
 using UI.Module.Common.Window;
 using UI.Module.Tutorial;
-using UI.Parts.Common.NoticeIcon;
 using System;
 
 /// <summary>
@@ -635,7 +633,7 @@ public class UnitEmblemEquipPackage : PackageBase
 
 		switch (ret)
 		{
-			case ConfirmPopup.ConfirmResult.OK:
+			case ConfirmPopup.ConfirmResult.Yes:
 				// Yes saves to the server first and only then continues to moveAction.
 				yield return StartCoroutine(ExecuteEquip());
 				break;

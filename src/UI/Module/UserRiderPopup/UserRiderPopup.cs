@@ -2,11 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using App.Data;
+using static App.Data;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using CanvasLabel = Sprite.CanvasLabel;
 
 namespace UI.Module.UserRiderPopup
 {

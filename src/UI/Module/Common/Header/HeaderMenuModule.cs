@@ -5,10 +5,8 @@ using UnityEngine.UI;
 using UI;
 using App;
 using UI.Module;
-using UI.Module.Splash;
 using UI.Module.MyData;
 using UI.Module.Shop;
-using UI.Parts.Header;
 
 namespace UI.Module.Common.Header
 {
@@ -111,7 +109,6 @@ namespace UI.Module.Common.Header
         private App.Model.Level level;
         private App.Model.Level nextLevel;
 
-        [SerializeField]
         public UnityEngine.Events.UnityAction MenuButtonClickCallback
         {
             private get;

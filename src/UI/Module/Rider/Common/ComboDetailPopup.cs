@@ -6,7 +6,7 @@ using App.Model;
 using UI.Module.Common.Popup;
 using UI.Parts.Common;
 using UI.Module.Common;
-using App.Data;
+using static App.Data;
 
 namespace UI.Module.Rider.Common
 {
@@ -31,7 +31,7 @@ namespace UI.Module.Rider.Common
             if (comboInfoList == null)
             {
                 List<Unit> currentUnits = new List<Unit>();
-                Deck activeDeck = UserData.OwnUser.GetActiveDeck();
+                App.Model.Deck activeDeck = UserData.OwnUser.GetActiveDeck();
                 if (activeDeck != null)
                 {
                     // Empty rider slots and riders without a unit are skipped.
