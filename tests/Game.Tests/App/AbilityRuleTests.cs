@@ -1,5 +1,5 @@
 using App.Model;
-using UnityEngine;
+using Game.Tests.Net;
 using Xunit;
 using Data = App.Data;
 
@@ -18,7 +18,7 @@ namespace Game.Tests.AppLayer
 
 		public AbilityRuleTests()
 		{
-			EngineLoop.Reset();
+			NetTestServer.ResetEngine();
 			Data.AbilityDetail.InitFromArray(new[] {
 				Detail(601, 1), Detail(601, 2), Detail(601, 3), Detail(601, 4), Detail(601, 5),
 				Detail(602, 1), Detail(602, 2), Detail(602, 3) });
@@ -30,8 +30,9 @@ namespace Game.Tests.AppLayer
 			var ability = new Ability { id = 60, detail_1 = 601, detail_2 = 0, detail_3 = 602 };
 
 			Assert.Equal(3, ability.GetMaxLeveL());
+			// The details at a level leave out a detail that does not reach it.
 			Assert.Equal(2, ability.GetAbilityDetail(1).Count);
-			Assert.Empty(ability.GetAbilityDetail(4));
+			Assert.Single(ability.GetAbilityDetail(4));
 		}
 
 		[Fact]
