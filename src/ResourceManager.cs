@@ -102,7 +102,7 @@ public class ResourceManager : Singleton<ResourceManager>
 		return batchAssetDownloader.Download(onProgress, onFail, onComplete);
 	}
 
-	public IEnumerator GetAssetLoaderRoutine(Action<float> onProgress, Action<ErrorCode> onFail, Action onComplete)
+	public IEnumerator GetAssetLoaderRoutine(Action<float> onProgress, Action<string> onFail, Action onComplete)
 	{
 		return batchAssetLoader.Load(onProgress, onFail, onComplete);
 	}

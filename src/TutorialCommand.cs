@@ -16,6 +16,22 @@ public class TutorialCommand
 		this.args = line.Split(',');
 	}
 
+	/// <summary>
+	/// The raw field; past the end it warns and gives null, like AdvCommand.
+	/// </summary>
+	public string this[int i]
+	{
+		get
+		{
+			if (i >= args.Length)
+			{
+				Debug.LogWarningFormat("index out of range. index:{0}, line:{1}, len:{2}", i, line, args.Length);
+				return null;
+			}
+			return args[i];
+		}
+	}
+
 	public string Command
 	{
 		get { return GetString(0, string.Empty); }

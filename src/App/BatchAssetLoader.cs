@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using App.Core;
 using Resource;
 
 namespace App
@@ -21,16 +20,10 @@ namespace App
 		private int errorNum;
 
 		private Action<float> onProgress;
-		private Action<ErrorCode> onFail;
+		private Action<string> onFail;
 		private Action onComplete;
-		private UnityEngine.Coroutine loading;
 
 		public int ErrorNum { get { return errorNum; } }
-
-		/// <summary>
-		/// True from StartLoad until the load ends or is stopped.
-		/// </summary>
-		public bool IsWorking { get; private set; }
 
 		public virtual void Initialize(Hashtable sceneParams)
 		{
@@ -48,33 +41,16 @@ namespace App
 			return this.preloadList.Count > 0;
 		}
 
-		/// <summary>
-		/// Runs Load on this component.
-		/// </summary>
-		public void StartLoad(Action<float> progress, Action<ErrorCode> fail, Action complete)
+		public IEnumerator GetLoadRoutine(Action<float> progress, Action<string> fail, Action complete)
 		{
-			this.loading = StartCoroutine(Load(progress, fail, complete));
+			return Load(progress, fail, complete);
 		}
 
-		/// <summary>
-		/// Stops a running load; its completion callback is not called.
-		/// </summary>
-		public void Stop()
-		{
-			if (this.loading != null)
-			{
-				StopCoroutine(this.loading);
-				this.loading = null;
-			}
-			this.IsWorking = false;
-		}
-
-		public IEnumerator Load(Action<float> progress, Action<ErrorCode> fail, Action complete)
+		public IEnumerator Load(Action<float> progress, Action<string> fail, Action complete)
 		{
 			this.onProgress = progress;
 			this.onFail = fail;
 			this.onComplete = complete;
-			this.IsWorking = true;
 
 			int allNum = this.preloadList.Count;
 			// New entries a preload adds while running are run as well.
@@ -88,8 +64,6 @@ namespace App
 					this.onProgress(this.loadedNum / (float)allNum);
 				}
 			}
-			this.IsWorking = false;
-			this.loading = null;
 			FinishAll();
 		}
 
@@ -111,7 +85,7 @@ namespace App
 			Debug.LogWarning("preload error: " + error);
 			if (this.onFail != null)
 			{
-				this.onFail(AppError.WWWError2ErrorCode(error));
+				this.onFail(error);
 			}
 		}
 

@@ -11,6 +11,14 @@ namespace App.Model
         public const int TYPE_STYLE = 1;
 
         /// <summary>
+        /// The condition categories by name, for GuildConditionData's type argument.
+        /// </summary>
+        public static class GuildConditionCategoryID
+        {
+            public const int Style = TYPE_STYLE;
+        }
+
+        /// <summary>
         /// :Join不申請ON
         /// </summary>
         public const int JOIN_FREE_ON = 1;

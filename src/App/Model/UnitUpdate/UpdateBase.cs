@@ -183,7 +183,7 @@ namespace App.Model.UnitUpdate
 			return new Hashtable { { "Update", this } };
 		}
 
-		protected void SetUpdated(UserRider updated)
+		public void SetUpdated(UserRider updated)
 		{
 			this.unitUpdated = updated;
 		}
