@@ -333,8 +333,6 @@ namespace GameServerStandIn
 					return Ok(new Dictionary<string, object> { { "purchase_result", new object[0] } });
 				case "shop/list":
 					return Ok(new Dictionary<string, object> { { "shop_list", new object[0] }, { "guild_abilities", new object[0] } });
-				case "present/list":
-					return Ok(new Dictionary<string, object> { { "presents", new object[0] } });
 				case "book/list":
 				case "achievement/list":
 				case "feature/news":
@@ -367,6 +365,9 @@ namespace GameServerStandIn
 					return Ok(new Dictionary<string, object> { { "follow_num", user.Follows.Count } });
 				}
 			}
+			string[] lists;
+			if (EmptyLists.TryGetValue(path, out lists))
+				return Ok(lists.ToDictionary(f => f, f => (object)new object[0]));
 			if (KnownPaths.Contains(path)) return Ok();
 			status = 404;
 			return ErrorBody("404", "no such api: " + path, "Return");
@@ -485,6 +486,31 @@ namespace GameServerStandIn
 				new Dictionary<string, object> { { "id", 1 }, { "icon_id", 1 }, { "name", "item 1" }, { "description", "" }, { "resource_type", 1 } },
 				new Dictionary<string, object> { { "id", 2 }, { "icon_id", 2 }, { "name", "item 2" }, { "description", "" }, { "resource_type", 1 } } };
 		}
+
+		/// <summary>The list fields each of those replies' Response type reads; they come empty.</summary>
+		private static readonly Dictionary<string, string[]> EmptyLists = new Dictionary<string, string[]> {
+			{ "battle/list", new[] { "battles", "missions" } },
+			{ "battle/rewardlist", new[] { "stage_reward" } },
+			{ "battle/start", new[] { "missions", "supports", "favorite_series_ids", "guild_buf_ability_ids" } },
+			{ "battle/win", new[] { "missions" } },
+			{ "emblem/create", new[] { "user_emblems" } },
+			{ "gasha/list", new[] { "free_gasha_list", "pay_gasha_list", "premium_gasha_list", "box_gasha_list", "other_gasha_list" } },
+			{ "gasha/purchase", new[] { "result_riders" } },
+			{ "guild/apply", new[] { "guild_abilities" } },
+			{ "guild/create", new[] { "guild_abilities" } },
+			{ "guild/getScouts", new[] { "list" } },
+			{ "guild/info", new[] { "guild_abilities" } },
+			{ "guild/mb/list", new[] { "list" } },
+			{ "guild/mb/next", new[] { "list" } },
+			{ "guild/mb/post", new[] { "list" } },
+			{ "guild/members", new[] { "list" } },
+			{ "guild/recommandlist", new[] { "guild_list" } },
+			{ "guild/scoutConfirm", new[] { "guild_abilities" } },
+			{ "guild/search", new[] { "guild_list" } },
+			{ "patrol/list", new[] { "list" } },
+			{ "present/list", new[] { "list" } },
+			{ "unit/evolve", new[] { "decks" } },
+		};
 
 		/// <summary>Paths the client calls whose reply carries only the common fields here.</summary>
 		private static readonly HashSet<string> KnownPaths = new HashSet<string> {
