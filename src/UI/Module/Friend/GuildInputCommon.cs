@@ -1,10 +1,6 @@
 namespace UI.Module.Friend
 {
-    using App.Model;
-    using static App.Data;
-    using UI.Parts.Common.Icon;
     using UnityEngine;
-    using UI.Parts;
     using UnityEngine.UI;
 
     /// <summary>
