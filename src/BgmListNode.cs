@@ -1,4 +1,3 @@
-using static App.Data;
 using App.Model;
 using System;
 using System.Collections.Generic;

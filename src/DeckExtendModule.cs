@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 
 using App.Core;
-using static App.Data;
 
 using UI.Module.Common.Popup;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using App;
-using static App.Data;
 using App.Util;
 using App.Core;
 using UI;

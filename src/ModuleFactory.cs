@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using static App.Data;
 using UnityEngine;
 using System.Text.RegularExpressions;
 public class ModuleFactory

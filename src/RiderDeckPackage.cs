@@ -17,7 +17,6 @@ using App;
 using App.Model;
 using App.Model.UnitUpdate;
 using App.Service;
-using static App.Data;
 using JsonFx;
 using System.Linq;
 

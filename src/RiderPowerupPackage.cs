@@ -1,7 +1,6 @@
 using App;
 using System;
 using System.Linq;
-using static App.Data;
 using App.Model;
 using App.Service;
 using App.Model.UnitUpdate;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using UI.Module.Common.Popup;
 using UnityEngine.UI;
-using static App.Data;
 using App.Model;
 using System.Collections.Generic;
 

@@ -6,7 +6,6 @@ namespace UI.Module.Emblem {
 	using UnityEngine;
 
 	using App.Core;
-	using static App.Data;
 	using App.Model;
 	using App.Service;
 

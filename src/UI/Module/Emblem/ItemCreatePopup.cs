@@ -6,7 +6,6 @@ namespace UI.Module.Emblem {
 	using UnityEngine.UI;
 
 	using App.Model;
-    using static App.Data;
 
 	using UI.Parts;
 	using UI.Module.Common;

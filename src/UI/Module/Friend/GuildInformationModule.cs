@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
 using App.Service;
-using static App.Data;
 using App.Model;
 using UI.Module.Guild;
 using UI.Module.MyData;

@@ -3,7 +3,6 @@ namespace UI.Module.Friend
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;
-    using static App.Data;
     using App.Model;
     using App.Util;
     using UI.Module.Common.Popup;

@@ -3,7 +3,6 @@ namespace UI.Module.Profile
     using System.Collections;
     using System.Collections.Generic;
     using App.Core;
-    using static App.Data;
     using App.Model;
     using App.Service;
     using App.Util;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using App;
-using static App.Data;
 using App.Model;
 using UI.Module.Common;
 using UI.Module.Common.Popup;

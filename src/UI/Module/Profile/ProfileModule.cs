@@ -12,7 +12,6 @@ using App;
 using App.Model;
 using App.Service;
 using App.Util;
-using static App.Data;
 using App.View.Common;
 
 namespace UI.Module.Profile

@@ -6,7 +6,6 @@ using App.Model;
 using UI.Module.Common.Popup;
 using UI.Parts.Common;
 using UI.Module.Common;
-using static App.Data;
 
 namespace UI.Module.Rider.Common
 {

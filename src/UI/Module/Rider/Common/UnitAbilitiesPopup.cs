@@ -1,5 +1,4 @@
 using System.Collections;
-using static App.Data;
 using App.Model;
 using UI.Module.Common.Popup;
 using UnityEngine;

@@ -6,7 +6,6 @@ using UI.Parts.Common.Icon;
 using App.Model;
 using UI.Module.Common;
 using UI.Parts.DragNode;
-using static App.Data;
 
 namespace UI.Module.Rider.Deck
 {

@@ -1,4 +1,3 @@
-using static App.Data;
 using App.Model;
 using App.Model.UnitUpdate;
 using UI.Module.Common;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using static App.Data;
 using App.Model.UnitUpdate.Enhance;
 using UI.Module.Base;
 using UI.Parts.Unit.Enhance.Icon;

@@ -1,5 +1,4 @@
 using App;
-using static App.Data;
 using static App.Model.Emblem;
 using UI.Parts.Common.Icon;
 using UnityEngine;
