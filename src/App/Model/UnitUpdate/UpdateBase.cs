@@ -74,6 +74,17 @@ namespace App.Model.UnitUpdate
 			this.materials = list ?? new List<ConsumeMaterial>();
 		}
 
+		/// <summary>
+		/// The material is among those chosen: the same user unit, or an item of the same id.
+		/// </summary>
+		public bool IsInMaterial(UnitMaterial mat)
+		{
+			if (mat == null) return false;
+			if (mat.IsUnit) return this.materials.Any(m => m.IsUnit && m.idUser == mat.unit.id);
+			if (mat.IsItem) return this.materials.Any(m => m.IsItem && m.idMaster == mat.item.item_id);
+			return false;
+		}
+
 		public List<ConsumeMaterial> GetMaterials()
 		{
 			return this.materials;
@@ -87,6 +98,22 @@ namespace App.Model.UnitUpdate
 		public List<ConsumeMaterial> GetMaterialItems()
 		{
 			return this.materials.Where(mat => mat.IsItem).ToList();
+		}
+
+		/// <summary>
+		/// The chosen materials as list entries: one per unit, one per item used.
+		/// </summary>
+		public List<UnitMaterial> GetUnitMaterials()
+		{
+			return this.materials.SelectMany(mat => mat.ConvertToUnitMaterials()).ToList();
+		}
+
+		/// <summary>
+		/// A rare unit is among the material units.
+		/// </summary>
+		public bool HasMaterialUnitRare()
+		{
+			return GetMaterialUnits().Any(mat => mat.masterUnit != null && mat.masterUnit.IsRare());
 		}
 
 		/// <summary>
@@ -172,14 +199,18 @@ namespace App.Model.UnitUpdate
 		}
 
 		/// <summary>
-		/// Applies the server's result to the user data: the consumed units are removed, the items
-		/// used up, and the base is replaced by the updated unit.
+		/// Applies the server's result to the user data: the consumed user units are removed, the
+		/// items used up, and the base is replaced by the updated unit. Unit materials named only by
+		/// a recipe (no user unit, idUser 0) are left to the server's unit list.
 		/// </summary>
 		protected void Updated()
 		{
 			foreach (var mat in GetMaterialUnits())
 			{
-				UserData.Unit.RemoveById(mat.idUser);
+				if (mat.idUser != 0)
+				{
+					UserData.Unit.RemoveById(mat.idUser);
+				}
 			}
 			foreach (var mat in GetMaterialItems())
 			{
