@@ -51,7 +51,7 @@ namespace Resource
                                            string atlasName,
                                            string spriteName,
                                            Action<Sprite> onSuccess,
-                                           Action<string> onFail,
+                                           Action<string> onFail = null,
                                            bool useErrorHandling = true )
         {
             // Returns null for bundle types that CreateBundleData does not handle, and the access

@@ -78,7 +78,7 @@ namespace UI.Module.Common.Header
 
 			// OnFinish must remove this handler. Otherwise the event keeps a reference to the
 			// module.
-			this.UserData.OnChangeOwnUser += this.ShowBurningTimeConditionHide;
+			UserData.OnChangeOwnUser += this.ShowBurningTimeConditionHide;
 
 			textList.Clear();
 
@@ -96,7 +96,7 @@ namespace UI.Module.Common.Header
 				// ブーストレベル上限が0でなく、
 				// レベルが上限値以下の場合は、ブーストが有効。
 				// 両方を満たしていた場合は、文言を表示する
-				if(0 != boostLevelLimit && this.UserData.OwnUser.level <= boostLevelLimit)
+				if(0 != boostLevelLimit && UserData.OwnUser.level <= boostLevelLimit)
 				{
 					// AP回復量文言
 					if(App.Data.Constant.IsExist("boost_factor_ap"))
@@ -164,7 +164,7 @@ namespace UI.Module.Common.Header
 		/// </summary>
 		public void OnFinish()
 		{
-			this.UserData.OnChangeOwnUser -= this.ShowBurningTimeConditionHide;
+			UserData.OnChangeOwnUser -= this.ShowBurningTimeConditionHide;
 		}
 		#region Animation methods
 		protected override void OnStartShow()
@@ -231,7 +231,7 @@ namespace UI.Module.Common.Header
 			}
 
 			// 課金状態
-			yield return this.WaitToNextText(false == this.UserData.Item.IsVipValid());
+			yield return this.WaitToNextText(false == UserData.Item.IsVipValid());
 		}
 
 		/// <summary>
@@ -363,7 +363,7 @@ namespace UI.Module.Common.Header
 		/// </summary>
 		private void ShowBurningTimeConditionHide()
 		{
-			if(this.UserData.Item.IsVipValid())
+			if(UserData.Item.IsVipValid())
 			{
 				// VIPが有効だったら表示条件を非表示
 				this.Hide();
