@@ -233,7 +233,7 @@ namespace UI.Module.Friend
 			guildName.text = guildCommon.guildInfo.name;
 			memberNum.text = guildCommon.guildInfo.member_count.ToString ();
 			comment.text = guildCommon.guildInfo.comment;
-			style.text = App.Data.GuildCondition.GetFirstDataDescription(App.Model.GuildCondition.GuildConditionCategoryID.Style, guildCommon.guildInfo.condition_style_id);
+			style.text = App.Data.GuildCondition.GetFirstDataDescription(App.Model.GuildCondition.TYPE_STYLE, guildCommon.guildInfo.condition_style_id);
 
 			if (App.Data.Icon.IsEnableId (guildCommon.guildInfo.series_icon_id)) {
 				icon.SetIcon(guildCommon.guildInfo.series_icon_id);
