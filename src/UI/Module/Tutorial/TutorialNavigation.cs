@@ -367,8 +367,8 @@ namespace UI.Module.Tutorial
         /// <returns></returns>
         private IEnumerator CmdLoadResource(TutorialCommand command)
         {
-            string type = command[1];
-            string filename = command[2];
+            string type = command.GetString(1);
+            string filename = command.GetString(2);
 
             switch (type.ToLower())
             {
