@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
 using App.Service;
-using static App.Data;
 using App.Model;
 using UI.Module.Guild;
 using UI.Module.MyData;
@@ -234,7 +233,7 @@ namespace UI.Module.Friend
 			guildName.text = guildCommon.guildInfo.name;
 			memberNum.text = guildCommon.guildInfo.member_count.ToString ();
 			comment.text = guildCommon.guildInfo.comment;
-			style.text = App.Data.GuildCondition.GetFirstDataDescription(App.Model.GuildCondition.GuildConditionCategoryID.Style, guildCommon.guildInfo.condition_style_id);
+			style.text = App.Data.GuildCondition.GetFirstDataDescription(App.Model.GuildCondition.TYPE_STYLE, guildCommon.guildInfo.condition_style_id);
 
 			if (App.Data.Icon.IsEnableId (guildCommon.guildInfo.series_icon_id)) {
 				icon.SetIcon(guildCommon.guildInfo.series_icon_id);
