@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using BattleScene;
 using BattleScene.Logic;
 using GameApp = App;
-using App.Data;
 using SmokeTest;
 using App.Model;
 
