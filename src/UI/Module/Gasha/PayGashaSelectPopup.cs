@@ -136,7 +136,7 @@ namespace UI.Module.Gasha
             // This coroutine reads this.gasha, so it must start after the assignment above.
             StartCoroutine(LoadTicketIcons());
 
-            var user = App.UserData.OwnUser;
+            var user = UserData.OwnUser;
 
             //持ってる無償石
             haveRsNumText.text = user.coin.ToString();
@@ -399,7 +399,7 @@ namespace UI.Module.Gasha
 
         protected bool IsValidLot(bool isLump, bool isPayOnly)
         {
-            var userData = App.UserData.OwnUser;
+            var userData = UserData.OwnUser;
 
             if (isLump)
             {

@@ -110,7 +110,7 @@ namespace UI.Module.Gasha
                 //支払ってる石の対象ガシャが 有償石ならPayをつける
                 payText.gameObject.SetActive(isPayCoinOnly);
                 //対象の石の所持数
-                haveResourceNumText.text = App.UserData.OwnUser.GetCoin(isPayCoinOnly).ToString();
+                haveResourceNumText.text = UserData.OwnUser.GetCoin(isPayCoinOnly).ToString();
                 //単発金額
                 priceOne.text = string.Format("x{0}", gasha.price.ToString());
             }
@@ -204,7 +204,7 @@ namespace UI.Module.Gasha
 			
 			// The coin type checked here matches the one shown in UpdateView, pay coins only when
 			// IsPayCoinOnly. Ticket draws skip the check.
-			if (!isUseTicket && App.UserData.OwnUser.GetCoin(gasha.IsPayCoinOnly()) < gasha.price)
+			if (!isUseTicket && UserData.OwnUser.GetCoin(gasha.IsPayCoinOnly()) < gasha.price)
 			{
 				// The popup stays open after the store, so the player can retry.
 				yield return Singleton<IAPManager>.Instance.StartPayment();
