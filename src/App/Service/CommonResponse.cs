@@ -17,6 +17,9 @@ namespace App.Service
 
         /// <summary>An error whose action is Return: the player goes back to the previous screen.</summary>
         public bool IsErrorReturn { get { return error != null && error.IsErrorActionReturn; } }
+
+        /// <summary>The server's error code as a number; 0 without an error block.</summary>
+        public int ErrorCode { get { int code; return error != null && int.TryParse(error.error_code, out code) ? code : 0; } }
     }
 }
 

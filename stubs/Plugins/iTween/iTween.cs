@@ -99,6 +99,7 @@ public class iTween : MonoBehaviour
 	public static void MoveFrom(GameObject target, Hashtable args) { Launch(target, args, Kind.Move, "from"); }
 	public static void MoveBy(GameObject target, Hashtable args) { Launch(target, args, Kind.Move, "by"); }
 	public static void ScaleTo(GameObject target, Hashtable args) { Launch(target, args, Kind.Scale, "to"); }
+	public static void ScaleTo(GameObject target, Vector3 scale, float time) { ScaleTo(target, Hash("scale", scale, "time", time)); }
 	public static void ScaleFrom(GameObject target, Hashtable args) { Launch(target, args, Kind.Scale, "from"); }
 	public static void RotateTo(GameObject target, Hashtable args) { Launch(target, args, Kind.Rotate, "to"); }
 	public static void RotateAdd(GameObject target, Hashtable args) { Launch(target, args, Kind.Rotate, "add"); }
@@ -128,6 +129,11 @@ public class iTween : MonoBehaviour
 		ColorTo(target, Hash("color", color, "time", time));
 	}
 
+	public static void FadeTo(GameObject target, float alpha, float time)
+	{
+		FadeTo(target, Hash("alpha", alpha, "time", time));
+	}
+
 	public static void FadeTo(GameObject target, Hashtable args)
 	{
 		args = Clean(args);
@@ -147,6 +153,18 @@ public class iTween : MonoBehaviour
 		foreach (iTween tween in target.GetComponents<iTween>())
 		{
 			if (!tween.disposed)
+			{
+				tween.Dispose();
+			}
+		}
+	}
+
+	/// Stops the target's tweens of one kind ("move", "scale", "shake"...).
+	public static void Stop(GameObject target, string type)
+	{
+		foreach (iTween tween in target.GetComponents<iTween>())
+		{
+			if (!tween.disposed && string.Equals(tween.kind.ToString(), type, System.StringComparison.OrdinalIgnoreCase))
 			{
 				tween.Dispose();
 			}

@@ -234,6 +234,26 @@ namespace UnityEngine
         public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
     }
 
+    /// A controller that plays another controller's states with some clips swapped by name.
+    public class AnimatorOverrideController : RuntimeAnimatorController
+    {
+        readonly System.Collections.Generic.Dictionary<string, AnimationClip> m_Overrides = new System.Collections.Generic.Dictionary<string, AnimationClip>();
+
+        public AnimatorOverrideController(RuntimeAnimatorController controller)
+        {
+            runtimeAnimatorController = controller;
+            if (controller != null) animationClips = controller.animationClips;
+        }
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
+        public AnimationClip this[string name]
+        {
+            get { AnimationClip clip; return m_Overrides.TryGetValue(name, out clip) ? clip : null; }
+            set { m_Overrides[name] = value; }
+        }
+    }
+
     public enum AnimatorCullingMode { AlwaysAnimate = 0, CullUpdateTransforms = 1, CullCompletely = 2 }
     public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
 

@@ -52,6 +52,9 @@ namespace UnityEngine
             EngineLoop.ScheduleDestroy(obj, t);
         }
 
+        /// The old name of Destroy.
+        public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
+
         public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
         {

@@ -26,13 +26,13 @@ public class ErrorManagerTests
         var second = new ErrorHandleRequest(Routine(log, "second", 1));
         manager.queue.Enqueue(first);
         manager.queue.Enqueue(second);
-        var load = SceneManager.LoadSceneAsync("Title");
+        var load = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync("Title");
 
         Assert.True(EngineLoop.RunUntil(() => second.isDone, 100));
 
         Assert.Equal(new[] { "first start", "first end", "second start", "second end" }, log);
         Assert.True(load.isDone);
-        Assert.Equal("Title", SceneManager.GetActiveScene().name);
+        Assert.Equal("Title", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.True(manager != null);
         Assert.Same(manager, ErrorManager.Instance);
     }

@@ -385,10 +385,10 @@ namespace UI.Module.Rider.Common
             else
             {
                 // Low, High and Max (1 to 3) map onto consecutive animation types starting at
-                // RedGaugeEmpty. For example, High gives RedGaugeEmpty + 1. This relies on the
+                // GaugeLevelLow. For example, High gives GaugeLevelLow + 1. This relies on the
                 // enum order of both types.
                 var gaugeIndex = (int)state - 1;
-                cardAnim.PlayAnimation((BattleCardAnimation.AnimationType)(BattleCardAnimation.AnimationType.RedGaugeEmpty + gaugeIndex), null);
+                cardAnim.PlayAnimation((BattleCardAnimation.AnimationType)(BattleCardAnimation.AnimationType.GaugeLevelLow + gaugeIndex), null);
             }
 
             gaugeState = state;

@@ -102,6 +102,36 @@ namespace UI.Parts.Common.Icon
 			SetVisibleLevel(false);
 		}
 
+		/// <summary> アイコンセット(エンブレム) </summary>
+		public virtual void SetIcon(Emblem emblem)
+		{
+			InitIconOnce();
+			IconType = IconType.Emblem;
+			Id = emblem == null ? 0 : emblem.id;
+			iconContent.SetIconContent(emblem);
+			SetVisibleLevel(false);
+		}
+
+		/// <summary> アイコンセット(BGM) </summary>
+		public virtual void SetIcon(Bgm bgm)
+		{
+			InitIconOnce();
+			IconType = IconType.Bgm;
+			Id = bgm == null ? 0 : bgm.id;
+			iconContent.SetIconContent(bgm);
+			SetVisibleLevel(false);
+		}
+
+		/// <summary> アイコンセット(名前で引く画像) </summary>
+		public virtual void SetIcon(string name)
+		{
+			InitIconOnce();
+			IconType = IconType.Item;
+			Id = 0;
+			iconContent.SetIconContent(name);
+			SetVisibleLevel(false);
+		}
+
 		/// <summary> アイコンセット(ユーザーアイコン) </summary>
 		public virtual void SetIcon(int userIconId)
 		{
