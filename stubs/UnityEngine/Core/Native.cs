@@ -1,8 +1,13 @@
 // Unity engine stand-in: LayerMask (Unity's built-in layers; other layer names get user layers 8-31 in the
 // order they are first named), TextAnchor, TouchScreenKeyboard (none on this platform) and
-// AndroidJavaObject/AndroidJavaClass (there is no Java VM here: every call throws AndroidJavaException).
+// AndroidJavaObject/AndroidJavaClass (there is no Java VM here: a call throws AndroidJavaException, except,
+// while Application.platform is Android, static calls and fields of a Java class that a stand-in stands
+// for: a static C# class marked [JavaClassStandIn("java.class.Name")], found by name; Unity's own
+// com.unity3d.player.UnityPlayer gives its currentActivity).
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
@@ -87,13 +92,37 @@ namespace UnityEngine
             return new AndroidJavaException("No Java VM on this platform: " + m_ClassName + "." + member);
         }
 
+        /// The stand-in class for this Java class, when the platform has Java and one is written.
+        Type StandIn()
+        {
+            if (Application.platform != RuntimePlatform.Android) return null;
+            return AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                .FirstOrDefault(t => t.GetCustomAttributes(typeof(JavaClassStandInAttribute), false).Any(x => ((JavaClassStandInAttribute)x).ClassName == m_ClassName));
+        }
+
+        object Static(string member, object[] args, bool field)
+        {
+            var t = StandIn();
+            if (t == null) throw NoJava(member);
+            if (field)
+            {
+                var f = t.GetField(member, BindingFlags.Public | BindingFlags.Static);
+                if (f == null) throw new AndroidJavaException("java.lang.NoSuchFieldError: " + m_ClassName + "." + member);
+                return f.GetValue(null);
+            }
+            var m = t.GetMethods(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(x => x.Name == member && x.GetParameters().Length == (args ?? new object[0]).Length);
+            if (m == null) throw new AndroidJavaException("java.lang.NoSuchMethodError: " + m_ClassName + "." + member);
+            try { return m.Invoke(null, args); }
+            catch (TargetInvocationException e) { throw new AndroidJavaException(e.InnerException.GetType().Name + ": " + e.InnerException.Message); }
+        }
+
         public void Call(string methodName, params object[] args) { throw NoJava(methodName); }
         public T Call<T>(string methodName, params object[] args) { throw NoJava(methodName); }
-        public void CallStatic(string methodName, params object[] args) { throw NoJava(methodName); }
-        public T CallStatic<T>(string methodName, params object[] args) { throw NoJava(methodName); }
+        public void CallStatic(string methodName, params object[] args) { Static(methodName, args, false); }
+        public T CallStatic<T>(string methodName, params object[] args) { return (T)Static(methodName, args, false); }
         public T Get<T>(string fieldName) { throw NoJava(fieldName); }
         public void Set<T>(string fieldName, T val) { throw NoJava(fieldName); }
-        public T GetStatic<T>(string fieldName) { throw NoJava(fieldName); }
+        public T GetStatic<T>(string fieldName) { return (T)Static(fieldName, null, true); }
         public void SetStatic<T>(string fieldName, T val) { throw NoJava(fieldName); }
         public void Dispose() { }
     }
@@ -101,5 +130,20 @@ namespace UnityEngine
     public class AndroidJavaClass : AndroidJavaObject
     {
         public AndroidJavaClass(string className) : base(className) { }
+    }
+
+    /// Not Unity API: marks a static class as the stand-in for a Java class of a plug-in's native side.
+    [AttributeUsage(AttributeTargets.Class)]
+    public class JavaClassStandInAttribute : Attribute
+    {
+        public JavaClassStandInAttribute(string className) { ClassName = className; }
+        public string ClassName { get; private set; }
+    }
+
+    /// Unity's own Java class on Android: the activity the player runs in.
+    [JavaClassStandIn("com.unity3d.player.UnityPlayer")]
+    static class UnityPlayerStandIn
+    {
+        public static readonly AndroidJavaObject currentActivity = new AndroidJavaObject("com.unity3d.player.UnityPlayerActivity");
     }
 }
