@@ -133,14 +133,21 @@ namespace HostStandIn
 		/// <summary>Runs frames until the boot ends or maxFrames pass; says whether it ended.</summary>
 		public static bool Run(int maxFrames)
 		{
-			bool ended = EngineLoop.RunUntil(() => { Report(); return Ended(); }, maxFrames);
-			Report();
+			bool ended = RunUntil(Ended, maxFrames);
 			if (!ended)
 			{
 				StopReason = "frame limit (" + maxFrames + ") passed";
 				Log("[host] stopped: " + StopReason + "; " + Where());
 			}
 			return ended;
+		}
+
+		/// <summary>Runs frames, printing what changed each frame, until done() or maxFrames pass.</summary>
+		public static bool RunUntil(Func<bool> done, int maxFrames)
+		{
+			bool result = EngineLoop.RunUntil(() => { Report(); return done(); }, maxFrames);
+			Report();
+			return result;
 		}
 
 		static string Where()
