@@ -333,6 +333,16 @@ namespace GameServerStandIn
 					return Ok(new Dictionary<string, object> { { "purchase_result", new object[0] } });
 				case "shop/list":
 					return Ok(new Dictionary<string, object> { { "shop_list", new object[0] }, { "guild_abilities", new object[0] } });
+				case "housing/list":
+				{
+					long target;
+					if (!long.TryParse(Get(form, "uid"), out target) || !users.ContainsKey(target))
+					{
+						status = 400;
+						return ErrorBody("400", "no such user", "Return");
+					}
+					return Ok(new Dictionary<string, object> { { "uid", target }, { "list", new object[0] } });
+				}
 				case "book/list":
 				case "achievement/list":
 				case "feature/news":
