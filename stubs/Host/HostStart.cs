@@ -147,7 +147,88 @@ namespace HostStandIn
 		{
 			bool result = EngineLoop.RunUntil(() => { Report(); return done(); }, maxFrames);
 			Report();
+			// The last step seen has no following step to close its line.
+			if (result && lastSequence != InitializeSequence.Sequence.None && !lastError)
+			{
+				Log("[host] InitializeSequence." + lastSequence + ": done" + ResultOf(lastSequence));
+				lastSequence = InitializeSequence.Sequence.None;
+			}
 			return result;
+		}
+
+		/// <summary>
+		/// Where the start package could not open (its prefab, Prefab/UI/Package/&lt;name&gt;, is scene
+		/// art not written), the boot calls its OnCreate makes: GameManager.InitializeSequenceFirst,
+		/// then, unless that erred, InitializeSequenceSecond. Says whether they ended within maxFrames.
+		/// </summary>
+		public static bool RunTitleBoot(int maxFrames)
+		{
+			var data = SceneTable.GetSceneData(StartScene);
+			Log("[host] the start package '" + data.packageName + "' (Prefab/UI/Package/" + data.packageName + ", Unity scene '" + data.unitySceneName +
+				"') is scene art not written: standing in for its OnCreate's boot calls, GameManager.InitializeSequenceFirst and InitializeSequenceSecond");
+			StopReason = string.Empty;
+			lastException = null;
+			bool done = false;
+			GameManager.StartCoroutine(TitleBoot(() => done = true));
+			// Waits for the calls to return (a step's error ends them), or for a stall after an exception.
+			bool ended = RunUntil(() => done || StopReason.StartsWith("stalled"), maxFrames);
+			if (!ended) StopReason = "frame limit (" + maxFrames + ") passed";
+			else if (StopReason == string.Empty) StopReason = "InitializeSequence finished";
+			Log("[host] title boot: " + StopReason + "; " + Where());
+			return ended;
+		}
+
+		static System.Collections.IEnumerator TitleBoot(Action onDone)
+		{
+			yield return GameManager.StartCoroutine(GameManager.InitializeSequenceFirst());
+			if (!GameManager.IsInitializeError)
+				yield return GameManager.StartCoroutine(GameManager.InitializeSequenceSecond());
+			onDone();
+		}
+
+		static object Field(string name)
+		{
+			return typeof(InitializeSequence).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(InitializeSequence.Instance);
+		}
+
+		/// <summary>What a finished step left in the client's state.</summary>
+		static string ResultOf(InitializeSequence.Sequence seq)
+		{
+			switch (seq)
+			{
+				case InitializeSequence.Sequence.MaintenanceCheck: return ": not in maintenance";
+				case InitializeSequence.Sequence.AuthBridge:
+				{
+					var session = (Sollevik.Session)Field("bridgeSession");
+					return session == null ? ": no session" : ": platform session " + session.SessionId + ", guid " + session.Guid;
+				}
+				case InitializeSequence.Sequence.AuthApp:
+					return ": Cert owner_uid " + App.Core.Cert.OwnerUid + ", guest " + App.Core.Cert.IsGuest + ", api session " + App.Core.Cert.ApiSessionId;
+				case InitializeSequence.Sequence.BootCheck:
+				{
+					var boot = (App.Service.ResponseBootCheck)Field("bootResponse");
+					return boot == null ? ": no reply" : ": master_version " + boot.master_version + ", master_server_version " + boot.master_server_version + ", ab_version " + boot.ab_version + ", revision " + boot.revision;
+				}
+				case InitializeSequence.Sequence.ResetTokenCheck: return ": reset token " + (InitializeSequence.Instance.HasResetToken ? "held" : "none");
+				case InitializeSequence.Sequence.MasterVersionCheck: return ": Versions.Master " + App.Util.Versions.Master + ", MasterServer " + App.Util.Versions.MasterServer;
+				case InitializeSequence.Sequence.ABVersionCheck: return ": Versions.AB " + App.Util.Versions.AB;
+				case InitializeSequence.Sequence.RevisionCheck: return ": Versions.Revision " + App.Util.Versions.Revision;
+				case InitializeSequence.Sequence.CreateUser: return ": Cert owner_uid " + App.Core.Cert.OwnerUid + ", guest " + App.Core.Cert.IsGuest;
+				case InitializeSequence.Sequence.LoadUser:
+					return UserData.OwnUser == null ? ": no user" : ": UserData.OwnUser uid " + UserData.OwnUser.uid + ", guid " + UserData.OwnUser.guid + ", level " + UserData.OwnUser.level;
+			}
+			return string.Empty;
+		}
+
+		/// <summary>What art a step that fetches assets wanted.</summary>
+		static string ArtOf(InitializeSequence.Sequence seq)
+		{
+			if (seq == InitializeSequence.Sequence.ABManagerInit)
+				return " for want of art: the asset bundle manifests '" + PathManager.GetSelectedPlatform() + "' from " + AssetBundleManager.BaseDownloadingURL +
+					" and '" + PathManager.GetSelectedPlatform() + "Master' from " + PathManager.GetMasterDownloadingURL() + " (asset bundles are not written; LevelConfig.resourceDomain is empty)";
+			if (seq == InitializeSequence.Sequence.AdxInit || seq == InitializeSequence.Sequence.DownLoadMasterAB)
+				return " for want of art: the sound / master asset archives from " + PathManager.GetResourceURL();
+			return string.Empty;
 		}
 
 		static string Where()
@@ -177,10 +258,10 @@ namespace HostStandIn
 			if (seq != lastSequence || seqObj.IsError != lastError)
 			{
 				if (lastSequence != InitializeSequence.Sequence.None && seq != lastSequence && !lastError)
-					Log("[host] InitializeSequence." + lastSequence + ": done");
+					Log("[host] InitializeSequence." + lastSequence + ": done" + ResultOf(lastSequence));
 				if (seqObj.IsError && !lastError)
 				{
-					Log("[host] InitializeSequence." + seq + ": ERROR");
+					Log("[host] InitializeSequence." + seq + ": ERROR" + ArtOf(seq));
 					if (StopReason == string.Empty) StopReason = "InitializeSequence." + seq + " erred";
 				}
 				if (seq != lastSequence) Log("[host] InitializeSequence." + seq + ": start");

@@ -18,6 +18,8 @@ namespace HostStandIn
 				HostStart.Begin(folder);
 				bool ended = HostStart.Run(frames);
 				Console.WriteLine("[host] boot ended: " + HostStart.StopReason);
+				if (ended && UnityEngine.Object.FindObjectOfType<PackageBase>() == null)
+					ended = HostStart.RunTitleBoot(frames);
 				HostStart.Server.Stop();
 				return ended ? 0 : 2;
 			}

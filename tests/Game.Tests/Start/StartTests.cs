@@ -29,9 +29,8 @@ namespace Game.Tests.Start
 				HostStart.Run(300);
 				Assert.True(GameManager.Instance.IsInitilaized);
 
-				bool done = false;
-				GameManager.Instance.StartCoroutine(TitleBoot(() => done = true));
-				Assert.True(HostStart.RunUntil(() => done, 3000));
+				HostStart.RunTitleBoot(3000);
+				Assert.Equal(InitializeSequence.Sequence.ABManagerInit, CurrentStep());
 
 				var sequence = InitializeSequence.Instance;
 				bool users = false;
@@ -56,12 +55,9 @@ namespace Game.Tests.Start
 			onDone();
 		}
 
-		static IEnumerator TitleBoot(Action onDone)
+		static InitializeSequence.Sequence CurrentStep()
 		{
-			yield return GameManager.Instance.StartCoroutine(GameManager.Instance.InitializeSequenceFirst());
-			if (!GameManager.Instance.IsInitializeError)
-				yield return GameManager.Instance.StartCoroutine(GameManager.Instance.InitializeSequenceSecond());
-			onDone();
+			return (InitializeSequence.Sequence)typeof(InitializeSequence).GetField("currentSequence", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(InitializeSequence.Instance);
 		}
 	}
 }
