@@ -246,11 +246,15 @@ namespace HostStandIn
 			{
 				var e = EngineLoop.Exceptions[seenExceptions++];
 				Log("[host] exception in the frame loop: " + e.GetType().Name + ": " + e.Message);
-				var frame = (e.StackTrace ?? string.Empty).Split('\n').FirstOrDefault(l => !l.Contains("UnityEngine.") && l.Contains(" at "));
-				if (frame != null) Log("[host]     " + frame.Trim());
-				var art = frame == null ? null : missingArt.FirstOrDefault(kv => frame.Contains(" at " + kv.Key + ".")).Value;
-				if (art != null) Log("[host]     for want of scene art: this prefab's " + art + " (not written)");
-				lastException = e.GetType().Name + ": " + e.Message + (frame == null ? "" : " (" + frame.Trim() + ")");
+				var frames = (e.StackTrace ?? string.Empty).Split('\n').Where(l => !l.Contains("UnityEngine.") && !l.Contains("System.") && l.Contains(" at ")).Select(l => l.Trim()).Take(3).ToArray();
+				var frame = frames.FirstOrDefault();
+				foreach (var f in frames) Log("[host]     " + f);
+				var art = frame == null ? null : missingArt.FirstOrDefault(kv => frame.StartsWith("at " + kv.Key + ".")).Value;
+				if (art == null && frame != null && frame.StartsWith("at ModuleFactory.Create("))
+					art = "a UI module prefab (Resources/Prefab/<module namespace>/<module>) for " + frames[frames.Length - 1];
+				else if (art != null) art = frame.Substring(3, frame.IndexOf('(') - 3) + ": the prefab's " + art;
+				if (art != null) Log("[host]     for want of scene art, not written: " + art);
+				lastException = e.GetType().Name + ": " + e.Message + (frame == null ? "" : " (" + frame + ")") + (art == null ? "" : ", for want of scene art: " + art);
 				lastProgress = Time.frameCount;
 			}
 			var seqObj = InitializeSequence.Instance;
