@@ -99,7 +99,8 @@ namespace HostStandIn
 			{
 				Directory.CreateDirectory(Path.GetDirectoryName(App.Core.LevelConfig.GetPath(level)));
 				App.Core.LevelConfig.Save(level, setting);
-				Log("[host] LevelConfig.Save(" + level + ") wrote " + App.Core.LevelConfig.GetPath(level));
+				var path = App.Core.LevelConfig.GetPath(level);
+				Log("[host] LevelConfig.Save(" + level + ") wrote " + path + " (" + new FileInfo(path).Length + " bytes: Cryptographer refuses the placeholder key, so no file Load reads)");
 			}
 			catch (Exception e)
 			{
