@@ -4,6 +4,9 @@
 // game-server stand-in is started on 127.0.0.1, the manager prefabs are made with the project's own
 // classes, GameManager is instantiated from a prefab holding them (so Awake sees the fields set, as
 // after a scene load), and EngineLoop frames run until the boot ends or a frame limit passes.
+// Where the start scene's package cannot open because its prefab is scene art not written,
+// RunTitleBoot makes the boot calls that package's OnCreate makes (GameManager.InitializeSequenceFirst
+// and InitializeSequenceSecond), so the sequence's steps still run against the server.
 // GameManager.Initialize turns the game's log off (Debug.logger.logEnabled = false), so the host
 // prints what it sees: the server's requests, InitializeSequence's steps and their results, the
 // exceptions the frame loop caught, and where the run stops.
