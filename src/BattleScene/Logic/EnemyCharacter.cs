@@ -27,13 +27,14 @@ namespace BattleScene.Logic
 		}
 
 		/// <summary>
-		/// Builds the enemy at its RoundUnit position, initializes it and places it in formation.
+		/// Builds and initializes the enemy (its model comes with it), moves it to its RoundUnit
+		/// position and places it in formation.
 		/// </summary>
 		public static EnemyCharacter Create(RoundUnit roundUnit, BattleIndexes indexes)
 		{
 			var enemy = new EnemyCharacter(roundUnit);
-			enemy.SetPos(indexes.ToPosition(), true);
 			enemy.Initialize();
+			enemy.SetPos(indexes.ToPosition(), true);
 			enemy.SetupFormation(indexes);
 			return enemy;
 		}
