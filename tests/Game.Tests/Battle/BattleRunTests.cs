@@ -49,7 +49,7 @@ public class BattleRunTests : System.IDisposable
 
     /// Master rows, the battle preload's assets (placeholders for models and art) and the battle
     /// screen's modules, as BattlePreloadPackage and BattlePackage leave them for the battle.
-    RoundManager SetupBattle(Round round)
+    static RoundManager SetupBattle(Round round)
     {
         BattleMasterData.SetupBattleConstant();
         App.Data.Unit.InitFromArray(new[] { new Unit { id = 20, health = 100, attribute = 2 } });
