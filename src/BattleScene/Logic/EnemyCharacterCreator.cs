@@ -79,6 +79,12 @@ namespace BattleScene.Logic
 			userState.NotAppearanceRivalEnemy = 0;
 			userState.NotAppearanceSecretBossEnemy = 0;
 
+			var radar = GetRadar();
+			if (radar != null && round.round_units != null)
+			{
+				radar.SetRoundData(new List<RoundUnit>(round.round_units));
+			}
+
 			SpawnReadyUnits();
 		}
 

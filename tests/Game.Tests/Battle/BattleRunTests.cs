@@ -20,7 +20,7 @@ using Xunit;
 public class BattleRunTests : System.IDisposable
 {
     public BattleRunTests() { EngineLoop.Reset(); }
-    public void Dispose() { EngineLoop.Reset(); }
+    public void Dispose() { EngineLoop.Reset(); UserData.Unit.Initialize(new List<UserRider>()); }
 
     const BindingFlags Fields = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
@@ -40,6 +40,46 @@ public class BattleRunTests : System.IDisposable
         }
     }
 
+    /// The prefab's parts a screen module holds (texts, buttons, images, child objects...):
+    /// blank placeholders made under the holder for each serialized field left empty, and the
+    /// same for their own parts, to the given depth.
+    static void PlaceholderParts(object target, GameObject holder, int depth)
+    {
+        for (var type = target.GetType(); type != null && type.Assembly != typeof(GameObject).Assembly; type = type.BaseType)
+        foreach (var f in type.GetFields(Fields | BindingFlags.DeclaredOnly))
+        {
+            if (f.IsInitOnly || f.IsStatic || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false))) continue;
+            var value = f.GetValue(target);
+            if (value != null && !(value is Object && (Object)value == null)) continue;
+            var ft = f.FieldType;
+            if (ft == typeof(Sprite) || ft == typeof(List<Sprite>)) { PlaceholderArt(target); continue; }
+            if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
+            {
+                if (ft.IsAbstract || ft == typeof(Component) || ft == typeof(MonoBehaviour)) continue;
+                var part = new GameObject(f.Name, typeof(RectTransform));
+                part.transform.SetParent(holder.transform);
+                if (ft == typeof(GameObject)) { f.SetValue(target, part); continue; }
+                var c = typeof(Transform).IsAssignableFrom(ft) ? part.transform : part.AddComponent(ft);
+                f.SetValue(target, c);
+                if (depth > 0) PlaceholderParts(c, part, depth - 1);
+            }
+            else if (ft.IsClass && ft.IsDefined(typeof(System.SerializableAttribute), false) && ft.GetConstructor(System.Type.EmptyTypes) != null
+                && !ft.IsGenericType && !ft.IsArray && ft != typeof(string) && depth > 0)
+            {
+                var o = System.Activator.CreateInstance(ft);
+                f.SetValue(target, o);
+                PlaceholderParts(o, holder, depth - 1);
+            }
+        }
+    }
+
+    static GameObject PlaceholderPrefab(string name, System.Type component)
+    {
+        var prefab = EngineLoop.NewPrefab(name, typeof(RectTransform), component);
+        PlaceholderParts(prefab.GetComponent(component), prefab, 2);
+        return prefab;
+    }
+
     static Round OneEnemyRound(Round.WinCondition condition, int value = 0)
     {
         return new Round { id = 1, condition_type = (int)condition, condition_value = value,
@@ -50,6 +90,13 @@ public class BattleRunTests : System.IDisposable
     /// Master rows, the battle preload's assets (placeholders for models and art) and the battle
     /// screen's modules, as BattlePreloadPackage and BattlePackage leave them for the battle.
     static RoundManager SetupBattle(Round round)
+    {
+        Deck deck;
+        var start = SetupScreen(round, out deck);
+        return new RoundManager(start.round_count, Singleton<BattleUIManager>.Instance.EffectBattleState);
+    }
+
+    static ResponseBattleStart SetupScreen(Round round, out Deck deck, int roundCount = 1)
     {
         BattleMasterData.SetupBattleConstant();
         App.Data.Unit.InitFromArray(new[] { new Unit { id = 20, health = 100, attribute = 2 } });
@@ -62,18 +109,24 @@ public class BattleRunTests : System.IDisposable
         var plane = EngineLoop.NewPrefab("planeTrance", typeof(MeshFilter), typeof(MeshRenderer));
         plane.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
         EngineLoop.AddResource("Prefab/UI/Parts/planeTrance", plane);
-        var deck = new Deck { deck_id = 1, rider_ids = new int[0] };
-        var start = new ResponseBattleStart { round_count = 1, round = round, supports = new Support[0] };
+        deck = new Deck { deck_id = 1, rider_ids = new int[0] };
+        var start = new ResponseBattleStart { round_count = roundCount, round = round, supports = new Support[0] };
         Singleton<ResourceManager>.Instance.SetBatchAssetLoader(typeof(App.BattleBatchAssetLoader), new System.Collections.Hashtable {
             { "Deck", deck }, { "BattleStart", start }, { "EffectMap", new Dictionary<string, EffectObject>() } });
         var assets = Singleton<ResourceManager>.Instance.GetAssetLoader<App.BattleBatchAssetLoader>().GetBattleLoadedAssets();
         assets.AddCharacter(20, EngineLoop.NewPrefab("enemy20"));
+        assets.BgmCueName = "quest_bgm";
         foreach (var name in new[] { "E_BattleClear", "battleFiled", "E_round_txt", "E_boss" })
             assets.AddEffect(name, EngineLoop.NewPrefab(name, typeof(Script_SpriteStudio_Root)));
         for (int i = 0; i < 10; i++) assets.AddTexture("round_num" + i, new Texture2D(4, 4));
 
+        // The scene's 3D camera, which the battle UI manager takes up when it wakes.
+        var camera = new GameObject("Main3DCamera", typeof(Camera));
+        camera.tag = "MainCamera";
+        camera.AddComponent<BattleCamera>();
         var ui = Singleton<BattleUIManager>.Instance;
-        var screen = new GameObject("BattlePackage");
+        var screen = new GameObject("BattlePackage", typeof(RectTransform));
+        ui.BattlePackageObj = screen;
         var hidden = new GameObject("HeaderOffScreen");
         hidden.SetActive(false);
         var header = hidden.AddComponent<BattleHeaderModule>();
@@ -81,6 +134,7 @@ public class BattleRunTests : System.IDisposable
         Serialized(roundText, "roundNow", new NumberText { numberText = new GameObject("now").AddComponent<Text>() });
         Serialized(roundText, "roundMax", new NumberText { numberText = new GameObject("max").AddComponent<Text>() });
         Serialized(header, "roundText", roundText);
+        PlaceholderParts(header, hidden, 2);
         var footer = screen.AddComponent<BattleFooterModule>();
         Serialized(footer, "listRiderSlot", new List<BattleRiderSlotModule>());
         var effect = screen.AddComponent<BattleEffect>();
@@ -94,7 +148,75 @@ public class BattleRunTests : System.IDisposable
         ui.FooterModule = footer;
         ui.BattleEffect = effect;
         ui.EffectBattleState = state;
-        return new RoundManager(start.round_count, state);
+        return start;
+    }
+
+    /// What BattleManager.Initialize adds to the round's screen: the main 3D camera, the battle
+    /// start effect prefab (its camera with the camera animation, the carrier animation) and the
+    /// preloaded camera/carrier clips. Placeholder objects; the clips are blank of the given length.
+    static Deck SetupBattleScreen()
+    {
+        App.Data.Unit.InitFromArray(new[] { new Unit { id = 20, health = 100, attribute = 2 }, new Unit { id = 10, health = 100, attribute = 2, boost_id = 1 } });
+        App.Data.Growth.InitFromArray(new[] { new Growth { id = 0, level = 1 } });
+        App.Data.Boost.InitFromArray(new[] { new Boost { id = 1, step = 1, summon_point = 10 } });
+        UserData.Unit.Initialize(new List<UserRider> { new UserRider { id = 1, unit_id = 10, level = 1, emblem_ids = new int[0] } });
+        var loaded = Singleton<ResourceManager>.Instance.GetAssetLoader<App.BattleBatchAssetLoader>().GetBattleLoadedAssets();
+        loaded.SetCarrier(EngineLoop.NewPrefab("carrier"));
+        loaded.AddEffect(App.BattleBatchAssetLoader.GetPreloadEffectId(App.BattleBatchAssetLoader.PreloadEffectKey.BaseDestruction), EngineLoop.NewPrefab("base_destruction"));
+        var combo = new GameObject("BattleComboButton").AddComponent<BattleComboButton>();
+        Singleton<BattleUIManager>.Instance.BattleComboButton = combo;
+        var assets = Singleton<ResourceManager>.Instance.GetAssetLoader<App.BattleBatchAssetLoader>().GetBattleLoadedAssets();
+        foreach (var key in new[] { App.BattleBatchAssetLoader.PreloadAnimationClipKey.CameraBattleStart, App.BattleBatchAssetLoader.PreloadAnimationClipKey.CarrierBattleStart })
+        {
+            var id = App.BattleBatchAssetLoader.GetPreloadAnimationClipId(key);
+            assets.AddAnimationClip(id, new AnimationClip { name = id, length = 1f });
+        }
+
+        var start = EngineLoop.NewPrefab("E_BattleStart", typeof(BattleEffectBattleStart), typeof(Effect.CarrierAnimation));
+        var camera = new GameObject("BattleStartCamera");
+        camera.transform.SetParent(start.transform);
+        camera.AddComponent<Camera>();
+        var cameraAnimation = camera.AddComponent<Effect.CameraAnimation>();
+        cameraAnimation.cameraAnimation = new GameObject("CameraAnim");
+        cameraAnimation.cameraAnimation.transform.SetParent(start.transform);
+        new GameObject("Locator").transform.SetParent(cameraAnimation.cameraAnimation.transform);
+        var startEffect = start.GetComponent<BattleEffectBattleStart>();
+        Serialized(startEffect, "battleStartCameraObj", camera);
+        Serialized(startEffect, "cameraAnimation", cameraAnimation);
+        Serialized(startEffect, "carrierAnimation", start.GetComponent<Effect.CarrierAnimation>());
+        var effect = Singleton<BattleUIManager>.Instance.BattleEffect;
+        Serialized(effect, "prefabEffectBattleStart", start);
+        Serialized(effect, "prefabHpGauge", PlaceholderPrefab("HpGauge", typeof(UIBattleHpGauge)));
+        var number = PlaceholderPrefab("Number", typeof(UIBattleNumber));
+        ((Text)typeof(UIBattleNumber).GetField("numText", Fields).GetValue(number.GetComponent<UIBattleNumber>())).gameObject.AddComponent<Outline>();
+        Serialized(effect, "prefabNumber", number);
+        Serialized(effect, "prefabSpActionGauge", PlaceholderPrefab("SpActionGauge", typeof(UIBattleSpActionGauge)));
+        Serialized(effect, "prefabEffectBattleClear", PlaceholderPrefab("E_BattleClearEffect", typeof(BattleEffectBattleClear)));
+        Serialized(effect, "prefabLevelUpParam", PlaceholderPrefab("LevelUpParam", typeof(BattleEffectLevelUpParam)));
+        PlaceholderParts(effect, effect.gameObject, 1);
+        var footer = Singleton<BattleUIManager>.Instance.FooterModule;
+        var slots = new GameObject("RiderSlots");
+        slots.SetActive(false);
+        var slot = slots.AddComponent<BattleRiderSlotModule>();
+        PlaceholderParts(slot, slots, 2);
+        Serialized(footer, "listRiderSlot", new List<BattleRiderSlotModule> { slot });
+        var radar = new GameObject("Radar", typeof(RectTransform));
+        radar.transform.SetParent(footer.transform);
+        Serialized(footer, "uiBattleRadar", radar.AddComponent<UIBattleRadar>());
+        Serialized(footer.GetUIBattleRadar(), "prefabUIBattleRadarIcon", PlaceholderPrefab("RadarIcon", typeof(UIBattleRadarIcon)));
+        PlaceholderParts(footer, slots, 2);
+        // The header's SpriteStudio buttons start their animation on their first frame.
+        var header = Singleton<BattleUIManager>.Instance.HeaderModule;
+        var support = (DeckSupportButton)header.GetType().GetField("supportButton", Fields).GetValue(header);
+        Serialized(support, "attachController", null);
+        support.goSSAnimSupportButton = new GameObject("SupportButtonSS", typeof(Script_SpriteStudio_Root));
+        support.Update();
+        return new Deck { deck_id = 1, leader_id = 1, rider_ids = new[] { 1 } };
+    }
+
+    static object StateOf(BattleManager manager)
+    {
+        return typeof(BattleManager).GetField("state", Fields).GetValue(manager).ToString();
     }
 
     static System.Collections.IEnumerator Then(System.Collections.IEnumerator routine, System.Action done)
@@ -170,6 +292,21 @@ public class BattleRunTests : System.IDisposable
         Singleton<BattleConditionNotifier>.Instance.NotifyTimeCallback(41f);
         Assert.True(RunUntilRound(rounds, RoundManager.RoundUpdateState.Cleared));
         Assert.True(enemy.IsRetreated());
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact(Skip = "in progress: the footer's rider slot placeholders")]
+    public void BattleIsLostWhenItsTimeLimitPasses()
+    {
+        Deck deck;
+        var start = SetupScreen(OneEnemyRound(Round.WinCondition.EnemiesDefeat), out deck);
+        var battle = new App.Model.Battle { id = 1, lose_condition = (int)App.Model.Battle.LoseCondition.TimeLimit, time_limit = 30 };
+        deck = SetupBattleScreen();
+        var manager = new BattleManager(new User { level = 1 }, deck);
+        manager.Initialize(new Stage(), battle, start);
+        manager.Start();
+        Assert.True(EngineLoop.RunUntil(() => { manager.Update(); return (string)StateOf(manager) == "Round"; }, 600));
+        Assert.True(EngineLoop.RunUntil(() => { manager.Update(); return (string)StateOf(manager) == "Lose"; }, 6000));
         Assert.Empty(EngineLoop.Exceptions);
     }
 }
