@@ -19,8 +19,16 @@ using Xunit;
 // engine stand-in makes; the header's round text is kept off screen.
 public class BattleRunTests : System.IDisposable
 {
-    public BattleRunTests() { EngineLoop.Reset(); }
-    public void Dispose() { EngineLoop.Reset(); UserData.Unit.Initialize(new List<UserRider>()); }
+    readonly string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "battle-run-" + System.Guid.NewGuid().ToString("N"));
+
+    public BattleRunTests() { EngineLoop.Reset(root); }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        UserData.Unit.Initialize(new List<UserRider>());
+        try { System.IO.Directory.Delete(root, true); } catch (System.IO.IOException) { }
+    }
 
     const BindingFlags Fields = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 
@@ -53,6 +61,7 @@ public class BattleRunTests : System.IDisposable
             if (value != null && !(value is Object && (Object)value == null)) continue;
             var ft = f.FieldType;
             if (ft == typeof(Sprite) || ft == typeof(List<Sprite>)) { PlaceholderArt(target); continue; }
+            if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) { f.SetValue(target, System.Activator.CreateInstance(ft)); continue; }
             if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
             {
                 if (ft.IsAbstract || ft == typeof(Component) || ft == typeof(MonoBehaviour)) continue;
@@ -61,6 +70,9 @@ public class BattleRunTests : System.IDisposable
                 if (ft == typeof(GameObject)) { f.SetValue(target, part); continue; }
                 var c = typeof(Transform).IsAssignableFrom(ft) ? part.transform : part.AddComponent(ft);
                 f.SetValue(target, c);
+                // The SpriteStudio animation an attach controller would load: a blank one.
+                if (c is BattleSSAttachController)
+                    typeof(BattleSSAttachController).GetProperty("TargetSSRoot").SetValue(c, part.AddComponent<Script_SpriteStudio_Root>());
                 if (depth > 0) PlaceholderParts(c, part, depth - 1);
             }
             else if (ft.IsClass && ft.IsDefined(typeof(System.SerializableAttribute), false) && ft.GetConstructor(System.Type.EmptyTypes) != null
@@ -120,6 +132,10 @@ public class BattleRunTests : System.IDisposable
             assets.AddEffect(name, EngineLoop.NewPrefab(name, typeof(Script_SpriteStudio_Root)));
         for (int i = 0; i < 10; i++) assets.AddTexture("round_num" + i, new Texture2D(4, 4));
 
+        // The game's manager object, there but not booted (the boot is StartTests' part).
+        var manager = new GameObject("GameManager");
+        manager.SetActive(false);
+        typeof(Singleton<GameManager>).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, manager.AddComponent<GameManager>());
         // The scene's 3D camera, which the battle UI manager takes up when it wakes.
         var camera = new GameObject("Main3DCamera", typeof(Camera));
         camera.tag = "MainCamera";
@@ -162,7 +178,11 @@ public class BattleRunTests : System.IDisposable
         UserData.Unit.Initialize(new List<UserRider> { new UserRider { id = 1, unit_id = 10, level = 1, emblem_ids = new int[0] } });
         var loaded = Singleton<ResourceManager>.Instance.GetAssetLoader<App.BattleBatchAssetLoader>().GetBattleLoadedAssets();
         loaded.SetCarrier(EngineLoop.NewPrefab("carrier"));
+        loaded.AddCharacter(10, EngineLoop.NewPrefab("rider10"));
+        loaded.AddEffect(App.BattleBatchAssetLoader.GetPreloadEffectId(App.BattleBatchAssetLoader.PreloadEffectKey.RiderAppear), EngineLoop.NewPrefab("rider_appear", typeof(App.View.RiderAppearTarget)));
         loaded.AddEffect(App.BattleBatchAssetLoader.GetPreloadEffectId(App.BattleBatchAssetLoader.PreloadEffectKey.BaseDestruction), EngineLoop.NewPrefab("base_destruction"));
+        Singleton<BattleSaveDataController>.Instance.Reset();
+        var deck = new Deck { deck_id = 1, leader_id = 1, rider_ids = new[] { 1 } };
         var combo = new GameObject("BattleComboButton").AddComponent<BattleComboButton>();
         Singleton<BattleUIManager>.Instance.BattleComboButton = combo;
         var assets = Singleton<ResourceManager>.Instance.GetAssetLoader<App.BattleBatchAssetLoader>().GetBattleLoadedAssets();
@@ -195,10 +215,36 @@ public class BattleRunTests : System.IDisposable
         Serialized(effect, "prefabLevelUpParam", PlaceholderPrefab("LevelUpParam", typeof(BattleEffectLevelUpParam)));
         PlaceholderParts(effect, effect.gameObject, 1);
         var footer = Singleton<BattleUIManager>.Instance.FooterModule;
-        var slots = new GameObject("RiderSlots");
+        var slots = new GameObject("FooterParts");
         slots.SetActive(false);
-        var slot = slots.AddComponent<BattleRiderSlotModule>();
-        PlaceholderParts(slot, slots, 2);
+        // The card animation prefab's group roots hold their named images.
+        var card = PlaceholderPrefab("cardAnimation", typeof(BattleCardAnimation));
+        foreach (var group in typeof(BattleCardAnimation).GetNestedTypes(BindingFlags.NonPublic).Where(t => t.Name.EndsWith("Animation")))
+        {
+            var names = (System.Collections.IDictionary)group.GetFields(BindingFlags.Static | BindingFlags.NonPublic).First(f => f.Name.EndsWith("ObjectNames")).GetValue(null);
+            var holder = (GameObject)typeof(BattleCardAnimation).GetField(group.Name.Replace("Animation", "GroupRoot"), Fields).GetValue(card.GetComponent<BattleCardAnimation>());
+            foreach (string name in names.Values)
+                new GameObject(name, typeof(RectTransform)).transform.SetParent(holder.transform);
+            foreach (Transform child in holder.transform) child.gameObject.AddComponent<Image>();
+        }
+        loaded.CardAnimation = card;
+        // The card light-up prefab's roots hold their named images.
+        var sync = PlaceholderPrefab("cardAnimationSync", typeof(BattleCardAnimationSync));
+        foreach (var root in new[] { "CardReadyLoopRoot:LightFrame", "DangerRoot:LightFrame,DangerFlash,DangerLight", "SetupRoot:SpecialAttack,SpecialAttackPointer",
+            "ExTypeRoot:LightFrame,Highlight", "GaugeLevelLowRoot:MatOrb", "GaugeLevelHighRoot:OrbRed", "GaugeLevelMaxRoot:OrbRed,Light,Particle" })
+        {
+            var parts = root.Split(':');
+            var holder = (GameObject)typeof(BattleCardAnimationSync).GetField(parts[0], Fields).GetValue(sync.GetComponent<BattleCardAnimationSync>());
+            foreach (var name in parts[1].Split(','))
+                new GameObject(name, typeof(RectTransform)).transform.SetParent(holder.transform);
+            foreach (Transform child in holder.transform) child.gameObject.AddComponent<Image>();
+        }
+        loaded.CardAnimationSync = sync;
+        loaded.AddEffect("rider_slot_logo", EngineLoop.NewPrefab("rider_slot_logo", typeof(Script_SpriteStudio_Root)));
+        var slotPrefab = EngineLoop.NewPrefab("RiderSlot", typeof(RectTransform), typeof(BattleSSAttachController));
+        Serialized(slotPrefab.GetComponent<BattleSSAttachController>(), "TargetPrefabName", "rider_slot_logo");
+        PlaceholderParts(slotPrefab.AddComponent<BattleRiderSlotModule>(), slotPrefab, 2);
+        var slot = Object.Instantiate(slotPrefab, footer.transform).GetComponent<BattleRiderSlotModule>();
         Serialized(footer, "listRiderSlot", new List<BattleRiderSlotModule> { slot });
         var radar = new GameObject("Radar", typeof(RectTransform));
         radar.transform.SetParent(footer.transform);
@@ -207,11 +253,12 @@ public class BattleRunTests : System.IDisposable
         PlaceholderParts(footer, slots, 2);
         // The header's SpriteStudio buttons start their animation on their first frame.
         var header = Singleton<BattleUIManager>.Instance.HeaderModule;
+        footer.SetDeckData(deck);
         var support = (DeckSupportButton)header.GetType().GetField("supportButton", Fields).GetValue(header);
         Serialized(support, "attachController", null);
         support.goSSAnimSupportButton = new GameObject("SupportButtonSS", typeof(Script_SpriteStudio_Root));
         support.Update();
-        return new Deck { deck_id = 1, leader_id = 1, rider_ids = new[] { 1 } };
+        return deck;
     }
 
     static object StateOf(BattleManager manager)
@@ -295,18 +342,22 @@ public class BattleRunTests : System.IDisposable
         Assert.Empty(EngineLoop.Exceptions);
     }
 
-    [Fact(Skip = "in progress: the footer's rider slot placeholders")]
+    [Fact]
     public void BattleIsLostWhenItsTimeLimitPasses()
     {
         Deck deck;
         var start = SetupScreen(OneEnemyRound(Round.WinCondition.EnemiesDefeat), out deck);
-        var battle = new App.Model.Battle { id = 1, lose_condition = (int)App.Model.Battle.LoseCondition.TimeLimit, time_limit = 30 };
         deck = SetupBattleScreen();
+        var battle = new App.Model.Battle { id = 1, lose_condition = (int)App.Model.Battle.LoseCondition.TimeLimit, time_limit = 30 };
         var manager = new BattleManager(new User { level = 1 }, deck);
         manager.Initialize(new Stage(), battle, start);
         manager.Start();
         Assert.True(EngineLoop.RunUntil(() => { manager.Update(); return (string)StateOf(manager) == "Round"; }, 600));
-        Assert.True(EngineLoop.RunUntil(() => { manager.Update(); return (string)StateOf(manager) == "Lose"; }, 6000));
+        Assert.True(EngineLoop.RunUntil(() => { manager.Update(); return (string)StateOf(manager) != "Round"; }, 6000));
+
+        Assert.Equal("Lose", StateOf(manager));
+        Assert.Equal(App.Service.BattleService.BattleLoseReason.TimeUp, typeof(BattleManager).GetField("loseReason", Fields).GetValue(manager));
+        Assert.InRange(Singleton<BattleUserState>.Instance.RealTotalTime, 30f, 31f);
         Assert.Empty(EngineLoop.Exceptions);
     }
 }
