@@ -25,6 +25,8 @@ public class BattleRunTests : System.IDisposable
 
     public void Dispose()
     {
+        // The carrier's view is kept statically between rounds; a battle's end lets it go.
+        UserCarrier.DestroyBattleCarrier();
         EngineLoop.Reset();
         UserData.Unit.Initialize(new List<UserRider>());
         try { System.IO.Directory.Delete(root, true); } catch (System.IO.IOException) { }
@@ -83,6 +85,19 @@ public class BattleRunTests : System.IDisposable
                 PlaceholderParts(o, holder, depth - 1);
             }
         }
+    }
+
+    /// An effect prefab's own camera, moved by a camera animation whose locator it follows.
+    static Effect.CameraAnimation EffectCamera(GameObject effect)
+    {
+        var camera = new GameObject("EffectCamera");
+        camera.transform.SetParent(effect.transform);
+        camera.AddComponent<Camera>();
+        var cameraAnimation = camera.AddComponent<Effect.CameraAnimation>();
+        cameraAnimation.cameraAnimation = new GameObject("CameraAnim");
+        cameraAnimation.cameraAnimation.transform.SetParent(effect.transform);
+        new GameObject("Locator").transform.SetParent(cameraAnimation.cameraAnimation.transform);
+        return cameraAnimation;
     }
 
     static GameObject PlaceholderPrefab(string name, System.Type component)
@@ -172,36 +187,43 @@ public class BattleRunTests : System.IDisposable
     /// preloaded camera/carrier clips. Placeholder objects; the clips are blank of the given length.
     static Deck SetupBattleScreen()
     {
-        App.Data.Unit.InitFromArray(new[] { new Unit { id = 20, health = 100, attribute = 2 }, new Unit { id = 10, health = 100, attribute = 2, boost_id = 1 } });
+        App.Data.Unit.InitFromArray(new[] { new Unit { id = 20, health = 100, attribute = 2 }, new Unit { id = 10, health = 100, attack = 1000, attribute = 2, boost_id = 1, concurrent_attack = 1 } });
         App.Data.Growth.InitFromArray(new[] { new Growth { id = 0, level = 1 } });
-        App.Data.Boost.InitFromArray(new[] { new Boost { id = 1, step = 1, summon_point = 10 } });
+        App.Data.Boost.InitFromArray(new[] { new Boost { id = 1, step = 1, summon_point = 10, attack = 10000, health = 10000 } });
         UserData.Unit.Initialize(new List<UserRider> { new UserRider { id = 1, unit_id = 10, level = 1, emblem_ids = new int[0] } });
         var loaded = Singleton<ResourceManager>.Instance.GetAssetLoader<App.BattleBatchAssetLoader>().GetBattleLoadedAssets();
         loaded.SetCarrier(EngineLoop.NewPrefab("carrier"));
         loaded.AddCharacter(10, EngineLoop.NewPrefab("rider10"));
         loaded.AddEffect(App.BattleBatchAssetLoader.GetPreloadEffectId(App.BattleBatchAssetLoader.PreloadEffectKey.RiderAppear), EngineLoop.NewPrefab("rider_appear", typeof(App.View.RiderAppearTarget)));
         loaded.AddEffect(App.BattleBatchAssetLoader.GetPreloadEffectId(App.BattleBatchAssetLoader.PreloadEffectKey.BaseDestruction), EngineLoop.NewPrefab("base_destruction"));
+        // The game's sound manager, from its prefab: the CRIWARE initializer and the SE/BGM sources.
+        var sound = EngineLoop.NewPrefab("SoundManager", typeof(App.SoundManager));
+        var soundManager = sound.GetComponent<App.SoundManager>();
+        soundManager.criWareInitializer = EngineLoop.NewPrefab("CriWareLibraryInitializer", typeof(CriWareInitializer)).GetComponent<CriWareInitializer>();
+        soundManager.criWareErrorHandler = EngineLoop.NewPrefab("CriWareErrorHandler");
+        foreach (var source in new[] { "seSource", "bgmSource" })
+        {
+            var holder = new GameObject(source);
+            holder.transform.SetParent(sound.transform);
+            typeof(App.SoundManager).GetField(source).SetValue(soundManager, holder.AddComponent<CriAtomSource>());
+        }
+        Object.Instantiate(sound);
+
         Singleton<BattleSaveDataController>.Instance.Reset();
         var deck = new Deck { deck_id = 1, leader_id = 1, rider_ids = new[] { 1 } };
         var combo = new GameObject("BattleComboButton").AddComponent<BattleComboButton>();
         Singleton<BattleUIManager>.Instance.BattleComboButton = combo;
         var assets = Singleton<ResourceManager>.Instance.GetAssetLoader<App.BattleBatchAssetLoader>().GetBattleLoadedAssets();
-        foreach (var key in new[] { App.BattleBatchAssetLoader.PreloadAnimationClipKey.CameraBattleStart, App.BattleBatchAssetLoader.PreloadAnimationClipKey.CarrierBattleStart })
+        foreach (App.BattleBatchAssetLoader.PreloadAnimationClipKey key in System.Enum.GetValues(typeof(App.BattleBatchAssetLoader.PreloadAnimationClipKey)))
         {
             var id = App.BattleBatchAssetLoader.GetPreloadAnimationClipId(key);
             assets.AddAnimationClip(id, new AnimationClip { name = id, length = 1f });
         }
 
         var start = EngineLoop.NewPrefab("E_BattleStart", typeof(BattleEffectBattleStart), typeof(Effect.CarrierAnimation));
-        var camera = new GameObject("BattleStartCamera");
-        camera.transform.SetParent(start.transform);
-        camera.AddComponent<Camera>();
-        var cameraAnimation = camera.AddComponent<Effect.CameraAnimation>();
-        cameraAnimation.cameraAnimation = new GameObject("CameraAnim");
-        cameraAnimation.cameraAnimation.transform.SetParent(start.transform);
-        new GameObject("Locator").transform.SetParent(cameraAnimation.cameraAnimation.transform);
         var startEffect = start.GetComponent<BattleEffectBattleStart>();
-        Serialized(startEffect, "battleStartCameraObj", camera);
+        var cameraAnimation = EffectCamera(start);
+        Serialized(startEffect, "battleStartCameraObj", cameraAnimation.gameObject);
         Serialized(startEffect, "cameraAnimation", cameraAnimation);
         Serialized(startEffect, "carrierAnimation", start.GetComponent<Effect.CarrierAnimation>());
         var effect = Singleton<BattleUIManager>.Instance.BattleEffect;
@@ -211,7 +233,12 @@ public class BattleRunTests : System.IDisposable
         ((Text)typeof(UIBattleNumber).GetField("numText", Fields).GetValue(number.GetComponent<UIBattleNumber>())).gameObject.AddComponent<Outline>();
         Serialized(effect, "prefabNumber", number);
         Serialized(effect, "prefabSpActionGauge", PlaceholderPrefab("SpActionGauge", typeof(UIBattleSpActionGauge)));
-        Serialized(effect, "prefabEffectBattleClear", PlaceholderPrefab("E_BattleClearEffect", typeof(BattleEffectBattleClear)));
+        var clear = EngineLoop.NewPrefab("E_BattleClearEffect", typeof(RectTransform), typeof(BattleEffectBattleClear));
+        var clearCamera = EffectCamera(clear);
+        Serialized(clear.GetComponent<BattleEffectBattleClear>(), "battleClearCamera", clearCamera.gameObject);
+        Serialized(clear.GetComponent<BattleEffectBattleClear>(), "cameraAnimation", clearCamera);
+        PlaceholderParts(clear.GetComponent<BattleEffectBattleClear>(), clear, 2);
+        Serialized(effect, "prefabEffectBattleClear", clear);
         Serialized(effect, "prefabLevelUpParam", PlaceholderPrefab("LevelUpParam", typeof(BattleEffectLevelUpParam)));
         PlaceholderParts(effect, effect.gameObject, 1);
         var footer = Singleton<BattleUIManager>.Instance.FooterModule;
@@ -346,7 +373,10 @@ public class BattleRunTests : System.IDisposable
     public void BattleIsLostWhenItsTimeLimitPasses()
     {
         Deck deck;
-        var start = SetupScreen(OneEnemyRound(Round.WinCondition.EnemiesDefeat), out deck);
+        // An enemy the leader cannot bring down in the time given.
+        var round = OneEnemyRound(Round.WinCondition.EnemiesDefeat);
+        round.round_units[0].health_rate = 100000000;
+        var start = SetupScreen(round, out deck);
         deck = SetupBattleScreen();
         var battle = new App.Model.Battle { id = 1, lose_condition = (int)App.Model.Battle.LoseCondition.TimeLimit, time_limit = 30 };
         var manager = new BattleManager(new User { level = 1 }, deck);
@@ -358,6 +388,29 @@ public class BattleRunTests : System.IDisposable
         Assert.Equal("Lose", StateOf(manager));
         Assert.Equal(App.Service.BattleService.BattleLoseReason.TimeUp, typeof(BattleManager).GetField("loseReason", Fields).GetValue(manager));
         Assert.InRange(Singleton<BattleUserState>.Instance.RealTotalTime, 30f, 31f);
+        Assert.Empty(EngineLoop.Exceptions);
+    }
+
+    [Fact]
+    public void BattleIsWonWhenItsLastRoundIsCleared()
+    {
+        Deck deck;
+        var start = SetupScreen(OneEnemyRound(Round.WinCondition.EnemiesDefeat), out deck);
+        deck = SetupBattleScreen();
+        var manager = new BattleManager(new User { level = 1 }, deck);
+        manager.Initialize(new Stage(), new App.Model.Battle { id = 1 }, start);
+        manager.Start();
+        Assert.True(EngineLoop.RunUntil(() => { manager.Update(); return (string)StateOf(manager) == "Round"; }, 600));
+        var enemy = Assert.Single(Singleton<BattleObjectList>.Instance.Find<EnemyCharacter>());
+        var leader = Assert.Single(Singleton<BattleObjectList>.Instance.Find<UserCharacter>());
+        Assert.True(EngineLoop.RunUntil(() => { manager.Update(); return (string)StateOf(manager) == "Clear"; }, 6000));
+
+        Assert.True(enemy.IsDefeat());
+        Assert.False(leader.IsDefeat());
+        var userState = Singleton<BattleUserState>.Instance;
+        Assert.Equal(userState.Constant.RoundNum, userState.CurrentRoundNum);
+        Assert.Equal(new[] { 1L }, userState.GetDefeatedEnemies());
+        Assert.True(Singleton<BattleUIManager>.Instance.BattleEffect.GetEffectBattleClear().IsPlaying);
         Assert.Empty(EngineLoop.Exceptions);
     }
 }
