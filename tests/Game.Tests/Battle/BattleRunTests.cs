@@ -15,8 +15,11 @@ using Xunit;
 // round's master rows (Round, RoundUnit, Unit, UnitEffect, UnitAttribute), its enemies spawned by
 // EnemyCharacterCreator with their models from the battle preload's loaded assets, its start and
 // clear shown by BattleEffectBattleState (SpriteStudio animations run by the frame loop), and ended
-// by the round's own win condition. Models, sprites and animations are placeholder objects the
-// engine stand-in makes; the header's round text is kept off screen.
+// by the round's own win condition. Then the whole battle as BattleManager runs it, set up as
+// BattlePackage does (Initialize, Start, Update each frame) with a one-rider deck whose leader the
+// start effect summons: won when its last round is cleared, lost when its time limit passes.
+// Models, sprites, animations and the screen's prefab parts are placeholder objects the engine
+// stand-in makes; the header is kept off screen.
 public class BattleRunTests : System.IDisposable
 {
     readonly string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "battle-run-" + System.Guid.NewGuid().ToString("N"));
@@ -118,15 +121,30 @@ public class BattleRunTests : System.IDisposable
     /// screen's modules, as BattlePreloadPackage and BattlePackage leave them for the battle.
     static RoundManager SetupBattle(Round round)
     {
-        Deck deck;
-        var start = SetupScreen(round, out deck);
+        var start = SetupScreen(round, new Deck { deck_id = 1, rider_ids = new int[0] });
         return new RoundManager(start.round_count, Singleton<BattleUIManager>.Instance.EffectBattleState);
     }
 
-    static ResponseBattleStart SetupScreen(Round round, out Deck deck, int roundCount = 1)
+    /// The battle as BattlePackage starts it: a deck of one rider (unit 10, its leader), the
+    /// round's screen with what BattleManager adds to it, then BattleManager.Initialize.
+    static BattleManager SetupBattleManager(Round round, App.Model.Battle battle)
+    {
+        App.Data.Growth.InitFromArray(new[] { new Growth { id = 0, level = 1 } });
+        App.Data.Boost.InitFromArray(new[] { new Boost { id = 1, step = 1, summon_point = 10, attack = 10000, health = 10000 } });
+        UserData.Unit.Initialize(new List<UserRider> { new UserRider { id = 1, unit_id = 10, level = 1, emblem_ids = new int[0] } });
+        var deck = new Deck { deck_id = 1, leader_id = 1, rider_ids = new[] { 1 } };
+        var start = SetupScreen(round, deck);
+        SetupBattleScreen(deck);
+        var manager = new BattleManager(new User { level = 1 }, deck);
+        manager.Initialize(new Stage(), battle, start);
+        return manager;
+    }
+
+    static ResponseBattleStart SetupScreen(Round round, Deck deck)
     {
         BattleMasterData.SetupBattleConstant();
-        App.Data.Unit.InitFromArray(new[] { new Unit { id = 20, health = 100, attribute = 2 } });
+        App.Data.Unit.InitFromArray(new[] { new Unit { id = 20, health = 100, attribute = 2 },
+            new Unit { id = 10, health = 100, attack = 1000, attribute = 2, boost_id = 1, concurrent_attack = 1 } });
         App.Data.UnitEffect.InitFromArray(new[] { new UnitEffect { unit_id = 20 } });
         App.Data.UnitAttribute.InitFromArray(new[] {
             new UnitAttribute { id = 2, vs_type = (int)UnitAttribute.UnitAttributeType.DamageRate, vs_attribute_1 = 10000, vs_attribute_2 = 10000 },
@@ -136,8 +154,7 @@ public class BattleRunTests : System.IDisposable
         var plane = EngineLoop.NewPrefab("planeTrance", typeof(MeshFilter), typeof(MeshRenderer));
         plane.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
         EngineLoop.AddResource("Prefab/UI/Parts/planeTrance", plane);
-        deck = new Deck { deck_id = 1, rider_ids = new int[0] };
-        var start = new ResponseBattleStart { round_count = roundCount, round = round, supports = new Support[0] };
+        var start = new ResponseBattleStart { round_count = 1, round = round, supports = new Support[0] };
         Singleton<ResourceManager>.Instance.SetBatchAssetLoader(typeof(App.BattleBatchAssetLoader), new System.Collections.Hashtable {
             { "Deck", deck }, { "BattleStart", start }, { "EffectMap", new Dictionary<string, EffectObject>() } });
         var assets = Singleton<ResourceManager>.Instance.GetAssetLoader<App.BattleBatchAssetLoader>().GetBattleLoadedAssets();
@@ -182,15 +199,12 @@ public class BattleRunTests : System.IDisposable
         return start;
     }
 
-    /// What BattleManager.Initialize adds to the round's screen: the main 3D camera, the battle
-    /// start effect prefab (its camera with the camera animation, the carrier animation) and the
-    /// preloaded camera/carrier clips. Placeholder objects; the clips are blank of the given length.
-    static Deck SetupBattleScreen()
+    /// What a whole battle adds to the round's screen: the carrier and rider models, the preloaded
+    /// effects and camera/carrier clips (blank, one second long), the sound manager, the start and
+    /// clear effects with their cameras, the gauges and damage numbers, the footer's rider slot
+    /// (its card animations) and radar, the header's support button. Placeholder objects.
+    static void SetupBattleScreen(Deck deck)
     {
-        App.Data.Unit.InitFromArray(new[] { new Unit { id = 20, health = 100, attribute = 2 }, new Unit { id = 10, health = 100, attack = 1000, attribute = 2, boost_id = 1, concurrent_attack = 1 } });
-        App.Data.Growth.InitFromArray(new[] { new Growth { id = 0, level = 1 } });
-        App.Data.Boost.InitFromArray(new[] { new Boost { id = 1, step = 1, summon_point = 10, attack = 10000, health = 10000 } });
-        UserData.Unit.Initialize(new List<UserRider> { new UserRider { id = 1, unit_id = 10, level = 1, emblem_ids = new int[0] } });
         var loaded = Singleton<ResourceManager>.Instance.GetAssetLoader<App.BattleBatchAssetLoader>().GetBattleLoadedAssets();
         loaded.SetCarrier(EngineLoop.NewPrefab("carrier"));
         loaded.AddCharacter(10, EngineLoop.NewPrefab("rider10"));
@@ -210,14 +224,12 @@ public class BattleRunTests : System.IDisposable
         Object.Instantiate(sound);
 
         Singleton<BattleSaveDataController>.Instance.Reset();
-        var deck = new Deck { deck_id = 1, leader_id = 1, rider_ids = new[] { 1 } };
         var combo = new GameObject("BattleComboButton").AddComponent<BattleComboButton>();
         Singleton<BattleUIManager>.Instance.BattleComboButton = combo;
-        var assets = Singleton<ResourceManager>.Instance.GetAssetLoader<App.BattleBatchAssetLoader>().GetBattleLoadedAssets();
         foreach (App.BattleBatchAssetLoader.PreloadAnimationClipKey key in System.Enum.GetValues(typeof(App.BattleBatchAssetLoader.PreloadAnimationClipKey)))
         {
             var id = App.BattleBatchAssetLoader.GetPreloadAnimationClipId(key);
-            assets.AddAnimationClip(id, new AnimationClip { name = id, length = 1f });
+            loaded.AddAnimationClip(id, new AnimationClip { name = id, length = 1f });
         }
 
         var start = EngineLoop.NewPrefab("E_BattleStart", typeof(BattleEffectBattleStart), typeof(Effect.CarrierAnimation));
@@ -278,14 +290,13 @@ public class BattleRunTests : System.IDisposable
         Serialized(footer, "uiBattleRadar", radar.AddComponent<UIBattleRadar>());
         Serialized(footer.GetUIBattleRadar(), "prefabUIBattleRadarIcon", PlaceholderPrefab("RadarIcon", typeof(UIBattleRadarIcon)));
         PlaceholderParts(footer, slots, 2);
-        // The header's SpriteStudio buttons start their animation on their first frame.
-        var header = Singleton<BattleUIManager>.Instance.HeaderModule;
         footer.SetDeckData(deck);
+        // The header's SpriteStudio button starts its animation on its first frame.
+        var header = Singleton<BattleUIManager>.Instance.HeaderModule;
         var support = (DeckSupportButton)header.GetType().GetField("supportButton", Fields).GetValue(header);
         Serialized(support, "attachController", null);
         support.goSSAnimSupportButton = new GameObject("SupportButtonSS", typeof(Script_SpriteStudio_Root));
         support.Update();
-        return deck;
     }
 
     static object StateOf(BattleManager manager)
@@ -372,15 +383,11 @@ public class BattleRunTests : System.IDisposable
     [Fact]
     public void BattleIsLostWhenItsTimeLimitPasses()
     {
-        Deck deck;
         // An enemy the leader cannot bring down in the time given.
         var round = OneEnemyRound(Round.WinCondition.EnemiesDefeat);
         round.round_units[0].health_rate = 100000000;
-        var start = SetupScreen(round, out deck);
-        deck = SetupBattleScreen();
-        var battle = new App.Model.Battle { id = 1, lose_condition = (int)App.Model.Battle.LoseCondition.TimeLimit, time_limit = 30 };
-        var manager = new BattleManager(new User { level = 1 }, deck);
-        manager.Initialize(new Stage(), battle, start);
+        var manager = SetupBattleManager(round,
+            new App.Model.Battle { id = 1, lose_condition = (int)App.Model.Battle.LoseCondition.TimeLimit, time_limit = 30 });
         manager.Start();
         Assert.True(EngineLoop.RunUntil(() => { manager.Update(); return (string)StateOf(manager) == "Round"; }, 600));
         Assert.True(EngineLoop.RunUntil(() => { manager.Update(); return (string)StateOf(manager) != "Round"; }, 6000));
@@ -394,11 +401,7 @@ public class BattleRunTests : System.IDisposable
     [Fact]
     public void BattleIsWonWhenItsLastRoundIsCleared()
     {
-        Deck deck;
-        var start = SetupScreen(OneEnemyRound(Round.WinCondition.EnemiesDefeat), out deck);
-        deck = SetupBattleScreen();
-        var manager = new BattleManager(new User { level = 1 }, deck);
-        manager.Initialize(new Stage(), new App.Model.Battle { id = 1 }, start);
+        var manager = SetupBattleManager(OneEnemyRound(Round.WinCondition.EnemiesDefeat), new App.Model.Battle { id = 1 });
         manager.Start();
         Assert.True(EngineLoop.RunUntil(() => { manager.Update(); return (string)StateOf(manager) == "Round"; }, 600));
         var enemy = Assert.Single(Singleton<BattleObjectList>.Instance.Find<EnemyCharacter>());
