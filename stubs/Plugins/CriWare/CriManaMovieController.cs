@@ -49,7 +49,6 @@ namespace CriMana
 
 public class CriManaMovieController : MonoBehaviour
 {
-	public string moviePath;
 	public bool playOnStart = true;
 
 	public CriMana.Player player { get; private set; } = new CriMana.Player();
