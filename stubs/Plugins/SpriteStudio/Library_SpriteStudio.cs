@@ -18,7 +18,6 @@ public static partial class Library_SpriteStudio
 			public int FrameNo;
 			public string PartsName = "";
 			public int PartsID;
-			public bool IsNumber;
 			public int Number;
 			public bool IsText;
 			public string Text = "";
