@@ -38,9 +38,7 @@ public class Script_SpriteStudio_Root : MonoBehaviour
 	private int frameEnd;
 
 	public int IndexAnimation { get; private set; }
-	public int FrameNoNow { get { return (int)frame; } }
 	public bool IsPlaying { get; private set; }
-	public bool IsPaused { get; private set; }
 	public bool FlagHideForce { get; private set; }
 
 	private void Start()
@@ -81,7 +79,6 @@ public class Script_SpriteStudio_Root : MonoBehaviour
 		wayBack = false;
 		playRequested = true;
 		IsPlaying = true;
-		IsPaused = false;
 		return true;
 	}
 
@@ -89,16 +86,6 @@ public class Script_SpriteStudio_Root : MonoBehaviour
 	{
 		playRequested = true;
 		IsPlaying = false;
-	}
-
-	public bool AnimationPause(bool FlagSwitch)
-	{
-		if (!IsPlaying)
-		{
-			return false;
-		}
-		IsPaused = FlagSwitch;
-		return true;
 	}
 
 	public bool AnimationCheckPlay()
@@ -164,7 +151,7 @@ public class Script_SpriteStudio_Root : MonoBehaviour
 
 	private void Update()
 	{
-		if (!IsPlaying || IsPaused)
+		if (!IsPlaying)
 		{
 			return;
 		}
