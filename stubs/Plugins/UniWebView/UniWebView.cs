@@ -43,7 +43,6 @@ public class UniWebView : MonoBehaviour
 	public bool IsShowing { get; private set; }
 	public bool ShowSpinnerWhenLoading { get; private set; }
 	public Color BackgroundColor { get; private set; } = Color.white;
-	public IList<string> UrlSchemes { get { return urlSchemes; } }
 
 	public void AddUrlScheme(string scheme)
 	{
