@@ -29,7 +29,6 @@ namespace Xft
 		public Transform PointEnd;
 		public int MaxFrame = 14;
 		public Color MyColor = Color.white;
-		public Material MyMaterial;
 
 		protected bool mInited;
 		protected GameObject mMeshObj;
