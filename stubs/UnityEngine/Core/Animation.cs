@@ -43,10 +43,6 @@ namespace UnityEngine
             float t = timeEnd == timeStart ? 0 : (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0, t), new Keyframe(timeEnd, valueEnd, t, 0));
         }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        }
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
         {
             return new AnimationCurve(new Keyframe(timeStart, value), new Keyframe(timeEnd, value));
@@ -102,12 +98,6 @@ namespace UnityEngine
         public GradientColorKey[] colorKeys { get; set; } = { new GradientColorKey(Color.white, 0), new GradientColorKey(Color.white, 1) };
         public GradientAlphaKey[] alphaKeys { get; set; } = { new GradientAlphaKey(1, 0), new GradientAlphaKey(1, 1) };
 
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys.OrderBy(k => k.time).ToArray();
-            this.alphaKeys = alphaKeys.OrderBy(k => k.time).ToArray();
-        }
-
         public Color Evaluate(float time)
         {
             Color c = Color.white;
@@ -142,9 +132,7 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length { get; set; }
-        public float frameRate { get; set; } = 60f;
         public WrapMode wrapMode { get; set; }
-        public bool legacy { get; set; }
     }
 
     public class AnimationState
@@ -170,18 +158,15 @@ namespace UnityEngine
         float m_StartTime;
 
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
 
         public AnimationState this[string name] { get { return m_States.FirstOrDefault(s => s.name == name); } }
-        public int GetClipCount() { return m_States.Count; }
         public void AddClip(AnimationClip clip, string newName)
         {
             RemoveClip(newName);
             m_States.Add(new AnimationState { clip = clip, name = newName, wrapMode = clip.wrapMode });
         }
         public void RemoveClip(string clipName) { m_States.RemoveAll(s => s.name == clipName); }
-        public AnimationClip GetClip(string name) { var s = this[name]; return s == null ? null : s.clip; }
 
         public bool Play() { return clip != null ? Play(clip.name) : m_States.Count > 0 && Play(m_States[0].name); }
         public bool Play(PlayMode mode) { return Play(); }
@@ -198,7 +183,6 @@ namespace UnityEngine
         public void CrossFade(string animation, float fadeLength) { Play(animation); }
         public void Stop() { if (m_Playing != null) m_Playing.enabled = false; m_Playing = null; }
         public void Stop(string name) { if (m_Playing != null && m_Playing.name == name) Stop(); }
-        public void Sample() { }
 
         public bool isPlaying
         {
@@ -220,8 +204,6 @@ namespace UnityEngine
     {
         internal int m_Hash; internal float m_NormalizedTime; internal float m_Length; internal bool m_Loop;
         public int fullPathHash { get { return m_Hash; } }
-        public int shortNameHash { get { return m_Hash; } }
-        public int nameHash { get { return m_Hash; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
         public float length { get { return m_Length; } }
         public bool loop { get { return m_Loop; } }
@@ -267,11 +249,9 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
         public AnimatorUpdateMode updateMode { get; set; }
         public bool isInitialized { get { return runtimeAnimatorController != null; } }
-        public int layerCount { get { return 1; } }
 
         public static int StringToHash(string name)
         {
@@ -310,14 +290,11 @@ namespace UnityEngine
         public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName, layer); }
         public void CrossFade(int stateHashName, float transitionDuration) { Play(stateHashName); }
         public void Update(float deltaTime) { }
-        public void Rebind() { m_Params.Clear(); }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             return new AnimatorStateInfo { m_Hash = m_State, m_Length = 0f, m_NormalizedTime = Time.time > m_StateStart ? 1f : 0f };
         }
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
-        public bool IsInTransition(int layerIndex) { return false; }
         /// Without an animator asset there are no states.
         public bool HasState(int layerIndex, int stateID) { return false; }
     }
@@ -357,21 +334,18 @@ namespace UnityEngine
             public ParticleSystemMinMaxCurve startSpeed { get { return m_System.m_StartSpeed; } set { m_System.m_StartSpeed = value; } }
             public ParticleSystemMinMaxCurve startSize { get { return m_System.m_StartSize; } set { m_System.m_StartSize = value; } }
             public ParticleSystemMinMaxGradient startColor { get { return m_System.m_StartColor; } set { m_System.m_StartColor = value; } }
-            public float simulationSpeed { get { return m_System.m_SimulationSpeed; } set { m_System.m_SimulationSpeed = value; } }
             public bool playOnAwake { get { return m_System.m_PlayOnAwake; } set { m_System.m_PlayOnAwake = value; } }
-            public ParticleSystemSimulationSpace simulationSpace { get; set; }
         }
 
         public struct EmissionModule
         {
             internal ParticleSystem m_System;
             public bool enabled { get { return m_System.m_EmissionEnabled; } set { m_System.m_EmissionEnabled = value; } }
-            public ParticleSystemMinMaxCurve rateOverTime { get { return m_System.m_Rate; } set { m_System.m_Rate = value; } }
         }
 
-        internal float m_Duration = 5f, m_SimulationSpeed = 1f;
+        internal float m_Duration = 5f;
         internal bool m_Loop = true, m_PlayOnAwake = true, m_EmissionEnabled = true;
-        internal ParticleSystemMinMaxCurve m_StartLifetime = 5f, m_StartSpeed = 5f, m_StartSize = 1f, m_Rate = 10f;
+        internal ParticleSystemMinMaxCurve m_StartLifetime = 5f, m_StartSpeed = 5f, m_StartSize = 1f;
         internal ParticleSystemMinMaxGradient m_StartColor = Color.white;
 
         public struct Particle
@@ -381,7 +355,6 @@ namespace UnityEngine
             public Color32 startColor { get; set; }
             public float startSize { get; set; }
             public float rotation { get; set; }
-            public float remainingLifetime { get; set; }
             public float startLifetime { get; set; }
         }
 
@@ -408,15 +381,12 @@ namespace UnityEngine
         public float startSize { get { return m_StartSize.constant; } set { m_StartSize = value; } }
         public float startLifetime { get { return m_StartLifetime.constant; } set { m_StartLifetime = value; } }
         public float startSpeed { get { return m_StartSpeed.constant; } set { m_StartSpeed = value; } }
-        public float playbackSpeed { get { return m_SimulationSpeed; } set { m_SimulationSpeed = value; } }
         public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
-        public int particleCount { get { return m_Particles.Length; } }
         public float time { get { return m_PlayStart < 0 ? 0 : Time.time - m_PlayStart; } set { } }
 
         public bool isPlaying { get { return m_PlayStart >= 0 && !m_Paused && (m_Loop || time < m_Duration + m_StartLifetime.constant); } }
         public bool isStopped { get { return !isPlaying && !m_Paused; } }
         public bool isPaused { get { return m_Paused; } }
-        public bool isEmitting { get { return isPlaying; } }
 
         IEnumerable<ParticleSystem> WithChildren(bool withChildren)
         {
@@ -434,7 +404,6 @@ namespace UnityEngine
         public void Simulate(float t) { }
         public void Simulate(float t, bool withChildren) { }
         public void Simulate(float t, bool withChildren, bool restart) { }
-        public void Emit(int count) { }
         public bool IsAlive() { return IsAlive(true); }
         public bool IsAlive(bool withChildren) { return WithChildren(withChildren).Any(p => p.isPlaying); }
     }
@@ -445,7 +414,5 @@ namespace UnityEngine
     {
         public ParticleSystemRenderMode renderMode { get; set; }
         public Mesh mesh { get; set; }
-        public float lengthScale { get; set; } = 2f;
-        public float velocityScale { get; set; }
     }
 }
