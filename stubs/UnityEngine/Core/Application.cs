@@ -61,13 +61,8 @@ namespace UnityEngine
         public static string version { get; set; } = "1.0";
         public static string productName { get; set; } = "Game";
         public static string identifier { get; set; } = "";
-        public static string unityVersion { get { return "2017.4.0f1"; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.Japanese;
 
         /// No integrity check exists for this build, so none is available and it is not claimed genuine.
         public static bool genuineCheckAvailable { get { return false; } }
@@ -102,7 +97,6 @@ namespace UnityEngine
         public static int sleepTimeout { get; set; } = -1;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static bool fullScreen { get; set; } = true;
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
     }
 
     public static class SleepTimeout
@@ -115,21 +109,14 @@ namespace UnityEngine
     {
         public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
         public static string deviceModel { get { return "PC"; } }
-        public static string deviceName { get { return Environment.MachineName; } }
-        public static string deviceUniqueIdentifier { get; set; } = Guid.NewGuid().ToString("N");
-        public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
-        public static int processorCount { get { return Environment.ProcessorCount; } }
     }
 
     public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32 }
@@ -142,13 +129,11 @@ namespace UnityEngine
         public static Vector2 mouseScrollDelta { get; set; }
         public static bool[] mouseButtons = new bool[3];
         public static int touchCount { get { return touches.Length; } }
-        public static bool multiTouchEnabled { get; set; } = true;
         public static Touch GetTouch(int index) { return touches[index]; }
         public static bool GetMouseButton(int button) { return mouseButtons[button]; }
         public static bool GetMouseButtonDown(int button) { return false; }
         public static bool GetMouseButtonUp(int button) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }
         public static bool GetKey(KeyCode key) { return false; }
-        public static bool GetKeyUp(KeyCode key) { return false; }
     }
 }
