@@ -37,10 +37,7 @@ namespace UnityEngine
     {
         public virtual int width { get; set; }
         public virtual int height { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public Vector2 texelSize { get { return new Vector2(width == 0 ? 0 : 1f / width, height == 0 ? 0 : 1f / height); } }
     }
 
     public class Texture2D : Texture
@@ -56,16 +53,7 @@ namespace UnityEngine
         }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) : this(width, height, textureFormat, mipChain) { }
 
-        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.SetPixels(FillArray(16, Color.white)); return t; } }
-        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); t.SetPixels(FillArray(16, Color.black)); return t; } }
-        static Color[] FillArray(int n, Color c) { var a = new Color[n]; for (int i = 0; i < n; i++) a[i] = c; return a; }
-
-        public Color GetPixel(int x, int y) { return m_Pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
-        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) m_Pixels[y * width + x] = color; }
-        public Color[] GetPixels() { return (Color[])m_Pixels.Clone(); }
         public void SetPixels(Color[] colors) { Array.Copy(colors, m_Pixels, Math.Min(colors.Length, m_Pixels.Length)); }
-        public Color32[] GetPixels32() { var a = new Color32[m_Pixels.Length]; for (int i = 0; i < a.Length; i++) a[i] = m_Pixels[i]; return a; }
-        public void SetPixels32(Color32[] colors) { for (int i = 0; i < Math.Min(colors.Length, m_Pixels.Length); i++) m_Pixels[i] = colors[i]; }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
@@ -126,18 +114,11 @@ namespace UnityEngine
         }
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
-        public int antiAliasing { get; set; } = 1;
-        public bool useMipMap { get; set; }
         public bool IsCreated() { return created; }
         bool created;
         public bool Create() { created = true; return true; }
         public void Release() { created = false; }
         public static RenderTexture active { get; set; }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default)
-        {
-            return new RenderTexture(width, height, depthBuffer, format);
-        }
-        public static void ReleaseTemporary(RenderTexture temp) { }
     }
 
     public enum SpriteMeshType { FullRect = 0, Tight = 1 }
@@ -167,19 +148,9 @@ namespace UnityEngine
 
     public class Shader : Object
     {
-        static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
         Shader(string name) { this.name = name; }
         /// Any name stands for a shader; this engine draws nothing with it.
         public static Shader Find(string name) { return name == null ? null : new Shader(name); }
-        public static int PropertyToID(string name)
-        {
-            int id;
-            if (!s_Ids.TryGetValue(name, out id)) { id = s_Ids.Count + 1; s_Ids[name] = id; }
-            return id;
-        }
-        internal static string NameOf(int id) { foreach (var kv in s_Ids) if (kv.Value == id) return kv.Key; return "#" + id; }
-        public static void SetGlobalFloat(string name, float value) { }
-        public static void SetGlobalColor(string name, Color value) { }
         public bool isSupported { get { return true; } }
         public int renderQueue { get; set; } = 2000;
     }
@@ -187,7 +158,6 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, object> m_Props = new Dictionary<string, object>();
-        readonly HashSet<string> m_Keywords = new HashSet<string>();
 
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
         public Material(Material source)
@@ -195,7 +165,6 @@ namespace UnityEngine
             shader = source.shader;
             name = source.name;
             foreach (var kv in source.m_Props) m_Props[kv.Key] = kv.Value;
-            foreach (var k in source.m_Keywords) m_Keywords.Add(k);
             renderQueue = source.renderQueue;
         }
 
@@ -203,39 +172,23 @@ namespace UnityEngine
         public int renderQueue { get; set; } = 2000;
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
-        public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
-        public string[] shaderKeywords { get { return new List<string>(m_Keywords).ToArray(); } set { m_Keywords.Clear(); foreach (var k in value) m_Keywords.Add(k); } }
 
         T Get<T>(string name, T fallback) { object v; return m_Props.TryGetValue(name, out v) && v is T ? (T)v : fallback; }
 
         public bool HasProperty(string name) { return m_Props.ContainsKey(name) || name == "_Color" || name == "_MainTex"; }
-        public bool HasProperty(int id) { return HasProperty(Shader.NameOf(id)); }
         public void SetColor(string name, Color value) { m_Props[name] = value; }
-        public void SetColor(int id, Color value) { SetColor(Shader.NameOf(id), value); }
         public Color GetColor(string name) { return Get(name, name == "_Color" ? Color.white : Color.clear); }
-        public Color GetColor(int id) { return GetColor(Shader.NameOf(id)); }
         public void SetFloat(string name, float value) { m_Props[name] = value; }
-        public void SetFloat(int id, float value) { SetFloat(Shader.NameOf(id), value); }
         public float GetFloat(string name) { return Get(name, 0f); }
-        public float GetFloat(int id) { return GetFloat(Shader.NameOf(id)); }
         public void SetInt(string name, int value) { m_Props[name] = (float)value; }
         public int GetInt(string name) { return (int)GetFloat(name); }
         public void SetVector(string name, Vector4 value) { m_Props[name] = value; }
-        public void SetVector(int id, Vector4 value) { SetVector(Shader.NameOf(id), value); }
         public Vector4 GetVector(string name) { return Get(name, Vector4.zero); }
-        public Vector4 GetVector(int id) { return GetVector(Shader.NameOf(id)); }
         public void SetTexture(string name, Texture value) { m_Props[name] = value; }
-        public void SetTexture(int id, Texture value) { SetTexture(Shader.NameOf(id), value); }
         public Texture GetTexture(string name) { return Get<Texture>(name, null); }
-        public Texture GetTexture(int id) { return GetTexture(Shader.NameOf(id)); }
         public void SetTextureOffset(string name, Vector2 value) { m_Props[name + "_ST_offset"] = value; }
         public Vector2 GetTextureOffset(string name) { return Get(name + "_ST_offset", Vector2.zero); }
         public void SetTextureScale(string name, Vector2 value) { m_Props[name + "_ST_scale"] = value; }
-        public Vector2 GetTextureScale(string name) { return Get(name + "_ST_scale", Vector2.one); }
-        public void EnableKeyword(string keyword) { m_Keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { m_Keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return m_Keywords.Contains(keyword); }
         public void CopyPropertiesFromMaterial(Material mat) { foreach (var kv in mat.m_Props) m_Props[kv.Key] = kv.Value; }
     }
 
@@ -281,7 +234,5 @@ namespace UnityEngine
         public Font(string name) { this.name = name; }
         public Material material { get; set; }
         public int fontSize { get; set; }
-        public bool dynamic { get { return true; } }
-        public static event Action<Font> textureRebuilt { add { } remove { } }
     }
 }
