@@ -50,7 +50,6 @@ namespace UnityEngine
         static readonly Logger s_Logger = new Logger(new ConsoleLogHandler());
 
         public static ILogger logger { get { return s_Logger; } }
-        public static ILogger unityLogger { get { return s_Logger; } }
         public static bool isDebugBuild { get; set; } = true;
 
         static string Text(object message) { return message == null ? "Null" : message.ToString(); }
@@ -69,7 +68,6 @@ namespace UnityEngine
         public static void LogAssertion(object message) { s_Logger.LogFormat(LogType.Assert, null, "{0}", Text(message)); }
         public static void Assert(bool condition) { if (!condition) LogAssertion("Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) LogAssertion(message); }
-        public static void Break() { }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
