@@ -32,14 +32,6 @@ namespace UnityEngine
             return s_Names.Count - 1;
         }
 
-        public static string LayerToName(int layer) { return layer >= 0 && layer < s_Names.Count ? s_Names[layer] : ""; }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) mask |= 1 << l; }
-            return mask;
-        }
     }
 
     public enum TextAnchor
@@ -59,7 +51,6 @@ namespace UnityEngine
     public class TouchScreenKeyboard
     {
         public static bool isSupported { get { return false; } }
-        public static bool hideInput { get; set; }
         public static bool visible { get { return false; } }
 
         public static TouchScreenKeyboard Open(string text) { return Open(text, TouchScreenKeyboardType.Default); }
@@ -123,7 +114,6 @@ namespace UnityEngine
         public T Get<T>(string fieldName) { throw NoJava(fieldName); }
         public void Set<T>(string fieldName, T val) { throw NoJava(fieldName); }
         public T GetStatic<T>(string fieldName) { return (T)Static(fieldName, null, true); }
-        public void SetStatic<T>(string fieldName, T val) { throw NoJava(fieldName); }
         public void Dispose() { }
     }
 
