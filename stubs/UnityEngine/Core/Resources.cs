@@ -105,20 +105,9 @@ namespace UnityEngine
             s_Loaded.Add(b);
             return b;
         }
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary)
-        {
-            var r = new AssetBundleCreateRequest { m_Bundle = LoadFromMemory(binary) };
-            r.Finish();
-            return r;
-        }
 
-        public static AssetBundle[] GetAllLoadedAssetBundles() { return s_Loaded.ToArray(); }
-        public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in s_Loaded.ToArray()) b.Unload(unloadAllObjects); }
-
-        public bool isStreamedSceneAssetBundle { get { return false; } }
         public bool Contains(string name) { return false; }
         public string[] GetAllAssetNames() { return new string[0]; }
-        public string[] GetAllScenePaths() { return new string[0]; }
 
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
         public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
@@ -174,7 +163,6 @@ namespace UnityEngine
         public string[] GetAllAssetBundles() { return new string[0]; }
         public string[] GetAllAssetBundlesWithVariant() { return new string[0]; }
         public string[] GetAllDependencies(string assetBundleName) { return new string[0]; }
-        public string[] GetDirectDependencies(string assetBundleName) { return new string[0]; }
         public Hash128 GetAssetBundleHash(string assetBundleName) { return new Hash128(); }
     }
 
