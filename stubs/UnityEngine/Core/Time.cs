@@ -3,23 +3,17 @@ namespace UnityEngine
 {
     public static class Time
     {
-        static double s_Time, s_Unscaled, s_LevelLoad;
+        static double s_Time, s_Unscaled;
         static int s_FrameCount;
         static float s_TimeScale = 1f;
 
         public static float timeScale { get { return s_TimeScale; } set { s_TimeScale = value < 0 ? 0 : value; } }
         public static float deltaTime { get { return EngineLoop.FrameSeconds * s_TimeScale; } }
         public static float unscaledDeltaTime { get { return EngineLoop.FrameSeconds; } }
-        public static float smoothDeltaTime { get { return deltaTime; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.333333343f;
         public static float time { get { return (float)s_Time; } }
-        public static float unscaledTime { get { return (float)s_Unscaled; } }
-        public static float fixedTime { get { return (float)s_Time; } }
         public static float realtimeSinceStartup { get { return (float)s_Unscaled; } }
-        public static float timeSinceLevelLoad { get { return (float)(s_Time - s_LevelLoad); } }
         public static int frameCount { get { return s_FrameCount; } }
-        public static int captureFramerate { get; set; }
 
         internal static void Advance()
         {
@@ -28,11 +22,9 @@ namespace UnityEngine
             s_Unscaled += EngineLoop.FrameSeconds;
         }
 
-        internal static void LevelLoaded() { s_LevelLoad = s_Time; }
-
         internal static void ResetState()
         {
-            s_Time = s_Unscaled = s_LevelLoad = 0;
+            s_Time = s_Unscaled = 0;
             s_FrameCount = 0;
             s_TimeScale = 1f;
             fixedDeltaTime = 0.02f;
