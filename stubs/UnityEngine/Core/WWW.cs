@@ -22,7 +22,6 @@ namespace UnityEngine
         string m_Error;
         Dictionary<string, string> m_Headers = new Dictionary<string, string>();
         long m_Received, m_Length = -1;
-        float m_UploadProgress;
 
         public WWW(string url) { InitWWW(url, null, (Dictionary<string, string>)null); }
         public WWW(string url, WWWForm form) { InitWWW(url, form.data, form.headers); }
@@ -45,7 +44,7 @@ namespace UnityEngine
             if (m_Cancel != null) m_Cancel.Cancel();
             this.url = url;
             m_Done = false; m_Bytes = new byte[0]; m_Error = null; m_Headers = new Dictionary<string, string>();
-            m_Received = 0; m_Length = -1; m_UploadProgress = 0;
+            m_Received = 0; m_Length = -1;
             var cancel = m_Cancel = new CancellationTokenSource();
             Interlocked.Increment(ref EngineLoop.s_PendingIo);
             Task.Run(async () =>
@@ -81,7 +80,6 @@ namespace UnityEngine
                 if (!File.Exists(path)) { m_Error = "Couldn't open file " + path; return; }
                 m_Bytes = File.ReadAllBytes(path);
                 m_Received = m_Length = m_Bytes.Length;
-                m_UploadProgress = 1;
                 return;
             }
             var request = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, uri);
@@ -98,7 +96,6 @@ namespace UnityEngine
                 request.Content.Headers.TryAddWithoutValidation("Content-Type", contentType ?? "application/x-www-form-urlencoded");
             using (var response = await s_Client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, token))
             {
-                m_UploadProgress = 1;
                 var h = new Dictionary<string, string>();
                 h["STATUS"] = "HTTP/" + response.Version + " " + (int)response.StatusCode + " " + response.ReasonPhrase;
                 foreach (var kv in response.Headers.Concat(response.Content.Headers))
@@ -146,7 +143,6 @@ namespace UnityEngine
                 return len > 0 ? Mathf.Clamp01((float)Interlocked.Read(ref m_Received) / len) : 0f;
             }
         }
-        public float uploadProgress { get { return m_Done ? 1f : m_UploadProgress; } }
 
         public Texture2D texture
         {
