@@ -21,7 +21,6 @@ namespace UnityEngine.SceneManagement
         public string path { get { return name == null ? "" : "Assets/Scenes/" + name + ".unity"; } }
         public int buildIndex { get { return SceneManager.Info(m_Handle) != null ? SceneManager.Info(m_Handle).BuildIndex : -1; } }
         public bool isLoaded { get { return SceneManager.Info(m_Handle) != null && SceneManager.Info(m_Handle).Loaded; } }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
         public bool IsValid() { return SceneManager.Info(m_Handle) != null; }
 
         public GameObject[] GetRootGameObjects()
@@ -86,28 +85,12 @@ namespace UnityEngine.SceneManagement
             return s;
         }
 
-        public static int sceneCount { get { return s_Infos.Values.Count(i => i.Loaded); } }
-        public static int sceneCountInBuildSettings { get { return s_BuildScenes.Count; } }
-
         public static Scene GetActiveScene() { return s_Active; }
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            var old = s_Active;
-            s_Active = scene;
-            if (activeSceneChanged != null) activeSceneChanged(old, scene);
-            return true;
-        }
 
         public static Scene GetSceneByName(string name)
         {
             foreach (var kv in s_Infos) if (kv.Value.Loaded && kv.Value.Name == name) return new Scene(kv.Key);
             return default(Scene);
-        }
-
-        public static Scene GetSceneAt(int index)
-        {
-            return s_Infos.Where(kv => kv.Value.Loaded).Select(kv => new Scene(kv.Key)).ElementAt(index);
         }
 
         static string NameOf(int index)
@@ -186,7 +169,6 @@ namespace UnityEngine.SceneManagement
                     try { build(); } catch (Exception e) { EngineLoop.Report(e); }
                     s_Active = prev;
                 }
-                Time.LevelLoaded();
                 if (load.Mode == LoadSceneMode.Single && activeSceneChanged != null) activeSceneChanged(old, scene);
                 if (sceneLoaded != null) sceneLoaded(scene, load.Mode);
                 load.Op.Finish();
