@@ -42,7 +42,6 @@ namespace UnityEngine.EventSystems
             hovered = new List<GameObject>();
         }
 
-        public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
