@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using UI;
 using UI.Module;
 using UI.Module.Common;
 using UI.Module.Common.Popup;

@@ -1,9 +1,7 @@
 using App.Model;
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Random = System.Random;
 
 public class BgmListNode : ScrollSelectListNode {
 

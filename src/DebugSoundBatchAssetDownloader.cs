@@ -1,11 +1,9 @@
-using System;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
 using App;
-using App.Util;
 
 /// <summary>
 /// Queues every sound listed in the local check list under the persistent Sounds folder.

@@ -2,7 +2,6 @@ using System.Collections;
 
 using UnityEngine;
 
-using App.Core;
 
 using UI.Module.Common.Popup;
 

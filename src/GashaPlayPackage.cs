@@ -1,12 +1,9 @@
-using System.Linq;
 using System.Collections;
 using UnityEngine;
-using UI;
 using UI.Module.Gasha;
 using App;
 using App.View.Direction;
 
-using UserRider = App.Model.UserRider;
 
 //ガチャ演出のPackageクラス
 public class GashaPlayPackage : GashaPlayBasePackage

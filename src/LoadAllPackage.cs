@@ -1,9 +1,6 @@
 using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
-using UI;
 using UI.Module.Common;
-using UI.Module.Common.Header;
 using UI.Module.LoadingData;
 
 

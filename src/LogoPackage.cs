@@ -1,12 +1,8 @@
-using System;
 using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using App;
 using App.Util;
 using App.Core;
-using UI;
 
 /// <summary>
 /// ロゴシーンのパッケージ

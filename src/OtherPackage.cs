@@ -1,10 +1,8 @@
 using UnityEngine;
-using UnityEngine.UI;
 using UI;
 using UI.Module.Common;
 using UI.Module.Common.Header;
 using UI.Module.Inherit;
-using System;
 using System.Collections;
 using System.Collections.Generic;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using App.Model;
-using App.Core;
 using Resource;
 
 /// <summary>

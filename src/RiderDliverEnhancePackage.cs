@@ -1,13 +1,10 @@
 using UnityEngine;
-using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
-using UI.Module.Rider;
 using UI.Module.Rider.Common;
 using UI.Module.Rider.Dliver;
-using UI.Parts.Unit.Common;
 using App.Model.UnitUpdate.Dliver;
 using App.Service;
 

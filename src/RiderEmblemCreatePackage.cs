@@ -7,9 +7,7 @@ using UI.Module.Common;
 using UI.Module.Common.Header;
 using UI.Module.Common.Window;
 using App.Util;
-using App.Model;
 using UI.Module.Emblem;
-using UI;
 
 /// <summary>
 /// Hosts the emblem create, emblem enhance and item create modules and plays one shared

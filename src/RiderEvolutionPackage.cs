@@ -1,11 +1,9 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using App;
 using App.Model.UnitUpdate;
 using App.Model.UnitUpdate.Evolve;
 using App.Service;
-using App.View;
 using UI;
 using UI.Module;
 using UI.Module.Common;
@@ -13,13 +11,11 @@ using UI.Module.Common.Header;
 using UI.Module.Common.Popup;
 using UI.Module.Common.Window;
 using UI.Module.Rider.Evolution;
-using UI.Module.Rider.Powerup;
 using UI.Module.Rider.SpecialSkillEvolution;
 using UI.Parts.Unit.Common;
 using UI.Parts.Unit.Enhance.Icon;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.UI;
 
 /// <summary>
 /// Evolution selection screen. The player picks one base unit, confirms in a comparison popup, the

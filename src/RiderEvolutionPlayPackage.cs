@@ -1,13 +1,9 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using App;
-using App.Model.UnitUpdate;
 using App.Model.UnitUpdate.Evolve;
-using App.Service;
 using App.View;
 using App.View.Direction;
-using UI;
 using UI.Module;
 using UI.Module.Common;
 using UI.Module.Common.Header;
@@ -17,7 +13,6 @@ using UI.Module.Rider.Powerup;
 using UI.Parts;
 using UI.TransitionEffect;
 using UnityEngine;
-using UnityEngine.Events;
 
 /// <summary>
 /// Plays the evolution animation. After it ends, a tap leads to the result scene, which receives

@@ -1,8 +1,6 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using App;
-using App.Model.UnitUpdate;
 using App.Model.UnitUpdate.Enhance;
 using App.Service;
 using App.View;
@@ -11,7 +9,6 @@ using UI;
 using UI.Module;
 using UI.Module.Common;
 using UI.Module.Common.Header;
-using UI.Module.Common.Popup;
 using UI.Module.Rider.Powerup;
 using UI.Parts;
 using UI.Parts.Unit.Enhance.Icon;

@@ -5,7 +5,6 @@ using App.Model;
 using App.Service;
 using App.Model.UnitUpdate;
 using App.Model.UnitUpdate.Enhance;
-using UI;
 using UI.Module.Common.Popup;
 using UI.Module.Rider.Common;
 using UI.Module.Rider.Powerup;

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using App;
 using App.Model.UnitUpdate;
 using App.Model.UnitUpdate.Enhance;
-using App.View;
 using App.View.Direction;
-using UI;
 using UI.Module;
 using UI.Module.Common;
 using UI.Module.Common.Header;
@@ -14,7 +12,6 @@ using UI.Module.Rider.Powerup;
 using UI.Parts;
 using UI.TransitionEffect;
 using UnityEngine;
-using UnityEngine.Events;
 
 
 /// <summary>

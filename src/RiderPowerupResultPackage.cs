@@ -1,19 +1,14 @@
 using System.Collections;
-using System.Collections.Generic;
 using App;
 using App.Model.UnitUpdate;
 using App.Model.UnitUpdate.Enhance;
-using UI.Module;
 using UI.Module.Common;
 using UI.Module.Common.Header;
 using UI.Module.Common.Popup;
 using UI.Module.Common.Window;
 using UI.Module.Rider.Powerup;
-using UI.Parts.Unit.Common;
 using UI.Parts.Unit.Enhance.Icon;
-using UI.TransitionEffect;
 using UnityEngine;
-using UnityEngine.Events;
 
 
 /// <summary>

@@ -1,9 +1,6 @@
 using System.Collections;
-using UI.Module.Common;
 using UI.Module.Common.Header;
-using UI.Module.Common.Popup;
 using UI.Module.Common.Window;
-using UI.Module.Rider.Common;
 using UI.Module.Rider.Sell;
 using UnityEngine;
 

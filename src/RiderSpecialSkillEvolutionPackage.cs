@@ -1,5 +1,4 @@
 using System.Collections;
-using UI;
 using UI.Module.Common.Header;
 using UI.Module.Common.Popup;
 using UI.Module.Rider.Common;

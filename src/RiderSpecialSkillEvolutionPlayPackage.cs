@@ -1,6 +1,5 @@
 using System.Collections;
 using App;
-using App.Model.UnitUpdate.SpecialSkill;
 using App.View.Direction;
 using UnityEngine;
 

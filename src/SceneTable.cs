@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using App;
 using UnityEngine;
 using UI.Scene;
-using SceneData = SceneTable.SceneData;
 
 /// <summary>
 /// Static lookup from screen label to its package, Unity scene, background, music, loader types and

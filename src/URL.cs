@@ -1,5 +1,4 @@
 using App.Util;
-using System;
 
 public class URL
 {

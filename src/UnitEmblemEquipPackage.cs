@@ -1,12 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 using App;
 using App.Model;
 using App.Model.UnitUpdate;
-using UI.Module;
 using UI.Module.Emblem;
 using UI.Module.Rider.Common;
 using UI.Module.Rider.Emblem;
@@ -17,7 +15,6 @@ using UI.Module.Common;
 using UI.Module.Common.Popup;
 using UI.Module.Common.Header;
 using UI.Module.Common.Window;
-using UI.Module.Tutorial;
 using System;
 
 /// <summary>

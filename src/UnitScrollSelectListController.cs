@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using App.Model;
 using App.Model.UnitUpdate;
-using SortKeys = App.Model.UnitUpdate.UnitSort.Keys;
 using UnityEngine;
 
 public class UnitScrollSelectListController : ScrollSelectListController

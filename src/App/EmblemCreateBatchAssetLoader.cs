@@ -1,6 +1,4 @@
-using System;
 using System.Collections;
-using UnityEngine;
 
 using App;
 using App.Util;

@@ -1,9 +1,7 @@
 using System.Collections;
-using UnityEngine;
 
 using App;
 using App.Util;
-using UI;
 
 namespace App
 {

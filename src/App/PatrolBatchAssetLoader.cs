@@ -1,6 +1,4 @@
-using System;
 using System.Collections;
-using UnityEngine;
 using Resources = UnityEngine.Resources;
 
 namespace App

@@ -1,6 +1,5 @@
 namespace App
 {
-	using System;
 	using System.Collections.Generic;
 	using App.Model;
 	using App.Service;

@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using Resources = UnityEngine.Resources;
 using App.Model.UnitUpdate.Dliver;
 
 namespace App

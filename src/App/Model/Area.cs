@@ -1,6 +1,5 @@
 using System;
 
-using UnityEngine;
 
 using System.Collections.Generic;
 using App.Util;

@@ -1,6 +1,5 @@
 using System;
 using App.Util;
-using UnityEngine;
 
 namespace App.Model
 {

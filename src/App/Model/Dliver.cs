@@ -1,4 +1,3 @@
-using App.Util;
 
 namespace App.Model
 {

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using App.Util;
 
 namespace App.Model

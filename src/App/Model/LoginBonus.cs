@@ -1,4 +1,3 @@
-using App.Util;
 using System;
 using System.Linq;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using App.Util;
-using App.Model;
 using System.Linq;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using App.Model;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,13 +1,11 @@
 using UnityEngine;
 using System;
-using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using System.Linq;
 using App.Core;
 using App.Util;
-using App.Service;
 using Coroutine = App.Core.Coroutine;
 
 namespace App.Service

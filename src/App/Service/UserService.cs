@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using UnityEngine;
 using System.Collections;
-using App;
 using App.Model;
 
 namespace App.Service

@@ -1,9 +1,7 @@
-using System;
 using System.Collections;
 
 using UnityEngine;
 
-using App.Core;
 using Coroutine = App.Core.Coroutine;
 
 namespace App.Error.Action {

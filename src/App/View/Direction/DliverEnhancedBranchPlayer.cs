@@ -2,7 +2,6 @@ using Effect;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 namespace App.View.Direction
 {

@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Effect;
-using ColorDictionary = System.Collections.Generic.Dictionary<string,UnityEngine.Color>;
 using System;
 
 namespace App.View.Direction

@@ -1,4 +1,3 @@
-using Resource;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,10 +2,8 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using System;
 using UI.Module.Rider.Common;
 using UI.Module.Common;
-using App.Model;
 using UI.Parts.Unit.Common;
 
 namespace UI.Module.Base

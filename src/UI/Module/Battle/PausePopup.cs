@@ -1,12 +1,10 @@
 namespace UI.Module.Battle
 {
 	using Common.Popup;
-	using App.Model;
 	using BattleScene.Logic;
 	using UnityEngine;
 	using System.Collections;
 	using System.Collections.Generic;
-	using SmokeTest;
 	
 	/// <summary>
 	/// Pause screen showing stage title, win/lose conditions, missions, difficulty, bonuses, round

@@ -5,7 +5,6 @@ using App;
 using App.Model;
 using App.Service;
 using UI.Module.Common.Popup;
-using UI.Parts;
 using UnityEngine;
 using FilterKeys = App.Model.Emblem.FilterKeys;
 

@@ -1,12 +1,10 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using App;
 using App.Model;
 using App.Service;
 using FilterKeys = App.Model.Emblem.FilterKeys;
 
-using UI.Parts;
 using UI.Module.Common.Popup;
 
 namespace UI.Module.Emblem

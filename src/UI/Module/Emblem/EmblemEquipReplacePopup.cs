@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UI.Module.Common.Popup;
-using App;
 using App.Model;
-using UI.Parts;
 
 namespace UI.Module.Emblem
 {

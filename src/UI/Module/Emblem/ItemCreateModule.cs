@@ -5,7 +5,6 @@ namespace UI.Module.Emblem {
 
 	using UnityEngine;
 
-	using App.Core;
 	using App.Model;
 	using App.Service;
 

@@ -6,7 +6,6 @@ namespace UI.Module.Emblem {
 
 	using App.Model;
 
-	using UI.Parts;
 	using UI.Module.Common.Popup;
 
 	/// <summary>

@@ -1,4 +1,3 @@
-using UI.Module.Common;
 using UI.Module.Common.Popup;
 using static App.Model.GvgMatch;
 using UnityEngine;

@@ -2,7 +2,6 @@ namespace UI.Module.Friend
 {
     using System.Collections;
     using System.Collections.Generic;
-    using App.Model;
 
     using UI.Module.Common.Popup;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using App.Model;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace UI.Module.Friend
 {

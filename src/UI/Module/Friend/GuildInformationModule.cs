@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using UI.Module.Common;
-using UI.Module.Common.Popup;
 using App.Service;
 using App.Model;
 using UI.Module.Guild;

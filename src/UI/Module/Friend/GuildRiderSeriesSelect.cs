@@ -5,9 +5,7 @@ namespace UI.Module.Friend
     using System.Linq;
     using App.Model;
     using App.Util;
-    using UI.Module.Common.Popup;
     using UI.Module.Profile;
-    using UI.Parts;
     using UI.Parts.Common.Icon;
     using UnityEngine;
     using UnityEngine.UI;

@@ -1,10 +1,7 @@
 using System;
-using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 using App.Model;
 using App.Service;
-using UI.Module.Common;
 
 namespace UI.Module.Friend
 {

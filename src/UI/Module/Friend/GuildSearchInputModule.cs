@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using App.Model;
 using App.Service;
 using UI.Module.Common;
 

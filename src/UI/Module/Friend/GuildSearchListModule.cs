@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using App.Model;
 using App.Service;
-using UI.Module.Common;
 
 namespace UI.Module.Friend
 {

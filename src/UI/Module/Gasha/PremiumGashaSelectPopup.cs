@@ -1,12 +1,10 @@
 namespace UI.Module.Gasha
 {
 
-	using System;
 	using System.Collections;
 	using Resource;
 	using App.Util;
 	using UnityEngine;
-	using UnityEngine.UI;
 	using App.Model;
 
 	/// <summary>

@@ -4,9 +4,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using App.Model;
-using UI.Module.Common;
 using UI.Module.Common.Popup;
-using App;
 
 namespace UI.Module.Guild
 {

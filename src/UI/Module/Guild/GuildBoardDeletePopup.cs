@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using System;
 using System.Collections;
-using System.Collections.Generic;
 using App;
 using UI;
 using Resource;
@@ -10,7 +8,6 @@ using UI.Parts.Common.Icon;
 using UI.Module.Common.Popup;
 using UI.Parts;
 using App.Model;
-using UI.Module.Common;
 
 namespace UI.Module.Guild
 {

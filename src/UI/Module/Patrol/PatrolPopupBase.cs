@@ -1,6 +1,4 @@
-using System;
 using System.Collections;
-using App.Model;
 using Resource;
 using UnityEngine;
 using UnityEngine.UI;

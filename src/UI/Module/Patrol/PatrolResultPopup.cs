@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Text;
-using App;
 using App.Service;
 using UnityEngine;
 using UnityEngine.UI;

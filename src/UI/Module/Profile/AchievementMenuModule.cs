@@ -2,11 +2,9 @@ namespace UI.Module.Profile
 {
     using System.Collections;
     using System.Collections.Generic;
-    using App.Core;
     using App.Model;
     using App.Service;
     using App.Util;
-    using UI.Module;
     using UI.Module.Common;
     using UI.Parts;
     using UnityEngine;

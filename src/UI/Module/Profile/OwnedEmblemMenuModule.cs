@@ -1,8 +1,6 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using App;
 using App.Model;
 using UI.Module.Common;
 using UI.Module.Common.Popup;

@@ -1,14 +1,11 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
-using UI.Parts;
 using UI.Parts.Common.Icon;
 using UI.Module.Rider.Deck;
-using App;
 using App.Model;
 using App.Service;
 using App.Util;

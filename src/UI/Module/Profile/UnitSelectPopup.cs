@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using App;
 using App.Model;
 using UI.Module.Common.Popup;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System;
-using App.Model;
 using UnityEngine;
 using UnityEngine.UI;
 

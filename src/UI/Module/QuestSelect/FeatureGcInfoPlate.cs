@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 

@@ -3,11 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UI.Module.Common;
-using UI.Module.Common.Popup;
 using UI.Module.Guild;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Events;
 
 namespace UI.Module.QuestSelect
 {

@@ -3,13 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Events;
 using Resource;
 using Util;
 using App.Model;
 using App.Service;
 using UI.Module.Common;
-using UI.Module.Common.Popup;
 
 namespace UI.Module.QuestSelect
 {

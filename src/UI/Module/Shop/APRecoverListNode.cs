@@ -1,4 +1,3 @@
-using App;
 using UnityEngine;
 using UnityEngine.UI;
 using UI.Parts.Common.Icon;

@@ -1,5 +1,4 @@
 using System.Collections;
-using App;
 using UI.Module.Common.Popup;
 using UI.Parts.Common.Icon;
 using UnityEngine;

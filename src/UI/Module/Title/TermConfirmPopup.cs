@@ -1,4 +1,3 @@
-using UnityEngine;
 using UI.Module.Common.Popup;
 
 namespace UI.Module.Title

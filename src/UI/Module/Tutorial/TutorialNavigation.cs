@@ -2,7 +2,6 @@ using App;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using UI.Parts.Tutorial;

@@ -1,4 +1,3 @@
-using App.Model;
 using App.Service;
 
 namespace App.Model.UnitUpdate.Evolve

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using App.Model.UnitUpdate.Enhance;
 using App.Service;
 
 namespace App.Model.UnitUpdate.SpecialSkill

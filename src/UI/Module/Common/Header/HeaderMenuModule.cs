@@ -2,9 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using UI;
 using App;
-using UI.Module;
 using UI.Module.MyData;
 using UI.Module.Shop;
 

@@ -2,7 +2,6 @@ using BattleScene;
 using BattleScene.Logic;
 using BattleScene.UI;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace UI.Module.Rider.Common
 {

@@ -1,15 +1,12 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using App;
 using App.Model;
-using BattleScene;
 using BattleScene.Logic;
 using BattleScene.UI;
 using UI.Module.Battle;
 using UI.Module.Common;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;

@@ -1,13 +1,10 @@
 using System.Collections;
 using App.Model;
-using App.Util;
 using Resource;
 using UI.Module.Base;
-using UI.Module.UserRiderPopup;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using UI.Parts.Common;
 
 namespace UI.Module.Rider.Common
 {

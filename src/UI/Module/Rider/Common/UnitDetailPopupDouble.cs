@@ -1,7 +1,5 @@
-using System;
 using System.Collections;
 using UnityEngine;
-using App;
 using App.Model;
 
 namespace UI.Module.Rider.Common

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UI.Module.Common.Popup;
 using UI.Parts;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,7 +1,6 @@
 using App.Model;
 using App.Model.UnitUpdate;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace UI.Module.Rider.Common

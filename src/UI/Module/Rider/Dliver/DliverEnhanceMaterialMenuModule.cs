@@ -3,7 +3,6 @@ using UnityEngine.Events;
 using UnityEngine;
 using App.Model;
 using UI.Module.Base;
-using UI.Module.Common;
 using App.Model.UnitUpdate;
 
 namespace UI.Module.Rider.Dliver

@@ -1,11 +1,9 @@
-using App.Model;
 using App.Model.UnitUpdate;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
 using UI.Parts.Dliver;
 using UnityEngine;
 using UnityEngine.UI;
-using System;
 using System.Collections;
 using System.Collections.Generic;
 

@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Linq;
 using System.Collections.Generic;
-using App.Model;
 using App.Model.UnitUpdate;
 using UI.Module.Rider.Common;
-using UI.Module.Common;
 using UI.Parts.Common.Popup;
 using UI.Parts.Unit.Common;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 using App;
-using App.Model;
 using App.Model.UnitUpdate;
 using UI.Module.Common;
 using UI.Module.Common.Popup;

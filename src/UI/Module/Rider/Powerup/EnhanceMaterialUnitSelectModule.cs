@@ -6,10 +6,8 @@ using App.Model.UnitUpdate;
 using UI.Module.Rider.Common;
 using UI.Parts.Common;
 using UnityEngine;
-using UnityEngine.Events;
  using UnityEngine.UI;
 using Enhance = App.Model.UnitUpdate.Enhance.Enhance;
-using UpdateBase = App.Model.UnitUpdate.UpdateBase;
 using UnitFilter = App.Model.UnitUpdate.UnitFilter;
 
 namespace UI.Module.Rider.Powerup

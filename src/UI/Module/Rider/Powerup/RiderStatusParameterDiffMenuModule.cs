@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using App.Model.UnitUpdate.Enhance;
-using UI.Module.Base;
 using UI.Parts.Unit.Enhance.Icon;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using App;
 using static App.Data;
 using App.Model.UnitUpdate;
 using System;

@@ -1,4 +1,3 @@
-using App.Model.UnitUpdate;
 using UI.Module.Rider.Common;
 using UnityEngine;
 using UnityEngine.UI;

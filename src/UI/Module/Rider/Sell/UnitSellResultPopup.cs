@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Text;
-using App;
 using UI.Module.Common.Popup;
 using UnityEngine;
 using UnityEngine.UI;

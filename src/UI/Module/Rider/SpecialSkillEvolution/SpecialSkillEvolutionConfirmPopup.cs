@@ -1,4 +1,3 @@
-using System.Collections;
 using App.Model;
 using UI.Module.Common.Popup;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using App;
 using App.Model;
 using UI.Parts.Common.Icon;
 using UnityEngine;

@@ -1,10 +1,8 @@
-using App;
 using static App.Model.Emblem;
 using UI.Parts.Common.Icon;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Object = UnityEngine.Object;
 
 namespace UI.Parts.Unit.Common
 {
