@@ -1,8 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using UI.Module;
-using UI.Module.Common;
-using UI.Module.Common.Popup;
 
 public class AdvStagePackage : PackageBase
 {

@@ -1,5 +1,4 @@
 using App.Model;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 
 
-using UI.Module.Common.Popup;
 
 /// <summary>
 /// A plain class, not a component. Its popups are created lazily and reused until Release destroys

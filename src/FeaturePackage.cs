@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
-using UI;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
 using UI.Module.Common.Header;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using UI.Module;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
 using UI.Module.Common.Header;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UI;
 using UI.Module.Common;
 using UI.Module.Common.Header;
 using UI.Module.Inherit;

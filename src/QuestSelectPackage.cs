@@ -5,7 +5,6 @@ using System.Linq;
 
 using App;
 using App.Model;
-using UI.Module;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
 using UI.Module.Common.Header;

@@ -4,16 +4,10 @@ using App;
 using App.Model.UnitUpdate;
 using App.Model.UnitUpdate.Evolve;
 using App.Service;
-using UI;
-using UI.Module;
-using UI.Module.Common;
 using UI.Module.Common.Header;
 using UI.Module.Common.Popup;
 using UI.Module.Common.Window;
 using UI.Module.Rider.Evolution;
-using UI.Module.Rider.SpecialSkillEvolution;
-using UI.Parts.Unit.Common;
-using UI.Parts.Unit.Enhance.Icon;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -2,16 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using App;
 using App.Model.UnitUpdate.Evolve;
-using App.View;
 using App.View.Direction;
-using UI.Module;
-using UI.Module.Common;
-using UI.Module.Common.Header;
-using UI.Module.Common.Popup;
-using UI.Module.Rider.Evolution;
-using UI.Module.Rider.Powerup;
-using UI.Parts;
-using UI.TransitionEffect;
 using UnityEngine;
 
 /// <summary>

@@ -1,14 +1,6 @@
 using System.Collections;
-using App;
-using App.Model.UnitUpdate;
 using App.Model.UnitUpdate.Evolve;
-using UI.Module.Common;
-using UI.Module.Common.Header;
-using UI.Module.Common.Popup;
-using UI.Module.Common.Window;
 using UI.Module.Rider.Powerup;
-using UI.Parts.Unit.Enhance.Icon;
-using UI.TransitionEffect;
 using UnityEngine;
 
 /// <summary>

@@ -1,18 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using App;
-using App.Model.UnitUpdate.Enhance;
-using App.Service;
-using App.View;
-using App.View.Direction;
-using UI;
-using UI.Module;
-using UI.Module.Common;
 using UI.Module.Common.Header;
-using UI.Module.Rider.Powerup;
-using UI.Parts;
-using UI.Parts.Unit.Enhance.Icon;
-using UI.TransitionEffect;
 using UnityEngine;
 using UnityEngine.Events;
 

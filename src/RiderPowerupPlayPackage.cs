@@ -4,13 +4,6 @@ using App;
 using App.Model.UnitUpdate;
 using App.Model.UnitUpdate.Enhance;
 using App.View.Direction;
-using UI.Module;
-using UI.Module.Common;
-using UI.Module.Common.Header;
-using UI.Module.Common.Popup;
-using UI.Module.Rider.Powerup;
-using UI.Parts;
-using UI.TransitionEffect;
 using UnityEngine;
 
 

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using App.Model;
 using UI.Parts.Common.Icon;
 
 /// <summary>

@@ -15,7 +15,6 @@ using UI.Module.Common;
 using UI.Module.Common.Popup;
 using UI.Module.Common.Header;
 using UI.Module.Common.Window;
-using System;
 
 /// <summary>
 /// ライダーの紋章装着画面

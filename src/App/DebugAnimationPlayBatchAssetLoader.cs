@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using App.Util;
-using UI;
 
 namespace App
 {

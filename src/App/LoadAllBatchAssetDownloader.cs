@@ -2,7 +2,6 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 
-using App.Util;
 using Resource;
 using UI.Module.Common;
 

@@ -1,6 +1,5 @@
 using System.Collections;
 
-using App;
 using App.Util;
 
 namespace App

@@ -1,5 +1,4 @@
 using System.Collections;
-using Resources = UnityEngine.Resources;
 
 namespace App
 {

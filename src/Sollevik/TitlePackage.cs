@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using UI.Module;
 using UI.Module.Inherit;
 using UI.Module.Title;
 using UI.Module.Common;

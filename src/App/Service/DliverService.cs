@@ -1,7 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using App.Service;
-using UnityEngine;
 
 namespace App.Service
 {

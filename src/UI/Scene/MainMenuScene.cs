@@ -1,7 +1,3 @@
-using UnityEngine.UI;
-using UI.TransitionEffect;
-using UI.Module.Common;
-using UI.Module.Common.Popup;
 
 namespace UI.Scene
 {

@@ -1,7 +1,6 @@
 // Unity engine stand-in: rendering, animation and UI-canvas components (Camera, Renderer kinds,
 // Canvas, CanvasGroup, Animator, Animation, ParticleSystem...). They hold their values and draw nothing.
 using System;
-using System.Collections.Generic;
 using UnityEngine.Rendering;
 
 namespace UnityEngine

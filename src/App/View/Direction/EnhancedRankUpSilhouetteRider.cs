@@ -1,7 +1,6 @@
 #pragma warning disable 618
 using System.Collections.Generic;
 using UnityEngine;
-using ColorDictionary = System.Collections.Generic.Dictionary<string,UnityEngine.Color>;
 
 
 namespace App.View.Direction

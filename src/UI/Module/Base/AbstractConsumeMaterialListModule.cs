@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using UI.Module.Rider.Common;
-using App.Model.UnitUpdate;
 
 namespace UI.Module.Base
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using UI.Module.Rider.Common;
 using UI.Module.Common;
 using UI.Parts.Unit.Common;
 

@@ -5,7 +5,6 @@ using App.Model;
 using App.Service;
 using FilterKeys = App.Model.Emblem.FilterKeys;
 
-using UI.Module.Common.Popup;
 
 namespace UI.Module.Emblem
 {

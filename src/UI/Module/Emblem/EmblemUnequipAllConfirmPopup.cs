@@ -6,7 +6,6 @@ using App.Model;
 using App.Service;
 using UI.Module.Common.Popup;
 using UI.Module.Rider.Common;
-using UI.Parts.Common;
 using UnityEngine;
 using UnityEngine.UI;
 using Text = UnityEngine.UI.Text;

@@ -3,7 +3,6 @@ namespace UI.Module.Friend
     using System.Collections;
     using System.Collections.Generic;
 
-    using UI.Module.Common.Popup;
 
     using UnityEngine;
     using UnityEngine.UI;

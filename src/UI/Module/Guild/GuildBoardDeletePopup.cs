@@ -1,10 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
-using App;
-using UI;
-using Resource;
-using UI.Parts.Common.Icon;
 using UI.Module.Common.Popup;
 using UI.Parts;
 using App.Model;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using App.Model;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -5,8 +5,6 @@ namespace UI.Module.Profile
     using App.Model;
     using App.Service;
     using App.Util;
-    using UI.Module.Common;
-    using UI.Parts;
     using UnityEngine;
     using UnityEngine.UI;
 

@@ -1,10 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using App.Model;
-using UI.Module.Common;
-using UI.Module.Common.Popup;
-using UI.Parts;
 using App.Model.UnitUpdate;
 
 namespace UI.Module.Profile

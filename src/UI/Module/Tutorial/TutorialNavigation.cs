@@ -2,8 +2,6 @@ using App;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
-using System.Text;
 using UI.Parts.Tutorial;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using App.Service;
 
 namespace App.Model.UnitUpdate.Evolve
 {

@@ -1,13 +1,11 @@
 using System.Collections;
 using System.Collections.Generic;
-using App;
 using App.Model;
 using BattleScene.Logic;
 using BattleScene.UI;
 using UI.Module.Battle;
 using UI.Module.Common;
 using UnityEngine;
-using UnityEngine.Rendering;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 

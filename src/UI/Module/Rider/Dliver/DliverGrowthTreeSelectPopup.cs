@@ -1,4 +1,3 @@
-using App.Model.UnitUpdate;
 using UI.Module.Common;
 using UI.Module.Common.Popup;
 using UI.Parts.Dliver;

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using App.Model.UnitUpdate;
 using UI.Module.Rider.Common;
-using UI.Parts.Common.Popup;
-using UI.Parts.Unit.Common;
 
 namespace UI.Module.Rider.Dliver
 {

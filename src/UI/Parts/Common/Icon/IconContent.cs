@@ -1,5 +1,4 @@
 using System;
-using App.Core;
 using Resource;
 using UnityEngine;
 using UnityEngine.UI;
