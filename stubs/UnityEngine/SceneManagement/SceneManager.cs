@@ -19,7 +19,6 @@ namespace UnityEngine.SceneManagement
         public int handle { get { return m_Handle; } }
         public string name { get { return SceneManager.Info(m_Handle) != null ? SceneManager.Info(m_Handle).Name : null; } }
         public string path { get { return name == null ? "" : "Assets/Scenes/" + name + ".unity"; } }
-        public int buildIndex { get { return SceneManager.Info(m_Handle) != null ? SceneManager.Info(m_Handle).BuildIndex : -1; } }
         public bool isLoaded { get { return SceneManager.Info(m_Handle) != null && SceneManager.Info(m_Handle).Loaded; } }
         public bool IsValid() { return SceneManager.Info(m_Handle) != null; }
 
