@@ -2,9 +2,7 @@ using System.Collections;
 
 using UnityEngine;
 
-using App.Core;
 
-using UI.Module.Common.Popup;
 
 /// <summary>
 /// A plain class, not a component. Its popups are created lazily and reused until Release destroys

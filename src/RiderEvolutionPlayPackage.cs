@@ -1,23 +1,9 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using App;
-using App.Model.UnitUpdate;
 using App.Model.UnitUpdate.Evolve;
-using App.Service;
-using App.View;
 using App.View.Direction;
-using UI;
-using UI.Module;
-using UI.Module.Common;
-using UI.Module.Common.Header;
-using UI.Module.Common.Popup;
-using UI.Module.Rider.Evolution;
-using UI.Module.Rider.Powerup;
-using UI.Parts;
-using UI.TransitionEffect;
 using UnityEngine;
-using UnityEngine.Events;
 
 /// <summary>
 /// Plays the evolution animation. After it ends, a tap leads to the result scene, which receives

@@ -3,18 +3,8 @@ using System.Collections.Generic;
 using App;
 using App.Model.UnitUpdate;
 using App.Model.UnitUpdate.Enhance;
-using App.View;
 using App.View.Direction;
-using UI;
-using UI.Module;
-using UI.Module.Common;
-using UI.Module.Common.Header;
-using UI.Module.Common.Popup;
-using UI.Module.Rider.Powerup;
-using UI.Parts;
-using UI.TransitionEffect;
 using UnityEngine;
-using UnityEngine.Events;
 
 
 /// <summary>

@@ -1,8 +1,5 @@
 using System.Collections;
-using UnityEngine;
 
-using App;
-using App.Util;
 
 namespace App
 {

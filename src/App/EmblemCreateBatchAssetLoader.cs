@@ -1,9 +1,5 @@
-using System;
 using System.Collections;
-using UnityEngine;
 
-using App;
-using App.Util;
 
 namespace App
 {

@@ -1,5 +1,3 @@
-using App.Util;
-using System;
 using System.Linq;
 
 namespace App.Model

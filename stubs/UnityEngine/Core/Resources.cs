@@ -105,20 +105,9 @@ namespace UnityEngine
             s_Loaded.Add(b);
             return b;
         }
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary)
-        {
-            var r = new AssetBundleCreateRequest { m_Bundle = LoadFromMemory(binary) };
-            r.Finish();
-            return r;
-        }
 
-        public static AssetBundle[] GetAllLoadedAssetBundles() { return s_Loaded.ToArray(); }
-        public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in s_Loaded.ToArray()) b.Unload(unloadAllObjects); }
-
-        public bool isStreamedSceneAssetBundle { get { return false; } }
         public bool Contains(string name) { return false; }
         public string[] GetAllAssetNames() { return new string[0]; }
-        public string[] GetAllScenePaths() { return new string[0]; }
 
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
         public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
@@ -137,7 +126,6 @@ namespace UnityEngine
         public AssetBundleRequest LoadAssetWithSubAssetsAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
         public AssetBundleRequest LoadAssetWithSubAssetsAsync<T>(string name) { return LoadAssetAsync(name, typeof(T)); }
         public AssetBundleRequest LoadAssetWithSubAssetsAsync(string name, Type type) { return LoadAssetAsync(name, type); }
-        public T[] LoadAllAssets<T>() where T : Object { return new T[0]; }
         public Object[] LoadAllAssets() { return new Object[0]; }
         public Object[] LoadAllAssets(Type type) { return new Object[0]; }
 
@@ -174,7 +162,6 @@ namespace UnityEngine
         public string[] GetAllAssetBundles() { return new string[0]; }
         public string[] GetAllAssetBundlesWithVariant() { return new string[0]; }
         public string[] GetAllDependencies(string assetBundleName) { return new string[0]; }
-        public string[] GetDirectDependencies(string assetBundleName) { return new string[0]; }
         public Hash128 GetAssetBundleHash(string assetBundleName) { return new Hash128(); }
     }
 

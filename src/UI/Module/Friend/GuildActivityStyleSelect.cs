@@ -2,9 +2,7 @@ namespace UI.Module.Friend
 {
     using System.Collections;
     using System.Collections.Generic;
-    using App.Model;
 
-    using UI.Module.Common.Popup;
 
     using UnityEngine;
     using UnityEngine.UI;
