@@ -1,14 +1,18 @@
 // Stand-in for the game's API server (not the real server): a plain HTTP server on 127.0.0.1 that
 // answers the API paths the client calls (App.Service.*), from its own in-memory state: accounts
-// it signs in, the users it creates and the items they hold. Replies are JSON with the field names
+// it signs in, the users it creates and what they hold. Replies are JSON with the field names
 // the client's Response types read; errors come as a non-200 status with an
 // {"error":{"error_code","message","error_action"}} body, the way App.Service.HttpResponse parses them.
+// This file holds the listener, the sessions (cert/index) and the routing. Each service's paths are
+// in a file of their own (UserService.cs, FriendService.cs...): a part of this class whose Register*
+// method the constructor calls, adding its handlers with On(path, handler).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Text.Json;
 using System.Threading;
@@ -28,37 +32,6 @@ namespace GameServerStandIn
 		public bool IsGuest = true;
 	}
 
-	public class ItemState
-	{
-		public int ItemId;
-		public int Count;
-	}
-
-	public class UserState
-	{
-		public long Uid;
-		public string Guid;
-		public string Nickname = "";
-		public string Comment = "";
-		public int Level = 1;
-		public int Exp;
-		public int Coin;
-		public int FreeCoin;
-		public int PayCoin;
-		public int FriendPoint;
-		public int Medal;
-		public int Ap;
-		public int MaxUnit;
-		public int IconId;
-		public int FavoriteId;
-		public string Status = "tmp";
-		public int TutorialStep;
-		public List<int> DoneNavigationIds = new List<int>();
-		public DateTime OpenDate;
-		public List<ItemState> Items = new List<ItemState>();
-		public HashSet<long> Follows = new HashSet<long>();
-	}
-
 	/// <summary>A request as the server received it (kept for logs and tests).</summary>
 	public class ReceivedRequest
 	{
@@ -69,7 +42,42 @@ namespace GameServerStandIn
 		public int Status;
 	}
 
-	public class GameServer : IDisposable
+	/// <summary>A request being answered: its path, form, account and user, and the reply's status.</summary>
+	public class Call
+	{
+		public string Path;
+		public Dictionary<string, string> Form;
+		public Account Account;
+		public UserState User;
+		public int Status = 200;
+
+		public string Get(string key)
+		{
+			string v;
+			return Form.TryGetValue(key, out v) && v != null ? v : string.Empty;
+		}
+
+		public int GetInt(string key)
+		{
+			int n;
+			return int.TryParse(Get(key), out n) ? n : 0;
+		}
+
+		public long GetLong(string key)
+		{
+			long n;
+			return long.TryParse(Get(key), out n) ? n : 0;
+		}
+
+		/// <summary>An error reply: the status, and the body HttpResponse parses (error_action names the client's ErrorActionType).</summary>
+		public string Error(int status, string message, string action)
+		{
+			Status = status;
+			return GameServer.ErrorBody(status.ToString(), message, action);
+		}
+	}
+
+	public partial class GameServer : IDisposable
 	{
 		private HttpListener listener;
 		private Thread thread;
@@ -79,8 +87,11 @@ namespace GameServerStandIn
 		private readonly Dictionary<string, Account> accountsByApiSession = new Dictionary<string, Account>();
 		private readonly Dictionary<long, UserState> users = new Dictionary<long, UserState>();
 		private readonly List<ReceivedRequest> requests = new List<ReceivedRequest>();
-		private long nextUid = 100001;
 		private int tokenSerial;
+
+		/// <summary>Handlers by path; those in withoutUser need a session but no user.</summary>
+		private readonly Dictionary<string, Func<Call, string>> handlers = new Dictionary<string, Func<Call, string>>();
+		private readonly HashSet<string> withoutUser = new HashSet<string>();
 
 		public int Port { get; private set; }
 		/// <summary>host:port, the value the client's LevelConfig.Domain takes.</summary>
@@ -92,19 +103,20 @@ namespace GameServerStandIn
 		public int AbVersion = 1;
 		public int Revision = 1;
 
-		/// <summary>Master tables by name, answered by master/loadall/&lt;table&gt;.</summary>
-		public readonly Dictionary<string, List<Dictionary<string, object>>> Masters = new Dictionary<string, List<Dictionary<string, object>>>();
-
-		/// <summary>Items every new user starts with (item_id, count).</summary>
-		public readonly List<ItemState> StartItems = new List<ItemState> { new ItemState { ItemId = 1, Count = 5 }, new ItemState { ItemId = 2, Count = 3 } };
-
 		public event Action<string> Log;
 
 		public GameServer(int port = 0)
 		{
 			Port = port;
-			SeedMasters();
+			foreach (var m in typeof(GameServer).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				if (m.Name.StartsWith("Register") && m.GetParameters().Length == 0) m.Invoke(this, null);
 		}
+
+		/// <summary>Adds a handler for a path that needs the API session and its user.</summary>
+		private void On(string path, Func<Call, string> handler) { handlers[path] = handler; }
+
+		/// <summary>Adds a handler for a path that needs the API session only.</summary>
+		private void OnWithoutUser(string path, Func<Call, string> handler) { handlers[path] = handler; withoutUser.Add(path); }
 
 		public IReadOnlyList<ReceivedRequest> Requests { get { lock (sync) { return requests.ToList(); } } }
 
@@ -164,7 +176,7 @@ namespace GameServerStandIn
 			}
 		}
 
-		private static string Now() { return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"); }
+		internal static string Now() { return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"); }
 
 		private void Handle(HttpListenerContext ctx)
 		{
@@ -211,9 +223,9 @@ namespace GameServerStandIn
 			ctx.Response.OutputStream.Close();
 		}
 
-		private static string Json(object o) { return JsonSerializer.Serialize(o); }
+		internal static string Json(object o) { return JsonSerializer.Serialize(o); }
 
-		private static string ErrorBody(string code, string message, string action)
+		internal static string ErrorBody(string code, string message, string action)
 		{
 			return Json(new Dictionary<string, object> {
 				{ "error", new Dictionary<string, object> { { "error_code", code }, { "message", message }, { "error_action", action } } },
@@ -221,7 +233,7 @@ namespace GameServerStandIn
 		}
 
 		/// <summary>The common reply fields plus the given ones.</summary>
-		private static string Ok(Dictionary<string, object> fields = null)
+		internal static string Ok(Dictionary<string, object> fields = null)
 		{
 			var d = new Dictionary<string, object> { { "server_time", Now() } };
 			if (fields != null) foreach (var kv in fields) d[kv.Key] = kv.Value;
@@ -247,7 +259,7 @@ namespace GameServerStandIn
 		private string NewToken(string prefix)
 		{
 			tokenSerial++;
-			return prefix + tokenSerial.ToString("D4") + Guid.NewGuid().ToString("N").Substring(0, 12);
+			return prefix + tokenSerial.ToString("D4") + System.Guid.NewGuid().ToString("N").Substring(0, 12);
 		}
 
 		private string Route(string path, Dictionary<string, string> form, Dictionary<string, string> headers, out int status)
@@ -262,12 +274,7 @@ namespace GameServerStandIn
 			}
 			if (path == "cert/index") return Cert(form, out status);
 			if (path == "servertime/index") return Ok();
-			if (path.StartsWith("master/loadall/"))
-			{
-				List<Dictionary<string, object>> rows;
-				Masters.TryGetValue(path.Substring("master/loadall/".Length), out rows);
-				return Ok(new Dictionary<string, object> { { "response", rows ?? new List<Dictionary<string, object>>() } });
-			}
+			if (path.StartsWith("master/loadall/")) return LoadMaster(path.Substring("master/loadall/".Length));
 
 			// Everything else needs the API session cert/index handed out.
 			var account = SessionAccount(headers);
@@ -280,100 +287,25 @@ namespace GameServerStandIn
 				return Ok(new Dictionary<string, object> {
 					{ "master_version", MasterVersion }, { "master_server_version", MasterServerVersion },
 					{ "ab_version", AbVersion }, { "revision", Revision } });
-			if (path == "user/create") return CreateUser(account);
 
-			UserState user;
-			if (account.Uid == 0 || !users.TryGetValue(account.Uid, out user))
+			var call = new Call { Path = path, Form = form, Account = account };
+			Func<Call, string> handler;
+			bool found = handlers.TryGetValue(path, out handler);
+			if (!found || !withoutUser.Contains(path))
 			{
-				status = 404;
-				return ErrorBody("404", "user not found", "Title");
+				UserState user;
+				if (account.Uid == 0 || !users.TryGetValue(account.Uid, out user))
+				{
+					status = 404;
+					return ErrorBody("404", "user not found", "Title");
+				}
+				call.User = user;
 			}
-			switch (path)
+			if (found)
 			{
-				case "user/load": return LoadUser(user);
-				case "user/changeNickname": user.Nickname = Get(form, "nickname"); return Ok();
-				case "user/changeComment": user.Comment = Get(form, "comment"); return Ok();
-				case "user/useicon": user.IconId = GetInt(form, "icon_id"); return Ok();
-				case "user/changefavorite": user.FavoriteId = GetInt(form, "favorite_id"); return Ok();
-				case "user/open": user.Status = "open"; return Ok();
-				case "user/profile":
-				{
-					long target;
-					UserState other;
-					if (!long.TryParse(Get(form, "target_uid"), out target) || !users.TryGetValue(target, out other))
-					{
-						status = 400;
-						return ErrorBody("400", "no such user", "Return");
-					}
-					return Ok(new Dictionary<string, object> { { "profile", FriendOf(other, "other") } });
-				}
-				case "user/coinrefresh":
-					user.Coin = user.FreeCoin + user.PayCoin;
-					return Ok(new Dictionary<string, object> { { "coin", user.Coin }, { "pay_coin", user.PayCoin }, { "free_coin", user.FreeCoin } });
-				case "item/delete":
-				{
-					int itemId = GetInt(form, "item_id");
-					var item = user.Items.FirstOrDefault(i => i.ItemId == itemId);
-					if (item == null)
-					{
-						status = 400;
-						return ErrorBody("400", "no such item", "Return");
-					}
-					user.Items.Remove(item);
-					return Ok();
-				}
-				case "whatsnew/index":
-					return Ok(new Dictionary<string, object> {
-						{ "whats_new", WhatsNew(user) }, { "has_present", false }, { "has_report", false },
-						{ "broadcast", new object[0] } });
-				case "shop/canPurchaseCoin":
-				case "shop/addCoin":
-					// Coin is sold only through the store; this server holds no paid receipt, so it
-					// hands out nothing here: the purchase result stays empty.
-					return Ok(new Dictionary<string, object> { { "purchase_result", new object[0] } });
-				case "shop/list":
-					return Ok(new Dictionary<string, object> { { "shop_list", new object[0] }, { "guild_abilities", new object[0] } });
-				case "housing/list":
-				{
-					long target;
-					if (!long.TryParse(Get(form, "uid"), out target) || !users.ContainsKey(target))
-					{
-						status = 400;
-						return ErrorBody("400", "no such user", "Return");
-					}
-					return Ok(new Dictionary<string, object> { { "uid", target }, { "list", new object[0] } });
-				}
-				case "book/list":
-				case "achievement/list":
-				case "feature/news":
-					return Ok(new Dictionary<string, object> { { "list", new object[0] } });
-				case "friend/follows":
-				case "friend/followers":
-				case "friend/recommend":
-				{
-					var list = new List<Dictionary<string, object>>();
-					if (path == "friend/follows")
-						foreach (var uid in user.Follows) list.Add(FriendOf(users[uid], "follow"));
-					else if (path == "friend/followers")
-						foreach (var other in users.Values) if (other.Follows.Contains(user.Uid)) list.Add(FriendOf(other, "follower"));
-					return Ok(new Dictionary<string, object> { { "list", list }, { "last_page", 1 }, { "total", list.Count } });
-				}
-				case "friend/follow":
-				case "friend/unfollow":
-				case "friend/search":
-				{
-					long target;
-					UserState other;
-					if (!long.TryParse(Get(form, "target_uid"), out target) || !users.TryGetValue(target, out other) || target == user.Uid)
-					{
-						status = 400;
-						return ErrorBody("400", "no such user", "Return");
-					}
-					if (path == "friend/search")
-						return Ok(new Dictionary<string, object> { { "user", FriendOf(other, user.Follows.Contains(target) ? "follow" : "other") } });
-					if (path == "friend/follow") user.Follows.Add(target); else user.Follows.Remove(target);
-					return Ok(new Dictionary<string, object> { { "follow_num", user.Follows.Count } });
-				}
+				string body = handler(call);
+				status = call.Status;
+				return body;
 			}
 			string[] lists;
 			if (EmptyLists.TryGetValue(path, out lists))
@@ -383,35 +315,25 @@ namespace GameServerStandIn
 			return ErrorBody("404", "no such api: " + path, "Return");
 		}
 
-		private static string Get(Dictionary<string, string> form, string key)
-		{
-			string v;
-			return form.TryGetValue(key, out v) ? v : string.Empty;
-		}
-
-		private static int GetInt(Dictionary<string, string> form, string key)
-		{
-			int n;
-			return int.TryParse(Get(form, key), out n) ? n : 0;
-		}
-
 		private string Cert(Dictionary<string, string> form, out int status)
 		{
 			status = 200;
-			string bridge = Get(form, "session_id");
+			string bridge;
+			form.TryGetValue("session_id", out bridge);
 			if (string.IsNullOrEmpty(bridge))
 			{
 				status = 400;
 				return ErrorBody("400", "session_id missing", "Title");
 			}
-			string ss = Get(form, "_ss");
+			string ss;
+			if (!form.TryGetValue("_ss", out ss) || ss == null) ss = string.Empty;
 			// "delete_<old>" drops the old API session before a new one is handed out.
 			if (ss.StartsWith("delete_")) accountsByApiSession.Remove(ss.Substring("delete_".Length));
 
 			Account a;
 			if (!accountsByBridge.TryGetValue(bridge, out a))
 			{
-				a = new Account { BridgeSessionId = bridge, Guid = Guid.NewGuid().ToString() };
+				a = new Account { BridgeSessionId = bridge, Guid = System.Guid.NewGuid().ToString() };
 				accountsByBridge[bridge] = a;
 			}
 			if (a.ApiSessionId != null && (ss.StartsWith("delete_") || !accountsByApiSession.ContainsKey(a.ApiSessionId)))
@@ -427,74 +349,6 @@ namespace GameServerStandIn
 				{ "owner_uid", a.Uid }, { "guid", a.Guid }, { "is_guest", a.IsGuest },
 				{ "oauth_token", a.OauthToken }, { "oauth_token_secret", a.OauthTokenSecret },
 				{ "api_session_id", a.ApiSessionId } });
-		}
-
-		private string CreateUser(Account a)
-		{
-			if (a.Uid == 0)
-			{
-				var u = new UserState { Uid = nextUid++, Guid = a.Guid, OpenDate = DateTime.Now, Ap = 10, MaxUnit = 100 };
-				foreach (var i in StartItems) u.Items.Add(new ItemState { ItemId = i.ItemId, Count = i.Count });
-				users[u.Uid] = u;
-				a.Uid = u.Uid;
-				a.IsGuest = false;
-			}
-			return Ok(new Dictionary<string, object> { { "result", true }, { "uid", a.Uid } });
-		}
-
-		private static Dictionary<string, object> FriendOf(UserState u, string relation)
-		{
-			return new Dictionary<string, object> {
-				{ "uid", u.Uid }, { "level", u.Level }, { "nickname", u.Nickname }, { "comment", u.Comment },
-				{ "icon_id", u.IconId }, { "last_login_date", Now() }, { "relation", relation } };
-		}
-
-		private static Dictionary<string, object> WhatsNew(UserState u)
-		{
-			return new Dictionary<string, object> {
-				{ "has_present", false }, { "has_friend_report", false }, { "has_complete_patrol", false },
-				{ "has_review", false }, { "has_guild_alert", false }, { "has_new_guild_board_message", false },
-				{ "login_bonus", new object[0] } };
-		}
-
-		private string LoadUser(UserState u)
-		{
-			string date = u.OpenDate.ToString("yyyy-MM-dd HH:mm:ss");
-			var user = new Dictionary<string, object> {
-				{ "uid", u.Uid }, { "guid", u.Guid }, { "disp_uid", u.Uid }, { "exp", u.Exp }, { "level", u.Level },
-				{ "friend_point", u.FriendPoint }, { "medal", u.Medal }, { "coin", u.FreeCoin + u.PayCoin },
-				{ "free_coin", u.FreeCoin }, { "pay_coin", u.PayCoin }, { "cash", 0 }, { "ap", u.Ap },
-				{ "last_ap_date", date }, { "rp", 0 }, { "last_rp_date", date }, { "max_unit", u.MaxUnit },
-				{ "nickname", u.Nickname }, { "comment", u.Comment }, { "favorite_id", u.FavoriteId },
-				{ "icon_id", u.IconId }, { "status", u.Status }, { "login_num", 1 }, { "continue_login_num", 1 },
-				{ "last_login_date", Now() }, { "open_date", date }, { "platform", "android" },
-				{ "active_deck", 1 }, { "term_accepted", true }, { "termbbs_accepted", true },
-				{ "option", new Dictionary<string, object> { { "push_system", 1 }, { "push_ap", 1 }, { "push_patrol", 1 }, { "push_friend", 1 }, { "push_guild_rival_pop", 1 }, { "bgm", 5 }, { "se", 5 } } },
-				{ "tutorial", new Dictionary<string, object> { { "done_navigation_ids", u.DoneNavigationIds }, { "step", u.TutorialStep }, { "default_name", "Player" + u.Uid } } },
-				{ "purchased_coin", u.PayCoin > 0 }, { "guild_id", 0 } };
-			var items = u.Items.Select((i, n) => new Dictionary<string, object> {
-				{ "id", n + 1 }, { "item_id", i.ItemId }, { "count", i.Count }, { "has_master_expiry", 0 } }).ToList();
-			return Ok(new Dictionary<string, object> {
-				{ "user", user }, { "units", new object[0] }, { "decks", new object[0] }, { "emblems", new object[0] },
-				{ "items", items }, { "icons", new object[0] }, { "bgms", new object[0] }, { "areas", new object[0] },
-				{ "stages", new object[0] }, { "features", new object[0] }, { "paycoins", new object[0] },
-				{ "shop_ids_for_popup", new int[0] }, { "item_create_histories", new object[0] },
-				{ "emblem_create_histories", new object[0] }, { "whats_new", WhatsNew(u) }, { "last_news_id", 0 },
-				{ "important_news_ids", new object[0] } });
-		}
-
-		private void SeedMasters()
-		{
-			int id = 0;
-			Func<string, string, int, Dictionary<string, object>> constant = (key, value, type) => new Dictionary<string, object> {
-				{ "id", ++id }, { "key", key }, { "value", value }, { "type", type }, { "priority", 0 }, { "status", "open" } };
-			Masters["constant"] = new List<Dictionary<string, object>> {
-				constant("user_coin_max", "999999", 2), constant("user_cash_max", "999999999", 2),
-				constant("user_friendpoint_max", "999999", 2), constant("user_medal_max", "999999", 2),
-				constant("user_item_max", "9999", 2), constant("user_recovery_sec_ap", "300", 2) };
-			Masters["item"] = new List<Dictionary<string, object>> {
-				new Dictionary<string, object> { { "id", 1 }, { "icon_id", 1 }, { "name", "item 1" }, { "description", "" }, { "resource_type", 1 } },
-				new Dictionary<string, object> { { "id", 2 }, { "icon_id", 2 }, { "name", "item 2" }, { "description", "" }, { "resource_type", 1 } } };
 		}
 
 		/// <summary>The list fields each of those replies' Response type reads; they come empty.</summary>

@@ -1,0 +1,116 @@
+// Game-server stand-in, user service: user/create, user/load and the user/* changes, item/delete.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace GameServerStandIn
+{
+	public class ItemState
+	{
+		public int ItemId;
+		public int Count;
+	}
+
+	/// <summary>A user the server keeps; each service file adds the fields it keeps in a part of its own.</summary>
+	public partial class UserState
+	{
+		public long Uid;
+		public string Guid;
+		public string Nickname = "";
+		public string Comment = "";
+		public int Level = 1;
+		public int Exp;
+		public int Coin;
+		public int FreeCoin;
+		public int PayCoin;
+		public int FriendPoint;
+		public int Medal;
+		public int Ap;
+		public int MaxUnit;
+		public int IconId;
+		public int FavoriteId;
+		public string Status = "tmp";
+		public int TutorialStep;
+		public List<int> DoneNavigationIds = new List<int>();
+		public DateTime OpenDate;
+		public List<ItemState> Items = new List<ItemState>();
+	}
+
+	public partial class GameServer
+	{
+		private long nextUid = 100001;
+
+		/// <summary>Items every new user starts with (item_id, count).</summary>
+		public readonly List<ItemState> StartItems = new List<ItemState> { new ItemState { ItemId = 1, Count = 5 }, new ItemState { ItemId = 2, Count = 3 } };
+
+		private void RegisterUser()
+		{
+			OnWithoutUser("user/create", c => CreateUser(c.Account));
+			On("user/load", c => LoadUser(c.User));
+			On("user/changeNickname", c => { c.User.Nickname = c.Get("nickname"); return Ok(); });
+			On("user/changeComment", c => { c.User.Comment = c.Get("comment"); return Ok(); });
+			On("user/useicon", c => { c.User.IconId = c.GetInt("icon_id"); return Ok(); });
+			On("user/changefavorite", c => { c.User.FavoriteId = c.GetInt("favorite_id"); return Ok(); });
+			On("user/open", c => { c.User.Status = "open"; return Ok(); });
+			On("user/profile", c =>
+			{
+				UserState other;
+				if (!users.TryGetValue(c.GetLong("target_uid"), out other)) return c.Error(400, "no such user", "Return");
+				return Ok(new Dictionary<string, object> { { "profile", FriendOf(other, "other") } });
+			});
+			On("user/coinrefresh", c =>
+			{
+				var u = c.User;
+				u.Coin = u.FreeCoin + u.PayCoin;
+				return Ok(new Dictionary<string, object> { { "coin", u.Coin }, { "pay_coin", u.PayCoin }, { "free_coin", u.FreeCoin } });
+			});
+			On("item/delete", c =>
+			{
+				int itemId = c.GetInt("item_id");
+				var item = c.User.Items.FirstOrDefault(i => i.ItemId == itemId);
+				if (item == null) return c.Error(400, "no such item", "Return");
+				c.User.Items.Remove(item);
+				return Ok();
+			});
+		}
+
+		private string CreateUser(Account a)
+		{
+			if (a.Uid == 0)
+			{
+				var u = new UserState { Uid = nextUid++, Guid = a.Guid, OpenDate = DateTime.Now, Ap = 10, MaxUnit = 100 };
+				foreach (var i in StartItems) u.Items.Add(new ItemState { ItemId = i.ItemId, Count = i.Count });
+				users[u.Uid] = u;
+				a.Uid = u.Uid;
+				a.IsGuest = false;
+			}
+			return Ok(new Dictionary<string, object> { { "result", true }, { "uid", a.Uid } });
+		}
+
+		private string LoadUser(UserState u)
+		{
+			string date = u.OpenDate.ToString("yyyy-MM-dd HH:mm:ss");
+			var user = new Dictionary<string, object> {
+				{ "uid", u.Uid }, { "guid", u.Guid }, { "disp_uid", u.Uid }, { "exp", u.Exp }, { "level", u.Level },
+				{ "friend_point", u.FriendPoint }, { "medal", u.Medal }, { "coin", u.FreeCoin + u.PayCoin },
+				{ "free_coin", u.FreeCoin }, { "pay_coin", u.PayCoin }, { "cash", 0 }, { "ap", u.Ap },
+				{ "last_ap_date", date }, { "rp", 0 }, { "last_rp_date", date }, { "max_unit", u.MaxUnit },
+				{ "nickname", u.Nickname }, { "comment", u.Comment }, { "favorite_id", u.FavoriteId },
+				{ "icon_id", u.IconId }, { "status", u.Status }, { "login_num", 1 }, { "continue_login_num", 1 },
+				{ "last_login_date", Now() }, { "open_date", date }, { "platform", "android" },
+				{ "active_deck", 1 }, { "term_accepted", true }, { "termbbs_accepted", true },
+				{ "option", new Dictionary<string, object> { { "push_system", 1 }, { "push_ap", 1 }, { "push_patrol", 1 }, { "push_friend", 1 }, { "push_guild_rival_pop", 1 }, { "bgm", 5 }, { "se", 5 } } },
+				{ "tutorial", new Dictionary<string, object> { { "done_navigation_ids", u.DoneNavigationIds }, { "step", u.TutorialStep }, { "default_name", "Player" + u.Uid } } },
+				{ "purchased_coin", u.PayCoin > 0 }, { "guild_id", 0 } };
+			var items = u.Items.Select((i, n) => new Dictionary<string, object> {
+				{ "id", n + 1 }, { "item_id", i.ItemId }, { "count", i.Count }, { "has_master_expiry", 0 } }).ToList();
+			return Ok(new Dictionary<string, object> {
+				{ "user", user }, { "units", new object[0] }, { "decks", new object[0] }, { "emblems", new object[0] },
+				{ "items", items }, { "icons", new object[0] }, { "bgms", new object[0] }, { "areas", new object[0] },
+				{ "stages", new object[0] }, { "features", new object[0] }, { "paycoins", new object[0] },
+				{ "shop_ids_for_popup", new int[0] }, { "item_create_histories", new object[0] },
+				{ "emblem_create_histories", new object[0] }, { "whats_new", WhatsNew(u) }, { "last_news_id", 0 },
+				{ "important_news_ids", new object[0] } });
+		}
+	}
+}
