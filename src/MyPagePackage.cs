@@ -363,6 +363,10 @@ public class MyPagePackage : PackageBase
 		{
 			response.whats_new.SetUpUserData();
 		}
+		if (response.broadcast != null)
+		{
+			UserData.Broadcasts = response.broadcast;
+		}
 	}
 
 	#region 防衛戦

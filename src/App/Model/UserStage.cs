@@ -328,9 +328,8 @@ namespace App.Model
         /// </summary>
         public bool IsDoneBeforeAdv()
         {
-            // Returns true only when there is no stage or no before scene. The before_adv_done
-            // flag is not read here.
-            if (Stage == null || Stage.before_adv_id == 0)
+            // True when there is no stage, no before scene, or the before scene is done.
+            if (Stage == null || Stage.before_adv_id == 0 || before_adv_done == 1)
             {
                 return true;
             }
@@ -342,8 +341,8 @@ namespace App.Model
         /// </summary>
         public bool IsDoneAfterAdv()
         {
-            // The same rule as IsDoneBeforeAdv, using the after scene id.
-            if (Stage == null || Stage.after_adv_id == 0)
+            // The same rule as IsDoneBeforeAdv, using the after scene id and flag.
+            if (Stage == null || Stage.after_adv_id == 0 || after_adv_done == 1)
             {
                 return true;
             }

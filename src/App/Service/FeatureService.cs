@@ -108,7 +108,7 @@ namespace App.Service
 
 		public class ResponseGvgDone : CommonResponse
 		{
-			public UserFeature userFeature;
+			public UserFeature user_feature;
 			public ResponseReceivable all_rewards;
 			public ResponseReceivable own_rewards;
 			public ResponseReceivable rank1_rewards;

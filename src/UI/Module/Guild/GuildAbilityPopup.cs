@@ -52,7 +52,7 @@ namespace UI.Module.Guild
 				shopData.Add(ShopPackage.Keys.IsGuildShop.ToString(), true);
 				// The return scene carries featureId, which is read when the button is clicked. It
 				// therefore uses the value from the latest UpdateView.
-				shopData[ShopPackage.Keys.ReturnScene] = new SceneTransitionData(SceneLabel.Guild, new Hashtable {
+				shopData[ShopPackage.Keys.ReturnScene] = new SceneTransitionData(SceneLabel.Feature, new Hashtable {
 					{ FeaturePackage.Keys.FeatureId.ToString(), featureId }
 				});
 

@@ -594,7 +594,7 @@ namespace UI.Module.QuestSelect
             var isDefeat = this.gvgFeature.SelectedRival.IsDefeat();
             // The defeat flag is read before Merge replaces the feature state, so rewards follow
             // the state the player saw, not the merged one.
-            var userFeature = this.gvgFeature.Merge(result.userFeature);
+            var userFeature = this.gvgFeature.Merge(result.user_feature);
             this.ChangeRival(userFeature.rival, false);
             if (this.onDoneRival != null)
             {
