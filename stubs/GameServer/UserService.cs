@@ -40,6 +40,11 @@ namespace GameServerStandIn
 	{
 		private long nextUid = 100001;
 
+		/// <summary>What each service gives a new user (its start state), added in its Register method.</summary>
+		private readonly List<Action<UserState>> onNewUser = new List<Action<UserState>>();
+		/// <summary>What each service adds to user/load's reply (the reply, and its "user" block within it).</summary>
+		private readonly List<Action<UserState, Dictionary<string, object>>> onLoadUser = new List<Action<UserState, Dictionary<string, object>>>();
+
 		/// <summary>Items every new user starts with (item_id, count).</summary>
 		public readonly List<ItemState> StartItems = new List<ItemState> { new ItemState { ItemId = 1, Count = 5 }, new ItemState { ItemId = 2, Count = 3 } };
 
@@ -80,6 +85,7 @@ namespace GameServerStandIn
 			{
 				var u = new UserState { Uid = nextUid++, Guid = a.Guid, OpenDate = DateTime.Now, Ap = 10, MaxUnit = 100 };
 				foreach (var i in StartItems) u.Items.Add(new ItemState { ItemId = i.ItemId, Count = i.Count });
+				foreach (var give in onNewUser) give(u);
 				users[u.Uid] = u;
 				a.Uid = u.Uid;
 				a.IsGuest = false;
@@ -104,13 +110,15 @@ namespace GameServerStandIn
 				{ "purchased_coin", u.PayCoin > 0 }, { "guild_id", 0 } };
 			var items = u.Items.Select((i, n) => new Dictionary<string, object> {
 				{ "id", n + 1 }, { "item_id", i.ItemId }, { "count", i.Count }, { "has_master_expiry", 0 } }).ToList();
-			return Ok(new Dictionary<string, object> {
+			var reply = new Dictionary<string, object> {
 				{ "user", user }, { "units", new object[0] }, { "decks", new object[0] }, { "emblems", new object[0] },
 				{ "items", items }, { "icons", new object[0] }, { "bgms", new object[0] }, { "areas", new object[0] },
 				{ "stages", new object[0] }, { "features", new object[0] }, { "paycoins", new object[0] },
 				{ "shop_ids_for_popup", new int[0] }, { "item_create_histories", new object[0] },
 				{ "emblem_create_histories", new object[0] }, { "whats_new", WhatsNew(u) }, { "last_news_id", 0 },
-				{ "important_news_ids", new object[0] } });
+				{ "important_news_ids", new object[0] } };
+			foreach (var add in onLoadUser) add(u, reply);
+			return Ok(reply);
 		}
 	}
 }
