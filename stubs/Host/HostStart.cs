@@ -1,16 +1,17 @@
 // The host stand-in: does Unity's part of loading the first scene, and no more (not Unity, not game
 // code). Unity would load the start scene, in which GameManager holds its manager prefabs and its
 // startScene, and run the frame loop. Here: the engine stand-in is reset to a run folder, the
-// game-server stand-in is started on 127.0.0.1, the manager prefabs are made with the project's own
-// classes, GameManager is instantiated from a prefab holding them (so Awake sees the fields set, as
-// after a scene load), and EngineLoop frames run until the boot ends or a frame limit passes.
-// Where the start scene's package cannot open because its prefab is scene art not written,
-// RunTitleBoot makes the boot calls that package's OnCreate makes (GameManager.InitializeSequenceFirst
-// and InitializeSequenceSecond), so the sequence's steps still run against the server.
+// game-server stand-in is started on 127.0.0.1, the manager prefabs are placeholder prefabs of the
+// project's own classes (their art fields blank, Placeholders), GameManager is instantiated from a
+// prefab holding them (so Awake sees the fields set, as after a scene load), and EngineLoop frames
+// run until the boot ends or a frame limit passes. SceneManager opens the start scene's packages
+// from its startScene; the Title package's OnCreate makes the boot calls.
 // GameManager.Initialize turns the game's log off (Debug.logger.logEnabled = false), so the host
-// prints what it sees: the server's requests, InitializeSequence's steps and their results, the
-// exceptions the frame loop caught, and where the run stops.
+// prints what it sees: each placeholder made, the server's requests, each package SceneManager
+// opens, InitializeSequence's steps and their results, the exceptions the frame loop caught, and
+// where the run stops.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -22,8 +23,13 @@ namespace HostStandIn
 {
 	public static class HostStart
 	{
-		/// <summary>The scene's start label: the title screen runs the boot sequence.</summary>
-		public const SceneLabel StartScene = SceneLabel.Title;
+		/// <summary>
+		/// The start scene's first package, Logo: it leads on to Opening (first start) and Title, the
+		/// start scene's packages (SceneTable: Unity scene "Title").
+		/// </summary>
+		public const SceneLabel StartScene = SceneLabel.Logo;
+		/// <summary>The package whose OnCreate runs the boot sequence.</summary>
+		public const SceneLabel BootScene = SceneLabel.Title;
 
 		public static GameServer Server { get; private set; }
 		public static GameManager GameManager { get; private set; }
@@ -37,6 +43,7 @@ namespace HostStandIn
 		static bool reportedInit;
 		static string lastException;
 		static int lastProgress, lastRequests;
+		static readonly List<PackageBase> seenPackages = new List<PackageBase>();
 		/// <summary>Frames without a step, a request or a package after an exception before the run counts as stopped.</summary>
 		public static int StallFrames = 600;
 
@@ -66,19 +73,27 @@ namespace HostStandIn
 			lastException = null;
 			lastProgress = 0;
 			lastRequests = Server.Requests.Count;
+			seenPackages.Clear();
+			Placeholders.Log = line => Log("[host] placeholder " + line);
 
 			PointDomainAtServer();
 
-			// The scene: a GameManager whose [SerializeField] manager prefabs are assets made of
-			// the project's own classes, and its startScene.
+			// The first scene: the Unity scene of the start package (SceneTable), which holds GameManager.
+			var firstScene = SceneTable.GetUnitySceneName(StartScene);
+			UnityEngine.SceneManagement.SceneManager.RegisterScene(firstScene);
+			UnityEngine.SceneManagement.SceneManager.LoadScene(firstScene);
+			EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == firstScene, 10);
+			Log("[host] first scene: " + UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+
+			// The scene: a GameManager whose [SerializeField] manager prefabs are placeholder
+			// prefabs of the project's own classes (their art blank), and its startScene.
 			var gmPrefab = EngineLoop.NewPrefab("GameManager", typeof(GameManager));
 			var gm = gmPrefab.GetComponent<GameManager>();
 			foreach (var f in typeof(GameManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public))
 			{
 				if (!f.IsDefined(typeof(SerializeField), false) || !typeof(Component).IsAssignableFrom(f.FieldType)) continue;
-				var prefab = EngineLoop.NewPrefab(f.FieldType.Name, f.FieldType);
-				f.SetValue(gm, prefab.GetComponent(f.FieldType));
-				Log("[host] prefab " + f.Name + ": " + f.FieldType.FullName + MissingArt(prefab.GetComponent(f.FieldType)));
+				Log("[host] prefab " + f.Name + ": " + f.FieldType.FullName);
+				f.SetValue(gm, Placeholders.Make(f.FieldType, f.FieldType.Name, "GameManager." + f.Name));
 			}
 			gm.startScene = StartScene;
 			Log("[host] GameManager.startScene = " + StartScene);
@@ -113,22 +128,7 @@ namespace HostStandIn
 			Log("[host] App.Core.Core.LevelConfig.Domain = " + App.Core.Core.DomainApp);
 		}
 
-		/// <summary>The prefab's object fields that only scene art fills (left empty here).</summary>
-		static readonly Dictionary<string, string> missingArt = new Dictionary<string, string>();
-
-		static string MissingArt(Component c)
-		{
-			var names = new List<string>();
-			for (var t = c.GetType(); t != null && t.Assembly != typeof(MonoBehaviour).Assembly; t = t.BaseType)
-				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-					if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType) && f.GetValue(c) == null)
-						names.Add(f.Name);
-			if (names.Count == 0) return string.Empty;
-			missingArt[c.GetType().FullName] = string.Join(", ", names);
-			return "  (scene art not written, left empty: " + string.Join(", ", names) + ")";
-		}
-
-		/// <summary>True once the boot has ended: the start package is open, or the sequence erred, or GameManager's coroutines died.</summary>
+		/// <summary>True once the boot has ended: the Title package has finished OnCreate, or the sequence erred, or the run stalled after an exception.</summary>
 		public static bool Ended()
 		{
 			return !string.IsNullOrEmpty(StopReason);
@@ -152,42 +152,12 @@ namespace HostStandIn
 			bool result = EngineLoop.RunUntil(() => { Report(); return done(); }, maxFrames);
 			Report();
 			// The last step seen has no following step to close its line.
-			if (result && lastSequence != InitializeSequence.Sequence.None && !lastError)
+			if (result && lastSequence != InitializeSequence.Sequence.None && !lastError && !StopReason.StartsWith("stalled"))
 			{
 				Log("[host] InitializeSequence." + lastSequence + ": done" + ResultOf(lastSequence));
 				lastSequence = InitializeSequence.Sequence.None;
 			}
 			return result;
-		}
-
-		/// <summary>
-		/// Where the start package could not open (its prefab, Prefab/UI/Package/&lt;name&gt;, is scene
-		/// art not written), the boot calls its OnCreate makes: GameManager.InitializeSequenceFirst,
-		/// then, unless that erred, InitializeSequenceSecond. Says whether they ended within maxFrames.
-		/// </summary>
-		public static bool RunTitleBoot(int maxFrames)
-		{
-			var data = SceneTable.GetSceneData(StartScene);
-			Log("[host] the start package '" + data.packageName + "' (Prefab/UI/Package/" + data.packageName + ", Unity scene '" + data.unitySceneName +
-				"') is scene art not written: standing in for its OnCreate's boot calls, GameManager.InitializeSequenceFirst and InitializeSequenceSecond");
-			StopReason = string.Empty;
-			lastException = null;
-			bool done = false;
-			GameManager.StartCoroutine(TitleBoot(() => done = true));
-			// Waits for the calls to return (a step's error ends them), or for a stall after an exception.
-			bool ended = RunUntil(() => done || StopReason.StartsWith("stalled"), maxFrames);
-			if (!ended) StopReason = "frame limit (" + maxFrames + ") passed";
-			else if (StopReason == string.Empty) StopReason = "InitializeSequence finished";
-			Log("[host] title boot: " + StopReason + "; " + Where());
-			return ended;
-		}
-
-		static System.Collections.IEnumerator TitleBoot(Action onDone)
-		{
-			yield return GameManager.StartCoroutine(GameManager.InitializeSequenceFirst());
-			if (!GameManager.IsInitializeError)
-				yield return GameManager.StartCoroutine(GameManager.InitializeSequenceSecond());
-			onDone();
 		}
 
 		static object Field(string name)
@@ -235,7 +205,8 @@ namespace HostStandIn
 			return string.Empty;
 		}
 
-		static string Where()
+		/// <summary>Where the run is: GameManager, the sequence step, the scene and the object count.</summary>
+		public static string Where()
 		{
 			var seq = (InitializeSequence.Sequence)typeof(InitializeSequence).GetField("currentSequence", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(InitializeSequence.Instance);
 			var sm = SceneManager.CachedInstance;
@@ -253,12 +224,7 @@ namespace HostStandIn
 				var frames = (e.StackTrace ?? string.Empty).Split('\n').Where(l => !l.Contains("UnityEngine.") && !l.Contains("System.") && l.Contains(" at ")).Select(l => l.Trim()).Take(3).ToArray();
 				var frame = frames.FirstOrDefault();
 				foreach (var f in frames) Log("[host]     " + f);
-				var art = frame == null ? null : missingArt.FirstOrDefault(kv => frame.StartsWith("at " + kv.Key + ".")).Value;
-				if (art == null && frame != null && frame.StartsWith("at ModuleFactory.Create("))
-					art = "a UI module prefab (Resources/Prefab/<module namespace>/<module>) for " + frames[frames.Length - 1];
-				else if (art != null) art = frame.Substring(3, frame.IndexOf('(') - 3) + ": the prefab's " + art;
-				if (art != null) Log("[host]     for want of scene art, not written: " + art);
-				lastException = e.GetType().Name + ": " + e.Message + (frame == null ? "" : " (" + frame + ")") + (art == null ? "" : ", for want of scene art: " + art);
+				lastException = e.GetType().Name + ": " + e.Message + (frame == null ? "" : " (" + frame + ")");
 				lastProgress = Time.frameCount;
 			}
 			var seqObj = InitializeSequence.Instance;
@@ -285,11 +251,20 @@ namespace HostStandIn
 			}
 			if (Server.Requests.Count != lastRequests) { lastRequests = Server.Requests.Count; lastProgress = Time.frameCount; }
 			var sm = SceneManager.CachedInstance;
-			PackageBase package = null;
-			try { if (sm != null) package = sm.GetCurrentPackageScript(); }
-			catch (NullReferenceException) { }  // SceneManager.Init has not made its package list
-			if (package != null && StopReason == string.Empty)
-				StopReason = "SceneManager opened the start scene's package " + package.GetType().Name;
+			var packages = sm == null ? null : (IDictionary)typeof(SceneManager).GetField("packageList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sm);
+			if (packages != null)
+				foreach (DictionaryEntry entry in packages)
+				{
+					var script = sm.GetPackageScript((string)entry.Key);
+					if (script == null || seenPackages.Contains(script)) continue;
+					seenPackages.Add(script);
+					lastProgress = Time.frameCount;
+					Log("[host] SceneManager opened package '" + entry.Key + "': " + script.GetType().FullName + " (scene " + sm.NowScene + ")");
+				}
+			// The boot package's transition ends when its OnCreate, which makes the boot calls, has returned.
+			var boot = SceneTable.GetSceneData(BootScene).packageName;
+			if (sm != null && packages != null && sm.NowScene == BootScene && !sm.IsSceneChanging && sm.GetPackageScript(boot) != null && StopReason == string.Empty)
+				StopReason = "SceneManager opened the boot package " + sm.GetPackageScript(boot).GetType().FullName + " and its OnCreate returned";
 			if (lastException != null && StopReason == string.Empty && Time.frameCount - lastProgress > StallFrames)
 				StopReason = "stalled " + StallFrames + " frames after: " + lastException;
 		}

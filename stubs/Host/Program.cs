@@ -17,9 +17,7 @@ namespace HostStandIn
 				if (Directory.Exists(folder)) Directory.Delete(folder, true);
 				HostStart.Begin(folder);
 				bool ended = HostStart.Run(frames);
-				Console.WriteLine("[host] boot ended: " + HostStart.StopReason);
-				if (ended && UnityEngine.Object.FindObjectOfType<PackageBase>() == null)
-					ended = HostStart.RunTitleBoot(frames);
+				Console.WriteLine("[host] boot ended: " + HostStart.StopReason + "; " + HostStart.Where());
 				HostStart.Server.Stop();
 				return ended ? 0 : 2;
 			}

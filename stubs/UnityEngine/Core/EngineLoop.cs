@@ -57,6 +57,8 @@ namespace UnityEngine
             Application.SetDataRoot(dataRoot);
             PlayerPrefs.Load();
             SceneManager.ResetState();
+            Placeholders.ResetState();
+            Resources.ResetState();
         }
 
         /// One frame: scene loads, Start for new components, FixedUpdate, Update, Invokes, coroutines,
@@ -158,6 +160,15 @@ namespace UnityEngine
             RemoveRef(s_GameObjects, go);
             RemoveRef(s_Roots, go.transform);
             foreach (var c in go.transform.m_Children) MarkAsset(c.gameObject);
+        }
+
+        /// Brings an asset child (a placeholder's part) and its children into its parent's scene, not yet awake.
+        internal static void MarkLive(GameObject go)
+        {
+            go.m_IsAsset = false;
+            s_GameObjects.Add(go);
+            go.m_Scene = go.transform.parent != null ? go.transform.parent.gameObject.m_Scene : SceneManager.GetActiveScene();
+            foreach (var c in go.transform.m_Children) MarkLive(c.gameObject);
         }
 
         // ---- prefabs and resources (not Unity API: these stand for the project's asset files) ----
@@ -466,6 +477,7 @@ namespace UnityEngine
         {
             var go = new GameObject(src.name, src.transform is RectTransform, false);
             go.m_ActiveSelf = src.m_ActiveSelf;
+            go.m_Placeholder = src.m_Placeholder;
             go.layer = src.layer;
             go.tag = src.tag;
             map[src] = go;

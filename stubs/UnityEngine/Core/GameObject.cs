@@ -17,6 +17,9 @@ namespace UnityEngine
         internal bool m_DontDestroyOnLoad;
         /// A prefab asset (EngineLoop.NewPrefab): outside the scene, gets no messages.
         internal bool m_IsAsset;
+        /// Stands for a prefab whose art is not written (Placeholders): added components get their art
+        /// fields, lookups of a class it lacks add it. Kept by Instantiate's copies.
+        internal bool m_Placeholder;
         internal Scene m_Scene;
         Transform m_Transform;
 
@@ -77,20 +80,56 @@ namespace UnityEngine
             foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
                 foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (t != null && GetComponent(t) == null && !typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
+                {
+                    if (t == typeof(RectTransform) && !(m_Transform is RectTransform)) MakeRectTransform();
+                    if (t != null && FindComponent(t) == null && !typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
+                }
             }
             var c = EngineLoop.CreateComponent(componentType);
             c.m_GameObject = this;
             m_Components.Add(c);
+            var parts = m_Placeholder ? Placeholders.Fill(c) : null;
             if (activeInHierarchy && !m_IsAsset) EngineLoop.Activate(c);
+            if (parts != null && !m_IsAsset)
+                foreach (var part in parts) EngineLoop.RefreshActive(part);
             return c;
         }
 
         internal void SwapTransform(Transform t) { m_Transform = t; m_Components[0] = t; }
 
+        /// A component that requires a RectTransform turns the object's Transform into one, as Unity does.
+        void MakeRectTransform()
+        {
+            var old = m_Transform;
+            var rt = new RectTransform();
+            rt.m_GameObject = this;
+            rt.localPosition = old.localPosition;
+            rt.localRotation = old.localRotation;
+            rt.localScale = old.localScale;
+            rt.m_Parent = old.m_Parent;
+            var siblings = old.m_Parent != null ? old.m_Parent.m_Children : EngineLoop.RootsOf(old);
+            int index = siblings.FindIndex(x => ReferenceEquals(x, old));
+            if (index >= 0) siblings[index] = rt;
+            foreach (var child in old.m_Children) { child.m_Parent = rt; rt.m_Children.Add(child); }
+            old.m_Children.Clear();
+            SwapTransform(rt);
+        }
+
+        /// The component of that type, without adding one to a placeholder.
+        internal Component FindComponent(Type type) { return m_Components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.m_Destroyed); }
+
+        /// On a placeholder that lacks it, a class its lookups add (Placeholders.AddsOnLookup).
+        Component AddOnLookup(Type type)
+        {
+            return m_Placeholder && !m_Destroyed && type != null && Placeholders.AddsOnLookup(type) ? AddComponent(type) : null;
+        }
+
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-        public Component GetComponent(Type type) { return m_Components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.m_Destroyed); }
-        public Component GetComponent(string type) { return m_Components.FirstOrDefault(c => c.GetType().Name == type && !c.m_Destroyed); }
+        public Component GetComponent(Type type) { return FindComponent(type) ?? AddOnLookup(type); }
+        public Component GetComponent(string type)
+        {
+            return m_Components.FirstOrDefault(c => c.GetType().Name == type && !c.m_Destroyed) ?? (m_Placeholder ? AddOnLookup(Placeholders.ClassNamed(type)) : null);
+        }
         public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public Component[] GetComponents(Type type) { return m_Components.Where(c => type.IsInstanceOfType(c) && !c.m_Destroyed).ToArray(); }
@@ -98,7 +137,12 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
         public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
-        public Component GetComponentInChildren(Type type, bool includeInactive) { return GetComponentsInChildren(type, includeInactive).FirstOrDefault(); }
+        public Component GetComponentInChildren(Type type, bool includeInactive)
+        {
+            var found = GetComponentsInChildren(type, includeInactive).FirstOrDefault();
+            if (found == null && m_Placeholder && (includeInactive || activeInHierarchy) && GetComponentsInChildren(type, true).Length == 0) found = AddOnLookup(type);
+            return found;
+        }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }

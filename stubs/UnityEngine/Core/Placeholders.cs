@@ -1,29 +1,272 @@
 // Unity engine stand-in: blank placeholders for the art that is not written (prefabs, sprites,
-// textures, materials, sounds, animations, fonts). Data the code parses (TextAsset) is no art.
+// textures, materials, sounds, animations, fonts). Data the code parses (TextAsset, master assets) is no art.
+// A placeholder GameObject stands for a prefab with that art present but blank:
+//   - a component added to it gets its serialized art fields filled before its Awake (Fill): a child
+//     object named after the field for a GameObject or Component field, a blank asset for a sprite,
+//     material..., empty arrays and lists, new [Serializable] objects, "" for strings;
+//   - a lookup (GetComponent<T>, GetComponent(Type), GetComponentInChildren, GetComponent(string)) of a
+//     concrete class that no class derives from, which it lacks, adds that class (AddsOnLookup);
+//   - its copies (Instantiate) and the children made for its fields are placeholders too.
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine
 {
     public static class Placeholders
     {
-        /// True for an art type, which a placeholder may stand for; TextAsset is data.
+        /// Where each placeholder is named once: by path (Make's origin) or by the class whose fields were filled.
+        public static Action<string> Log;
+
+        static readonly HashSet<string> s_Logged = new HashSet<string>();
+        static readonly Dictionary<Type, bool> s_AddsOnLookup = new Dictionary<Type, bool>();
+        static readonly Dictionary<Type, bool> s_Art = new Dictionary<Type, bool>();
+        static Dictionary<string, Type> s_ClassesByName;
+        /// The components whose fields are being filled, outermost first: a field of one of their types
+        /// refers back to it instead of making another (a part's reference to its owner).
+        static readonly List<Component> s_Filling = new List<Component>();
+
+        internal static void ResetState()
+        {
+            s_Logged.Clear();
+            s_Filling.Clear();
+        }
+
+        static void Note(string key, string line)
+        {
+            if (s_Logged.Add(key) && Log != null) Log(line);
+        }
+
+        /// True for an art type, which a placeholder may stand for. TextAsset, asset bundles and their
+        /// manifest are data; a ScriptableObject is art only when every field it serializes is art
+        /// (a sprite set), not when it holds values or rows (master assets).
         public static bool IsArt(Type type)
         {
-            return typeof(Object).IsAssignableFrom(type) && !typeof(TextAsset).IsAssignableFrom(type) && type != typeof(Object);
+            if (type == null || !typeof(Object).IsAssignableFrom(type) || type == typeof(Object)) return false;
+            if (typeof(TextAsset).IsAssignableFrom(type) || typeof(AssetBundle).IsAssignableFrom(type) || typeof(AssetBundleManifest).IsAssignableFrom(type)) return false;
+            if (!typeof(ScriptableObject).IsAssignableFrom(type)) return true;
+            bool art;
+            if (s_Art.TryGetValue(type, out art)) return art;
+            s_Art[type] = false;
+            var fields = SerializedFields(type).ToList();
+            art = fields.Count > 0 && fields.All(f => IsArt(ElementType(f.FieldType) ?? f.FieldType));
+            s_Art[type] = art;
+            return art;
         }
 
         /// A blank placeholder of the asked type, named name; origin says where it was asked for (for the log).
+        /// A GameObject or a component is a placeholder prefab (an asset, outside the scene) holding it.
         public static Object Make(Type type, string name, string origin)
         {
-            Object o;
+            Object o = Blank(type, name);
+            if (o != null) Note(origin, origin + ": blank " + type.Name + " '" + name + "'");
+            return o;
+        }
+
+        static Object Blank(Type type, string name)
+        {
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
-                var go = EngineLoop.NewPrefab(name);
-                o = type == typeof(GameObject) ? (Object)go : go.GetComponent(type) ?? go.AddComponent(type);
+                var go = new GameObject(name, true, true) { m_Placeholder = true };
+                if (type == typeof(GameObject)) return go;
+                if (typeof(Transform).IsAssignableFrom(type)) return go.transform;
+                if (type.IsAbstract) return null;
+                return go.FindComponent(type) ?? go.AddComponent(type);
             }
-            else o = (Object)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            Object o;
+            if (type == typeof(Sprite))
+                o = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+            else if (type == typeof(Texture) || type == typeof(Texture2D))
+                o = new Texture2D(1, 1);
+            else if (type == typeof(RenderTexture))
+                o = new RenderTexture(1, 1, 0);
+            else if (type == typeof(Material))
+                o = new Material(Shader.Find(name));
+            else if (type == typeof(Shader))
+                o = Shader.Find(name);
+            else if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                if (type.IsAbstract) return null;
+                o = ScriptableObject.CreateInstance(type);
+                FillObject(o, null, null, type.Name);
+            }
+            else if (!type.IsAbstract && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                o = (Object)Activator.CreateInstance(type, true);
+            else
+                return null;
             o.name = name;
             return o;
+        }
+
+        // ---- lookups ----
+
+        /// True when a lookup of this class on a placeholder adds it: a concrete component class (not a
+        /// transform) that no class of the engine or of its own assembly derives from. A base class
+        /// (ModuleBase, PackageBase, Graphic, MonoBehaviour) or an interface adds nothing: the prefab's
+        /// own class is not known from it.
+        internal static bool AddsOnLookup(Type type)
+        {
+            bool adds;
+            if (s_AddsOnLookup.TryGetValue(type, out adds)) return adds;
+            adds = type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && typeof(Component).IsAssignableFrom(type)
+                && !typeof(Transform).IsAssignableFrom(type)
+                && !LoadableTypes(type.Assembly).Concat(LoadableTypes(typeof(Object).Assembly)).Any(t => t != type && t.BaseType == type);
+            s_AddsOnLookup[type] = adds;
+            return adds;
+        }
+
+        /// The project's component class of that (short) name, for GetComponent(string); null when there
+        /// is none or more than one.
+        internal static Type ClassNamed(string name)
+        {
+            if (s_ClassesByName == null)
+            {
+                var engine = typeof(Object).Assembly;
+                var found = new Dictionary<string, Type>();
+                var twice = new HashSet<string>();
+                foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    if (asm == engine || !asm.GetReferencedAssemblies().Any(r => r.Name == engine.GetName().Name)) continue;
+                    foreach (var t in LoadableTypes(asm))
+                        if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)
+                        {
+                            if (found.ContainsKey(t.Name)) twice.Add(t.Name);
+                            found[t.Name] = t;
+                        }
+                }
+                foreach (var n in twice) found.Remove(n);
+                s_ClassesByName = found;
+            }
+            Type type;
+            return name != null && s_ClassesByName.TryGetValue(name, out type) && AddsOnLookup(type) ? type : null;
+        }
+
+        static readonly Dictionary<Assembly, Type[]> s_Types = new Dictionary<Assembly, Type[]>();
+
+        static Type[] LoadableTypes(Assembly asm)
+        {
+            Type[] types;
+            if (s_Types.TryGetValue(asm, out types)) return types;
+            try { types = asm.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+            s_Types[asm] = types;
+            return types;
+        }
+
+        // ---- filling a placeholder's fields ----
+
+        /// The fields Unity serializes, declared by the project's classes from type up (the engine's own
+        /// classes keep their state in properties): public or [SerializeField], not static, readonly or
+        /// [NonSerialized].
+        static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            var engine = typeof(Object).Assembly;
+            for (var t = type; t != null && t != typeof(object) && t.Assembly != engine; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
+                        yield return f;
+        }
+
+        static Type ElementType(Type type)
+        {
+            if (type.IsArray) return type.GetElementType();
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return type.GetGenericArguments()[0];
+            return null;
+        }
+
+        /// Fills the null serialized fields of a component just added to a placeholder object, before its
+        /// Awake. The parts made for it are children of its object, made outside the scene and brought
+        /// into it (not yet awake) when the object is in the scene; they are returned for the caller to
+        /// wake after the component.
+        internal static List<GameObject> Fill(Component c)
+        {
+            var parts = new List<GameObject>();
+            s_Filling.Add(c);
+            try { FillObject(c, c, parts, c.GetType().Name); }
+            finally { s_Filling.RemoveAt(s_Filling.Count - 1); }
+            if (!c.gameObject.m_IsAsset)
+                foreach (var part in parts) EngineLoop.MarkLive(part);
+            return parts;
+        }
+
+        /// Fills target's null serialized fields; owner is the component they belong to (null for an asset).
+        static void FillObject(object target, Component owner, List<GameObject> parts, string origin)
+        {
+            var filled = new List<string>();
+            foreach (var f in SerializedFields(target.GetType()))
+            {
+                var value = f.GetValue(target);
+                if (value != null && !(value is Object && (Object)value == null)) continue;
+                string made;
+                var v = Value(f.FieldType, f.Name, owner, parts, origin + "." + f.Name, out made);
+                if (v == null) continue;
+                f.SetValue(target, v);
+                if (made != null) filled.Add(f.Name + " (" + made + ")");
+            }
+            if (filled.Count > 0)
+                Note("fields of " + origin, "fields of " + origin + ": " + string.Join(", ", filled));
+        }
+
+        static readonly List<Type> s_Serializing = new List<Type>();
+
+        /// The blank value of a serialized field of this type, or null to leave it; made says what it is
+        /// when it stands for art.
+        static object Value(Type type, string name, Component owner, List<GameObject> parts, string origin, out string made)
+        {
+            made = null;
+            if (type == typeof(string)) return "";
+            var element = ElementType(type);
+            if (element != null)
+                return type.IsArray ? (object)Array.CreateInstance(element, 0) : Activator.CreateInstance(type);
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+                    return owner == null ? null : Part(type, name, owner, parts, out made);
+                if (!IsArt(type)) return null;
+                var asset = Blank(type, name);
+                if (asset != null) made = "blank " + asset.GetType().Name;
+                return asset;
+            }
+            // A [Serializable] class of the project or the engine (UnityEvent...), as Unity makes it.
+            if (type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type)
+                && type.Assembly != typeof(object).Assembly && !s_Serializing.Contains(type)
+                && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+            {
+                var o = Activator.CreateInstance(type, true);
+                s_Serializing.Add(type);
+                try { FillObject(o, owner, parts, origin); }
+                finally { s_Serializing.Remove(type); }
+                return o;
+            }
+            return null;
+        }
+
+        /// A GameObject or component field: the component being filled of that type when there is one
+        /// (a part's reference to its owner), else a child object named after the field, holding the
+        /// field's class when it is a concrete component.
+        static Object Part(Type type, string name, Component owner, List<GameObject> parts, out string made)
+        {
+            made = null;
+            if (typeof(Component).IsAssignableFrom(type) && !typeof(Transform).IsAssignableFrom(type))
+            {
+                for (int i = s_Filling.Count - 1; i >= 0; i--)
+                    if (type.IsInstanceOfType(s_Filling[i]))
+                    {
+                        made = "its owner " + s_Filling[i].GetType().Name;
+                        return s_Filling[i];
+                    }
+                if (type.IsAbstract) return null;
+            }
+            var go = new GameObject(name, true, true) { m_Placeholder = true };
+            go.transform.m_Parent = owner.transform;
+            owner.transform.m_Children.Add(go.transform);
+            parts.Add(go);
+            if (type == typeof(GameObject)) { made = "child"; return go; }
+            made = "child with " + type.Name;
+            if (typeof(Transform).IsAssignableFrom(type)) return go.transform;
+            return go.AddComponent(type);
         }
     }
 }

@@ -1,6 +1,8 @@
 // Unity engine stand-in: Resources.Load of the assets EngineLoop.AddResource put at a path, else from the
 // folder Application.dataPath/Resources (a TextAsset from any file there; a Texture2D or Sprite from
-// .png/.jpg; null where there is no such file).
+// .png/.jpg). Where there is no such file, art (a prefab, sprite, material..., and an untyped load,
+// which the code casts to a prefab) is a blank placeholder named after the path's last part, the
+// same one for each load of the path; data (TextAsset) stays missing.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,14 +47,34 @@ namespace UnityEngine
             var added = EngineLoop.FindResource(path, systemTypeInstance);
             if (added != null) return added;
             var file = FindFile(path);
-            return file == null ? null : FromFile(file, systemTypeInstance);
+            var found = file == null ? null : FromFile(file, systemTypeInstance);
+            return found ?? Placeholder(path, systemTypeInstance == typeof(Object) ? typeof(GameObject) : systemTypeInstance);
         }
+
+        static readonly Dictionary<string, Object> s_Placeholders = new Dictionary<string, Object>();
+
+        static Object Placeholder(string path, Type type)
+        {
+            if (!Placeholders.IsArt(type)) return null;
+            var key = type.FullName + ":" + path;
+            Object o;
+            if (s_Placeholders.TryGetValue(key, out o) && o != null) return o;
+            o = Placeholders.Make(type, Path.GetFileName(path), "Resources.Load(\"" + path + "\")");
+            s_Placeholders[key] = o;
+            return o;
+        }
+
+        internal static void ResetState() { s_Placeholders.Clear(); }
 
         public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
         public static Object[] LoadAll(string path, Type systemTypeInstance)
         {
             var dir = Path.Combine(folder, path);
-            if (!Directory.Exists(dir)) return new Object[0];
+            if (!Directory.Exists(dir))
+            {
+                var placeholder = Placeholder(path, systemTypeInstance);
+                return placeholder == null ? new Object[0] : new[] { placeholder };
+            }
             return Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal).Select(f => FromFile(f, systemTypeInstance)).Where(o => o != null).ToArray();
         }
 

@@ -146,7 +146,7 @@ namespace UnityEngine.SceneManagement
                 if (load.Frames < LoadFrames)
                 {
                     load.Frames++;
-                    load.Op.m_Progress = 0.9f * load.Frames / LoadFrames;
+                    load.Op.m_Progress = load.Frames == LoadFrames ? 0.9f : 0.9f * load.Frames / LoadFrames;
                     continue;
                 }
                 if (!load.Op.allowSceneActivation) continue;

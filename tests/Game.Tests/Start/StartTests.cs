@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using HostStandIn;
 using UnityEngine;
 using Xunit;
@@ -10,13 +11,15 @@ namespace Game.Tests.Start
 	public class StartTests
 	{
 		/// <summary>
-		/// The host's start (first scene loaded, frames run), then the boot calls the title package
-		/// makes in OnCreate (its prefab is scene art not written here). Those stop at ABManagerInit,
-		/// for want of the asset bundles (art); the user steps that follow it in the sequence then run
-		/// on the same session: the user the stand-in server created is the one UserData holds.
+		/// The host's start (first scene loaded, frames run): SceneManager opens the start scene's
+		/// packages from Logo through Opening to Title, each made by SceneManager from its placeholder
+		/// prefab with the project's own class, and the Title package's OnCreate makes the boot calls
+		/// to the server. They stop at ABManagerInit, for want of the asset bundles (art); the user
+		/// steps that follow it in the sequence then run on the same session (called here until the
+		/// boot passes ABManagerInit): the user the stand-in server created is the one UserData holds.
 		/// </summary>
 		[Fact]
-		public void StartLoadsTheUserTheServerHolds()
+		public void StartOpensTheTitleWhoseBootLoadsTheUserTheServerHolds()
 		{
 			var platform = Application.platform;
 			try
@@ -25,11 +28,19 @@ namespace Game.Tests.Start
 				Sollevik.Service.Initialize();
 				HostStart.Log = s => { };
 				HostStart.Begin(Path.Combine(Path.GetTempPath(), "game-start-test-" + Guid.NewGuid().ToString("N")));
+				int before = HostStart.Server.Requests.Count;
 				HostStart.StallFrames = 60;
-				HostStart.Run(300);
+				Assert.True(HostStart.Run(3000));
 				Assert.True(GameManager.Instance.IsInitilaized);
 
-				HostStart.RunTitleBoot(3000);
+				var scenes = SceneManager.Instance;
+				var title = Assert.IsType<Sollevik.TitlePackage>(scenes.GetCurrentPackageScript());
+				Assert.Same(title, scenes.GetPackageScript("Title"));
+				Assert.Equal(SceneLabel.Title, scenes.NowScene);
+				Assert.Equal(SceneLabel.Opening, scenes.OldScene);
+				var paths = HostStart.Server.Requests.Skip(before).Select(r => r.Path).ToList();
+				Assert.Contains("maintenance/check", paths);
+				Assert.Contains("boot/check", paths);
 				Assert.Equal(InitializeSequence.Sequence.ABManagerInit, CurrentStep());
 
 				var sequence = InitializeSequence.Instance;
