@@ -1,17 +1,22 @@
 // Unity engine stand-in: blank placeholders for the art that is not written (prefabs, sprites,
 // textures, materials, sounds, animations, fonts). Data the code parses (TextAsset, master assets) is no art.
 // A placeholder GameObject stands for a prefab with that art present but blank:
-//   - a component added to it gets its serialized art fields filled before its Awake (Fill): a child
-//     object named after the field for a GameObject or Component field, a blank asset for a sprite,
-//     material..., empty arrays and lists, new [Serializable] objects, "" for strings;
-//   - a lookup (GetComponent<T>, GetComponent(Type), GetComponentInChildren, GetComponent(string)) of a
-//     concrete class that no class derives from, which it lacks, adds that class (AddsOnLookup);
-//   - its copies (Instantiate) and the children made for its fields are placeholders too.
+//   - a component added to it gets its serialized fields filled before its Awake (Fill): a child object
+//     named after the field for a GameObject or Component field (the component being filled, for a
+//     field of its own type), a blank asset for a sprite, material..., new [Serializable] objects, ""
+//     for strings; arrays and lists empty, but IndexedParts blank ones where the code indexes them
+//     without reading their length;
+//   - a lookup of what it lacks adds it: GetComponent<T>, GetComponent(Type), GetComponentInChildren
+//     and GetComponent(string) of a concrete class that no class derives from (AddsOnLookup),
+//     Transform.Find and GetChild of a child, a Renderer's material;
+//   - its copies (Instantiate) and the children made for it are placeholders too.
+// Values a prefab holds (strings, numbers) are not known: they are blank.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 
 namespace UnityEngine
 {
@@ -123,24 +128,28 @@ namespace UnityEngine
         {
             if (s_ClassesByName == null)
             {
-                var engine = typeof(Object).Assembly;
                 var found = new Dictionary<string, Type>();
                 var twice = new HashSet<string>();
-                foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-                {
-                    if (asm == engine || !asm.GetReferencedAssemblies().Any(r => r.Name == engine.GetName().Name)) continue;
+                foreach (var asm in ProjectAssemblies())
                     foreach (var t in LoadableTypes(asm))
                         if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters)
                         {
                             if (found.ContainsKey(t.Name)) twice.Add(t.Name);
                             found[t.Name] = t;
                         }
-                }
                 foreach (var n in twice) found.Remove(n);
                 s_ClassesByName = found;
             }
             Type type;
             return name != null && s_ClassesByName.TryGetValue(name, out type) && AddsOnLookup(type) ? type : null;
+        }
+
+        /// The loaded assemblies built on the engine (the project's, with its plug-ins).
+        static IEnumerable<Assembly> ProjectAssemblies()
+        {
+            var engine = typeof(Object).Assembly;
+            return AppDomain.CurrentDomain.GetAssemblies().Where(asm => asm != engine && !asm.IsDynamic
+                && asm.GetReferencedAssemblies().Any(r => r.Name == engine.GetName().Name));
         }
 
         static readonly Dictionary<Assembly, Type[]> s_Types = new Dictionary<Assembly, Type[]>();
@@ -153,6 +162,108 @@ namespace UnityEngine
             catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
             s_Types[asm] = types;
             return types;
+        }
+
+        /// A blank child of that name, for a lookup (Transform.Find) of a part the placeholder lacks.
+        internal static Transform NamedChild(Transform parent, string name)
+        {
+            var go = new GameObject(name, true, true) { m_Placeholder = true };
+            go.transform.m_Parent = parent;
+            parent.m_Children.Add(go.transform);
+            if (!parent.gameObject.m_IsAsset)
+            {
+                EngineLoop.MarkLive(go);
+                EngineLoop.RefreshActive(go);
+            }
+            Note("child " + parent.name + "/" + name, "child '" + name + "' of '" + parent.name + "' (Transform.Find)");
+            return go.transform;
+        }
+
+        // ---- arrays and lists the code indexes without a check ----
+
+        /// Parts in an array or list of art that the code indexes without reading its length first: the
+        /// prefab holds that many, blank.
+        public const int IndexedParts = 10;
+
+        static HashSet<FieldInfo> s_IndexedUnchecked;
+        static readonly Dictionary<short, OpCode> s_OpCodes = typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static)
+            .Select(f => (OpCode)f.GetValue(null)).ToDictionary(op => op.Value);
+
+        /// True when some method of the project indexes this field (list[i], array[i]) and never reads its
+        /// Count or Length (or enumerates it) right after loading it. Found from the methods' IL.
+        static bool IndexedWithoutCheck(FieldInfo field)
+        {
+            if (s_IndexedUnchecked == null)
+            {
+                s_IndexedUnchecked = new HashSet<FieldInfo>();
+                foreach (var asm in ProjectAssemblies())
+                    foreach (var t in LoadableTypes(asm))
+                        foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                                 .Cast<MethodBase>().Concat(t.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)))
+                            ScanIndexing(m, s_IndexedUnchecked);
+            }
+            return s_IndexedUnchecked.Contains(field);
+        }
+
+        static void ScanIndexing(MethodBase method, HashSet<FieldInfo> uncheckedFields)
+        {
+            byte[] il;
+            try { var body = method.GetMethodBody(); il = body == null ? null : body.GetILAsByteArray(); }
+            catch (Exception) { return; }
+            if (il == null) return;
+            var ops = new List<KeyValuePair<OpCode, int>>();
+            for (int pos = 0; pos < il.Length;)
+            {
+                short value = il[pos] == 0xFE && pos + 1 < il.Length ? (short)(0xFE00 | il[pos + 1]) : il[pos];
+                OpCode op;
+                if (!s_OpCodes.TryGetValue(value, out op)) return;
+                pos += op.Size;
+                int operand = 0;
+                switch (op.OperandType)
+                {
+                    case OperandType.InlineNone: break;
+                    case OperandType.ShortInlineBrTarget: case OperandType.ShortInlineI: case OperandType.ShortInlineVar: pos += 1; break;
+                    case OperandType.InlineVar: pos += 2; break;
+                    case OperandType.InlineI8: case OperandType.InlineR: pos += 8; break;
+                    case OperandType.InlineSwitch: pos += 4 + 4 * BitConverter.ToInt32(il, pos); break;
+                    default: operand = BitConverter.ToInt32(il, pos); pos += 4; break;
+                }
+                ops.Add(new KeyValuePair<OpCode, int>(op, operand));
+            }
+            var typeArgs = method.DeclaringType != null && method.DeclaringType.IsGenericType ? method.DeclaringType.GetGenericArguments() : null;
+            var methodArgs = method.IsGenericMethod ? method.GetGenericArguments() : null;
+            var indexed = new HashSet<FieldInfo>();
+            var checkedFields = new HashSet<FieldInfo>();
+            for (int i = 0; i < ops.Count; i++)
+            {
+                if (ops[i].Key != OpCodes.Ldfld && ops[i].Key != OpCodes.Ldsfld) continue;
+                FieldInfo f;
+                Type element;
+                try { f = method.Module.ResolveField(ops[i].Value, typeArgs, methodArgs); element = ElementType(f.FieldType); }
+                catch (Exception) { continue; }
+                if (element == null || !typeof(Object).IsAssignableFrom(element)) continue;
+                // The first use of the loaded collection, past the instructions that push an index.
+                for (int j = i + 1; j < ops.Count && j <= i + 8; j++)
+                {
+                    var op = ops[j].Key;
+                    string name = op.Name;
+                    if (name.StartsWith("ldelem") || name.StartsWith("stelem")) { indexed.Add(f); break; }
+                    if (op == OpCodes.Ldlen) { checkedFields.Add(f); break; }
+                    if (op == OpCodes.Call || op == OpCodes.Callvirt)
+                    {
+                        MethodBase called;
+                        try { called = method.Module.ResolveMethod(ops[j].Value, typeArgs, methodArgs); }
+                        catch (Exception) { break; }
+                        if (called.DeclaringType == null || !(called.DeclaringType.IsGenericType && called.DeclaringType.GetGenericTypeDefinition() == typeof(List<>))) continue;
+                        if (called.Name == "get_Item" || called.Name == "set_Item") indexed.Add(f); else checkedFields.Add(f);
+                        break;
+                    }
+                    if (op.FlowControl == FlowControl.Branch || op.FlowControl == FlowControl.Cond_Branch || op.FlowControl == FlowControl.Return
+                        || op.FlowControl == FlowControl.Throw || name.StartsWith("st") || op == OpCodes.Pop || op == OpCodes.Newobj) break;
+                }
+            }
+            foreach (var f in indexed)
+                if (!checkedFields.Contains(f)) uncheckedFields.Add(f);
         }
 
         // ---- filling a placeholder's fields ----
@@ -200,7 +311,7 @@ namespace UnityEngine
                 var value = f.GetValue(target);
                 if (value != null && !(value is Object && (Object)value == null)) continue;
                 string made;
-                var v = Value(f.FieldType, f.Name, owner, parts, origin + "." + f.Name, out made);
+                var v = Value(f.FieldType, f.Name, f, owner, parts, origin + "." + f.Name, out made);
                 if (v == null) continue;
                 f.SetValue(target, v);
                 if (made != null) filled.Add(f.Name + " (" + made + ")");
@@ -213,13 +324,33 @@ namespace UnityEngine
 
         /// The blank value of a serialized field of this type, or null to leave it; made says what it is
         /// when it stands for art.
-        static object Value(Type type, string name, Component owner, List<GameObject> parts, string origin, out string made)
+        static object Value(Type type, string name, FieldInfo field, Component owner, List<GameObject> parts, string origin, out string made)
         {
             made = null;
             if (type == typeof(string)) return "";
             var element = ElementType(type);
             if (element != null)
-                return type.IsArray ? (object)Array.CreateInstance(element, 0) : Activator.CreateInstance(type);
+            {
+                int count = field != null && typeof(Object).IsAssignableFrom(element) && IndexedWithoutCheck(field) ? IndexedParts : 0;
+                var items = new List<object>();
+                for (int i = 0; i < count; i++)
+                {
+                    string part;
+                    var item = Value(element, name + i, null, owner, parts, origin + "[" + i + "]", out part);
+                    if (item == null) break;
+                    items.Add(item);
+                }
+                if (items.Count > 0) made = items.Count + " x " + element.Name;
+                if (type.IsArray)
+                {
+                    var array = Array.CreateInstance(element, items.Count);
+                    for (int i = 0; i < items.Count; i++) array.SetValue(items[i], i);
+                    return array;
+                }
+                var list = (IList)Activator.CreateInstance(type);
+                foreach (var item in items) list.Add(item);
+                return list;
+            }
             if (typeof(Object).IsAssignableFrom(type))
             {
                 if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))

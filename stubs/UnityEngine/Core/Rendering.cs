@@ -73,7 +73,15 @@ namespace UnityEngine
         public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
         public Bounds bounds { get; set; }
 
-        public Material sharedMaterial { get { return m_Materials.Length > 0 ? m_Materials[0] : null; } set { if (m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; } }
+        public Material sharedMaterial { get { var m = SharedMaterials(); return m.Length > 0 ? m[0] : null; } set { if (m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; } }
+
+        /// On a placeholder prefab (Placeholders), a renderer that has no material has a blank one, as its art.
+        Material[] SharedMaterials()
+        {
+            if (m_Materials.Length == 0 && gameObject != null && gameObject.m_Placeholder)
+                m_Materials = new[] { (Material)Placeholders.Make(typeof(Material), name, "the material of " + GetType().Name + " '" + name + "'") };
+            return m_Materials;
+        }
 
         /// As Unity, the first read gives this renderer its own copies of the shared materials.
         public Material material
@@ -87,6 +95,7 @@ namespace UnityEngine
             {
                 if (!m_Instanced)
                 {
+                    SharedMaterials();
                     for (int i = 0; i < m_Materials.Length; i++)
                         if (m_Materials[i] != null) m_Materials[i] = new Material(m_Materials[i]) { name = m_Materials[i].name + " (Instance)" };
                     m_Instanced = true;

@@ -118,7 +118,13 @@ namespace UnityEngine
             EngineLoop.ParentChanged(this);
         }
 
-        public Transform GetChild(int index) { return m_Children[index]; }
+        public Transform GetChild(int index)
+        {
+            // A placeholder prefab holds the children its code takes by index, blank.
+            if (gameObject.m_Placeholder && !m_Destroyed)
+                for (int i = m_Children.Count; i <= index; i++) Placeholders.NamedChild(this, "Child" + i);
+            return m_Children[index];
+        }
 
         public Transform Find(string n)
         {
@@ -128,6 +134,8 @@ namespace UnityEngine
                 if (part.Length == 0) continue;
                 Transform next = null;
                 foreach (var c in t.m_Children) if (c.name == part) { next = c; break; }
+                // A placeholder prefab holds the named parts its code looks up, blank.
+                if (next == null && t.gameObject.m_Placeholder && !t.m_Destroyed) next = Placeholders.NamedChild(t, part);
                 if (next == null) return null;
                 t = next;
             }
