@@ -88,16 +88,18 @@ namespace HostStandIn
 		}
 
 		/// <summary>
-		/// The code's own domain setting, LevelConfig.Domain, pointed at the server. LevelConfig.Save
-		/// is called as the issue asks, but it cannot write a file LevelConfig.Load reads back here:
-		/// Cryptographer's key is a redacted placeholder and .NET has no 256-bit-block Rijndael, so
-		/// the domain is set on the LevelConfig that Core loaded (App.Core.Core.LevelConfig), the one
-		/// every request reads through Core.DomainApp.
+		/// The code's own domain settings pointed at the server: LevelConfig.Domain (the API) and
+		/// LevelConfig.resourceDomain (asset bundles, the master bundle and sounds, which PathManager
+		/// fetches over https). LevelConfig.Save is called as the issue asks, but it cannot write a file
+		/// LevelConfig.Load reads back here: Cryptographer's key is a redacted placeholder and .NET has
+		/// no 256-bit-block Rijndael, so the domains are set on the LevelConfig that Core loaded
+		/// (App.Core.Core.LevelConfig), the one every request reads. The device trusts the resource
+		/// server's own certificate, as a device would have it installed.
 		/// </summary>
 		static void PointDomainAtServer()
 		{
 			var level = App.Core.Core.Config.buildLevel;
-			var setting = new App.Core.LevelConfig { Domain = Server.Domain };
+			var setting = new App.Core.LevelConfig { Domain = Server.Domain, resourceDomain = Server.ResourceDomain };
 			try
 			{
 				Directory.CreateDirectory(Path.GetDirectoryName(App.Core.LevelConfig.GetPath(level)));
@@ -111,6 +113,9 @@ namespace HostStandIn
 			}
 			App.Core.Core.LevelConfig.Domain = Server.Domain;
 			Log("[host] App.Core.Core.LevelConfig.Domain = " + App.Core.Core.DomainApp);
+			App.Core.Core.LevelConfig.resourceDomain = Server.ResourceDomain;
+			if (!WWW.TrustedCertificates.Contains(Server.DownloadCertificate)) WWW.TrustedCertificates.Add(Server.DownloadCertificate);
+			Log("[host] App.Core.Core.LevelConfig.resourceDomain = " + App.Core.Core.LevelConfig.resourceDomain + " (PathManager.GetResourceURL " + PathManager.GetResourceURL() + ")");
 		}
 
 		/// <summary>The prefab's object fields that only scene art fills (left empty here).</summary>

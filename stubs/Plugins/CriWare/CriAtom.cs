@@ -1,7 +1,13 @@
 // Stand-in for CRI ADX2 (CRIWARE Atom) in Unity: CriAtom, CriAtomCueSheet, CriAtomSource. Nothing
-// is played or read from disk: the CriAtom component on the "CRIWARE" object keeps the cue sheets
-// added by name, and a source keeps its cue sheet, cue name, volume and playback status.
+// is played: the CriAtom component on the "CRIWARE" object keeps the cue sheets added by name, with
+// the cue names their ACB file lists, and a source keeps its cue sheet, cue name, volume and playback
+// status. An ACB file here is the stand-ins' own plain format (the game-server stand-in's sound zips
+// carry it): JSON {"cueSheet": "<name>", "cues": ["<cue name>", ...]}. A sheet whose ACB file is not
+// here (the built-in sheets under StreamingAssets are art not written) plays any cue.
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.Json;
 using UnityEngine;
 
 public class CriAtomCueSheet
@@ -9,6 +15,9 @@ public class CriAtomCueSheet
 	public string name = "";
 	public string acbFile = "";
 	public string awbFile = "";
+
+	/// <summary>The cues the ACB file lists; null when the file is not here.</summary>
+	internal List<string> cueNames;
 }
 
 public class CriAtom : MonoBehaviour
@@ -63,7 +72,26 @@ public class CriAtom : MonoBehaviour
 		cueSheet.name = name;
 		cueSheet.acbFile = acbFile;
 		cueSheet.awbFile = awbFile;
+		cueSheet.cueNames = ReadCueNames(acbFile);
 		return cueSheet;
+	}
+
+	/// <summary>The cue names an ACB file lists; a relative path is under StreamingAssets, as CRI reads it.</summary>
+	private static List<string> ReadCueNames(string acbFile)
+	{
+		if (string.IsNullOrEmpty(acbFile)) return null;
+		string path = Path.IsPathRooted(acbFile) ? acbFile : Path.Combine(Application.streamingAssetsPath, acbFile);
+		if (!File.Exists(path)) return null;
+		try
+		{
+			using (var doc = JsonDocument.Parse(File.ReadAllBytes(path)))
+				return doc.RootElement.GetProperty("cues").EnumerateArray().Select(c => c.GetString()).ToList();
+		}
+		catch (System.Exception e) when (e is JsonException || e is KeyNotFoundException || e is System.InvalidOperationException)
+		{
+			Debug.LogError("[CRIWARE] Failed to load ACB file: " + path);
+			return new List<string>();
+		}
 	}
 
 	public static CriAtomCueSheet AddCueSheet(string name, string acbFile)
@@ -105,12 +133,19 @@ public class CriAtomSource : MonoBehaviour
 
 	public Status status { get; private set; }
 
-	/// <summary>Starts the cue; with no such cue sheet added it ends in the Error status.</summary>
+	/// <summary>Starts the cue; with no such cue sheet added, or no such cue in it, it ends in the Error status.</summary>
 	public void Play()
 	{
-		if (CriAtom.GetCueSheet(cueSheet) == null)
+		CriAtomCueSheet sheet = CriAtom.GetCueSheet(cueSheet);
+		if (sheet == null)
 		{
 			Debug.LogError("[CRIWARE] Cue sheet \"" + cueSheet + "\" is not added.");
+			status = Status.Error;
+			return;
+		}
+		if (sheet.cueNames != null && !sheet.cueNames.Contains(cueName))
+		{
+			Debug.LogError("[CRIWARE] Cue \"" + cueName + "\" is not in cue sheet \"" + cueSheet + "\".");
 			status = Status.Error;
 			return;
 		}
