@@ -77,7 +77,7 @@ namespace GameServerStandIn
 					tls.AuthenticateAsServer(DownloadCertificate);
 					var head = new StringBuilder();
 					int b;
-					while (!head.ToString().EndsWith("\r\n\r\n") && (b = tls.ReadByte()) >= 0) head.Append((char)b);
+					while ((head.Length < 4 || head[head.Length - 1] != '\n' || head[head.Length - 3] != '\n') && (b = tls.ReadByte()) >= 0) head.Append((char)b);
 					var line = head.ToString().Split(new[] { "\r\n" }, StringSplitOptions.None)[0].Split(' ');
 					if (line.Length < 2) return;
 					var target = line[1];
