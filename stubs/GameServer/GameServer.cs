@@ -142,11 +142,13 @@ namespace GameServerStandIn
 			thread = new Thread(Loop) { IsBackground = true, Name = "GameServer" };
 			thread.Start();
 			Write("game server listening on http://" + Domain + "/");
+			StartDownloads();
 		}
 
 		public void Stop()
 		{
 			if (listener == null) return;
+			StopDownloads();
 			try { listener.Stop(); listener.Close(); } catch { }
 			listener = null;
 		}

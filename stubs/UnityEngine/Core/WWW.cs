@@ -14,7 +14,13 @@ namespace UnityEngine
 {
     public class WWW : CustomYieldInstruction, IDisposable
     {
-        static readonly HttpClient s_Client = new HttpClient();
+        /// Certificates this device trusts besides the system's (the host adds its local resource server's).
+        public static readonly List<System.Security.Cryptography.X509Certificates.X509Certificate2> TrustedCertificates = new List<System.Security.Cryptography.X509Certificates.X509Certificate2>();
+        static readonly HttpClient s_Client = new HttpClient(new HttpClientHandler
+        {
+            ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) =>
+                errors == System.Net.Security.SslPolicyErrors.None || certificate != null && TrustedCertificates.Exists(c => c.Thumbprint == certificate.Thumbprint)
+        });
 
         CancellationTokenSource m_Cancel;
         volatile bool m_Done;

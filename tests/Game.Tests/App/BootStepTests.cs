@@ -46,9 +46,10 @@ namespace Game.Tests.AppLayer
 
 				Assert.True(sequence.IsError);
 				Assert.True(sequence.HasLoadMasterError());
-				var paths = server.Requests.Skip(before).Select(r => r.Path).ToList();
-				Assert.Contains("master/loadall/constant", paths);
-				Assert.DoesNotContain("master/loadall/book_unit", paths);
+				// Only the first table asked of the server is requested: the step stops at it. (Once a boot
+				// has loaded the master bundle, the tables it holds come from there.)
+				var paths = server.Requests.Skip(before).Select(r => r.Path).Where(p => p.StartsWith("master/loadall/")).ToList();
+				Assert.Single(paths);
 			}
 			finally
 			{

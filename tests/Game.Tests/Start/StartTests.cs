@@ -30,7 +30,8 @@ namespace Game.Tests.Start
 				Assert.True(GameManager.Instance.IsInitilaized);
 
 				HostStart.RunTitleBoot(3000);
-				Assert.Equal(InitializeSequence.Sequence.ABManagerInit, CurrentStep());
+				Assert.Equal(InitializeSequence.Sequence.ShopMark, CurrentStep());
+				Assert.False(InitializeSequence.Instance.IsError);
 
 				var sequence = InitializeSequence.Instance;
 				bool users = false;
