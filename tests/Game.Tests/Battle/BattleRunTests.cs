@@ -16,9 +16,9 @@ using Xunit;
 // by the round's own win condition. Then the whole battle as BattlePackage runs it (OnStart, then its
 // BattleManager each frame) with a one-rider deck whose leader the start effect summons: won when its
 // last round is cleared, lost when its time limit passes.
-// The program is booted as the host starts it (its boot stops at ABManagerInit, for want of asset
-// bundles), and SceneManager adds the Battle package from its prefab: the package's modules and their
-// parts are the engine stand-in's blank placeholders, built by BattlePackage.OnCreate as on a device.
+// The program is booted as the host starts it (the battle's user is the one the boot loads), and
+// SceneManager adds the Battle package from its prefab: the package's modules and their parts are the
+// engine stand-in's blank placeholders, built by BattlePackage.OnCreate as on a device.
 public class BattleRunTests : System.IDisposable
 {
     readonly string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "battle-run-" + System.Guid.NewGuid().ToString("N"));
@@ -32,12 +32,7 @@ public class BattleRunTests : System.IDisposable
         HostStart.Log = s => { };
         HostStart.StallFrames = 60;
         HostStart.Begin(root);
-        HostStart.Run(3000);
-        // The boot's user steps, which follow ABManagerInit in the sequence: the battle's user.
-        bool users = false;
-        GameManager.Instance.StartCoroutine(Then(InitializeSequence.Instance.ExecuteSequences(new List<InitializeSequence.Sequence> {
-            InitializeSequence.Sequence.CreateUser, InitializeSequence.Sequence.LoadUser }), () => users = true));
-        Assert.True(HostStart.RunUntil(() => users, 3000));
+        Assert.True(HostStart.Run(3000));
         bootExceptions = EngineLoop.Exceptions.Count;
     }
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
 using HostStandIn;
@@ -14,9 +13,8 @@ namespace Game.Tests.Start
 		/// The host's start (first scene loaded, frames run): SceneManager opens the start scene's
 		/// packages from Logo through Opening to Title, each made by SceneManager from its placeholder
 		/// prefab with the project's own class, and the Title package's OnCreate makes the boot calls
-		/// to the server. They stop at ABManagerInit, for want of the asset bundles (art); the user
-		/// steps that follow it in the sequence then run on the same session (called here until the
-		/// boot passes ABManagerInit): the user the stand-in server created is the one UserData holds.
+		/// to the server, through its last step: the user the stand-in server created is the one
+		/// UserData holds.
 		/// </summary>
 		[Fact]
 		public void StartOpensTheTitleWhoseBootLoadsTheUserTheServerHolds()
@@ -41,14 +39,8 @@ namespace Game.Tests.Start
 				var paths = HostStart.Server.Requests.Skip(before).Select(r => r.Path).ToList();
 				Assert.Contains("maintenance/check", paths);
 				Assert.Contains("boot/check", paths);
-				Assert.Equal(InitializeSequence.Sequence.ABManagerInit, CurrentStep());
-
-				var sequence = InitializeSequence.Instance;
-				bool users = false;
-				GameManager.Instance.StartCoroutine(Then(sequence.ExecuteSequences(new System.Collections.Generic.List<InitializeSequence.Sequence> {
-					InitializeSequence.Sequence.CreateUser, InitializeSequence.Sequence.LoadUser }), () => users = true));
-				Assert.True(HostStart.RunUntil(() => users, 3000));
-				Assert.False(sequence.IsError);
+				Assert.Equal(InitializeSequence.Sequence.ShopMark, CurrentStep());
+				Assert.False(InitializeSequence.Instance.IsError);
 				var held = HostStart.Server.FindUser(UserData.OwnUser.uid);
 				Assert.NotNull(held);
 				Assert.Equal(held.Guid, UserData.OwnUser.guid);
@@ -58,12 +50,6 @@ namespace Game.Tests.Start
 				Application.platform = platform;
 				HostStart.Log = Console.WriteLine;
 			}
-		}
-
-		static IEnumerator Then(IEnumerator routine, Action onDone)
-		{
-			yield return GameManager.Instance.StartCoroutine(routine);
-			onDone();
 		}
 
 		static InitializeSequence.Sequence CurrentStep()
