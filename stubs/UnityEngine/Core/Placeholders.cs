@@ -66,7 +66,7 @@ namespace UnityEngine
         public static Object Make(Type type, string name, string origin)
         {
             Object o = Blank(type, name);
-            if (o != null) Note(origin, origin + ": blank " + type.Name + " '" + name + "'");
+            if (o != null) Note(origin + "|" + type.FullName + "|" + name, origin + ": blank " + type.Name + " '" + name + "'");
             return o;
         }
 
@@ -183,7 +183,7 @@ namespace UnityEngine
 
         /// Parts in an array or list of art that the code indexes without reading its length first: the
         /// prefab holds that many, blank.
-        public const int IndexedParts = 10;
+        const int IndexedParts = 10;
 
         static HashSet<FieldInfo> s_IndexedUnchecked;
         static readonly Dictionary<short, OpCode> s_OpCodes = typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static)
