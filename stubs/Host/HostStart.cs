@@ -266,10 +266,10 @@ namespace HostStandIn
 					lastProgress = Time.frameCount;
 					Log("[host] SceneManager opened package '" + entry.Key + "': " + script.GetType().FullName + " (scene " + sm.NowScene + ")");
 				}
-			// The boot package's transition ends when its OnCreate, which makes the boot calls, has returned.
+			// The boot package's transition goes on once its OnCreate, which makes the boot calls, has ended.
 			var boot = SceneTable.GetSceneData(BootScene).packageName;
 			if (sm != null && packages != null && sm.NowScene == BootScene && !sm.IsSceneChanging && sm.GetPackageScript(boot) != null && StopReason == string.Empty)
-				StopReason = "SceneManager opened the boot package " + sm.GetPackageScript(boot).GetType().FullName + " and its OnCreate returned";
+				StopReason = "SceneManager opened the boot package " + sm.GetPackageScript(boot).GetType().FullName + " and its OnCreate ended";
 			if (lastException != null && StopReason == string.Empty && Time.frameCount - lastProgress > StallFrames)
 				StopReason = "stalled " + StallFrames + " frames after: " + lastException;
 		}
