@@ -34,6 +34,13 @@ namespace GameServerStandIn
 		public List<int> DoneNavigationIds = new List<int>();
 		public DateTime OpenDate;
 		public List<ItemState> Items = new List<ItemState>();
+		/// <summary>
+		/// The user's riders, decks and emblems, each a row with the field names of the client's model
+		/// (UserRider, Deck, UserEmblem), so that every service reads and changes the same rows.
+		/// </summary>
+		public List<Dictionary<string, object>> Units = new List<Dictionary<string, object>>();
+		public List<Dictionary<string, object>> Decks = new List<Dictionary<string, object>>();
+		public List<Dictionary<string, object>> Emblems = new List<Dictionary<string, object>>();
 	}
 
 	public partial class GameServer
