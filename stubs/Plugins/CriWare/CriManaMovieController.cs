@@ -1,7 +1,7 @@
 // Stand-in for CRI Sofdec (CRI Mana) in Unity: CriManaMovieController and CriMana.Player. No movie
-// is decoded or shown: a started player plays until the next frame of the engine's frame loop and
-// then reports PlayEnd. The controller starts its player on Start when playOnStart is set, as the scenes
-// that hold a movie set it.
+// is decoded or shown: a started player plays a blank movie of MovieSeconds in the engine's frame
+// loop and then reports PlayEnd. The controller starts its player on Start when playOnStart is set,
+// as the scenes that hold a movie set it.
 using UnityEngine;
 
 namespace CriMana
@@ -21,14 +21,17 @@ namespace CriMana
 			StopProcessing,
 		}
 
-		private int startFrame;
+		/// <summary>Seconds a movie plays: no movie file is here, so each is a blank one of this length.</summary>
+		private const float MovieSeconds = 1f;
+
+		private float startTime;
 
 		public Status status { get; private set; }
 
 		public void Start()
 		{
 			status = Status.Playing;
-			startFrame = Time.frameCount;
+			startTime = Time.time;
 		}
 
 		public void Stop()
@@ -39,7 +42,7 @@ namespace CriMana
 		/// <summary>One frame of playback: a playing movie reaches its end.</summary>
 		internal void Update()
 		{
-			if (status == Status.Playing && Time.frameCount > startFrame)
+			if (status == Status.Playing && Time.time >= startTime + MovieSeconds)
 			{
 				status = Status.PlayEnd;
 			}

@@ -64,6 +64,9 @@ namespace UnityEngine.UI
         {
             if (m_TargetGraphic == null)
                 m_TargetGraphic = GetComponent<Graphic>();
+            // A placeholder prefab's control has the Image a control's prefab carries as its graphic.
+            if (m_TargetGraphic == null && gameObject.m_Placeholder)
+                m_TargetGraphic = GetComponent<Image>();
         }
 
         // The control's own flag, and no enabled CanvasGroup up to the first one that ignores its
