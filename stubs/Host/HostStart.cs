@@ -41,6 +41,7 @@ namespace HostStandIn
 		static InitializeSequence.Sequence lastSequence;
 		static bool lastError;
 		static bool reportedInit;
+		static bool blankTexts;
 		static string lastException;
 		static int lastProgress, lastRequests;
 		static readonly List<PackageBase> seenPackages = new List<PackageBase>();
@@ -70,6 +71,7 @@ namespace HostStandIn
 			lastSequence = InitializeSequence.Sequence.None;
 			lastError = false;
 			reportedInit = false;
+			blankTexts = false;
 			lastException = null;
 			lastProgress = 0;
 			lastRequests = Server.Requests.Count;
@@ -219,6 +221,23 @@ namespace HostStandIn
 				", scene=" + (sm == null ? "-" : sm.NowScene.ToString()) + ", objects=" + EngineLoop.GameObjects.Length;
 		}
 
+		/// <summary>
+		/// The locale text list (Resources Locale/locale_text_list) is the code's own text, encrypted
+		/// with a key that is a redacted placeholder here: it is not decoded and no text is put in its
+		/// place. Like blank art, the device's list is blank: LocaleTextManager gets an empty one, so
+		/// every text key reads as the code reads a key the list lacks (an empty string).
+		/// </summary>
+		static void BlankLocaleTexts()
+		{
+			if (blankTexts) return;
+			var texts = UnityEngine.Object.FindObjectOfType<LocaleTextManager>();
+			if (texts == null) return;
+			blankTexts = true;
+			var list = typeof(LocaleTextManager).GetField("matchingDic", BindingFlags.Instance | BindingFlags.NonPublic);
+			list.SetValue(texts, new Dictionary<string, string>());
+			Log("[host] LocaleTextManager: the locale text list is encrypted with a redacted key, not decoded: every text reads blank");
+		}
+
 		/// <summary>Prints what changed since the last frame.</summary>
 		static void Report()
 		{
@@ -255,6 +274,7 @@ namespace HostStandIn
 				Log("[host] GameManager.Initialize finished");
 			}
 			if (Server.Requests.Count != lastRequests) { lastRequests = Server.Requests.Count; lastProgress = Time.frameCount; }
+			BlankLocaleTexts();
 			var sm = SceneManager.CachedInstance;
 			var packages = sm == null ? null : (IDictionary)typeof(SceneManager).GetField("packageList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sm);
 			if (packages != null)

@@ -1,9 +1,10 @@
 // Unity engine stand-in: LayerMask (Unity's built-in layers; other layer names get user layers 8-31 in the
 // order they are first named), TextAnchor, TouchScreenKeyboard (none on this platform) and
 // AndroidJavaObject/AndroidJavaClass (there is no Java VM here: a call throws AndroidJavaException, except,
-// while Application.platform is Android, static calls and fields of a Java class that a stand-in stands
-// for: a static C# class marked [JavaClassStandIn("java.class.Name")], found by name; Unity's own
-// com.unity3d.player.UnityPlayer gives its currentActivity).
+// while Application.platform is Android, calls and static fields of a Java class that a stand-in stands
+// for: a static C# class marked [JavaClassStandIn("java.class.Name")], found by name, whose static
+// methods also answer an object's calls; Unity's own com.unity3d.player.UnityPlayer gives its
+// currentActivity).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -107,8 +108,8 @@ namespace UnityEngine
             catch (TargetInvocationException e) { throw new AndroidJavaException(e.InnerException.GetType().Name + ": " + e.InnerException.Message); }
         }
 
-        public void Call(string methodName, params object[] args) { throw NoJava(methodName); }
-        public T Call<T>(string methodName, params object[] args) { throw NoJava(methodName); }
+        public void Call(string methodName, params object[] args) { Static(methodName, args, false); }
+        public T Call<T>(string methodName, params object[] args) { return (T)Static(methodName, args, false); }
         public void CallStatic(string methodName, params object[] args) { Static(methodName, args, false); }
         public T CallStatic<T>(string methodName, params object[] args) { return (T)Static(methodName, args, false); }
         public T Get<T>(string fieldName) { throw NoJava(fieldName); }
