@@ -1,6 +1,8 @@
 // The host stand-in's entry point: the stand-in for Unity loading the first scene and running it.
-// Argument: the frame limit (default 3000). Exit code 0 when the boot ended, 2 when the frame limit
-// passed first, 1 when the host itself failed.
+// Arguments: the frame limit (default 3000), and a script file of device commands (HostDevice); with
+// no arguments and standard input redirected, the script is read from standard input. Exit code 0
+// when the boot ended (and the script ran through), 2 when the frame limit passed first, 3 when a
+// script command failed, 1 when the host itself failed.
 using System;
 using System.IO;
 
@@ -12,7 +14,14 @@ namespace HostStandIn
 		{
 			try
 			{
-				int frames = args.Length > 0 ? int.Parse(args[0]) : 3000;
+				int frames = 3000;
+				TextReader script = null;
+				foreach (var arg in args)
+				{
+					if (int.TryParse(arg, out int limit)) frames = limit;
+					else script = File.OpenText(arg);
+				}
+				if (args.Length == 0 && Console.IsInputRedirected) script = Console.In;
 				string folder = Path.Combine(Path.GetTempPath(), "game-host-run");
 				if (Directory.Exists(folder)) Directory.Delete(folder, true);
 				HostStart.Begin(folder);
@@ -20,8 +29,9 @@ namespace HostStandIn
 				Console.WriteLine("[host] boot ended: " + HostStart.StopReason);
 				if (ended && UnityEngine.Object.FindObjectOfType<PackageBase>() == null)
 					ended = HostStart.RunTitleBoot(frames);
+				bool scriptRan = script == null || HostDevice.RunScript(script);
 				HostStart.Server.Stop();
-				return ended ? 0 : 2;
+				return !scriptRan ? 3 : ended ? 0 : 2;
 			}
 			catch (Exception e)
 			{

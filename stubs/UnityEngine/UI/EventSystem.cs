@@ -48,9 +48,9 @@ namespace UnityEngine.EventSystems
                 return;
             }
 
-            Send<IDeselectHandler>(m_CurrentSelected, h => h.OnDeselect(pointer));
+            ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.deselectHandler);
             m_CurrentSelected = selected;
-            Send<ISelectHandler>(m_CurrentSelected, h => h.OnSelect(pointer));
+            ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.selectHandler);
             m_SelectionGuard = false;
         }
 
@@ -72,25 +72,7 @@ namespace UnityEngine.EventSystems
             if (current != this || m_CurrentSelected == null)
                 return;
             var data = new BaseEventData(this);
-            Send<IUpdateSelectedHandler>(m_CurrentSelected, h => h.OnUpdateSelected(data));
-        }
-
-        // Like ExecuteEvents.Execute: every component of the object that implements the handler
-        // and is active and enabled receives the event.
-        private static void Send<T>(GameObject target, System.Action<T> function) where T : class, IEventSystemHandler
-        {
-            if (target == null || !target.activeInHierarchy)
-                return;
-            foreach (var component in target.GetComponents<Component>())
-            {
-                var handler = component as T;
-                if (handler == null)
-                    continue;
-                var behaviour = component as Behaviour;
-                if (behaviour != null && !behaviour.isActiveAndEnabled)
-                    continue;
-                function(handler);
-            }
+            ExecuteEvents.Execute(m_CurrentSelected, data, ExecuteEvents.updateSelectedHandler);
         }
     }
 }

@@ -64,6 +64,9 @@ namespace UnityEngine.UI
 
         public bool isFocused { get { return m_AllowInput; } }
 
+        // The touch keyboard the field opened (null where none is supported).
+        public TouchScreenKeyboard touchScreenKeyboard { get { return m_Keyboard; } }
+
         public void ActivateInputField()
         {
             if (!IsActive() || !IsInteractable())

@@ -1,6 +1,7 @@
 // Unity UI stand-in (UnityEngine.UI): Selectable, the base of the interactive controls, and its
 // ColorBlock. Interactability follows the control's flag and any CanvasGroup above it, as in
-// Unity; state colors are kept but nothing is tinted or drawn.
+// Unity; a press selects an interactable control in the current EventSystem; state colors are
+// kept but nothing is tinted or drawn.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -29,7 +30,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler
     {
         [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
         [SerializeField] private Graphic m_TargetGraphic;
@@ -84,6 +85,16 @@ namespace UnityEngine.UI
             }
             return true;
         }
+
+        public virtual void OnPointerDown(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left)
+                return;
+            if (IsInteractable() && EventSystem.current != null)
+                EventSystem.current.SetSelectedGameObject(gameObject, eventData);
+        }
+
+        public virtual void OnPointerUp(PointerEventData eventData) { }
 
         public virtual void OnSelect(BaseEventData eventData) { }
 

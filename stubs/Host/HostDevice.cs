@@ -1,0 +1,604 @@
+// The host stand-in as the device (not Unity, not game code): the touches, typed text and back key a
+// user gives, and the screen read out, one command a line. Each command runs once the frames before
+// it have settled: no request in flight, no scene transition, no popup or module show/hide
+// animation, for QuietFrames frames running (at most SettleFrames frames are run for it).
+//   tap <name or path>       the first active object of that name, front to back (canvases by sorting
+//                            order, within one the last sibling's subtree first), or the path under
+//                            a canvas (or from a root), gets a finger's touch through the EventSystem
+//                            stand-in: pointer down up its parents, a frame, pointer up, and the click
+//                            when the same object takes it. Behind an open popup the touch lands on
+//                            SceneManager's popup collider and does nothing, as on a device.
+//   tap <Class>.<Method> [argument]   the touch a prefab's button gives where its persistent listener
+//                            calls that public handler: it is called on the open (frontmost active)
+//                            instance. Refused where a line of src/ wires the handler itself
+//                            (WiredBy): then the object is tapped. The scan is by name: in the files
+//                            declaring the class or its bases, the method named as a method group or
+//                            called on a line that adds a listener or delegate (AddListener, +=, =>,
+//                            delegate); in other files, the same with a receiver ("x.Method").
+//   type <name or path> <text>   taps the InputField (a quoted name may hold spaces), then answers
+//                            its touch keyboard with the text and Done; where the field opened no
+//                            keyboard, the text is keyed in and ended with the Enter key.
+//   back                     the Android back key: Input.GetKeyDown(KeyCode.Escape) for one frame.
+//   wait <frames>            runs that many frames.
+//   until <SceneLabel> [frames]   runs frames until that scene's package is open and settled.
+//   screen                   the screen read out: the scene and its package, the popups and modules
+//                            open, each active Text, InputField and Toggle and each button with
+//                            whether it is interactable, back to front, by path.
+// The log (HostStart.Log) names each command, each scene change and package opened, and what the
+// command did; HostStart's report adds the server's requests and the frame loop's exceptions.
+// Test API, after HostStart.Begin and HostStart.Run:
+//   HostDevice.Run(command)      runs one command, returns its output (the lines it logged, or the
+//                                read-out); a command that cannot be done (no such object, a refused
+//                                handler, until not reached) throws HostDeviceException.
+//   HostDevice.Screen()          the screen read-out as a string (runs no frames).
+//   HostDevice.RunScript(reader) runs each line (blank lines and # comments skipped); false when a
+//                                command failed (the rest are skipped).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using UI.Module.Common.Popup;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace HostStandIn
+{
+	public class HostDeviceException : Exception
+	{
+		public HostDeviceException(string message) : base(message) { }
+	}
+
+	public static class HostDevice
+	{
+		/// <summary>Frames that must pass settled before a command runs.</summary>
+		public static int QuietFrames = 5;
+		/// <summary>Frames run at most to settle before a command.</summary>
+		public static int SettleFrames = 6000;
+		/// <summary>Frames `until` runs at most when its line names none.</summary>
+		public static int UntilFrames = 12000;
+
+		static StringBuilder output;
+		static SceneLabel loggedScene;
+		static string loggedPackage = string.Empty;
+
+		/// <summary>Runs each command line of the script; false when one failed (the rest are skipped).</summary>
+		public static bool RunScript(TextReader script)
+		{
+			string line;
+			while ((line = script.ReadLine()) != null)
+			{
+				line = line.Trim();
+				if (line.Length == 0 || line.StartsWith("#")) continue;
+				try { Run(line); }
+				catch (HostDeviceException e)
+				{
+					HostStart.Log("[device] FAILED: " + e.Message);
+					return false;
+				}
+			}
+			return true;
+		}
+
+		/// <summary>Runs one command once the frames before it have settled; returns what it printed.</summary>
+		public static string Run(string command)
+		{
+			output = new StringBuilder();
+			command = command.Trim();
+			HostStart.Log("[device] > " + command);
+			Settle();
+			int space = command.IndexOf(' ');
+			string verb = space < 0 ? command : command.Substring(0, space);
+			string rest = space < 0 ? string.Empty : command.Substring(space + 1).Trim();
+			switch (verb)
+			{
+				case "tap": Tap(rest); break;
+				case "type": TypeText(rest); break;
+				case "back": Back(); break;
+				case "wait": Frames(int.Parse(rest)); break;
+				case "until": Until(rest); break;
+				case "screen":
+					foreach (var line in Screen().TrimEnd('\n').Split('\n')) Print(line);
+					break;
+				default: throw new HostDeviceException("unknown command '" + verb + "' (tap, type, back, wait, until, screen)");
+			}
+			return output.ToString();
+		}
+
+		static void Say(string line)
+		{
+			Print("[device] " + line);
+		}
+
+		static void Print(string line)
+		{
+			HostStart.Log(line);
+			if (output != null) output.AppendLine(line);
+		}
+
+		// ---- frames and the settling rule ----
+
+		static SceneManager Scenes { get { return Singleton<SceneManager>.CachedInstance; } }
+
+		static string CurrentPackageName()
+		{
+			try { return Scenes == null ? string.Empty : Scenes.GetCurrentPackageName(); }
+			catch (NullReferenceException) { return string.Empty; }  // SceneManager.Init has not made its package list
+		}
+
+		/// <summary>Runs frames through HostStart (its report logs requests and exceptions) until done() or maxFrames pass.</summary>
+		static bool RunFrames(Func<bool> done, int maxFrames)
+		{
+			return HostStart.RunUntil(() => { LogSceneChange(); return done(); }, maxFrames);
+		}
+
+		static void Frames(int count)
+		{
+			RunFrames(() => false, count);
+			Say("ran " + count + " frames");
+		}
+
+		static void LogSceneChange()
+		{
+			var sm = Scenes;
+			if (sm == null) return;
+			if (sm.NowScene != loggedScene)
+			{
+				HostStart.Log("[device] scene " + loggedScene + " -> " + sm.NowScene);
+				loggedScene = sm.NowScene;
+			}
+			string package = CurrentPackageName();
+			if (package != loggedPackage)
+			{
+				var script = sm.GetCurrentPackageScript();
+				HostStart.Log("[device] package open: " + (package.Length == 0 ? "none" : package + " (" + script.GetType().Name + ")"));
+				loggedPackage = package;
+			}
+		}
+
+		static readonly FieldInfo coroutinesField = typeof(EngineLoop).GetField("s_Coroutines", BindingFlags.NonPublic | BindingFlags.Static);
+		static readonly FieldInfo pendingIoField = typeof(EngineLoop).GetField("s_PendingIo", BindingFlags.NonPublic | BindingFlags.Static);
+		static readonly Type sendWwwType = typeof(PackageBase).Assembly.GetType("App.Service.SendWWW");
+
+		/// <summary>
+		/// What keeps the screen from being settled, or null: a request in flight (SendWWW's lock, or
+		/// a WWW not done), a scene transition (SceneManager.IsSceneChanging or its transition
+		/// coroutine), a popup or module show/hide animation (ModuleBase's coroutines). The engine
+		/// stand-in's coroutine list and WWW count and SendWWW (internal to the game) are read by
+		/// reflection.
+		/// </summary>
+		public static string Busy()
+		{
+			var sendWww = sendWwwType.GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			if (sendWww != null && (bool)sendWwwType.GetField("IsLock").GetValue(sendWww)) return "a request in flight";
+			if ((int)pendingIoField.GetValue(null) > 0) return "a download in flight";
+			if (Scenes != null && Scenes.IsSceneChanging) return "a scene transition";
+			foreach (var c in (System.Collections.IEnumerable)coroutinesField.GetValue(null))
+			{
+				if ((bool)Internal(c, "m_Done")) continue;
+				var owner = (MonoBehaviour)Internal(c, "m_Owner");
+				string routine = Internal(c, "m_Routine").GetType().Name;
+				if (owner is SceneManager && (routine.StartsWith("<TransitionScene>") || routine.StartsWith("<ChangeUnityScene>")))
+					return "a scene transition";
+				if (owner is ModuleBase && (routine.StartsWith("<ShowCoroutine>") || routine.StartsWith("<HideCoroutine>")))
+					return (owner is PopupBase ? "the popup " : "the module ") + owner.name + (routine.StartsWith("<Show") ? " showing" : " hiding");
+			}
+			return null;
+		}
+
+		static object Internal(object o, string field)
+		{
+			return o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		static void Settle()
+		{
+			int quiet = 0;
+			string busy = null;
+			bool settled = RunFrames(() =>
+			{
+				busy = Busy();
+				quiet = busy == null ? quiet + 1 : 0;
+				return quiet > QuietFrames;
+			}, SettleFrames);
+			if (!settled) Say("not settled after " + SettleFrames + " frames (" + busy + "); going on");
+		}
+
+		static void Until(string rest)
+		{
+			var parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			SceneLabel label;
+			if (parts.Length == 0 || !Enum.TryParse(parts[0], true, out label))
+				throw new HostDeviceException("until: no SceneLabel '" + rest + "'");
+			int max = parts.Length > 1 ? int.Parse(parts[1]) : UntilFrames;
+			string package = SceneTable.GetSceneData(label).packageName;
+			int quiet = 0;
+			bool reached = RunFrames(() =>
+			{
+				bool there = Scenes != null && Scenes.NowScene == label && CurrentPackageName() == package && Busy() == null;
+				quiet = there ? quiet + 1 : 0;
+				return quiet > QuietFrames;
+			}, max);
+			if (!reached)
+				throw new HostDeviceException("until " + label + ": not reached after " + max + " frames (scene " + (Scenes == null ? "-" : Scenes.NowScene.ToString()) +
+					", package '" + CurrentPackageName() + "', " + (Busy() ?? "settled") + ")");
+			Say("scene " + label + " open, package " + package);
+		}
+
+		// ---- finding what the finger touches ----
+
+		static bool Active(GameObject go)
+		{
+			return go != null && go.activeInHierarchy;
+		}
+
+		/// <summary>The top canvases (no canvas above them), front first: higher sorting order first.</summary>
+		static List<Canvas> Canvases()
+		{
+			return UnityEngine.Object.FindObjectsOfType<Canvas>()
+				.Where(c => c.transform.parent == null || c.transform.parent.GetComponentInParent<Canvas>() == null)
+				.Select((c, i) => new { c, i })
+				.OrderByDescending(x => x.c.sortingOrder).ThenByDescending(x => x.i)
+				.Select(x => x.c).ToList();
+		}
+
+		static IEnumerable<GameObject> Subtree(Transform t)
+		{
+			if (!t.gameObject.activeInHierarchy) yield break;
+			yield return t.gameObject;
+			for (int i = 0; i < t.childCount; i++)
+				foreach (var go in Subtree(t.GetChild(i))) yield return go;
+		}
+
+		/// <summary>Active objects front to back: canvases by sorting order, in each the last sibling's subtree first; then the roots outside canvases.</summary>
+		static IEnumerable<GameObject> FrontToBack()
+		{
+			var canvases = Canvases();
+			foreach (var canvas in canvases)
+			{
+				yield return canvas.gameObject;
+				for (int i = canvas.transform.childCount - 1; i >= 0; i--)
+					foreach (var go in Subtree(canvas.transform.GetChild(i))) yield return go;
+			}
+			foreach (var root in EngineLoop.GameObjects.Where(g => g.transform.parent == null))
+				foreach (var go in Subtree(root.transform))
+					if (!canvases.Any(c => Under(go.transform, c.transform))) yield return go;
+		}
+
+		static GameObject Find(string nameOrPath)
+		{
+			if (nameOrPath.Contains("/"))
+			{
+				string path = nameOrPath.Trim('/');
+				string first = path.Split('/')[0];
+				string after = path.Substring(first.Length).Trim('/');
+				foreach (var canvas in Canvases())
+				{
+					var t = canvas.transform.Find(path);
+					if (t == null && canvas.name == first) t = after.Length == 0 ? canvas.transform : canvas.transform.Find(after);
+					if (t != null && Active(t.gameObject)) return t.gameObject;
+				}
+				foreach (var root in EngineLoop.GameObjects.Where(g => g.transform.parent == null && g.name == first))
+				{
+					var t = after.Length == 0 ? root.transform : root.transform.Find(after);
+					if (t != null && Active(t.gameObject)) return t.gameObject;
+				}
+				return null;
+			}
+			return FrontToBack().FirstOrDefault(go => go.name == nameOrPath);
+		}
+
+		static GameObject FindOrFail(string nameOrPath)
+		{
+			var go = Find(nameOrPath);
+			if (go == null) throw new HostDeviceException("no active object '" + nameOrPath + "' on the screen");
+			return go;
+		}
+
+		/// <summary>The path from the top canvas (or the root) down to go.</summary>
+		static string PathOf(GameObject go)
+		{
+			var names = new List<string>();
+			for (var t = go.transform; t != null; t = t.parent)
+			{
+				names.Add(t.name);
+				if (t.GetComponent<Canvas>() != null && (t.parent == null || t.parent.GetComponentInParent<Canvas>() == null)) break;
+			}
+			names.Reverse();
+			return string.Join("/", names);
+		}
+
+		/// <summary>True when t is ancestor or lies under it.</summary>
+		static bool Under(Transform t, Transform ancestor)
+		{
+			for (; t != null; t = t.parent) if (t == ancestor) return true;
+			return false;
+		}
+
+		static Transform TopChild(Transform t, Transform canvas)
+		{
+			while (t.parent != null && t.parent != canvas) t = t.parent;
+			return t;
+		}
+
+		/// <summary>
+		/// What covers go, or null: SceneManager's popup collider (shown under an open popup) and its
+		/// overlay collider while it takes touches (loading and hand-overs) catch every touch on what
+		/// lies behind them: in a canvas sorted lower, or in their canvas under an earlier sibling.
+		/// </summary>
+		static string CoveredBy(GameObject go)
+		{
+			var sm = Scenes;
+			if (sm == null) return null;
+			var blockers = new List<Component>();
+			var popupCollider = (RectTransform)typeof(SceneManager).GetField("popupCollider", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sm);
+			if (popupCollider != null && Active(popupCollider.gameObject)) blockers.Add(popupCollider);
+			var overlay = (Image)typeof(SceneManager).GetField("overlayCollider", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sm);
+			if (overlay != null && Active(overlay.gameObject) && overlay.raycastTarget) blockers.Add(overlay);
+			var canvases = Canvases();
+			var canvas = canvases.FirstOrDefault(c => Under(go.transform, c.transform));
+			if (canvas == null) return null;
+			foreach (var blocker in blockers)
+			{
+				var blockerCanvas = canvases.FirstOrDefault(c => Under(blocker.transform, c.transform));
+				if (blockerCanvas == null || Under(go.transform, blocker.transform)) continue;
+				if (canvas.sortingOrder < blockerCanvas.sortingOrder && canvas != blockerCanvas)
+					return blocker.name;
+				if (canvas == blockerCanvas && go.transform != canvas.transform &&
+					TopChild(go.transform, canvas.transform).GetSiblingIndex() < TopChild(blocker.transform, canvas.transform).GetSiblingIndex())
+					return blocker.name;
+			}
+			return null;
+		}
+
+		// ---- tap ----
+
+		static void Tap(string target)
+		{
+			if (target.Length == 0) throw new HostDeviceException("tap: name what to tap");
+			if (TapHandler(target)) return;
+			var go = FindOrFail(target);
+			Touch(go, "tap " + PathOf(go));
+		}
+
+		/// <summary>A finger's touch on go: press, a frame, release and click, as Unity's touch input module sends them.</summary>
+		static void Touch(GameObject go, string what)
+		{
+			string cover = CoveredBy(go);
+			if (cover != null)
+			{
+				Say(what + ": the touch lands on " + cover + ", which covers it: nothing happened");
+				return;
+			}
+			var eventSystem = EventSystem.current;
+			var data = new PointerEventData(eventSystem) { button = PointerEventData.InputButton.Left };
+			// Press: a selection elsewhere is dropped, then pointer down goes up the parents to the first
+			// that takes it (or the click handler, when none does).
+			if (eventSystem != null && ExecuteEvents.GetEventHandler<ISelectHandler>(go) != eventSystem.currentSelectedGameObject)
+				eventSystem.SetSelectedGameObject(null, data);
+			var pressed = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
+			if (pressed == null) pressed = ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
+			RunFrames(() => false, 1);
+			// Release: pointer up to the pressed object, and the click when the object under the finger
+			// still has that one as its click handler.
+			var clicked = Active(go) ? ExecuteEvents.GetEventHandler<IPointerClickHandler>(go) : null;
+			if (pressed != null) ExecuteEvents.Execute(pressed, data, ExecuteEvents.pointerUpHandler);
+			if (pressed != null && pressed == clicked)
+				ExecuteEvents.Execute(pressed, data, ExecuteEvents.pointerClickHandler);
+			else clicked = null;
+
+			var button = clicked == null ? null : clicked.GetComponent<Selectable>();
+			if (pressed == null)
+				Say(what + ": nothing there takes a touch");
+			else if (button != null && !button.IsInteractable())
+				Say(what + ": " + button.GetType().Name + " '" + button.name + "' is not interactable: nothing happened");
+			else
+				Say(what + ": pointer down/up on " + pressed.name + (clicked == null ? ", no click" : ", click on " + clicked.name +
+					" (" + string.Join(", ", clicked.GetComponents<Component>().Where(c => c is IPointerClickHandler).Select(c => c.GetType().Name)) + ")"));
+		}
+
+		/// <summary>
+		/// tap Class.Method [argument]: true when target names a public handler of a component class;
+		/// calls it on the open instance as the prefab's persistent listener would.
+		/// </summary>
+		static bool TapHandler(string target)
+		{
+			int space = target.IndexOf(' ');
+			string name = space < 0 ? target : target.Substring(0, space);
+			string argument = space < 0 ? null : target.Substring(space + 1).Trim();
+			int dot = name.LastIndexOf('.');
+			if (dot <= 0 || name.Contains("/")) return false;
+			string className = name.Substring(0, dot), methodName = name.Substring(dot + 1);
+			var types = typeof(PackageBase).Assembly.GetTypes()
+				.Where(t => (t.Name == className || t.FullName == className) && typeof(Component).IsAssignableFrom(t)).ToList();
+			if (types.Count == 0) return false;
+			var candidates = types.SelectMany(t => t.GetMethods(BindingFlags.Public | BindingFlags.Instance)
+				.Where(m => m.Name == methodName && m.GetParameters().Length == (argument == null ? 0 : 1))).ToList();
+			if (candidates.Count == 0)
+				throw new HostDeviceException("tap " + name + ": " + className + " has no public " + methodName + " taking " + (argument == null ? "nothing" : "one argument"));
+
+			var instance = FrontToBack().SelectMany(go => go.GetComponents<Component>())
+				.FirstOrDefault(c => types.Any(t => t.IsInstanceOfType(c)) && (!(c is Behaviour) || ((Behaviour)c).isActiveAndEnabled));
+			if (instance == null) throw new HostDeviceException("tap " + name + ": no " + className + " is open");
+			var method = instance.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
+				.First(m => m.Name == methodName && m.GetParameters().Length == (argument == null ? 0 : 1));
+			string wiring = WiredBy(instance.GetType(), methodName);
+			if (wiring != null)
+				throw new HostDeviceException("tap " + name + " refused: " + wiring + " wires that handler in code, so its object is tapped instead (tap <name or path>)");
+
+			object[] args = argument == null ? new object[0] : new[] { Convert.ChangeType(argument, method.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
+			Say("tap " + name + (argument == null ? "" : " " + argument) + ": the prefab's persistent listener calls " + instance.GetType().Name + "." + methodName +
+				"(" + (argument ?? "") + ") on '" + PathOf(instance.gameObject) + "' (no line of src/ wires it)");
+			try { method.Invoke(instance, args); }
+			catch (TargetInvocationException e) { EngineLoop.Exceptions.Add(e.InnerException); }
+			RunFrames(() => false, 1);
+			return true;
+		}
+
+		static List<KeyValuePair<string, string[]>> sources;
+
+		/// <summary>The src/ files (path, lines) of the checkout the host runs from.</summary>
+		static List<KeyValuePair<string, string[]>> Sources()
+		{
+			if (sources != null) return sources;
+			string root = null;
+			foreach (var start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+				for (var d = new DirectoryInfo(start); d != null && root == null; d = d.Parent)
+					if (File.Exists(Path.Combine(d.FullName, "src", "Game.csproj"))) root = d.FullName;
+			if (root == null) throw new HostDeviceException("tap Class.Method: no src/Game.csproj above " + AppContext.BaseDirectory + " to check the handler's wiring in");
+			string src = Path.Combine(root, "src");
+			sources = Directory.GetFiles(src, "*.cs", SearchOption.AllDirectories)
+				.Where(f => !f.Contains(Path.DirectorySeparatorChar + "obj" + Path.DirectorySeparatorChar) && !f.Contains(Path.DirectorySeparatorChar + "bin" + Path.DirectorySeparatorChar))
+				.OrderBy(f => f, StringComparer.Ordinal)
+				.Select(f => new KeyValuePair<string, string[]>("src/" + Path.GetRelativePath(src, f).Replace('\\', '/'), File.ReadAllLines(f))).ToList();
+			return sources;
+		}
+
+		static readonly Regex stringOrComment = new Regex("@\"(?:[^\"]|\"\")*\"|\"(?:[^\"\\\\]|\\\\.)*\"|'(?:[^'\\\\]|\\\\.)*'|//.*$");
+
+		/// <summary>
+		/// The src/ line (file:line: text) that wires the handler in code, or null. In the files that
+		/// declare type or one of its bases: the method named as a method group ("AddListener(M)",
+		/// "+= M", "= M;"), or called on a line that adds a listener or a delegate ("() => M()"). In
+		/// other files, the same with a receiver ("x.M").
+		/// </summary>
+		public static string WiredBy(Type type, string method)
+		{
+			var classNames = new List<string>();
+			for (var t = type; t != null && t.Assembly == type.Assembly; t = t.BaseType) classNames.Add(t.Name);
+			var declares = new Regex(@"\b(class|struct)\s+(" + string.Join("|", classNames.Select(Regex.Escape)) + @")\b");
+			string m = Regex.Escape(method);
+			// "this.M" and "base.M" count as bare: they name the file's own class.
+			const string bare = @"(?<![\w.])(?:(?:this|base)\.)?";
+			const string dotted = @"(?<!\b(?:this|base))\.";
+			var bareGroup = new Regex(bare + m + @"\b(?!\s*\()");
+			var dottedGroup = new Regex(dotted + m + @"\b(?!\s*\()");
+			var bareCall = new Regex(bare + m + @"\s*\(");
+			var dottedCall = new Regex(dotted + m + @"\s*\(");
+			var delegateLine = new Regex(@"AddListener|\+=|=>|\bdelegate\b");
+			foreach (var file in Sources())
+			{
+				bool own = file.Value.Any(l => declares.IsMatch(stringOrComment.Replace(l, "")));
+				for (int i = 0; i < file.Value.Length; i++)
+				{
+					string line = stringOrComment.Replace(file.Value[i], "\"\"");
+					if (!line.Contains(method)) continue;
+					bool group = dottedGroup.IsMatch(line) || (own && bareGroup.IsMatch(line) && !Regex.IsMatch(line, @"\b(void|override|virtual|nameof)\b[^;]*\b" + m + @"\b"));
+					bool call = delegateLine.IsMatch(line) && (dottedCall.IsMatch(line) || (own && bareCall.IsMatch(line)));
+					if (group || call) return file.Key + ":" + (i + 1) + " (" + file.Value[i].Trim() + ")";
+				}
+			}
+			return null;
+		}
+
+		// ---- type ----
+
+		static void TypeText(string rest)
+		{
+			string target, text;
+			if (rest.StartsWith("\""))
+			{
+				int close = rest.IndexOf('"', 1);
+				if (close < 0) throw new HostDeviceException("type: no closing quote in '" + rest + "'");
+				target = rest.Substring(1, close - 1);
+				text = rest.Substring(close + 1).TrimStart();
+			}
+			else
+			{
+				int space = rest.IndexOf(' ');
+				target = space < 0 ? rest : rest.Substring(0, space);
+				text = space < 0 ? string.Empty : rest.Substring(space + 1);
+			}
+			var go = FindOrFail(target);
+			var field = go.GetComponent<InputField>() ?? go.GetComponentInChildren<InputField>();
+			if (field == null) throw new HostDeviceException("type: '" + PathOf(go) + "' has no InputField");
+			Touch(field.gameObject, "type: tap " + PathOf(field.gameObject));
+			// The field takes its focus (and opens its keyboard) in the next LateUpdate.
+			RunFrames(() => false, 1);
+			if (!field.isFocused)
+			{
+				Say("type: " + PathOf(field.gameObject) + " took no focus: nothing typed");
+				return;
+			}
+			var keyboard = field.touchScreenKeyboard;
+			if (keyboard != null)
+			{
+				keyboard.text = text;
+				keyboard.done = true;
+				RunFrames(() => false, 1);
+				Say("type: the touch keyboard gave '" + text + "' and Done; the field holds '" + field.text + "'");
+			}
+			else
+			{
+				field.text = text;
+				field.DeactivateInputField();
+				Say("type: no touch keyboard opened (TouchScreenKeyboard.isSupported is false): keyed in '" + text + "' and Enter; the field holds '" + field.text + "'");
+			}
+		}
+
+		// ---- back ----
+
+		static void Back()
+		{
+			// The Input stand-in's key state, where it has one (keysDown: the keys down this frame).
+			var keysDown = typeof(Input).GetField("keysDown", BindingFlags.Public | BindingFlags.Static);
+			if (keysDown != null)
+			{
+				keysDown.SetValue(null, new[] { KeyCode.Escape });
+				try { RunFrames(() => false, 1); }
+				finally { keysDown.SetValue(null, new KeyCode[0]); }
+				Say("back: the Android back key (Input.GetKeyDown(KeyCode.Escape) for one frame)");
+				return;
+			}
+			// Without it: what AndroidBackKeyHandler.Update does on that key.
+			var handler = UnityEngine.Object.FindObjectOfType<App.Util.AndroidBackKeyHandler>();
+			if (handler == null) throw new HostDeviceException("back: no AndroidBackKeyHandler in the scene");
+			Say("back: the Android back key (the Input stand-in has no key state: AndroidBackKeyHandler.OnClickAndroidBackButton, as its Update calls it on KeyCode.Escape)");
+			try { typeof(App.Util.AndroidBackKeyHandler).GetMethod("OnClickAndroidBackButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(handler, null); }
+			catch (TargetInvocationException e) { EngineLoop.Exceptions.Add(e.InnerException); }
+			RunFrames(() => false, 1);
+		}
+
+		// ---- screen ----
+
+		/// <summary>The screen read out: scene and package, popups, modules, then each active text, field, toggle and button, back to front.</summary>
+		public static string Screen()
+		{
+			var text = new StringBuilder();
+			var sm = Scenes;
+			string package = CurrentPackageName();
+			text.Append("screen: scene " + (sm == null ? "-" : sm.NowScene.ToString()) + ", package " +
+				(package.Length == 0 ? "none" : package + " (" + sm.GetCurrentPackageScript().GetType().Name + ")") + "\n");
+			// Back to front in drawing order: reverse the canvases and the sibling order, keep each subtree's order.
+			var canvases = Canvases();
+			canvases.Reverse();
+			var ordered = new List<GameObject>();
+			foreach (var canvas in canvases) ordered.AddRange(Subtree(canvas.transform));
+			var popups = ordered.Select(go => go.GetComponent<PopupBase>()).Where(p => p != null && p.isActiveAndEnabled && p.IsShow).ToList();
+			text.Append("  popups: " + (popups.Count == 0 ? "none" : string.Join(", ", popups.Select(p => p.GetType().Name + " '" + PathOf(p.gameObject) + "'" +
+				(string.IsNullOrEmpty(p.Title) ? "" : " \"" + p.Title + "\"")))) + "\n");
+			var modules = ordered.Select(go => go.GetComponent<ModuleBase>()).Where(mod => mod != null && !(mod is PopupBase) && mod.isActiveAndEnabled).ToList();
+			text.Append("  modules: " + (modules.Count == 0 ? "none" : string.Join(", ", modules.Select(mod => mod.GetType().Name + " '" + PathOf(mod.gameObject) + "'"))) + "\n");
+			foreach (var go in ordered)
+			{
+				foreach (var c in go.GetComponents<Component>())
+				{
+					var behaviour = c as Behaviour;
+					if (behaviour != null && !behaviour.isActiveAndEnabled) continue;
+					if (c is Text && ((Text)c).text.Length > 0)
+						text.Append("  " + PathOf(go) + ": text \"" + ((Text)c).text.Replace("\n", "\\n") + "\"\n");
+					else if (c is InputField)
+						text.Append("  " + PathOf(go) + ": input \"" + ((InputField)c).text + "\"" + (((InputField)c).IsInteractable() ? "" : ", not interactable") + "\n");
+					else if (c is Toggle)
+						text.Append("  " + PathOf(go) + ": toggle " + (((Toggle)c).isOn ? "on" : "off") + (((Toggle)c).IsInteractable() ? "" : ", not interactable") + "\n");
+					else if (c is Button)
+						text.Append("  " + PathOf(go) + ": button, " + (((Button)c).IsInteractable() ? "interactable" : "not interactable") + "\n");
+				}
+			}
+			return text.ToString();
+		}
+	}
+}
