@@ -24,8 +24,8 @@
 //   screen                   the screen read out: the scene and its package, the popups and modules
 //                            open, each active Text, InputField and Toggle and each button with
 //                            whether it is interactable, back to front, by path.
-// The log (HostStart.Log) names each command, each scene change and package opened, and what the
-// command did; HostStart's report adds the server's requests and the frame loop's exceptions.
+// The log (HostStart.Log) names each command, each scene change and what the command did;
+// HostStart's report adds the packages opened, the server's requests and the frame loop's exceptions.
 // Test API, after HostStart.Begin and HostStart.Run:
 //   HostDevice.Run(command)      runs one command, returns its output (the lines it logged, or the
 //                                read-out); a command that cannot be done (no such object, a refused
@@ -63,7 +63,6 @@ namespace HostStandIn
 
 		static StringBuilder output;
 		static SceneLabel loggedScene;
-		static string loggedPackage = string.Empty;
 
 		/// <summary>Runs each command line of the script; false when one failed (the rest are skipped).</summary>
 		public static bool RunScript(TextReader script)
@@ -149,13 +148,6 @@ namespace HostStandIn
 			{
 				HostStart.Log("[device] scene " + loggedScene + " -> " + sm.NowScene);
 				loggedScene = sm.NowScene;
-			}
-			string package = CurrentPackageName();
-			if (package != loggedPackage)
-			{
-				var script = sm.GetCurrentPackageScript();
-				HostStart.Log("[device] package open: " + (package.Length == 0 ? "none" : package + " (" + script.GetType().Name + ")"));
-				loggedPackage = package;
 			}
 		}
 
