@@ -1,6 +1,6 @@
 using System;
-using System.Collections;
 using System.IO;
+using System.Linq;
 using HostStandIn;
 using UnityEngine;
 using Xunit;
@@ -10,13 +10,14 @@ namespace Game.Tests.Start
 	public class StartTests
 	{
 		/// <summary>
-		/// The host's start (first scene loaded, frames run), then the boot calls the title package
-		/// makes in OnCreate (its prefab is scene art not written here). Those stop at ABManagerInit,
-		/// for want of the asset bundles (art); the user steps that follow it in the sequence then run
-		/// on the same session: the user the stand-in server created is the one UserData holds.
+		/// The host's start (first scene loaded, frames run): SceneManager opens the start scene's
+		/// packages from Logo through Opening to Title, each made by SceneManager from its placeholder
+		/// prefab with the project's own class, and the Title package's OnCreate makes the boot calls
+		/// to the server, through its last step: the user the stand-in server created is the one
+		/// UserData holds.
 		/// </summary>
 		[Fact]
-		public void StartLoadsTheUserTheServerHolds()
+		public void StartOpensTheTitleWhoseBootLoadsTheUserTheServerHolds()
 		{
 			var platform = Application.platform;
 			try
@@ -25,20 +26,21 @@ namespace Game.Tests.Start
 				Sollevik.Service.Initialize();
 				HostStart.Log = s => { };
 				HostStart.Begin(Path.Combine(Path.GetTempPath(), "game-start-test-" + Guid.NewGuid().ToString("N")));
+				int before = HostStart.Server.Requests.Count;
 				HostStart.StallFrames = 60;
-				HostStart.Run(300);
+				Assert.True(HostStart.Run(3000));
 				Assert.True(GameManager.Instance.IsInitilaized);
 
-				HostStart.RunTitleBoot(3000);
+				var scenes = SceneManager.Instance;
+				var title = Assert.IsType<Sollevik.TitlePackage>(scenes.GetCurrentPackageScript());
+				Assert.Same(title, scenes.GetPackageScript("Title"));
+				Assert.Equal(SceneLabel.Title, scenes.NowScene);
+				Assert.Equal(SceneLabel.Opening, scenes.OldScene);
+				var paths = HostStart.Server.Requests.Skip(before).Select(r => r.Path).ToList();
+				Assert.Contains("maintenance/check", paths);
+				Assert.Contains("boot/check", paths);
 				Assert.Equal(InitializeSequence.Sequence.ShopMark, CurrentStep());
 				Assert.False(InitializeSequence.Instance.IsError);
-
-				var sequence = InitializeSequence.Instance;
-				bool users = false;
-				GameManager.Instance.StartCoroutine(Then(sequence.ExecuteSequences(new System.Collections.Generic.List<InitializeSequence.Sequence> {
-					InitializeSequence.Sequence.CreateUser, InitializeSequence.Sequence.LoadUser }), () => users = true));
-				Assert.True(HostStart.RunUntil(() => users, 3000));
-				Assert.False(sequence.IsError);
 				var held = HostStart.Server.FindUser(UserData.OwnUser.uid);
 				Assert.NotNull(held);
 				Assert.Equal(held.Guid, UserData.OwnUser.guid);
@@ -48,12 +50,6 @@ namespace Game.Tests.Start
 				Application.platform = platform;
 				HostStart.Log = Console.WriteLine;
 			}
-		}
-
-		static IEnumerator Then(IEnumerator routine, Action onDone)
-		{
-			yield return GameManager.Instance.StartCoroutine(routine);
-			onDone();
 		}
 
 		static InitializeSequence.Sequence CurrentStep()
