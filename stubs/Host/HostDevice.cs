@@ -2,11 +2,11 @@
 // user gives, and the screen read out, one command a line. Each command runs once the frames before
 // it have settled: no request in flight, no scene transition, no popup or module show/hide
 // animation, for QuietFrames frames running (at most SettleFrames frames are run for it).
-//   tap <name or path>       the first active object of that name, front to back (canvases by sorting
-//                            order, within one the last sibling's subtree first), or the path under
-//                            a canvas (or from a root), gets a finger's touch through the EventSystem
-//                            stand-in: pointer down up its parents, a frame, pointer up, and the click
-//                            when the same object takes it. Behind an open popup the touch lands on
+//   tap <name or path>       the first active object of that name on the screen, front to back
+//                            (SceneManager's canvases by sorting order, within one the last sibling's
+//                            subtree first), or the path under a canvas, gets a finger's touch
+//                            through the EventSystem stand-in: pointer down up its parents, a frame,
+//                            pointer up, and the click when the same object takes it. Behind an open popup the touch lands on
 //                            SceneManager's popup collider and does nothing, as on a device.
 //   tap <Class>.<Method> [argument]   the touch a prefab's button gives where its persistent listener
 //                            calls that public handler: it is called on the open (frontmost active)
@@ -40,6 +40,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using UI;
 using UI.Module.Common.Popup;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -227,14 +228,31 @@ namespace HostStandIn
 			return go != null && go.activeInHierarchy;
 		}
 
-		/// <summary>The top canvases (no canvas above them), front first: higher sorting order first.</summary>
-		static List<Canvas> Canvases()
+		/// <summary>
+		/// The screen's canvases, front first (higher sorting order first): SceneManager's canvas
+		/// roots (CanvasRoot, sorted by its canvas) and any other canvas with none above it.
+		/// </summary>
+		static List<Transform> Canvases()
 		{
-			return UnityEngine.Object.FindObjectsOfType<Canvas>()
-				.Where(c => c.transform.parent == null || c.transform.parent.GetComponentInParent<Canvas>() == null)
-				.Select((c, i) => new { c, i })
-				.OrderByDescending(x => x.c.sortingOrder).ThenByDescending(x => x.i)
-				.Select(x => x.c).ToList();
+			var roots = UnityEngine.Object.FindObjectsOfType<CanvasRoot>().Select(r => r.transform)
+				.Concat(UnityEngine.Object.FindObjectsOfType<Canvas>().Where(c => !AboveIs(c.transform.parent)).Select(c => c.transform))
+				.Where(t => !AboveIs(t.parent)).Distinct().ToList();
+			return roots.Select((t, i) => new { t, i }).OrderByDescending(x => SortingOrder(x.t)).ThenByDescending(x => x.i).Select(x => x.t).ToList();
+		}
+
+		/// <summary>True when t or an object above it is a canvas or a canvas root.</summary>
+		static bool AboveIs(Transform t)
+		{
+			for (; t != null; t = t.parent)
+				if (t.GetComponent<CanvasRoot>() != null || t.GetComponent<Canvas>() != null) return true;
+			return false;
+		}
+
+		static int SortingOrder(Transform canvas)
+		{
+			var root = canvas.GetComponent<CanvasRoot>();
+			var c = root != null ? root.canvas : canvas.GetComponent<Canvas>();
+			return c == null ? 0 : c.sortingOrder;
 		}
 
 		static IEnumerable<GameObject> Subtree(Transform t)
@@ -245,19 +263,15 @@ namespace HostStandIn
 				foreach (var go in Subtree(t.GetChild(i))) yield return go;
 		}
 
-		/// <summary>Active objects front to back: canvases by sorting order, in each the last sibling's subtree first; then the roots outside canvases.</summary>
+		/// <summary>Active objects on the screen front to back: canvases by sorting order, in each the last sibling's subtree first.</summary>
 		static IEnumerable<GameObject> FrontToBack()
 		{
-			var canvases = Canvases();
-			foreach (var canvas in canvases)
+			foreach (var canvas in Canvases())
 			{
 				yield return canvas.gameObject;
-				for (int i = canvas.transform.childCount - 1; i >= 0; i--)
-					foreach (var go in Subtree(canvas.transform.GetChild(i))) yield return go;
+				for (int i = canvas.childCount - 1; i >= 0; i--)
+					foreach (var go in Subtree(canvas.GetChild(i))) yield return go;
 			}
-			foreach (var root in EngineLoop.GameObjects.Where(g => g.transform.parent == null))
-				foreach (var go in Subtree(root.transform))
-					if (!canvases.Any(c => Under(go.transform, c.transform))) yield return go;
 		}
 
 		static GameObject Find(string nameOrPath)
@@ -269,13 +283,8 @@ namespace HostStandIn
 				string after = path.Substring(first.Length).Trim('/');
 				foreach (var canvas in Canvases())
 				{
-					var t = canvas.transform.Find(path);
-					if (t == null && canvas.name == first) t = after.Length == 0 ? canvas.transform : canvas.transform.Find(after);
-					if (t != null && Active(t.gameObject)) return t.gameObject;
-				}
-				foreach (var root in EngineLoop.GameObjects.Where(g => g.transform.parent == null && g.name == first))
-				{
-					var t = after.Length == 0 ? root.transform : root.transform.Find(after);
+					var t = canvas.Find(path);
+					if (t == null && canvas.name == first) t = after.Length == 0 ? canvas : canvas.Find(after);
 					if (t != null && Active(t.gameObject)) return t.gameObject;
 				}
 				return null;
@@ -290,14 +299,14 @@ namespace HostStandIn
 			return go;
 		}
 
-		/// <summary>The path from the top canvas (or the root) down to go.</summary>
+		/// <summary>The path from the screen's canvas (or the root) down to go.</summary>
 		static string PathOf(GameObject go)
 		{
 			var names = new List<string>();
 			for (var t = go.transform; t != null; t = t.parent)
 			{
 				names.Add(t.name);
-				if (t.GetComponent<Canvas>() != null && (t.parent == null || t.parent.GetComponentInParent<Canvas>() == null)) break;
+				if ((t.GetComponent<CanvasRoot>() != null || t.GetComponent<Canvas>() != null) && !AboveIs(t.parent)) break;
 			}
 			names.Reverse();
 			return string.Join("/", names);
@@ -331,16 +340,16 @@ namespace HostStandIn
 			var overlay = (Image)typeof(SceneManager).GetField("overlayCollider", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sm);
 			if (overlay != null && Active(overlay.gameObject) && overlay.raycastTarget) blockers.Add(overlay);
 			var canvases = Canvases();
-			var canvas = canvases.FirstOrDefault(c => Under(go.transform, c.transform));
+			var canvas = canvases.FirstOrDefault(c => Under(go.transform, c));
 			if (canvas == null) return null;
 			foreach (var blocker in blockers)
 			{
-				var blockerCanvas = canvases.FirstOrDefault(c => Under(blocker.transform, c.transform));
+				var blockerCanvas = canvases.FirstOrDefault(c => Under(blocker.transform, c));
 				if (blockerCanvas == null || Under(go.transform, blocker.transform)) continue;
-				if (canvas.sortingOrder < blockerCanvas.sortingOrder && canvas != blockerCanvas)
+				if (canvas != blockerCanvas && SortingOrder(canvas) < SortingOrder(blockerCanvas))
 					return blocker.name;
-				if (canvas == blockerCanvas && go.transform != canvas.transform &&
-					TopChild(go.transform, canvas.transform).GetSiblingIndex() < TopChild(blocker.transform, canvas.transform).GetSiblingIndex())
+				if (canvas == blockerCanvas && go.transform != canvas &&
+					TopChild(go.transform, canvas).GetSiblingIndex() < TopChild(blocker.transform, canvas).GetSiblingIndex())
 					return blocker.name;
 			}
 			return null;
@@ -568,7 +577,7 @@ namespace HostStandIn
 			var canvases = Canvases();
 			canvases.Reverse();
 			var ordered = new List<GameObject>();
-			foreach (var canvas in canvases) ordered.AddRange(Subtree(canvas.transform));
+			foreach (var canvas in canvases) ordered.AddRange(Subtree(canvas));
 			var popups = ordered.Select(go => go.GetComponent<PopupBase>()).Where(p => p != null && p.isActiveAndEnabled && p.IsShow).ToList();
 			text.Append("  popups: " + (popups.Count == 0 ? "none" : string.Join(", ", popups.Select(p => p.GetType().Name + " '" + PathOf(p.gameObject) + "'" +
 				(string.IsNullOrEmpty(p.Title) ? "" : " \"" + p.Title + "\"")))) + "\n");
