@@ -240,18 +240,41 @@ namespace HostStandIn
 			return roots.Select((t, i) => new { t, i }).OrderByDescending(x => SortingOrder(x.t)).ThenByDescending(x => x.i).Select(x => x.t).ToList();
 		}
 
+		/// <summary>
+		/// The component of that type t holds, or null. GetComponent is not used to look: on a
+		/// placeholder it adds what it looks for, as Transform.Find adds the child.
+		/// </summary>
+		static T Held<T>(Transform t) where T : Component
+		{
+			return t.gameObject.GetComponents<T>().FirstOrDefault();
+		}
+
+		/// <summary>The child at path (names split by '/') under t, or null; t itself for an empty path.</summary>
+		static Transform Child(Transform t, string path)
+		{
+			foreach (var part in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				Transform next = null;
+				for (int i = 0; i < t.childCount && next == null; i++)
+					if (t.GetChild(i).name == part) next = t.GetChild(i);
+				if (next == null) return null;
+				t = next;
+			}
+			return t;
+		}
+
 		/// <summary>True when t or an object above it is a canvas or a canvas root.</summary>
 		static bool AboveIs(Transform t)
 		{
 			for (; t != null; t = t.parent)
-				if (t.GetComponent<CanvasRoot>() != null || t.GetComponent<Canvas>() != null) return true;
+				if (Held<CanvasRoot>(t) != null || Held<Canvas>(t) != null) return true;
 			return false;
 		}
 
 		static int SortingOrder(Transform canvas)
 		{
-			var root = canvas.GetComponent<CanvasRoot>();
-			var c = root != null ? root.canvas : canvas.GetComponent<Canvas>();
+			var root = Held<CanvasRoot>(canvas);
+			var c = root != null ? root.canvas : Held<Canvas>(canvas);
 			return c == null ? 0 : c.sortingOrder;
 		}
 
@@ -283,8 +306,8 @@ namespace HostStandIn
 				string after = path.Substring(first.Length).Trim('/');
 				foreach (var canvas in Canvases())
 				{
-					var t = canvas.Find(path);
-					if (t == null && canvas.name == first) t = after.Length == 0 ? canvas : canvas.Find(after);
+					var t = Child(canvas, path);
+					if (t == null && canvas.name == first) t = Child(canvas, after);
 					if (t != null && Active(t.gameObject)) return t.gameObject;
 				}
 				return null;
@@ -306,7 +329,7 @@ namespace HostStandIn
 			for (var t = go.transform; t != null; t = t.parent)
 			{
 				names.Add(t.name);
-				if ((t.GetComponent<CanvasRoot>() != null || t.GetComponent<Canvas>() != null) && !AboveIs(t.parent)) break;
+				if ((Held<CanvasRoot>(t) != null || Held<Canvas>(t) != null) && !AboveIs(t.parent)) break;
 			}
 			names.Reverse();
 			return string.Join("/", names);
@@ -391,7 +414,7 @@ namespace HostStandIn
 				ExecuteEvents.Execute(pressed, data, ExecuteEvents.pointerClickHandler);
 			else clicked = null;
 
-			var button = clicked == null ? null : clicked.GetComponent<Selectable>();
+			var button = clicked == null ? null : Held<Selectable>(clicked.transform);
 			if (pressed == null)
 				Say(what + ": nothing there takes a touch");
 			else if (button != null && !button.IsInteractable())
@@ -514,7 +537,7 @@ namespace HostStandIn
 				text = space < 0 ? string.Empty : rest.Substring(space + 1);
 			}
 			var go = FindOrFail(target);
-			var field = go.GetComponent<InputField>() ?? go.GetComponentInChildren<InputField>();
+			var field = Held<InputField>(go.transform) ?? go.GetComponentsInChildren<InputField>().FirstOrDefault();
 			if (field == null) throw new HostDeviceException("type: '" + PathOf(go) + "' has no InputField");
 			Touch(field.gameObject, "type: tap " + PathOf(field.gameObject));
 			// The field takes its focus (and opens its keyboard) in the next LateUpdate.
@@ -578,10 +601,10 @@ namespace HostStandIn
 			canvases.Reverse();
 			var ordered = new List<GameObject>();
 			foreach (var canvas in canvases) ordered.AddRange(Subtree(canvas));
-			var popups = ordered.Select(go => go.GetComponent<PopupBase>()).Where(p => p != null && p.isActiveAndEnabled && p.IsShow).ToList();
+			var popups = ordered.Select(go => Held<PopupBase>(go.transform)).Where(p => p != null && p.isActiveAndEnabled && p.IsShow).ToList();
 			text.Append("  popups: " + (popups.Count == 0 ? "none" : string.Join(", ", popups.Select(p => p.GetType().Name + " '" + PathOf(p.gameObject) + "'" +
 				(string.IsNullOrEmpty(p.Title) ? "" : " \"" + p.Title + "\"")))) + "\n");
-			var modules = ordered.Select(go => go.GetComponent<ModuleBase>()).Where(mod => mod != null && !(mod is PopupBase) && mod.isActiveAndEnabled).ToList();
+			var modules = ordered.Select(go => Held<ModuleBase>(go.transform)).Where(mod => mod != null && !(mod is PopupBase) && mod.isActiveAndEnabled).ToList();
 			text.Append("  modules: " + (modules.Count == 0 ? "none" : string.Join(", ", modules.Select(mod => mod.GetType().Name + " '" + PathOf(mod.gameObject) + "'"))) + "\n");
 			foreach (var go in ordered)
 			{
