@@ -23,6 +23,8 @@ namespace GameServerStandIn
 		/// <summary>The client's Item.ResourceType values the enhance reads.</summary>
 		private const int ResourceRankUp = 8, ResourceLevelUp = 9, ResourceSpecialSkillUpgrade = 10, ResourceSpecialSkillLimitBreak = 12;
 		private const int RankDiffMaxLevel = 10;
+		/// <summary>TutorialManager.NavigationId.FuncUnitEnhance.</summary>
+		private const int FuncUnitEnhanceNavigation = 200000;
 		private readonly Random unitRandom = new Random(1);
 
 		private void RegisterUnit()
@@ -188,6 +190,10 @@ namespace GameServerStandIn
 			var materialIds = UnitFormList(c, "unit_ids");
 			var itemCounts = UnitFormCounts(c, "item_ids");
 			if (materialIds.Count + itemCounts.Count == 0) return c.Error(400, "no material", "Return");
+			// The enhance tutorial (navigation FuncUnitEnhance) enhances with items it shows, not the user's: nothing is used up.
+			int tutorialItem = (int)UnitConstant("tutorial_enhance_item_id"), tutorialNum = (int)UnitConstant("tutorial_enhance_item_num");
+			if (tutorial && (u.DoneNavigationIds.Contains(FuncUnitEnhanceNavigation) || materialIds.Count > 0 || itemCounts.Count != 1 || !itemCounts.TryGetValue(tutorialItem, out int shown) || shown != tutorialNum))
+				return c.Error(400, "not the enhance tutorial", "Return");
 			var materials = new List<Dictionary<string, object>>();
 			foreach (var id in materialIds.Distinct())
 			{
@@ -199,7 +205,7 @@ namespace GameServerStandIn
 			foreach (var kv in itemCounts)
 			{
 				var item = UnitItemMaster(kv.Key);
-				if (item == null || kv.Value <= 0 || UnitItemCount(u, kv.Key) < kv.Value) return c.Error(400, "not enough items", "Return");
+				if (item == null || kv.Value <= 0 || (!tutorial && UnitItemCount(u, kv.Key) < kv.Value)) return c.Error(400, "not enough items", "Return");
 				int type = UnitInt(item, "resource_type");
 				if (type != ResourceLevelUp && type != ResourceRankUp && type != ResourceSpecialSkillUpgrade && type != ResourceSpecialSkillLimitBreak)
 					return c.Error(400, "item cannot enhance", "Return");
@@ -266,7 +272,8 @@ namespace GameServerStandIn
 
 			var updateEmblems = UnitEnhanceEmblems(u, baseRow, materials);
 			foreach (var m in materials) u.Units.Remove(m);
-			foreach (var kv in itemCounts) ConsumeUnitItem(u, kv.Key, kv.Value);
+			if (!tutorial)
+				foreach (var kv in itemCounts) ConsumeUnitItem(u, kv.Key, kv.Value);
 			u.Cash -= cost;
 			baseRow["exp"] = totalExp;
 			baseRow["level"] = newLevel;
