@@ -22,7 +22,8 @@ namespace HostStandIn
 					else script = File.OpenText(arg);
 				}
 				if (args.Length == 0 && Console.IsInputRedirected) script = Console.In;
-				string folder = Path.Combine(Path.GetTempPath(), "game-host-run");
+				// A fresh run folder of this process's own, so runs side by side do not share one.
+				string folder = Path.Combine(Path.GetTempPath(), "game-host-run-" + Environment.ProcessId);
 				if (Directory.Exists(folder)) Directory.Delete(folder, true);
 				HostStart.Begin(folder);
 				bool ended = HostStart.Run(frames);
