@@ -1,24 +1,28 @@
 // The host stand-in as the device (not Unity, not game code): the touches, typed text and back key a
 // user gives, and the screen read out, one command a line. Each command runs once the frames before
-// it have settled: no request in flight, no scene transition, no popup or module show/hide
-// animation, for QuietFrames frames running (at most SettleFrames frames are run for it).
-//   tap <name or path>       the first active object of that name on the screen, front to back
-//                            (SceneManager's canvases by sorting order, within one the last sibling's
-//                            subtree first), or the path under a canvas, gets a finger's touch
-//                            through the EventSystem stand-in: pointer down up its parents, a frame,
-//                            pointer up, and the click when the same object takes it. Behind an open popup the touch lands on
-//                            SceneManager's popup collider and does nothing, as on a device.
-//   tap <Class>.<Method> [argument]   the touch a prefab's button gives where its persistent listener
-//                            calls that public handler: it is called on the open (frontmost active)
-//                            instance. Refused where a line of src/ wires the handler itself
-//                            (WiredBy): then the object is tapped. The scan is by name: in the files
-//                            declaring the class or its bases, the method named as a method group or
-//                            called on a line that adds a listener or delegate (AddListener, +=, =>,
-//                            delegate); in other files, the same with a receiver ("x.Method").
+// it have settled: no request in flight, no popup or module show/hide animation, no scene
+// transition (but one waiting on an open popup), for QuietFrames frames running (at most
+// SettleFrames frames are run for it).
+//   tap <name or path>       a finger's touch on the first active object of that name on the screen,
+//                            front to back (SceneManager's canvases by sorting order, in each the
+//                            last sibling's subtree first), or on the path under a canvas, through
+//                            the EventSystem stand-in: pointer down up its parents, a frame, pointer
+//                            up, and the click when the same object takes it. Behind an open popup
+//                            the touch lands on SceneManager's popup collider: nothing happens.
+//   tap <Class>.<Method> [argument]   the touch a prefab's button gives where its persistent
+//                            listener calls that public handler: it is called on the open (frontmost
+//                            active) instance, unless a popup covers it. Refused where a line of
+//                            src/ wires the handler itself (WiredBy): then the object is tapped. The
+//                            scan is by name: in the files declaring the class or its bases, the
+//                            method named as a method group, or called on a line that adds a
+//                            listener or delegate (AddListener, +=, =>, delegate); in other files,
+//                            the same with a receiver ("x.Method").
 //   type <name or path> <text>   taps the InputField (a quoted name may hold spaces), then answers
 //                            its touch keyboard with the text and Done; where the field opened no
 //                            keyboard, the text is keyed in and ended with the Enter key.
-//   back                     the Android back key: Input.GetKeyDown(KeyCode.Escape) for one frame.
+//   back                     the Android back key: Input.GetKeyDown(KeyCode.Escape) for one frame;
+//                            while the Input stand-in holds no key state (no Input.keysDown), what
+//                            AndroidBackKeyHandler.Update does on that key.
 //   wait <frames>            runs that many frames.
 //   until <SceneLabel> [frames]   runs frames until that scene's package is open and settled.
 //   screen                   the screen read out: the scene and its package, the popups and modules
@@ -158,28 +162,29 @@ namespace HostStandIn
 
 		/// <summary>
 		/// What keeps the screen from being settled, or null: a request in flight (SendWWW's lock, or
-		/// a WWW not done), a scene transition (SceneManager.IsSceneChanging or its transition
-		/// coroutine), a popup or module show/hide animation (ModuleBase's coroutines). The engine
-		/// stand-in's coroutine list and WWW count and SendWWW (internal to the game) are read by
-		/// reflection.
+		/// a WWW not done), a popup or module show/hide animation (ModuleBase's coroutines), a scene
+		/// transition (SceneManager.IsSceneChanging or its transition coroutine) unless a popup is
+		/// open on it (the transition waits for the user: an error's retry, a confirmation). The
+		/// engine stand-in's coroutine list and WWW count and SendWWW (internal to the game) are read
+		/// by reflection.
 		/// </summary>
 		public static string Busy()
 		{
 			var sendWww = sendWwwType.GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 			if (sendWww != null && (bool)sendWwwType.GetField("IsLock").GetValue(sendWww)) return "a request in flight";
 			if ((int)pendingIoField.GetValue(null) > 0) return "a download in flight";
-			if (Scenes != null && Scenes.IsSceneChanging) return "a scene transition";
+			string transition = Scenes != null && Scenes.IsSceneChanging ? "a scene transition" : null;
 			foreach (var c in (System.Collections.IEnumerable)coroutinesField.GetValue(null))
 			{
 				if ((bool)Internal(c, "m_Done")) continue;
 				var owner = (MonoBehaviour)Internal(c, "m_Owner");
 				string routine = Internal(c, "m_Routine").GetType().Name;
 				if (owner is SceneManager && (routine.StartsWith("<TransitionScene>") || routine.StartsWith("<ChangeUnityScene>")))
-					return "a scene transition";
+					transition = "a scene transition";
 				if (owner is ModuleBase && (routine.StartsWith("<ShowCoroutine>") || routine.StartsWith("<HideCoroutine>")))
 					return (owner is PopupBase ? "the popup " : "the module ") + owner.name + (routine.StartsWith("<Show") ? " showing" : " hiding");
 			}
-			return null;
+			return transition != null && !Scenes.IsShowPopup() ? transition : null;
 		}
 
 		static object Internal(object o, string field)
@@ -415,13 +420,23 @@ namespace HostStandIn
 			else clicked = null;
 
 			var button = clicked == null ? null : Held<Selectable>(clicked.transform);
+			var handlers = clicked == null ? new Component[0] : clicked.GetComponents<Component>().Where(c => c is IPointerClickHandler).ToArray();
 			if (pressed == null)
 				Say(what + ": nothing there takes a touch");
 			else if (button != null && !button.IsInteractable())
 				Say(what + ": " + button.GetType().Name + " '" + button.name + "' is not interactable: nothing happened");
+			else if (handlers.Length == 1 && handlers[0] is Button && Listeners(((Button)handlers[0]).onClick) == 0)
+				Say(what + ": click on Button '" + clicked.name + "', which has no listener: its prefab's persistent listener is not here (tap <Class>.<Method>)");
 			else
 				Say(what + ": pointer down/up on " + pressed.name + (clicked == null ? ", no click" : ", click on " + clicked.name +
-					" (" + string.Join(", ", clicked.GetComponents<Component>().Where(c => c is IPointerClickHandler).Select(c => c.GetType().Name)) + ")"));
+					" (" + string.Join(", ", handlers.Select(c => c.GetType().Name)) + ")"));
+		}
+
+		/// <summary>The listeners code added to the event (the UI stand-in's list, read by reflection).</summary>
+		static int Listeners(UnityEngine.Events.UnityEventBase unityEvent)
+		{
+			var calls = typeof(UnityEngine.Events.UnityEventBase).GetField("m_Calls", BindingFlags.NonPublic | BindingFlags.Instance);
+			return ((System.Collections.ICollection)calls.GetValue(unityEvent)).Count;
 		}
 
 		/// <summary>
@@ -453,6 +468,12 @@ namespace HostStandIn
 			if (wiring != null)
 				throw new HostDeviceException("tap " + name + " refused: " + wiring + " wires that handler in code, so its object is tapped instead (tap <name or path>)");
 
+			string cover = CoveredBy(instance.gameObject);
+			if (cover != null)
+			{
+				Say("tap " + name + ": the touch lands on " + cover + ", which covers '" + PathOf(instance.gameObject) + "': nothing happened");
+				return true;
+			}
 			object[] args = argument == null ? new object[0] : new[] { Convert.ChangeType(argument, method.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
 			Say("tap " + name + (argument == null ? "" : " " + argument) + ": the prefab's persistent listener calls " + instance.GetType().Name + "." + methodName +
 				"(" + (argument ?? "") + ") on '" + PathOf(instance.gameObject) + "' (no line of src/ wires it)");
