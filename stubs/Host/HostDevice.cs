@@ -102,7 +102,7 @@ namespace HostStandIn
 				case "tap": Tap(rest); break;
 				case "type": TypeText(rest); break;
 				case "back": Back(); break;
-				case "wait": Frames(int.Parse(rest)); break;
+				case "wait": Frames(Count(rest)); break;
 				case "until": Until(rest); break;
 				case "screen":
 					foreach (var line in Screen().TrimEnd('\n').Split('\n')) Print(line);
@@ -110,6 +110,13 @@ namespace HostStandIn
 				default: throw new HostDeviceException("unknown command '" + verb + "' (tap, type, back, wait, until, screen)");
 			}
 			return output.ToString();
+		}
+
+		static int Count(string frames)
+		{
+			int count;
+			if (!int.TryParse(frames, out count) || count < 0) throw new HostDeviceException("'" + frames + "' is no count of frames");
+			return count;
 		}
 
 		static void Say(string line)
@@ -211,7 +218,7 @@ namespace HostStandIn
 			SceneLabel label;
 			if (parts.Length == 0 || !Enum.TryParse(parts[0], true, out label))
 				throw new HostDeviceException("until: no SceneLabel '" + rest + "'");
-			int max = parts.Length > 1 ? int.Parse(parts[1]) : UntilFrames;
+			int max = parts.Length > 1 ? Count(parts[1]) : UntilFrames;
 			string package = SceneTable.GetSceneData(label).packageName;
 			int quiet = 0;
 			bool reached = RunFrames(() =>
