@@ -20,9 +20,7 @@
 //   type <name or path> <text>   taps the InputField (a quoted name may hold spaces), then answers
 //                            its touch keyboard with the text and Done; where the field opened no
 //                            keyboard, the text is keyed in and ended with the Enter key.
-//   back                     the Android back key: Input.GetKeyDown(KeyCode.Escape) for one frame;
-//                            while the Input stand-in holds no key state (no Input.keysDown), what
-//                            AndroidBackKeyHandler.Update does on that key.
+//   back                     the Android back key: Input.GetKeyDown(KeyCode.Escape) for one frame.
 //   wait <frames>            runs that many frames.
 //   until <SceneLabel> [frames]   runs frames until that scene's package is open and settled.
 //   screen                   the screen read out: the scene and its package, the popups and modules
@@ -595,23 +593,10 @@ namespace HostStandIn
 
 		static void Back()
 		{
-			// The Input stand-in's key state, where it has one (keysDown: the keys down this frame).
-			var keysDown = typeof(Input).GetField("keysDown", BindingFlags.Public | BindingFlags.Static);
-			if (keysDown != null)
-			{
-				keysDown.SetValue(null, new[] { KeyCode.Escape });
-				try { RunFrames(() => false, 1); }
-				finally { keysDown.SetValue(null, new KeyCode[0]); }
-				Say("back: the Android back key (Input.GetKeyDown(KeyCode.Escape) for one frame)");
-				return;
-			}
-			// Without it: what AndroidBackKeyHandler.Update does on that key.
-			var handler = UnityEngine.Object.FindObjectOfType<App.Util.AndroidBackKeyHandler>();
-			if (handler == null) throw new HostDeviceException("back: no AndroidBackKeyHandler in the scene");
-			Say("back: the Android back key (the Input stand-in has no key state: AndroidBackKeyHandler.OnClickAndroidBackButton, as its Update calls it on KeyCode.Escape)");
-			try { typeof(App.Util.AndroidBackKeyHandler).GetMethod("OnClickAndroidBackButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(handler, null); }
-			catch (TargetInvocationException e) { EngineLoop.Exceptions.Add(e.InnerException); }
-			RunFrames(() => false, 1);
+			Input.keysDown = new[] { KeyCode.Escape };
+			try { RunFrames(() => false, 1); }
+			finally { Input.keysDown = new KeyCode[0]; }
+			Say("back: the Android back key (Input.GetKeyDown(KeyCode.Escape) for one frame)");
 		}
 
 		// ---- screen ----

@@ -39,6 +39,8 @@ namespace HostStandIn
 
 		static int seenExceptions;
 		static InitializeSequence.Sequence lastSequence;
+		/// <summary>True once the last step's line is closed (no following step closes it).</summary>
+		static bool lastClosed;
 		static bool lastError;
 		static bool reportedInit;
 		static bool blankTexts;
@@ -69,6 +71,7 @@ namespace HostStandIn
 			StopReason = string.Empty;
 			seenExceptions = 0;
 			lastSequence = InitializeSequence.Sequence.None;
+			lastClosed = false;
 			lastError = false;
 			reportedInit = false;
 			blankTexts = false;
@@ -79,6 +82,7 @@ namespace HostStandIn
 			Placeholders.Log = line => Log("[host] placeholder " + line);
 
 			PointDomainAtServer();
+			EngineLoop.ComponentCreated = BlankLocaleTexts;
 
 			// The first scene: the Unity scene of the start package (SceneTable), which holds GameManager.
 			var firstScene = SceneTable.GetUnitySceneName(StartScene);
@@ -159,10 +163,10 @@ namespace HostStandIn
 			bool result = EngineLoop.RunUntil(() => { Report(); return done(); }, maxFrames);
 			Report();
 			// The last step seen has no following step to close its line.
-			if (result && lastSequence != InitializeSequence.Sequence.None && !lastError && !StopReason.StartsWith("stalled"))
+			if (result && lastSequence != InitializeSequence.Sequence.None && !lastError && !lastClosed && !StopReason.StartsWith("stalled"))
 			{
 				Log("[host] InitializeSequence." + lastSequence + ": done" + ResultOf(lastSequence));
-				lastSequence = InitializeSequence.Sequence.None;
+				lastClosed = true;
 			}
 			return result;
 		}
@@ -224,17 +228,17 @@ namespace HostStandIn
 		/// <summary>
 		/// The locale text list (Resources Locale/locale_text_list) is the code's own text, encrypted
 		/// with a key that is a redacted placeholder here: it is not decoded and no text is put in its
-		/// place. Like blank art, the device's list is blank: LocaleTextManager gets an empty one, so
-		/// every text key reads as the code reads a key the list lacks (an empty string).
+		/// place. Like blank art, the device's list is blank: each LocaleTextManager made (the
+		/// manager prefab's, and the one Singleton makes after a Unity scene change) gets an empty
+		/// one, so every text key reads as the code reads a key the list lacks (an empty string).
 		/// </summary>
-		static void BlankLocaleTexts()
+		static void BlankLocaleTexts(Component made)
 		{
-			if (blankTexts) return;
-			var texts = UnityEngine.Object.FindObjectOfType<LocaleTextManager>();
+			var texts = made as LocaleTextManager;
 			if (texts == null) return;
+			typeof(LocaleTextManager).GetField("matchingDic", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(texts, new Dictionary<string, string>());
+			if (blankTexts) return;
 			blankTexts = true;
-			var list = typeof(LocaleTextManager).GetField("matchingDic", BindingFlags.Instance | BindingFlags.NonPublic);
-			list.SetValue(texts, new Dictionary<string, string>());
 			Log("[host] LocaleTextManager: the locale text list is encrypted with a redacted key, not decoded: every text reads blank");
 		}
 
@@ -255,14 +259,14 @@ namespace HostStandIn
 			var seq = (InitializeSequence.Sequence)typeof(InitializeSequence).GetField("currentSequence", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(seqObj);
 			if (seq != lastSequence || seqObj.IsError != lastError)
 			{
-				if (lastSequence != InitializeSequence.Sequence.None && seq != lastSequence && !lastError)
+				if (lastSequence != InitializeSequence.Sequence.None && seq != lastSequence && !lastError && !lastClosed)
 					Log("[host] InitializeSequence." + lastSequence + ": done" + ResultOf(lastSequence));
 				if (seqObj.IsError && !lastError)
 				{
 					Log("[host] InitializeSequence." + seq + ": ERROR" + ArtOf(seq));
 					if (StopReason == string.Empty) StopReason = "InitializeSequence." + seq + " erred";
 				}
-				if (seq != lastSequence) Log("[host] InitializeSequence." + seq + ": start");
+				if (seq != lastSequence) { Log("[host] InitializeSequence." + seq + ": start"); lastClosed = false; }
 				lastProgress = Time.frameCount;
 				lastSequence = seq;
 				lastError = seqObj.IsError;
@@ -274,7 +278,6 @@ namespace HostStandIn
 				Log("[host] GameManager.Initialize finished");
 			}
 			if (Server.Requests.Count != lastRequests) { lastRequests = Server.Requests.Count; lastProgress = Time.frameCount; }
-			BlankLocaleTexts();
 			var sm = SceneManager.CachedInstance;
 			var packages = sm == null ? null : (IDictionary)typeof(SceneManager).GetField("packageList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sm);
 			if (packages != null)

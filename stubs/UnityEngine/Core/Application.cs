@@ -133,7 +133,9 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) { return mouseButtons[button]; }
         public static bool GetMouseButtonDown(int button) { return false; }
         public static bool GetMouseButtonUp(int button) { return false; }
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        /// The keys that went down this frame (the host's back key sets Escape for one frame).
+        public static KeyCode[] keysDown = new KeyCode[0];
+        public static bool GetKeyDown(KeyCode key) { return Array.IndexOf(keysDown, key) >= 0; }
         public static bool GetKey(KeyCode key) { return false; }
     }
 }

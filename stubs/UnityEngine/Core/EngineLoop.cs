@@ -201,11 +201,18 @@ namespace UnityEngine
             return null;
         }
 
+        /// Not Unity API: told of each component made (by AddComponent or Instantiate), before its Awake;
+        /// the host reads the device's state into the ones that need it.
+        public static Action<Component> ComponentCreated;
+
         internal static Component CreateComponent(Type type)
         {
             if (type.IsAbstract || !typeof(Component).IsAssignableFrom(type))
                 throw new ArgumentException("AddComponent: " + type + " is not a component type");
-            return (Component)Activator.CreateInstance(type, true);
+            var c = (Component)Activator.CreateInstance(type, true);
+            var created = ComponentCreated;
+            if (created != null) created(c);
+            return c;
         }
 
         // ---- activation ----

@@ -51,7 +51,8 @@ namespace UnityEngine
     /// it is given until its owner (or a test) sets done.
     public class TouchScreenKeyboard
     {
-        public static bool isSupported { get { return false; } }
+        // Supported on the phone players, as in Unity.
+        public static bool isSupported { get { return Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer; } }
         public static bool visible { get { return false; } }
 
         public static TouchScreenKeyboard Open(string text) { return Open(text, TouchScreenKeyboardType.Default); }
