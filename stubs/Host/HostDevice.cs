@@ -5,7 +5,8 @@
 // SettleFrames frames are run for it).
 //   tap <name or path>       a finger's touch on the first active object of that name on the screen,
 //                            front to back (SceneManager's canvases by sorting order, in each the
-//                            last sibling's subtree first), or on the path under a canvas, through
+//                            last sibling's subtree first), or on the path under a canvas (or the
+//                            first object whose path ends with the one given), through
 //                            the EventSystem stand-in: pointer down up its parents, a frame, pointer
 //                            up, and the click when the same object takes it. Behind an open popup
 //                            the touch lands on SceneManager's popup collider: nothing happens.
@@ -320,7 +321,8 @@ namespace HostStandIn
 					if (t == null && canvas.name == first) t = Child(canvas, after);
 					if (t != null && Active(t.gameObject)) return t.gameObject;
 				}
-				return null;
+				// Else the first object front to back whose path ends with it.
+				return FrontToBack().FirstOrDefault(go => PathOf(go).EndsWith("/" + path));
 			}
 			return FrontToBack().FirstOrDefault(go => go.name == nameOrPath);
 		}

@@ -360,14 +360,19 @@ namespace UnityEngine
                 if (asset != null) made = "blank " + asset.GetType().Name;
                 return asset;
             }
-            // A [Serializable] class of the project or the engine (UnityEvent...), as Unity makes it.
+            // A [Serializable] class of the project or the engine (UnityEvent...), as Unity makes it. The
+            // parts its fields name stand under a child named after the field that holds it, as a
+            // prefab groups them, so that two holders' parts of one name are told apart by path.
             if (type.IsClass && !type.IsAbstract && type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type)
                 && type.Assembly != typeof(object).Assembly && !s_Serializing.Contains(type)
                 && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
             {
                 var o = Activator.CreateInstance(type, true);
+                var holder = owner != null && SerializedFields(type).Any(f => f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType))
+                    ? (Component)Part(typeof(Transform), name, owner, parts, out made) : owner;
+                made = null;
                 s_Serializing.Add(type);
-                try { FillObject(o, owner, parts, origin); }
+                try { FillObject(o, holder, parts, origin); }
                 finally { s_Serializing.Remove(type); }
                 return o;
             }
