@@ -1,20 +1,23 @@
 // The host stand-in as the device (not Unity, not game code): the touches, typed text and back key a
 // user gives, and the screen read out, one command a line. Each command runs once the frames before
-// it have settled: no request in flight, no scene transition, no popup or module show/hide
-// animation, for QuietFrames frames running (at most SettleFrames frames are run for it).
-//   tap <name or path>       the first active object of that name on the screen, front to back
-//                            (SceneManager's canvases by sorting order, within one the last sibling's
-//                            subtree first), or the path under a canvas, gets a finger's touch
-//                            through the EventSystem stand-in: pointer down up its parents, a frame,
-//                            pointer up, and the click when the same object takes it. Behind an open popup the touch lands on
-//                            SceneManager's popup collider and does nothing, as on a device.
-//   tap <Class>.<Method> [argument]   the touch a prefab's button gives where its persistent listener
-//                            calls that public handler: it is called on the open (frontmost active)
-//                            instance. Refused where a line of src/ wires the handler itself
-//                            (WiredBy): then the object is tapped. The scan is by name: in the files
-//                            declaring the class or its bases, the method named as a method group or
-//                            called on a line that adds a listener or delegate (AddListener, +=, =>,
-//                            delegate); in other files, the same with a receiver ("x.Method").
+// it have settled: no request in flight, no popup or module show/hide animation, no scene
+// transition (but one waiting on an open popup), for QuietFrames frames running (at most
+// SettleFrames frames are run for it).
+//   tap <name or path>       a finger's touch on the first active object of that name on the screen,
+//                            front to back (SceneManager's canvases by sorting order, in each the
+//                            last sibling's subtree first), or on the path under a canvas (or the
+//                            first object whose path ends with the one given), through
+//                            the EventSystem stand-in: pointer down up its parents, a frame, pointer
+//                            up, and the click when the same object takes it. Behind an open popup
+//                            the touch lands on SceneManager's popup collider: nothing happens.
+//   tap <Class>.<Method> [argument]   the touch a prefab's button gives where its persistent
+//                            listener calls that public handler: it is called on the open (frontmost
+//                            active) instance, unless a popup covers it. Refused where a line of
+//                            src/ wires the handler itself (WiredBy): then the object is tapped. The
+//                            scan is by name: in the files declaring the class or its bases, the
+//                            method named as a method group, or called on a line that adds a
+//                            listener or delegate (AddListener, +=, =>, delegate); in other files,
+//                            the same with a receiver ("x.Method").
 //   type <name or path> <text>   taps the InputField (a quoted name may hold spaces), then answers
 //                            its touch keyboard with the text and Done; where the field opened no
 //                            keyboard, the text is keyed in and ended with the Enter key.
@@ -98,7 +101,7 @@ namespace HostStandIn
 				case "tap": Tap(rest); break;
 				case "type": TypeText(rest); break;
 				case "back": Back(); break;
-				case "wait": Frames(int.Parse(rest)); break;
+				case "wait": Frames(Count(rest)); break;
 				case "until": Until(rest); break;
 				case "screen":
 					foreach (var line in Screen().TrimEnd('\n').Split('\n')) Print(line);
@@ -106,6 +109,13 @@ namespace HostStandIn
 				default: throw new HostDeviceException("unknown command '" + verb + "' (tap, type, back, wait, until, screen)");
 			}
 			return output.ToString();
+		}
+
+		static int Count(string frames)
+		{
+			int count;
+			if (!int.TryParse(frames, out count) || count < 0) throw new HostDeviceException("'" + frames + "' is no count of frames");
+			return count;
 		}
 
 		static void Say(string line)
@@ -158,28 +168,29 @@ namespace HostStandIn
 
 		/// <summary>
 		/// What keeps the screen from being settled, or null: a request in flight (SendWWW's lock, or
-		/// a WWW not done), a scene transition (SceneManager.IsSceneChanging or its transition
-		/// coroutine), a popup or module show/hide animation (ModuleBase's coroutines). The engine
-		/// stand-in's coroutine list and WWW count and SendWWW (internal to the game) are read by
-		/// reflection.
+		/// a WWW not done), a popup or module show/hide animation (ModuleBase's coroutines), a scene
+		/// transition (SceneManager.IsSceneChanging or its transition coroutine) unless a popup is
+		/// open on it (the transition waits for the user: an error's retry, a confirmation). The
+		/// engine stand-in's coroutine list and WWW count and SendWWW (internal to the game) are read
+		/// by reflection.
 		/// </summary>
 		public static string Busy()
 		{
 			var sendWww = sendWwwType.GetField("mInstance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 			if (sendWww != null && (bool)sendWwwType.GetField("IsLock").GetValue(sendWww)) return "a request in flight";
 			if ((int)pendingIoField.GetValue(null) > 0) return "a download in flight";
-			if (Scenes != null && Scenes.IsSceneChanging) return "a scene transition";
+			string transition = Scenes != null && Scenes.IsSceneChanging ? "a scene transition" : null;
 			foreach (var c in (System.Collections.IEnumerable)coroutinesField.GetValue(null))
 			{
 				if ((bool)Internal(c, "m_Done")) continue;
 				var owner = (MonoBehaviour)Internal(c, "m_Owner");
 				string routine = Internal(c, "m_Routine").GetType().Name;
 				if (owner is SceneManager && (routine.StartsWith("<TransitionScene>") || routine.StartsWith("<ChangeUnityScene>")))
-					return "a scene transition";
+					transition = "a scene transition";
 				if (owner is ModuleBase && (routine.StartsWith("<ShowCoroutine>") || routine.StartsWith("<HideCoroutine>")))
 					return (owner is PopupBase ? "the popup " : "the module ") + owner.name + (routine.StartsWith("<Show") ? " showing" : " hiding");
 			}
-			return null;
+			return transition != null && !Scenes.IsShowPopup() ? transition : null;
 		}
 
 		static object Internal(object o, string field)
@@ -206,7 +217,7 @@ namespace HostStandIn
 			SceneLabel label;
 			if (parts.Length == 0 || !Enum.TryParse(parts[0], true, out label))
 				throw new HostDeviceException("until: no SceneLabel '" + rest + "'");
-			int max = parts.Length > 1 ? int.Parse(parts[1]) : UntilFrames;
+			int max = parts.Length > 1 ? Count(parts[1]) : UntilFrames;
 			string package = SceneTable.GetSceneData(label).packageName;
 			int quiet = 0;
 			bool reached = RunFrames(() =>
@@ -310,7 +321,8 @@ namespace HostStandIn
 					if (t == null && canvas.name == first) t = Child(canvas, after);
 					if (t != null && Active(t.gameObject)) return t.gameObject;
 				}
-				return null;
+				// Else the first object front to back whose path ends with it.
+				return FrontToBack().FirstOrDefault(go => PathOf(go).EndsWith("/" + path));
 			}
 			return FrontToBack().FirstOrDefault(go => go.name == nameOrPath);
 		}
@@ -415,13 +427,23 @@ namespace HostStandIn
 			else clicked = null;
 
 			var button = clicked == null ? null : Held<Selectable>(clicked.transform);
+			var handlers = clicked == null ? new Component[0] : clicked.GetComponents<Component>().Where(c => c is IPointerClickHandler).ToArray();
 			if (pressed == null)
 				Say(what + ": nothing there takes a touch");
 			else if (button != null && !button.IsInteractable())
 				Say(what + ": " + button.GetType().Name + " '" + button.name + "' is not interactable: nothing happened");
+			else if (handlers.Length == 1 && handlers[0] is Button && Listeners(((Button)handlers[0]).onClick) == 0)
+				Say(what + ": click on Button '" + clicked.name + "', which has no listener: its prefab's persistent listener is not here (tap <Class>.<Method>)");
 			else
 				Say(what + ": pointer down/up on " + pressed.name + (clicked == null ? ", no click" : ", click on " + clicked.name +
-					" (" + string.Join(", ", clicked.GetComponents<Component>().Where(c => c is IPointerClickHandler).Select(c => c.GetType().Name)) + ")"));
+					" (" + string.Join(", ", handlers.Select(c => c.GetType().Name)) + ")"));
+		}
+
+		/// <summary>The listeners code added to the event (the UI stand-in's list, read by reflection).</summary>
+		static int Listeners(UnityEngine.Events.UnityEventBase unityEvent)
+		{
+			var calls = typeof(UnityEngine.Events.UnityEventBase).GetField("m_Calls", BindingFlags.NonPublic | BindingFlags.Instance);
+			return ((System.Collections.ICollection)calls.GetValue(unityEvent)).Count;
 		}
 
 		/// <summary>
@@ -453,6 +475,12 @@ namespace HostStandIn
 			if (wiring != null)
 				throw new HostDeviceException("tap " + name + " refused: " + wiring + " wires that handler in code, so its object is tapped instead (tap <name or path>)");
 
+			string cover = CoveredBy(instance.gameObject);
+			if (cover != null)
+			{
+				Say("tap " + name + ": the touch lands on " + cover + ", which covers '" + PathOf(instance.gameObject) + "': nothing happened");
+				return true;
+			}
 			object[] args = argument == null ? new object[0] : new[] { Convert.ChangeType(argument, method.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
 			Say("tap " + name + (argument == null ? "" : " " + argument) + ": the prefab's persistent listener calls " + instance.GetType().Name + "." + methodName +
 				"(" + (argument ?? "") + ") on '" + PathOf(instance.gameObject) + "' (no line of src/ wires it)");
@@ -567,23 +595,10 @@ namespace HostStandIn
 
 		static void Back()
 		{
-			// The Input stand-in's key state, where it has one (keysDown: the keys down this frame).
-			var keysDown = typeof(Input).GetField("keysDown", BindingFlags.Public | BindingFlags.Static);
-			if (keysDown != null)
-			{
-				keysDown.SetValue(null, new[] { KeyCode.Escape });
-				try { RunFrames(() => false, 1); }
-				finally { keysDown.SetValue(null, new KeyCode[0]); }
-				Say("back: the Android back key (Input.GetKeyDown(KeyCode.Escape) for one frame)");
-				return;
-			}
-			// Without it: what AndroidBackKeyHandler.Update does on that key.
-			var handler = UnityEngine.Object.FindObjectOfType<App.Util.AndroidBackKeyHandler>();
-			if (handler == null) throw new HostDeviceException("back: no AndroidBackKeyHandler in the scene");
-			Say("back: the Android back key (the Input stand-in has no key state: AndroidBackKeyHandler.OnClickAndroidBackButton, as its Update calls it on KeyCode.Escape)");
-			try { typeof(App.Util.AndroidBackKeyHandler).GetMethod("OnClickAndroidBackButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(handler, null); }
-			catch (TargetInvocationException e) { EngineLoop.Exceptions.Add(e.InnerException); }
-			RunFrames(() => false, 1);
+			Input.keysDown = new[] { KeyCode.Escape };
+			try { RunFrames(() => false, 1); }
+			finally { Input.keysDown = new KeyCode[0]; }
+			Say("back: the Android back key (Input.GetKeyDown(KeyCode.Escape) for one frame)");
 		}
 
 		// ---- screen ----
