@@ -214,7 +214,8 @@ namespace GameServerStandIn
 			int materialCount = materials.Count + itemCounts.Values.Sum();
 
 			// Cash: n * level^m per material (Enhance.CalcCash); the tutorial's enhance is free.
-			int cost = tutorial ? 0 : (int)Math.Round((float)(UnitConstant("unit_enhance_cost_n") * Math.Pow(level, UnitConstant("unit_enhance_cost_m"))) * materialCount);
+			float baseCost = (float)UnitConstant("unit_enhance_cost_n") * (float)Math.Pow(level, (float)UnitConstant("unit_enhance_cost_m"));
+			int cost = tutorial ? 0 : (int)Math.Round(baseCost * materialCount);
 			if (u.Cash < cost) return c.Error(400, "not enough cash", "Return");
 
 			// Exp: n * level^m per material rider, x more of the base's rider category; exp items give their value (Enhance.CalcExp).
@@ -224,8 +225,8 @@ namespace GameServerStandIn
 			{
 				var mUnit = UnitMaster(Convert.ToInt64(m["unit_id"]));
 				bool sameCategory = UnitInt(mUnit, "rider_category") == UnitInt(unit, "rider_category");
-				double exp = UnitConstant("unit_enhance_exp_n") * Math.Pow(UnitInt(m, "level"), UnitConstant("unit_enhance_exp_m"));
-				gained += (int)Math.Round((float)(exp * (sameCategory ? UnitConstant("unit_enhance_exp_x") : 1)));
+				float exp = (float)UnitConstant("unit_enhance_exp_n") * (float)Math.Pow(UnitInt(m, "level"), (float)UnitConstant("unit_enhance_exp_m"));
+				gained += (int)Math.Round(exp * (sameCategory ? (float)UnitConstant("unit_enhance_exp_x") : 1f));
 				var levelUp = Masters["skill_levelup"].FirstOrDefault(r => UnitInt(r, "levelup_type") == (sameCategory ? 1 : 2) && UnitInt(r, "unit_rarity") == UnitInt(mUnit, "rarity"));
 				if (levelUp != null) skillWeight += UnitInt(levelUp, "probability");
 				if (Convert.ToInt64(m["unit_id"]) / 10 == resource) rankUps++;
@@ -402,7 +403,7 @@ namespace GameServerStandIn
 			foreach (var row in rows)
 			{
 				var unit = UnitMaster(Convert.ToInt64(row["unit_id"]));
-				cash += (int)Math.Round((float)(UnitConstant("unit_sell_n") * UnitInt(unit, "rarity") * Math.Pow(UnitInt(row, "level"), UnitConstant("unit_sell_m"))));
+				cash += (int)Math.Round((float)UnitConstant("unit_sell_n") * UnitInt(unit, "rarity") * (float)Math.Pow(UnitInt(row, "level"), (float)UnitConstant("unit_sell_m")));
 			}
 			foreach (var kv in itemCounts) cash += UnitInt(UnitItemMaster(kv.Key), "sell_price") * kv.Value;
 			cash = Math.Min(cash, (int)UnitConstant("user_cash_max") - u.Cash);
