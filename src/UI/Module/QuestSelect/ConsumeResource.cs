@@ -19,8 +19,13 @@ namespace UI.Module.QuestSelect
 		[SerializeField]
 		private Text countText = null;
 
+		/// <summary>A stage that consumes nothing gives no receivable: the view stays blank.</summary>
 		public void UpdateView(IReceivable receivable)
 		{
+			if (receivable == null)
+			{
+				return;
+			}
 			receivable.SetIcon(icon);
 			titleText.text = receivable.GetConsumeTitle();
 			countText.text = string.Format("{0}/{1}", receivable.ConsumeCount, receivable.GetUserCount());
