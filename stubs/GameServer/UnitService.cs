@@ -1,5 +1,5 @@
 // Game-server stand-in, unit service: the user's riders (rows with UserRider's field names), the new
-// user's start riders and cash, user/load's units and cash, unit/lock, unit/enhance, unit/evolve and
+// user's start riders and cash (UserState.Cash), user/load's units, unit/lock, unit/enhance, unit/evolve and
 // unit/sell, each computed from the master tables (unit, growth, constant, item, skill_levelup,
 // special_skill, evolution_recipe) and the user's state.
 using System;
@@ -10,8 +10,6 @@ namespace GameServerStandIn
 {
 	public partial class UserState
 	{
-		/// <summary>The user's cash (the client's User.cash).</summary>
-		public int Cash;
 		/// <summary>The last user rider id handed out.</summary>
 		public int LastUnitId;
 	}
@@ -45,11 +43,7 @@ namespace GameServerStandIn
 				}
 				NewUserDecks(u);
 			});
-			onLoadUser.Add((u, reply) =>
-			{
-				reply["units"] = u.Units;
-				((Dictionary<string, object>)reply["user"])["cash"] = u.Cash;
-			});
+			onLoadUser.Add((u, reply) => reply["units"] = u.Units);
 			On("unit/lock", UnitLock);
 			On("unit/enhance", UnitEnhance);
 			On("unit/evolve", UnitEvolve);
