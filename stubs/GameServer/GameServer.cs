@@ -371,13 +371,12 @@ namespace GameServerStandIn
 			{ "guild/search", new[] { "guild_list" } },
 			{ "patrol/list", new[] { "list" } },
 			{ "present/list", new[] { "list" } },
-			{ "unit/evolve", new[] { "decks" } },
 		};
 
 		/// <summary>Paths the client calls whose reply carries only the common fields here.</summary>
 		private static readonly HashSet<string> KnownPaths = new HashSet<string> {
 			"actlog/multi", "adv/done", "adv/get",
-			"deck/bgm", "deck/edit", "dliver/levelup", "dliver/setGrowthTree", "emblem/create", "emblem/enhance",
+			"deck/bgm", "dliver/levelup", "dliver/setGrowthTree", "emblem/create", "emblem/enhance",
 			"emblem/equip", "emblem/unequip", "gasha/choice", "gasha/list", "gasha/purchase", "guild/apply",
 			"guild/confirm", "guild/create", "guild/edit", "guild/expel", "guild/getScouts", "guild/info",
 			"guild/leave", "guild/mb/delete", "guild/mb/list", "guild/mb/next", "guild/mb/post", "guild/members",
@@ -386,8 +385,8 @@ namespace GameServerStandIn
 			"patrol/cancel", "patrol/complete", "patrol/list", "patrol/shortcut", "patrol/start",
 			"present/receiveAll", "present/receiveOne", "quest/feature", "review/decline", "review/increase",
 			"review/reward", "review/show", "shop/extendMaxUnitNum", "shop/mark", "shop/purchase",
-			"skill/commitEvolve", "skill/execEvolve", "term/accept", "term/bbsaccept", "unit/enhance",
-			"unit/evolve", "unit/lock", "unit/sell", "user/inherit", "user/reset",
+			"skill/commitEvolve", "skill/execEvolve", "term/accept", "term/bbsaccept",
+			"user/inherit", "user/reset",
 			"friend/thank", "friend/thanksall", "friend/unitstatus", "friend/report",
 			"feature/gvgPortal", "feature/gvgLoad", "feature/gcLoad", "feature/gcSupplyList", "feature/gcSupply",
 			"feature/gcFloorInfo", "feature/gcContributions", "feature/gvgRescueRequest", "feature/gvgRescueList",

@@ -18,6 +18,13 @@
 //                            method named as a method group, or called on a line that adds a
 //                            listener or delegate (AddListener, +=, =>, delegate); in other files,
 //                            the same with a receiver ("x.Method").
+//   tap <Class>.<Method> [argument] in <name or path>   the same, on the instance at or above that
+//                            object: the one whose handler the prefab's button there calls (a list's
+//                            node among its like).
+//   drag <from> <to>|off      a finger pressed on from, moved (the drag begins on the drag handler at
+//                            or above it) and lifted over to (its drop handler takes the drop) or over
+//                            nothing; the drag then ends on the dragged object. No spaces in the names.
+//   In a path, "name#n" is the n-th (from 0) child of that name (clones of one prefab share a name).
 //   type <name or path> <text>   taps the InputField (a quoted name may hold spaces), then answers
 //                            its touch keyboard with the text and Done; where the field opened no
 //                            keyboard, the text is keyed in and ended with the Enter key.
@@ -99,6 +106,7 @@ namespace HostStandIn
 			switch (verb)
 			{
 				case "tap": Tap(rest); break;
+				case "drag": Drag(rest); break;
 				case "type": TypeText(rest); break;
 				case "back": Back(); break;
 				case "wait": Frames(Count(rest)); break;
@@ -265,9 +273,14 @@ namespace HostStandIn
 		{
 			foreach (var part in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
 			{
+				// "name#n": the n-th (from 0) of the children of that name (clones of one prefab share it).
+				string name = part;
+				int nth = 0, hash = part.LastIndexOf('#');
+				if (hash > 0 && int.TryParse(part.Substring(hash + 1), out nth)) name = part.Substring(0, hash);
+				else nth = 0;
 				Transform next = null;
 				for (int i = 0; i < t.childCount && next == null; i++)
-					if (t.GetChild(i).name == part) next = t.GetChild(i);
+					if (t.GetChild(i).name == name && nth-- == 0) next = t.GetChild(i);
 				if (next == null) return null;
 				t = next;
 			}
@@ -325,6 +338,12 @@ namespace HostStandIn
 				return FrontToBack().FirstOrDefault(go => PathOf(go).EndsWith("/" + path));
 			}
 			return FrontToBack().FirstOrDefault(go => go.name == nameOrPath);
+		}
+
+		/// <summary>go and the objects above it, nearest first.</summary>
+		static IEnumerable<GameObject> Above(Transform t)
+		{
+			for (; t != null; t = t.parent) yield return t.gameObject;
 		}
 
 		static GameObject FindOrFail(string nameOrPath)
@@ -447,11 +466,64 @@ namespace HostStandIn
 		}
 
 		/// <summary>
+		/// drag <from> <to>|off: a finger pressed on from, moved (the drag begins on the drag handler
+		/// at or above it), and lifted over to (its drop handler takes the drop) or over nothing (off);
+		/// then the drag ends on the dragged object, as Unity's input module sends them. Names or paths
+		/// hold no spaces here.
+		/// </summary>
+		static void Drag(string rest)
+		{
+			var parts = rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			if (parts.Length != 2) throw new HostDeviceException("drag: name what to drag and where to (or off)");
+			var from = FindOrFail(parts[0]);
+			var to = parts[1] == "off" ? null : FindOrFail(parts[1]);
+			string what = "drag " + PathOf(from) + " to " + (to == null ? "nothing" : PathOf(to));
+			string cover = CoveredBy(from);
+			if (cover != null)
+			{
+				Say(what + ": the touch lands on " + cover + ", which covers it: nothing happened");
+				return;
+			}
+			var eventSystem = EventSystem.current;
+			var data = new PointerEventData(eventSystem) { button = PointerEventData.InputButton.Left };
+			if (eventSystem != null && ExecuteEvents.GetEventHandler<ISelectHandler>(from) != eventSystem.currentSelectedGameObject)
+				eventSystem.SetSelectedGameObject(null, data);
+			var pressed = ExecuteEvents.ExecuteHierarchy(from, data, ExecuteEvents.pointerDownHandler);
+			var dragged = ExecuteEvents.GetEventHandler<IBeginDragHandler>(from);
+			if (dragged == null) throw new HostDeviceException(what + ": nothing there takes a drag");
+			data.pointerDrag = dragged;
+			foreach (var h in dragged.GetComponents<IBeginDragHandler>()) h.OnBeginDrag(data);
+			RunFrames(() => false, 1);
+			foreach (var h in dragged.GetComponents<IDragHandler>()) h.OnDrag(data);
+			// Lifted: the objects under the finger are to and those above it; the drop goes first, then the drag ends.
+			if (to != null)
+			{
+				for (var t = to.transform; t != null; t = t.parent) data.hovered.Add(t.gameObject);
+				var dropped = ExecuteEvents.GetEventHandler<IDropHandler>(to);
+				if (dropped != null)
+					foreach (var h in dropped.GetComponents<IDropHandler>()) h.OnDrop(data);
+			}
+			foreach (var h in dragged.GetComponents<IEndDragHandler>()) h.OnEndDrag(data);
+			if (pressed != null) ExecuteEvents.Execute(pressed, data, ExecuteEvents.pointerUpHandler);
+			RunFrames(() => false, 1);
+			Say(what + ": dragged " + dragged.name + (to == null ? ", let go over nothing" : ", dropped on " + to.name));
+		}
+
+		/// <summary>
 		/// tap Class.Method [argument]: true when target names a public handler of a component class;
 		/// calls it on the open instance as the prefab's persistent listener would.
 		/// </summary>
 		static bool TapHandler(string target)
 		{
+			// "... in <name or path>": the instance at or above that object (the one its button's listener calls).
+			GameObject within = null;
+			int inAt = target.IndexOf(" in ");
+			if (inAt > 0 && target.Substring(0, inAt).Trim().IndexOf('/') < 0)
+			{
+				string place = target.Substring(inAt + 4).Trim();
+				target = target.Substring(0, inAt).Trim();
+				within = FindOrFail(place);
+			}
 			int space = target.IndexOf(' ');
 			string name = space < 0 ? target : target.Substring(0, space);
 			string argument = space < 0 ? null : target.Substring(space + 1).Trim();
@@ -466,9 +538,10 @@ namespace HostStandIn
 			if (candidates.Count == 0)
 				throw new HostDeviceException("tap " + name + ": " + className + " has no public " + methodName + " taking " + (argument == null ? "nothing" : "one argument"));
 
-			var instance = FrontToBack().SelectMany(go => go.GetComponents<Component>())
+			var around = within == null ? FrontToBack() : Above(within.transform);
+			var instance = around.SelectMany(go => go.GetComponents<Component>())
 				.FirstOrDefault(c => types.Any(t => t.IsInstanceOfType(c)) && (!(c is Behaviour) || ((Behaviour)c).isActiveAndEnabled));
-			if (instance == null) throw new HostDeviceException("tap " + name + ": no " + className + " is open");
+			if (instance == null) throw new HostDeviceException("tap " + name + ": no " + className + " is open" + (within == null ? "" : " at or above '" + PathOf(within) + "'"));
 			var method = instance.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)
 				.First(m => m.Name == methodName && m.GetParameters().Length == (argument == null ? 0 : 1));
 			string wiring = WiredBy(instance.GetType(), methodName);
