@@ -172,7 +172,7 @@ namespace App
 		private void AddPreloadAdx(AdxAssetLoadData loadData)
 		{
 			AddPreloadCoroutine(new AdxDownloadService().DownloadAndGet(
-				loadData.AdxZipRelativeWithoutExt, true, loadData.DownloadAndLoadAdxAssetSuccessCallback, OnLoadError));
+				loadData.AdxZipRelativeWithoutExt, loadData.UseCache, loadData.DownloadAndLoadAdxAssetSuccessCallback, OnLoadError));
 		}
 	}
 }

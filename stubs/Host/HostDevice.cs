@@ -31,6 +31,8 @@
 //   back                     the Android back key: Input.GetKeyDown(KeyCode.Escape) for one frame.
 //   wait <frames>            runs that many frames.
 //   until <SceneLabel> [frames]   runs frames until that scene's package is open and settled.
+//   restart                  the program closed and started anew on the same device (its folder:
+//                            the platform account and downloads it keeps), booted to the title.
 //   screen                   the screen read out: the scene and its package, the popups and modules
 //                            open, each active Text, InputField and Toggle and each button with
 //                            whether it is interactable, back to front, by path.
@@ -111,10 +113,11 @@ namespace HostStandIn
 				case "back": Back(); break;
 				case "wait": Frames(Count(rest)); break;
 				case "until": Until(rest); break;
+				case "restart": Restart(); break;
 				case "screen":
 					foreach (var line in Screen().TrimEnd('\n').Split('\n')) Print(line);
 					break;
-				default: throw new HostDeviceException("unknown command '" + verb + "' (tap, type, back, wait, until, screen)");
+				default: throw new HostDeviceException("unknown command '" + verb + "' (tap, type, back, wait, until, restart, screen)");
 			}
 			return output.ToString();
 		}
@@ -299,7 +302,13 @@ namespace HostStandIn
 		{
 			var root = Held<CanvasRoot>(canvas);
 			var c = root != null ? root.canvas : Held<Canvas>(canvas);
-			return c == null ? 0 : c.sortingOrder;
+			if (c == null) return 0;
+			// A canvas a camera of its own renders (TutorialNavigation's naviCamera, set so that the UI
+			// behind never comes over the navigation) is drawn and touched in front of the canvases
+			// SceneManager's UI camera renders.
+			var sm = Scenes;
+			if (sm != null && c.renderMode == RenderMode.ScreenSpaceCamera && c.worldCamera != null && c.worldCamera != sm.UiCamera) return int.MaxValue;
+			return c.sortingOrder;
 		}
 
 		static IEnumerable<GameObject> Subtree(Transform t)
@@ -611,6 +620,8 @@ namespace HostStandIn
 				{
 					string line = stringOrComment.Replace(file.Value[i], "\"\"");
 					if (!line.Contains(method)) continue;
+					// The smoke test's automatic click (SmokeTestManager...TrySimple(() => M())) wires no button.
+					if (line.Contains("SmokeTestManager")) continue;
 					bool group = dottedGroup.IsMatch(line) || (own && bareGroup.IsMatch(line) && !Regex.IsMatch(line, @"\b(void|override|virtual|nameof)\b[^;]*\b" + m + @"\b"));
 					bool call = delegateLine.IsMatch(line) && (dottedCall.IsMatch(line) || (own && bareCall.IsMatch(line)));
 					if (group || call) return file.Key + ":" + (i + 1) + " (" + file.Value[i].Trim() + ")";
@@ -663,6 +674,20 @@ namespace HostStandIn
 				Say("type: no touch keyboard opened (TouchScreenKeyboard.isSupported is false): keyed in '" + text + "' and Enter; the field holds '" + field.text + "'");
 			}
 		}
+
+		// ---- restart ----
+
+		/// <summary>A new process's start on the device: the SDK's statics anew, the host's Begin on the same folder, the boot run.</summary>
+		static void Restart()
+		{
+			Sollevik.Service.Initialize();
+			HostStart.Begin(HostStart.RunFolder);
+			if (!HostStart.Run(RestartFrames)) throw new HostDeviceException("restart: the boot did not end (" + HostStart.StopReason + ")");
+			Say("restarted: " + HostStart.StopReason);
+		}
+
+		/// <summary>Frames the boot of a restart may take.</summary>
+		public static int RestartFrames = 3000;
 
 		// ---- back ----
 

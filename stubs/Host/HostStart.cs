@@ -32,6 +32,8 @@ namespace HostStandIn
 		public const SceneLabel BootScene = SceneLabel.Title;
 
 		public static GameServer Server { get; private set; }
+		/// <summary>The device's folder the program runs on (Begin's runFolder).</summary>
+		public static string RunFolder { get; private set; }
 		public static GameManager GameManager { get; private set; }
 		public static Action<string> Log = Console.WriteLine;
 		/// <summary>Why the run stopped (empty while it runs).</summary>
@@ -63,6 +65,7 @@ namespace HostStandIn
 				Server.Start();
 			}
 			Directory.CreateDirectory(runFolder);
+			RunFolder = runFolder;
 			EngineLoop.Reset(runFolder);
 			// The player the game is built for (its platform SDK factory is the Android one).
 			Application.platform = RuntimePlatform.Android;
