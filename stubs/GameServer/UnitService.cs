@@ -1,5 +1,5 @@
 // Game-server stand-in, unit service: the user's riders (rows with UserRider's field names), the new
-// user's start riders and cash, user/load's units and cash, unit/lock, unit/enhance, unit/evolve and
+// user's start riders and cash (UserState.Cash), user/load's units, unit/lock, unit/enhance, unit/evolve and
 // unit/sell, each computed from the master tables (unit, growth, constant, item, skill_levelup,
 // special_skill, evolution_recipe) and the user's state.
 using System;
@@ -10,8 +10,6 @@ namespace GameServerStandIn
 {
 	public partial class UserState
 	{
-		/// <summary>The user's cash (the client's User.cash).</summary>
-		public int Cash;
 		/// <summary>The last user rider id handed out.</summary>
 		public int LastUnitId;
 	}
@@ -23,6 +21,8 @@ namespace GameServerStandIn
 		/// <summary>The client's Item.ResourceType values the enhance reads.</summary>
 		private const int ResourceRankUp = 8, ResourceLevelUp = 9, ResourceSpecialSkillUpgrade = 10, ResourceSpecialSkillLimitBreak = 12;
 		private const int RankDiffMaxLevel = 10;
+		/// <summary>TutorialManager.NavigationId.FuncUnitEnhance.</summary>
+		private const int FuncUnitEnhanceNavigation = 200000;
 		private readonly Random unitRandom = new Random(1);
 
 		private void RegisterUnit()
@@ -43,11 +43,7 @@ namespace GameServerStandIn
 				}
 				NewUserDecks(u);
 			});
-			onLoadUser.Add((u, reply) =>
-			{
-				reply["units"] = u.Units;
-				((Dictionary<string, object>)reply["user"])["cash"] = u.Cash;
-			});
+			onLoadUser.Add((u, reply) => reply["units"] = u.Units);
 			On("unit/lock", UnitLock);
 			On("unit/enhance", UnitEnhance);
 			On("unit/evolve", UnitEvolve);
@@ -188,6 +184,10 @@ namespace GameServerStandIn
 			var materialIds = UnitFormList(c, "unit_ids");
 			var itemCounts = UnitFormCounts(c, "item_ids");
 			if (materialIds.Count + itemCounts.Count == 0) return c.Error(400, "no material", "Return");
+			// The enhance tutorial (navigation FuncUnitEnhance) enhances with items it shows, not the user's: nothing is used up.
+			int tutorialItem = (int)UnitConstant("tutorial_enhance_item_id"), tutorialNum = (int)UnitConstant("tutorial_enhance_item_num");
+			if (tutorial && (u.DoneNavigationIds.Contains(FuncUnitEnhanceNavigation) || materialIds.Count > 0 || itemCounts.Count != 1 || !itemCounts.TryGetValue(tutorialItem, out int shown) || shown != tutorialNum))
+				return c.Error(400, "not the enhance tutorial", "Return");
 			var materials = new List<Dictionary<string, object>>();
 			foreach (var id in materialIds.Distinct())
 			{
@@ -199,7 +199,7 @@ namespace GameServerStandIn
 			foreach (var kv in itemCounts)
 			{
 				var item = UnitItemMaster(kv.Key);
-				if (item == null || kv.Value <= 0 || UnitItemCount(u, kv.Key) < kv.Value) return c.Error(400, "not enough items", "Return");
+				if (item == null || kv.Value <= 0 || (!tutorial && UnitItemCount(u, kv.Key) < kv.Value)) return c.Error(400, "not enough items", "Return");
 				int type = UnitInt(item, "resource_type");
 				if (type != ResourceLevelUp && type != ResourceRankUp && type != ResourceSpecialSkillUpgrade && type != ResourceSpecialSkillLimitBreak)
 					return c.Error(400, "item cannot enhance", "Return");
@@ -208,7 +208,8 @@ namespace GameServerStandIn
 			int materialCount = materials.Count + itemCounts.Values.Sum();
 
 			// Cash: n * level^m per material (Enhance.CalcCash); the tutorial's enhance is free.
-			int cost = tutorial ? 0 : (int)Math.Round((float)(UnitConstant("unit_enhance_cost_n") * Math.Pow(level, UnitConstant("unit_enhance_cost_m"))) * materialCount);
+			float baseCost = (float)UnitConstant("unit_enhance_cost_n") * (float)Math.Pow(level, (float)UnitConstant("unit_enhance_cost_m"));
+			int cost = tutorial ? 0 : (int)Math.Round(baseCost * materialCount);
 			if (u.Cash < cost) return c.Error(400, "not enough cash", "Return");
 
 			// Exp: n * level^m per material rider, x more of the base's rider category; exp items give their value (Enhance.CalcExp).
@@ -218,8 +219,8 @@ namespace GameServerStandIn
 			{
 				var mUnit = UnitMaster(Convert.ToInt64(m["unit_id"]));
 				bool sameCategory = UnitInt(mUnit, "rider_category") == UnitInt(unit, "rider_category");
-				double exp = UnitConstant("unit_enhance_exp_n") * Math.Pow(UnitInt(m, "level"), UnitConstant("unit_enhance_exp_m"));
-				gained += (int)Math.Round((float)(exp * (sameCategory ? UnitConstant("unit_enhance_exp_x") : 1)));
+				float exp = (float)UnitConstant("unit_enhance_exp_n") * (float)Math.Pow(UnitInt(m, "level"), (float)UnitConstant("unit_enhance_exp_m"));
+				gained += (int)Math.Round(exp * (sameCategory ? (float)UnitConstant("unit_enhance_exp_x") : 1f));
 				var levelUp = Masters["skill_levelup"].FirstOrDefault(r => UnitInt(r, "levelup_type") == (sameCategory ? 1 : 2) && UnitInt(r, "unit_rarity") == UnitInt(mUnit, "rarity"));
 				if (levelUp != null) skillWeight += UnitInt(levelUp, "probability");
 				if (Convert.ToInt64(m["unit_id"]) / 10 == resource) rankUps++;
@@ -266,7 +267,8 @@ namespace GameServerStandIn
 
 			var updateEmblems = UnitEnhanceEmblems(u, baseRow, materials);
 			foreach (var m in materials) u.Units.Remove(m);
-			foreach (var kv in itemCounts) ConsumeUnitItem(u, kv.Key, kv.Value);
+			if (!tutorial)
+				foreach (var kv in itemCounts) ConsumeUnitItem(u, kv.Key, kv.Value);
 			u.Cash -= cost;
 			baseRow["exp"] = totalExp;
 			baseRow["level"] = newLevel;
@@ -395,7 +397,7 @@ namespace GameServerStandIn
 			foreach (var row in rows)
 			{
 				var unit = UnitMaster(Convert.ToInt64(row["unit_id"]));
-				cash += (int)Math.Round((float)(UnitConstant("unit_sell_n") * UnitInt(unit, "rarity") * Math.Pow(UnitInt(row, "level"), UnitConstant("unit_sell_m"))));
+				cash += (int)Math.Round((float)UnitConstant("unit_sell_n") * UnitInt(unit, "rarity") * (float)Math.Pow(UnitInt(row, "level"), (float)UnitConstant("unit_sell_m")));
 			}
 			foreach (var kv in itemCounts) cash += UnitInt(UnitItemMaster(kv.Key), "sell_price") * kv.Value;
 			cash = Math.Min(cash, (int)UnitConstant("user_cash_max") - u.Cash);
