@@ -355,7 +355,6 @@ namespace GameServerStandIn
 
 		/// <summary>The list fields each of those replies' Response type reads; they come empty.</summary>
 		private static readonly Dictionary<string, string[]> EmptyLists = new Dictionary<string, string[]> {
-			{ "emblem/create", new[] { "user_emblems" } },
 			{ "gasha/list", new[] { "free_gasha_list", "pay_gasha_list", "premium_gasha_list", "box_gasha_list", "other_gasha_list" } },
 			{ "gasha/purchase", new[] { "result_riders" } },
 			{ "guild/apply", new[] { "guild_abilities" } },
@@ -376,8 +375,8 @@ namespace GameServerStandIn
 		/// <summary>Paths the client calls whose reply carries only the common fields here.</summary>
 		private static readonly HashSet<string> KnownPaths = new HashSet<string> {
 			"actlog/multi", "adv/done", "adv/get",
-			"deck/bgm", "dliver/levelup", "dliver/setGrowthTree", "emblem/create", "emblem/enhance",
-			"emblem/equip", "emblem/unequip", "gasha/choice", "gasha/list", "gasha/purchase", "guild/apply",
+			"deck/bgm",
+			"gasha/choice", "gasha/list", "gasha/purchase", "guild/apply",
 			"guild/confirm", "guild/create", "guild/edit", "guild/expel", "guild/getScouts", "guild/info",
 			"guild/leave", "guild/mb/delete", "guild/mb/list", "guild/mb/next", "guild/mb/post", "guild/members",
 			"guild/permission", "guild/recommandlist", "guild/reject", "guild/scoutConfirm", "guild/search",
@@ -385,7 +384,7 @@ namespace GameServerStandIn
 			"patrol/cancel", "patrol/complete", "patrol/list", "patrol/shortcut", "patrol/start",
 			"present/receiveAll", "present/receiveOne", "quest/feature", "review/decline", "review/increase",
 			"review/reward", "review/show", "shop/extendMaxUnitNum", "shop/mark", "shop/purchase",
-			"skill/commitEvolve", "skill/execEvolve", "term/accept", "term/bbsaccept",
+			"term/accept", "term/bbsaccept",
 			"user/inherit", "user/reset",
 			"friend/thank", "friend/thanksall", "friend/unitstatus", "friend/report",
 			"feature/gvgPortal", "feature/gvgLoad", "feature/gcLoad", "feature/gcSupplyList", "feature/gcSupply",
