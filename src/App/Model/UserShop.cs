@@ -40,7 +40,7 @@ namespace App.Model
         /// <summary>server time of the list this item came with</summary>
         public DateTime UpdatedAt { get; set; }
 
-        /// <summary>the unit chosen for a start-dash item</summary>
+        /// <summary>the unit chosen for a choice item (ShopPackage picks it before the purchase)</summary>
         public Unit SelectedStartdashUnit { get; private set; }
 
         public void SelectStartDashUnit(Unit unit)
@@ -50,7 +50,7 @@ namespace App.Model
 
         public bool IsSelectedStartdashUnit()
         {
-            return IsStartdash() && SelectedStartdashUnit != null;
+            return SelectedStartdashUnit != null;
         }
 
         public bool IsStartdash() { return shop_type == ShopTypeStartdash; }
