@@ -11,9 +11,10 @@ namespace Sollevik
 	{
 		private static readonly HashSet<string> paid = new HashSet<string>();
 
+		/// <summary>The products on sale: those the game server's paycoin table (user/load's paycoins) describes.</summary>
 		public static readonly List<Product> Catalog = new List<Product> {
-			new Product { ProductId = "coin_001", Name = "coin x5", Type = ProductType.Consumable, Currency = 5, Payment = 120f, price = "120", priceLocale = "JPY" },
-			new Product { ProductId = "coin_002", Name = "coin x30", Type = ProductType.Consumable, Currency = 30, Payment = 600f, price = "600", priceLocale = "JPY" },
+			new Product { ProductId = "coin_001", Name = "coin x120", Type = ProductType.Consumable, Currency = 120, Payment = 120f, price = "120", priceLocale = "JPY" },
+			new Product { ProductId = "coin_002", Name = "coin x650", Type = ProductType.Consumable, Currency = 650, Payment = 600f, price = "600", priceLocale = "JPY" },
 		};
 
 		/// <summary>Marks one payment for the product as made (tests only); one purchase uses it up.</summary>
