@@ -74,7 +74,10 @@ namespace GameServerStandIn
 			if (type == "box") return GashaBoxDraw(c, row);
 
 			// The cost is checked before anything is taken; a refused draw changes nothing.
-			int draws = 1;
+			int draws = mode == "lump" && type == "pay" ? GashaInt(row, "lump_num") + GashaInt(row, "add_lump_num")
+				: mode == "lump" && type == "free" ? Math.Min(FreeGashaMaxLump, u.FriendPoint / Math.Max(1, GashaInt(row, "price"))) : 1;
+			// The riders drawn must fit the user's rider slots (the client receives none past max_unit).
+			if (u.Units.Count + draws > u.MaxUnit) return c.Error(400, "no room for more riders", "Return");
 			Dictionary<string, object> bonus = null;
 			var option = GashaField(row, "option") as Dictionary<string, object>;
 			if (mode == "ticket")
@@ -92,7 +95,6 @@ namespace GameServerStandIn
 					if (GashaInt(row, "lump_num") <= 1) return c.Error(400, "this gasha has no lump draw", "Return");
 					int cost = Math.Max(0, GashaInt(row, "lump_price") - (option == null ? 0 : GashaInt(option, "discount_lump")));
 					if (!TakeCoins(u, cost, false)) return c.Error(400, "not enough coins", "Return");
-					draws = GashaInt(row, "lump_num") + GashaInt(row, "add_lump_num");
 					if (option != null) bonus = GashaField(option, "rewards_lump") as Dictionary<string, object>;
 				}
 				else
@@ -119,7 +121,6 @@ namespace GameServerStandIn
 			{
 				// A free gasha costs friend points; its lump draw makes as many draws as they pay for, at most 10, at least 2.
 				int price = GashaInt(row, "price");
-				draws = mode == "lump" ? Math.Min(FreeGashaMaxLump, u.FriendPoint / price) : 1;
 				if ((mode == "lump" && draws < 2) || u.FriendPoint < draws * price) return c.Error(400, "not enough friend points", "Return");
 				u.FriendPoint -= draws * price;
 			}
@@ -190,15 +191,14 @@ namespace GameServerStandIn
 				lot = Math.Min(GashaInt(row, "lump_num"), Math.Min(boxes, keys));
 			}
 			else if (boxes < 1 || keys < 1) return c.Error(400, "not enough boxes or keys", "Return");
+			var picked = Enumerable.Range(0, lot).Select(i => GashaPick(contents)).ToList();
+			if (u.Units.Count + picked.Where(r => GashaInt(r, "type") == RewardUnit).Sum(r => GashaInt(r, "count")) > u.MaxUnit)
+				return c.Error(400, "no room for more riders", "Return");
 			if (boxId != 0) TakeItemFrom(u, boxId, lot);
 			if (keyId != 0) TakeItemFrom(u, keyId, lot);
 
 			var given = new Given();
-			for (int i = 0; i < lot; i++)
-			{
-				var content = GashaPick(contents);
-				Give(u, GashaInt(content, "type"), Convert.ToInt64(content["id"]), GashaInt(content, "count"), given);
-			}
+			foreach (var content in picked) Give(u, GashaInt(content, "type"), Convert.ToInt64(content["id"]), GashaInt(content, "count"), given);
 			var reply = GashaReply(u, new List<Dictionary<string, object>>(), 0, lot);
 			reply["unit_response"] = null;
 			reply["option_response"] = null;

@@ -82,6 +82,7 @@ namespace GameServerStandIn
 				chosen = GashaRows("unit").FirstOrDefault(r => Convert.ToInt64(r["id"]) == c.GetLong("unit_id"));
 				var since = chosen == null ? null : GashaField(chosen, "for_startdash_date") as string;
 				if (string.IsNullOrEmpty(since) || DateTime.Parse(since) > DateTime.Now) return c.Error(400, "that unit is not offered", "Return");
+				if (u.Units.Count >= u.MaxUnit) return c.Error(400, "no room for more riders", "Return");
 			}
 			var all = ShopStockOf(shopStocksAll, row, "restock_days");
 			var mine = ShopStockOf(u.ShopStocks, row, "user_restock_days");
