@@ -355,8 +355,6 @@ namespace GameServerStandIn
 
 		/// <summary>The list fields each of those replies' Response type reads; they come empty.</summary>
 		private static readonly Dictionary<string, string[]> EmptyLists = new Dictionary<string, string[]> {
-			{ "gasha/list", new[] { "free_gasha_list", "pay_gasha_list", "premium_gasha_list", "box_gasha_list", "other_gasha_list" } },
-			{ "gasha/purchase", new[] { "result_riders" } },
 			{ "guild/apply", new[] { "guild_abilities" } },
 			{ "guild/create", new[] { "guild_abilities" } },
 			{ "guild/getScouts", new[] { "list" } },
@@ -376,14 +374,14 @@ namespace GameServerStandIn
 		private static readonly HashSet<string> KnownPaths = new HashSet<string> {
 			"actlog/multi", "adv/done", "adv/get",
 			"deck/bgm",
-			"gasha/choice", "gasha/list", "gasha/purchase", "guild/apply",
+			"guild/apply",
 			"guild/confirm", "guild/create", "guild/edit", "guild/expel", "guild/getScouts", "guild/info",
 			"guild/leave", "guild/mb/delete", "guild/mb/list", "guild/mb/next", "guild/mb/post", "guild/members",
 			"guild/permission", "guild/recommandlist", "guild/reject", "guild/scoutConfirm", "guild/search",
 			"guild/useRivalPopType", "guild/userScout", "item/create", "option/update",
 			"patrol/cancel", "patrol/complete", "patrol/list", "patrol/shortcut", "patrol/start",
 			"present/receiveAll", "present/receiveOne", "quest/feature", "review/decline", "review/increase",
-			"review/reward", "review/show", "shop/extendMaxUnitNum", "shop/mark", "shop/purchase",
+			"review/reward", "review/show",
 			"term/accept", "term/bbsaccept",
 			"user/inherit", "user/reset",
 			"friend/thank", "friend/thanksall", "friend/unitstatus", "friend/report",
