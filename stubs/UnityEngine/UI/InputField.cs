@@ -140,6 +140,16 @@ namespace UnityEngine.UI
             base.OnDisable();
         }
 
+        // A touch on the field focuses it again while it stays selected (its touch keyboard closed).
+        public override void OnPointerDown(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left)
+                return;
+            base.OnPointerDown(eventData);
+            if (m_Keyboard == null || !m_Keyboard.active)
+                OnSelect(eventData);
+        }
+
         public override void OnSelect(BaseEventData eventData)
         {
             base.OnSelect(eventData);
