@@ -359,13 +359,13 @@ public class MyPagePackage : PackageBase
 		// gives +30 s, and AppTime uses it for server-relative times.
 		AppTime.DifferFromServer = response.server_time - DateTime.Now;
 
-		if (response.whats_new != null)
-		{
-			response.whats_new.SetUpUserData();
-		}
 		if (response.broadcast != null)
 		{
 			UserData.Broadcasts = response.broadcast;
+		}
+		if (response.whats_new != null)
+		{
+			response.whats_new.SetUpUserData();
 		}
 	}
 

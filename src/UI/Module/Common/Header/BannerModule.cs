@@ -28,7 +28,7 @@ namespace UI.Module.Common.Header
 		{
 			base.Initialize();
 			bannerButton.onClick.AddListener(OnClickBanner);
-			gameObject.SetActive(false);
+			SetVisible(false);
 		}
 
 		private void LoadBanners()
@@ -61,9 +61,16 @@ namespace UI.Module.Common.Header
 			}
 		}
 
+		/// <summary>The strip stays active (its routine runs on it); hidden, it shows and takes nothing.</summary>
+		private void SetVisible(bool visible)
+		{
+			bannerImage.enabled = visible;
+			bannerButton.interactable = visible;
+		}
+
 		protected override IEnumerator ShowAnimation()
 		{
-			gameObject.SetActive(true);
+			SetVisible(true);
 			LoadBanners();
 			ShowBanner();
 			changeRoutine = StartCoroutine(ChangeRoutine());
@@ -77,7 +84,7 @@ namespace UI.Module.Common.Header
 				StopCoroutine(changeRoutine);
 				changeRoutine = null;
 			}
-			gameObject.SetActive(false);
+			SetVisible(false);
 			yield break;
 		}
 
