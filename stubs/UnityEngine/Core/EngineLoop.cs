@@ -274,11 +274,16 @@ namespace UnityEngine
             return found;
         }
 
+        /// The objects whose messages are running, innermost last.
+        static readonly List<object> s_Messaging = new List<object>();
+
         internal static object CallMessage(object target, string name, object arg)
         {
             MethodInfo m = FindMethod(target.GetType(), name, arg);
             if (m == null) return null;
-            return Invoke(m, target, m.GetParameters().Length == 0 ? new object[0] : new[] { arg });
+            s_Messaging.Add(target);
+            try { return Invoke(m, target, m.GetParameters().Length == 0 ? new object[0] : new[] { arg }); }
+            finally { s_Messaging.RemoveAt(s_Messaging.Count - 1); }
         }
 
         internal static bool SendMessageTo(MonoBehaviour mb, string name, object arg)
@@ -445,10 +450,14 @@ namespace UnityEngine
 
         // ---- Instantiate ----
 
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation, Type asked = null)
         {
             if (ReferenceEquals(original, null) || original.m_Destroyed)
-                throw new ArgumentException("The Object you want to instantiate is null.");
+            {
+                // A placeholder's own lookup by a blank name (Placeholders.MissingOriginal).
+                original = Placeholders.MissingOriginal(asked ?? typeof(Object), s_Messaging.Count == 0 ? null : s_Messaging[s_Messaging.Count - 1]);
+                if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+            }
             var srcGo = original as GameObject ?? (original is Component ? ((Component)original).gameObject : null);
             if (srcGo == null)
             {

@@ -118,10 +118,14 @@ namespace UnityEngine
         /// The component of that type, without adding one to a placeholder.
         internal Component FindComponent(Type type) { return m_Components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.m_Destroyed); }
 
-        /// On a placeholder that lacks it, a class its lookups add (Placeholders.AddsOnLookup).
+        /// On a placeholder that lacks it, a class its lookups add (Placeholders.AddsOnLookup), or for a base
+        /// class or interface of a list's row, the row's node class (Placeholders.RowClass).
         Component AddOnLookup(Type type)
         {
-            return m_Placeholder && !m_Destroyed && type != null && Placeholders.AddsOnLookup(type) ? AddComponent(type) : null;
+            if (!m_Placeholder || m_Destroyed || type == null) return null;
+            if (Placeholders.AddsOnLookup(type)) return AddComponent(type);
+            var node = Placeholders.RowClass(this, type);
+            return node == null ? null : AddComponent(node);
         }
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }

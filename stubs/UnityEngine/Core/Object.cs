@@ -88,19 +88,19 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public static T Instantiate<T>(T original) where T : Object { return (T)EngineLoop.Clone(original, null, false, null, null); }
+        public static T Instantiate<T>(T original) where T : Object { return (T)EngineLoop.Clone(original, null, false, null, null, typeof(T)); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return Instantiate(original, parent, false); }
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
-            return (T)EngineLoop.Clone(original, parent, worldPositionStays, null, null);
+            return (T)EngineLoop.Clone(original, parent, worldPositionStays, null, null, typeof(T));
         }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            return (T)EngineLoop.Clone(original, null, false, position, rotation);
+            return (T)EngineLoop.Clone(original, null, false, position, rotation, typeof(T));
         }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
-            return (T)EngineLoop.Clone(original, parent, false, position, rotation);
+            return (T)EngineLoop.Clone(original, parent, false, position, rotation, typeof(T));
         }
         public static Object Instantiate(Object original) { return EngineLoop.Clone(original, null, false, null, null); }
         public static Object Instantiate(Object original, Transform parent) { return EngineLoop.Clone(original, parent, false, null, null); }

@@ -1,16 +1,23 @@
-// Unity engine stand-in: blank placeholders for the art that is not written (prefabs, sprites,
+// Unity engine stand-in: blank placeholders for the art that is not written (prefabs, scenes, sprites,
 // textures, materials, sounds, animations, fonts). Data the code parses (TextAsset, master assets) is no art.
 // A placeholder GameObject stands for a prefab with that art present but blank:
 //   - a component added to it gets its serialized fields filled before its Awake (Fill): a child object
 //     named after the field for a GameObject or Component field (the component being filled, for a
-//     field of its own type), a blank asset for a sprite, material..., new [Serializable] objects, ""
-//     for strings; arrays and lists empty, but IndexedParts blank ones where the code indexes them
-//     without reading their length;
+//     field of its own type; an Image for a graphic of open kind; a blank prefab outside the scene for
+//     a field the code instantiates; none for a field its class fills itself when unset), a blank asset
+//     for a sprite, material..., new [Serializable] objects, "" for strings; arrays and lists empty, but
+//     IndexedParts blank ones where the code addresses them by an index of its own, and an array the
+//     class's initializer sized full; of the engine's own components, a ScrollRect's content;
+//   - the values the code's own use fixes: an int bounding a pool of copies of its prefab holds
+//     PooledCopies; a class whose own code enables it starts disabled;
 //   - a lookup of what it lacks adds it: GetComponent<T>, GetComponent(Type), GetComponentInChildren
-//     and GetComponent(string) of a concrete class that no class derives from (AddsOnLookup),
+//     and GetComponent(string) of a concrete class that no class derives from (AddsOnLookup), or for a
+//     node base class or interface on a list's row, the node class that takes that row (RowClass);
 //     Transform.Find and GetChild of a child, a Renderer's material;
-//   - its copies (Instantiate) and the children made for it are placeholders too.
-// Values a prefab holds (strings, numbers) are not known: they are blank.
+//   - its copies (Instantiate) and the children made for it are placeholders too; an original it looked
+//     up by a name it holds blank is a blank prefab (MissingOriginal).
+// A scene that is not written loads as Unity makes a new scene: a main camera, holding the project's
+// camera rig (BlankScene). Other values a prefab holds (strings, numbers) are not known: they are blank.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -105,6 +112,63 @@ namespace UnityEngine
             return o;
         }
 
+        // ---- scenes ----
+
+        /// The objects of a scene whose content is not written (a scene is art), made as Unity makes a new
+        /// scene: a "Main Camera" tagged MainCamera (a placeholder: lookups on it add what they ask). It holds
+        /// the project's camera rig classes, those whose Awake takes Camera.main as their camera (stores it in
+        /// a field of theirs): no code makes them, the scene they work in holds them on its main camera.
+        internal static void BlankScene(string name)
+        {
+            var camera = new GameObject("Main Camera", false, false) { m_Placeholder = true, tag = "MainCamera" };
+            camera.AddComponent(typeof(Camera));
+            var rigs = CameraRigs();
+            foreach (var rig in rigs) camera.AddComponent(rig);
+            Note("scene " + name, "scene '" + name + "' (not written): blank, as Unity makes a new scene: 'Main Camera' (tagged MainCamera) with Camera"
+                + string.Concat(rigs.Select(t => ", " + t.Name)));
+        }
+
+        static List<Type> s_CameraRigs;
+
+        static List<Type> CameraRigs()
+        {
+            if (s_CameraRigs != null) return s_CameraRigs;
+            var getMain = typeof(Camera).GetProperty("main").GetGetMethod();
+            s_CameraRigs = new List<Type>();
+            foreach (var asm in ProjectAssemblies())
+                foreach (var t in LoadableTypes(asm))
+                {
+                    if (t.IsAbstract || t.ContainsGenericParameters || !typeof(MonoBehaviour).IsAssignableFrom(t)) continue;
+                    var awake = t.GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                    if (awake == null) continue;
+                    var ops = Instructions(awake);
+                    for (int i = 0; i + 1 < ops.Count; i++)
+                        if (ops[i].Op == OpCodes.Call && ResolveMethod(awake, ops[i].Operand) == getMain
+                            && (ops[i + 1].Op == OpCodes.Stsfld || ops[i + 1].Op == OpCodes.Stfld))
+                        {
+                            var f = ResolveField(awake, ops[i + 1].Operand);
+                            if (f != null && f.DeclaringType == t) { s_CameraRigs.Add(t); break; }
+                        }
+                }
+            return s_CameraRigs;
+        }
+
+        // ---- an original the placeholder looked up by a blank name ----
+
+        /// A blank prefab for an Instantiate whose original is missing (null) because a placeholder's
+        /// component looked it up by a name the prefab holds and the placeholder holds blank: the code is
+        /// a message (Awake, Start...) of a component on a placeholder that has a serialized string filled
+        /// blank. Null otherwise (Unity's error stands).
+        internal static Object MissingOriginal(Type type, object running)
+        {
+            var c = running as Component;
+            if (c == null || c.gameObject == null || !c.gameObject.m_Placeholder || !(type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))) return null;
+            var blank = SerializedFields(c.GetType()).FirstOrDefault(f => f.FieldType == typeof(string) && (string)f.GetValue(c) == "");
+            if (blank == null) return null;
+            if (type == typeof(Object)) type = typeof(GameObject);
+            return Make(type, c.GetType().Name + "." + blank.Name, c.GetType().Name + " (its " + blank.Name + " is blank: the " + type.Name + " it names)");
+        }
+
         // ---- lookups ----
 
         /// True when a lookup of this class on a placeholder adds it: a concrete component class (not a
@@ -120,6 +184,112 @@ namespace UnityEngine
                 && !LoadableTypes(type.Assembly).Concat(LoadableTypes(typeof(Object).Assembly)).Any(t => t != type && t.BaseType == type);
             s_AddsOnLookup[type] = adds;
             return adds;
+        }
+
+        /// The node class a lookup of a base class or interface adds to a placeholder row of a list, or
+        /// null: the prefab's own class is not named by the lookup, but the rows it shows are known. The list
+        /// is the nearest one held up the object's parents (a field holding an IList of rows that are no
+        /// engine objects: ScrollListController's list, ListController's datas); the asked type is a node
+        /// type (it has a method its classes override that takes such a row); the class is the concrete one
+        /// of the asked type whose code takes the row: it casts its data to the row's class (or an interface
+        /// of it), or its override takes that type. The closest cast wins; between equals, the class of the
+        /// namespace of the nearest component up the parents, else the base of the others.
+        internal static Type RowClass(GameObject go, Type asked)
+        {
+            if (asked == null || asked.Assembly == typeof(Object).Assembly || !(asked.IsInterface || typeof(Component).IsAssignableFrom(asked))
+                || asked.ContainsGenericParameters) return null;
+            Component holder;
+            var row = RowType(go, out holder);
+            if (row == null || !TakesRows(asked, row)) return null;
+            var scored = new List<KeyValuePair<Type, int>>();
+            foreach (var asm in ProjectAssemblies())
+                foreach (var t in LoadableTypes(asm))
+                {
+                    if (!t.IsClass || t.IsAbstract || t.ContainsGenericParameters || !typeof(Component).IsAssignableFrom(t) || !asked.IsAssignableFrom(t) || t == asked) continue;
+                    int score = Taken(t, asked).Select(taken => Distance(row, taken)).DefaultIfEmpty(int.MaxValue).Min();
+                    if (score != int.MaxValue) scored.Add(new KeyValuePair<Type, int>(t, score));
+                }
+            if (scored.Count == 0) return null;
+            int best = scored.Min(kv => kv.Value);
+            var tied = scored.Where(kv => kv.Value == best).Select(kv => kv.Key).OrderBy(t => t.FullName, StringComparer.Ordinal).ToList();
+            Type chosen = null;
+            for (var t = go.transform.parent; t != null && chosen == null && tied.Count > 1; t = t.parent)
+                foreach (var c in t.gameObject.m_Components)
+                {
+                    if (c == null || c.GetType().Assembly == typeof(Object).Assembly || string.IsNullOrEmpty(c.GetType().Namespace)) continue;
+                    chosen = tied.FirstOrDefault(x => x.Namespace == c.GetType().Namespace);
+                    if (chosen != null) break;
+                }
+            if (chosen == null) chosen = tied.FirstOrDefault(x => tied.All(y => y == x || y.IsSubclassOf(x))) ?? tied[0];
+            Note("row class " + asked.FullName + "|" + row.FullName + "|" + holder.GetType().FullName, "row node: a " + asked.Name + " lookup on a row of "
+                + holder.GetType().Name + "'s list of " + row.Name + " adds " + chosen.Name + (tied.Count > 1 ? " (of " + string.Join(", ", tied.Select(x => x.Name)) + ")" : ""));
+            return chosen;
+        }
+
+        /// The class of the rows of the nearest list up go's parents (its first row's, or the list's element
+        /// type when it is empty), or null.
+        static Type RowType(GameObject go, out Component holder)
+        {
+            holder = null;
+            for (var t = go.transform.parent; t != null; t = t.parent)
+                foreach (var c in t.gameObject.m_Components)
+                {
+                    if (c == null || c.GetType().Assembly == typeof(Object).Assembly) continue;
+                    for (var type = c.GetType(); type != null && type.Assembly != typeof(Object).Assembly; type = type.BaseType)
+                        foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        {
+                            var list = f.GetValue(c) as IList;
+                            if (list == null || list is Array) continue;
+                            var element = list.GetType().IsGenericType ? list.GetType().GetGenericArguments()[0] : typeof(object);
+                            if (typeof(Object).IsAssignableFrom(element)) continue;
+                            var first = list.Cast<object>().FirstOrDefault(x => x != null);
+                            if (first is Object) continue;
+                            var row = first != null ? first.GetType() : element != typeof(object) ? element : null;
+                            if (row == null) continue;
+                            holder = c;
+                            return row;
+                        }
+                }
+            return null;
+        }
+
+        /// True when the asked type has a method its classes override that takes a row: an abstract or
+        /// virtual method (or an interface's) with one parameter the row class fits.
+        static bool TakesRows(Type asked, Type row)
+        {
+            var methods = asked.IsInterface ? asked.GetMethods()
+                : asked.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => (m.IsAbstract || m.IsVirtual) && !m.IsFinal && m.DeclaringType.Assembly != typeof(Object).Assembly && m.DeclaringType != typeof(object));
+            return methods.Any(m => m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.IsAssignableFrom(row));
+        }
+
+        /// The types a node class takes its data as: what its code (below the asked type) casts to, and
+        /// the parameter types of its overrides.
+        static IEnumerable<Type> Taken(Type type, Type asked)
+        {
+            for (var t = type; t != null && t != asked && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var m in DeclaredMethods(t))
+                {
+                    var method = m as MethodInfo;
+                    if (method != null && method.GetBaseDefinition() != method && method.GetParameters().Length == 1)
+                        yield return method.GetParameters()[0].ParameterType;
+                    foreach (var op in Instructions(m))
+                        if (op.Op == OpCodes.Isinst || op.Op == OpCodes.Castclass || op.Op == OpCodes.Unbox_Any)
+                        {
+                            var cast = ResolveType(m, op.Operand);
+                            if (cast != null) yield return cast;
+                        }
+                }
+        }
+
+        /// How far the row class is from a type it is taken as: steps up its bases, an interface after any
+        /// class, never for object or a type it does not fit.
+        static int Distance(Type row, Type taken)
+        {
+            if (taken == typeof(object) || taken.IsValueType || !taken.IsAssignableFrom(row)) return int.MaxValue;
+            if (taken.IsInterface) return 1000;
+            int steps = 0;
+            for (var t = row; t != null && t != taken; t = t.BaseType) steps++;
+            return steps;
         }
 
         /// The project's component class of that (short) name, for GetComponent(string); null when there
@@ -179,83 +349,152 @@ namespace UnityEngine
             return go.transform;
         }
 
-        // ---- arrays and lists the code indexes without a check ----
+        // ---- arrays and lists of parts the code addresses one by one ----
 
-        /// Parts in an array or list of art that the code indexes without reading its length first: the
-        /// prefab holds that many, blank.
+        /// Parts in an array or list of art that the code addresses by index: the prefab holds that many, blank.
         const int IndexedParts = 10;
 
-        static HashSet<FieldInfo> s_IndexedUnchecked;
+        static HashSet<(Module, int)> s_Indexed, s_Appended;
         static readonly Dictionary<short, OpCode> s_OpCodes = typeof(OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static)
             .Select(f => (OpCode)f.GetValue(null)).ToDictionary(op => op.Value);
 
-        /// True when some method of the project indexes this field (list[i], array[i]) and never reads its
-        /// Count or Length (or enumerates it) right after loading it. Found from the methods' IL.
-        static bool IndexedWithoutCheck(FieldInfo field)
+        /// True when some method of the project indexes this field (list[i], array[i]) other than in a loop
+        /// over its own length: it addresses parts by an index of its own (from data, a counter), with or
+        /// without a check of the length, so the prefab holds them; and none adds to it (List Add, Insert,
+        /// AddRange: a list the code fills itself). A loop over the parts there are needs none. Found from
+        /// the methods' IL.
+        static bool Indexed(FieldInfo field)
         {
-            if (s_IndexedUnchecked == null)
+            if (s_Indexed == null)
             {
-                s_IndexedUnchecked = new HashSet<FieldInfo>();
-                foreach (var asm in ProjectAssemblies())
-                    foreach (var t in LoadableTypes(asm))
-                        foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                                 .Cast<MethodBase>().Concat(t.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)))
-                            ScanIndexing(m, s_IndexedUnchecked);
+                s_Indexed = new HashSet<(Module, int)>();
+                s_Appended = new HashSet<(Module, int)>();
+                foreach (var m in ProjectMethods()) ScanIndexing(m);
             }
-            return s_IndexedUnchecked.Contains(field);
+            return s_Indexed.Contains(Key(field)) && !s_Appended.Contains(Key(field));
         }
 
-        static void ScanIndexing(MethodBase method, HashSet<FieldInfo> uncheckedFields)
+        static IEnumerable<MethodBase> ProjectMethods()
         {
+            foreach (var asm in ProjectAssemblies())
+                foreach (var t in LoadableTypes(asm))
+                    foreach (var m in DeclaredMethods(t)) yield return m;
+        }
+
+        static IEnumerable<MethodBase> DeclaredMethods(Type t)
+        {
+            return t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                .Cast<MethodBase>().Concat(t.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly));
+        }
+
+        /// One IL instruction: its operand (a token, or a branch's offset), where it is and, for a branch,
+        /// where it goes.
+        struct Instruction
+        {
+            public OpCode Op;
+            public int Operand;
+            public int Offset;
+            public int Target;
+        }
+
+        /// A method's instructions (none for an unreadable body).
+        static List<Instruction> Instructions(MethodBase method)
+        {
+            var ops = new List<Instruction>();
             byte[] il;
             try { var body = method.GetMethodBody(); il = body == null ? null : body.GetILAsByteArray(); }
-            catch (Exception) { return; }
-            if (il == null) return;
-            var ops = new List<KeyValuePair<OpCode, int>>();
+            catch (Exception) { return ops; }
+            if (il == null) return ops;
             for (int pos = 0; pos < il.Length;)
             {
+                int offset = pos;
                 short value = il[pos] == 0xFE && pos + 1 < il.Length ? (short)(0xFE00 | il[pos + 1]) : il[pos];
                 OpCode op;
-                if (!s_OpCodes.TryGetValue(value, out op)) return;
+                if (!s_OpCodes.TryGetValue(value, out op)) return new List<Instruction>();
                 pos += op.Size;
                 int operand = 0;
                 switch (op.OperandType)
                 {
                     case OperandType.InlineNone: break;
-                    case OperandType.ShortInlineBrTarget: case OperandType.ShortInlineI: case OperandType.ShortInlineVar: pos += 1; break;
+                    case OperandType.ShortInlineBrTarget: operand = (sbyte)il[pos]; pos += 1; break;
+                    case OperandType.ShortInlineI: case OperandType.ShortInlineVar: pos += 1; break;
                     case OperandType.InlineVar: pos += 2; break;
                     case OperandType.InlineI8: case OperandType.InlineR: pos += 8; break;
                     case OperandType.InlineSwitch: pos += 4 + 4 * BitConverter.ToInt32(il, pos); break;
                     default: operand = BitConverter.ToInt32(il, pos); pos += 4; break;
                 }
-                ops.Add(new KeyValuePair<OpCode, int>(op, operand));
+                bool branch = op.OperandType == OperandType.ShortInlineBrTarget || op.OperandType == OperandType.InlineBrTarget;
+                ops.Add(new Instruction { Op = op, Operand = operand, Offset = offset, Target = branch ? pos + operand : -1 });
             }
-            var typeArgs = method.DeclaringType != null && method.DeclaringType.IsGenericType ? method.DeclaringType.GetGenericArguments() : null;
-            var methodArgs = method.IsGenericMethod ? method.GetGenericArguments() : null;
-            var indexed = new HashSet<FieldInfo>();
-            var checkedFields = new HashSet<FieldInfo>();
+            return ops;
+        }
+
+        /// A field's identity in its assembly, the same for a generic class's field and its closed forms'.
+        static (Module, int) Key(FieldInfo field)
+        {
+            return (field.Module, field.MetadataToken);
+        }
+
+        static FieldInfo ResolveField(MethodBase method, int token)
+        {
+            try { return method.Module.ResolveField(token, GenericArguments(method.DeclaringType), method.IsGenericMethod ? method.GetGenericArguments() : null); }
+            catch (Exception) { return null; }
+        }
+
+        static MethodBase ResolveMethod(MethodBase method, int token)
+        {
+            try { return method.Module.ResolveMethod(token, GenericArguments(method.DeclaringType), method.IsGenericMethod ? method.GetGenericArguments() : null); }
+            catch (Exception) { return null; }
+        }
+
+        static Type ResolveType(MethodBase method, int token)
+        {
+            try { return method.Module.ResolveType(token, GenericArguments(method.DeclaringType), method.IsGenericMethod ? method.GetGenericArguments() : null); }
+            catch (Exception) { return null; }
+        }
+
+        static Type[] GenericArguments(Type type)
+        {
+            return type != null && type.IsGenericType ? type.GetGenericArguments() : null;
+        }
+
+        static void ScanIndexing(MethodBase method)
+        {
+            var ops = Instructions(method);
+            var indexed = new HashSet<(Module, int)>();
+            var iterated = new HashSet<(Module, int)>();
             for (int i = 0; i < ops.Count; i++)
             {
-                if (ops[i].Key != OpCodes.Ldfld && ops[i].Key != OpCodes.Ldsfld) continue;
-                FieldInfo f;
-                Type element;
-                try { f = method.Module.ResolveField(ops[i].Value, typeArgs, methodArgs); element = ElementType(f.FieldType); }
-                catch (Exception) { continue; }
+                if (ops[i].Op != OpCodes.Ldfld && ops[i].Op != OpCodes.Ldsfld) continue;
+                var f = ResolveField(method, ops[i].Operand);
+                var element = f == null ? null : ElementType(f.FieldType);
                 if (element == null || !typeof(Object).IsAssignableFrom(element)) continue;
                 // The first use of the loaded collection, past the instructions that push an index.
                 for (int j = i + 1; j < ops.Count && j <= i + 8; j++)
                 {
-                    var op = ops[j].Key;
+                    var op = ops[j].Op;
                     string name = op.Name;
-                    if (name.StartsWith("ldelem") || name.StartsWith("stelem")) { indexed.Add(f); break; }
-                    if (op == OpCodes.Ldlen) { checkedFields.Add(f); break; }
+                    if (name.StartsWith("ldelem") || name.StartsWith("stelem")) { indexed.Add(Key(f)); break; }
+                    bool length = op == OpCodes.Ldlen;
                     if (op == OpCodes.Call || op == OpCodes.Callvirt)
                     {
-                        MethodBase called;
-                        try { called = method.Module.ResolveMethod(ops[j].Value, typeArgs, methodArgs); }
-                        catch (Exception) { break; }
+                        var called = ResolveMethod(method, ops[j].Operand);
+                        if (called == null) break;
                         if (called.DeclaringType == null || !(called.DeclaringType.IsGenericType && called.DeclaringType.GetGenericTypeDefinition() == typeof(List<>))) continue;
-                        if (called.Name == "get_Item" || called.Name == "set_Item") indexed.Add(f); else checkedFields.Add(f);
+                        if (called.Name == "get_Item" || called.Name == "set_Item") { indexed.Add(Key(f)); break; }
+                        if (called.Name == "Add" || called.Name == "Insert" || called.Name == "AddRange" || called.Name == "InsertRange") { s_Appended.Add(Key(f)); break; }
+                        length = called.Name == "get_Count";
+                        if (!length) break;
+                    }
+                    if (length)
+                    {
+                        // A loop over its own length (the condition's branch goes back) needs no parts.
+                        for (int k = j + 1; k < ops.Count && k <= j + 6; k++)
+                            if (ops[k].Op.FlowControl == FlowControl.Cond_Branch)
+                            {
+                                if (ops[k].Target >= 0 && ops[k].Target < ops[k].Offset) iterated.Add(Key(f));
+                                break;
+                            }
                         break;
                     }
                     if (op.FlowControl == FlowControl.Branch || op.FlowControl == FlowControl.Cond_Branch || op.FlowControl == FlowControl.Return
@@ -263,20 +502,184 @@ namespace UnityEngine
                 }
             }
             foreach (var f in indexed)
-                if (!checkedFields.Contains(f)) uncheckedFields.Add(f);
+                if (!iterated.Contains(f)) s_Indexed.Add(f);
+        }
+
+        // ---- pools: copies of a prefab part made up to a count ----
+
+        /// The size of a pool on a placeholder: a list pools as many rows as a screen shows (at most 8 of
+        /// ScrollList's default 100-unit rows in the 720-unit-high layout the code's camera math uses) and
+        /// one more at each end for scrolling; as many as the parts of an indexed array (IndexedParts).
+        const int PooledCopies = IndexedParts;
+
+        static HashSet<(Module, int)> s_PoolSizes;
+
+        /// True for an int field that bounds a pool: a method of its class that makes copies of one of the
+        /// class's prefab fields (Instantiate, directly or through a method of its own) compares it (a loop's
+        /// bound, a check of the count made). The prefab holds that number; blank, it would be 0 copies.
+        static bool PoolSize(FieldInfo field)
+        {
+            if (s_PoolSizes == null)
+            {
+                s_PoolSizes = new HashSet<(Module, int)>();
+                foreach (var asm in ProjectAssemblies())
+                    foreach (var t in LoadableTypes(asm))
+                        if (typeof(Component).IsAssignableFrom(t)) ScanPools(t);
+            }
+            return s_PoolSizes.Contains(Key(field));
+        }
+
+        static void ScanPools(Type type)
+        {
+            var methods = DeclaredMethods(type).ToList();
+            var copying = new HashSet<MethodBase>();
+            foreach (var m in methods)
+            {
+                var ops = Instructions(m);
+                bool prefab = false, instantiate = false;
+                foreach (var op in ops)
+                {
+                    if (op.Op == OpCodes.Ldfld)
+                    {
+                        var f = ResolveField(m, op.Operand);
+                        if (f != null && f.DeclaringType == type && typeof(Object).IsAssignableFrom(f.FieldType)) prefab = true;
+                    }
+                    else if (op.Op == OpCodes.Call || op.Op == OpCodes.Callvirt)
+                    {
+                        var called = ResolveMethod(m, op.Operand);
+                        if (called != null && called.Name == "Instantiate" && called.DeclaringType == typeof(Object)) instantiate = true;
+                    }
+                }
+                if (prefab && instantiate) copying.Add(m);
+            }
+            foreach (var m in methods)
+            {
+                var ops = Instructions(m);
+                bool copies = copying.Contains(m) || ops.Any(op => (op.Op == OpCodes.Call || op.Op == OpCodes.Callvirt) && copying.Contains(ResolveMethod(m, op.Operand)));
+                if (!copies) continue;
+                for (int i = 0; i + 1 < ops.Count; i++)
+                {
+                    if (ops[i].Op != OpCodes.Ldfld) continue;
+                    var f = ResolveField(m, ops[i].Operand);
+                    if (f == null || f.DeclaringType != type || f.FieldType != typeof(int)) continue;
+                    var next = ops[i + 1].Op;
+                    if (next.FlowControl == FlowControl.Cond_Branch || next == OpCodes.Ceq || next == OpCodes.Cgt || next == OpCodes.Clt
+                        || next == OpCodes.Cgt_Un || next == OpCodes.Clt_Un)
+                        s_PoolSizes.Add(Key(f));
+                }
+            }
+        }
+
+        // ---- fields a prefab may leave unset ----
+
+        static HashSet<(Module, int)> s_Optional;
+
+        /// True for a field of a part that its class's own code sets when it finds it unset ("if (x == null)
+        /// x = ...;", as BattleCamera takes Camera.main for an unset TargetCamera): the prefab may leave it
+        /// unset, and a placeholder leaves it so. Found from the methods' IL: the field loaded, compared (a
+        /// conditional branch within a few instructions), and given a value (not null) soon after.
+        static bool Optional(FieldInfo field)
+        {
+            if (s_Optional == null)
+            {
+                s_Optional = new HashSet<(Module, int)>();
+                foreach (var m in ProjectMethods())
+                {
+                    var ops = Instructions(m);
+                    for (int i = 0; i < ops.Count; i++)
+                    {
+                        if (ops[i].Op != OpCodes.Ldfld) continue;
+                        var f = ResolveField(m, ops[i].Operand);
+                        if (f == null || !typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+                        int branch = -1;
+                        for (int j = i + 1; j < ops.Count && j <= i + 6 && branch < 0; j++)
+                            if (ops[j].Op.FlowControl == FlowControl.Cond_Branch) branch = j;
+                        if (branch < 0) continue;
+                        for (int k = branch + 1; k < ops.Count && k <= branch + 12; k++)
+                        {
+                            if (ops[k].Op.FlowControl == FlowControl.Branch || ops[k].Op.FlowControl == FlowControl.Return) break;
+                            if (ops[k].Op == OpCodes.Stfld && ops[k - 1].Op != OpCodes.Ldnull && ResolveField(m, ops[k].Operand) is FieldInfo stored && Key(stored) == Key(f))
+                            {
+                                s_Optional.Add(Key(f));
+                                break;
+                            }
+                        }
+                    }
+                }
+            }
+            return s_Optional.Contains(Key(field));
+        }
+
+        // ---- prefab fields: the originals the code copies ----
+
+        static HashSet<(Module, int)> s_Prefabs;
+
+        /// True for a field the code passes to Instantiate (a node, row or effect template): it refers to a
+        /// prefab, an asset outside the scene, not to a part of the object. Found from the methods' IL: the
+        /// field loaded and, past at most its gameObject or transform, instantiated.
+        static bool Prefab(FieldInfo field)
+        {
+            if (s_Prefabs == null)
+            {
+                s_Prefabs = new HashSet<(Module, int)>();
+                foreach (var m in ProjectMethods())
+                {
+                    var ops = Instructions(m);
+                    for (int i = 0; i < ops.Count; i++)
+                    {
+                        if (ops[i].Op != OpCodes.Ldfld) continue;
+                        var f = ResolveField(m, ops[i].Operand);
+                        if (f == null || !(f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType))) continue;
+                        for (int j = i + 1; j < ops.Count && j <= i + 2; j++)
+                        {
+                            if (ops[j].Op != OpCodes.Call && ops[j].Op != OpCodes.Callvirt) break;
+                            var called = ResolveMethod(m, ops[j].Operand);
+                            if (called == null) break;
+                            if (called.Name == "Instantiate" && called.DeclaringType == typeof(Object)) { s_Prefabs.Add(Key(f)); break; }
+                            if (called.Name != "get_gameObject" && called.Name != "get_transform") break;
+                        }
+                    }
+                }
+            }
+            return s_Prefabs.Contains(Key(field));
+        }
+
+        // ---- components their prefab holds disabled ----
+
+        static readonly Dictionary<Type, bool> s_EnablesItself = new Dictionary<Type, bool>();
+
+        /// True for a class whose own code turns it on (this.enabled = true, as a Play that then runs in
+        /// LateUpdate): its prefab holds it disabled until then. Found from the class's IL.
+        static bool EnablesItself(Type type)
+        {
+            bool enables;
+            if (s_EnablesItself.TryGetValue(type, out enables)) return enables;
+            var setEnabled = typeof(Behaviour).GetProperty("enabled").GetSetMethod();
+            for (var t = type; t != null && t.Assembly != typeof(Object).Assembly && !enables; t = t.BaseType)
+                foreach (var m in DeclaredMethods(t))
+                {
+                    var ops = Instructions(m);
+                    for (int i = 0; i + 2 < ops.Count && !enables; i++)
+                        enables = ops[i].Op == OpCodes.Ldarg_0 && ops[i + 1].Op == OpCodes.Ldc_I4_1 && (ops[i + 2].Op == OpCodes.Call || ops[i + 2].Op == OpCodes.Callvirt)
+                            && ResolveMethod(m, ops[i + 2].Operand) == setEnabled;
+                    if (enables) break;
+                }
+            s_EnablesItself[type] = enables;
+            return enables;
         }
 
         // ---- filling a placeholder's fields ----
 
-        /// The fields Unity serializes, declared by the project's classes from type up (the engine's own
-        /// classes keep their state in properties): public or [SerializeField], not static, readonly or
-        /// [NonSerialized].
+        /// The fields Unity serializes, declared by the project's classes from type up: public or
+        /// [SerializeField], not static, readonly or [NonSerialized]. Of the engine's own classes (which keep
+        /// their values in properties), only the rectangles they lay out: a ScrollRect's content and viewport.
         static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
             var engine = typeof(Object).Assembly;
-            for (var t = type; t != null && t != typeof(object) && t.Assembly != engine; t = t.BaseType)
+            for (var t = type; t != null && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
+                    if (!f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true))
+                        && (t.Assembly != engine || f.FieldType == typeof(RectTransform)))
                         yield return f;
         }
 
@@ -293,6 +696,11 @@ namespace UnityEngine
         /// wake after the component.
         internal static List<GameObject> Fill(Component c)
         {
+            if (c is Behaviour && EnablesItself(c.GetType()))
+            {
+                ((Behaviour)c).enabled = false;
+                Note("disabled " + c.GetType().FullName, c.GetType().Name + ": disabled until its own code enables it (enabled = true), as its prefab holds it");
+            }
             var parts = new List<GameObject>();
             s_Filling.Add(c);
             try { FillObject(c, c, parts, c.GetType().Name); }
@@ -309,8 +717,22 @@ namespace UnityEngine
             foreach (var f in SerializedFields(target.GetType()))
             {
                 var value = f.GetValue(target);
-                if (value != null && !(value is Object && (Object)value == null)) continue;
                 string made;
+                if (value is Array && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()))
+                {
+                    // An array the class's initializer sized: the prefab holds that many parts.
+                    made = FillSlots((Array)value, f.Name, owner, parts, origin + "." + f.Name);
+                    if (made != null) filled.Add(f.Name + " (" + made + ")");
+                    continue;
+                }
+                if (f.FieldType == typeof(int) && owner != null && (int)value == 0 && PoolSize(f))
+                {
+                    f.SetValue(target, PooledCopies);
+                    filled.Add(f.Name + " (" + PooledCopies + ", a pool's size)");
+                    continue;
+                }
+                if (value != null && !(value is Object && (Object)value == null)) continue;
+                if (typeof(Object).IsAssignableFrom(f.FieldType) && Optional(f)) continue;
                 var v = Value(f.FieldType, f.Name, f, owner, parts, origin + "." + f.Name, out made);
                 if (v == null) continue;
                 f.SetValue(target, v);
@@ -318,6 +740,24 @@ namespace UnityEngine
             }
             if (filled.Count > 0)
                 Note("fields of " + origin, "fields of " + origin + ": " + string.Join(", ", filled));
+        }
+
+        /// Fills the empty slots of an array of parts; says what it made, or null.
+        static string FillSlots(Array array, string name, Component owner, List<GameObject> parts, string origin)
+        {
+            var element = array.GetType().GetElementType();
+            int count = 0;
+            for (int i = 0; i < array.Length; i++)
+            {
+                var item = array.GetValue(i);
+                if (item != null && (Object)item != null) continue;
+                string part;
+                var made = Value(element, name + i, null, owner, parts, origin + "[" + i + "]", out part);
+                if (made == null) return null;
+                array.SetValue(made, i);
+                count++;
+            }
+            return count == 0 ? null : count + " x " + element.Name + " in its " + array.Length + " slots";
         }
 
         static readonly List<Type> s_Serializing = new List<Type>();
@@ -331,7 +771,7 @@ namespace UnityEngine
             var element = ElementType(type);
             if (element != null)
             {
-                int count = field != null && typeof(Object).IsAssignableFrom(element) && IndexedWithoutCheck(field) ? IndexedParts : 0;
+                int count = field != null && typeof(Object).IsAssignableFrom(element) && Indexed(field) ? IndexedParts : 0;
                 var items = new List<object>();
                 for (int i = 0; i < count; i++)
                 {
@@ -354,7 +794,15 @@ namespace UnityEngine
             if (typeof(Object).IsAssignableFrom(type))
             {
                 if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
-                    return owner == null ? null : Part(type, name, owner, parts, out made);
+                {
+                    if (owner == null) return null;
+                    if (field != null && Prefab(field) && !type.IsAbstract)
+                    {
+                        made = "blank prefab";
+                        return Make(type, name, owner.GetType().Name + "." + name);
+                    }
+                    return Part(type, name, owner, parts, out made);
+                }
                 if (!IsArt(type)) return null;
                 var asset = Blank(type, name);
                 if (asset != null) made = "blank " + asset.GetType().Name;
@@ -385,6 +833,8 @@ namespace UnityEngine
         static Object Part(Type type, string name, Component owner, List<GameObject> parts, out string made)
         {
             made = null;
+            // A graphic part of a prefab whose kind the field leaves open is, blank, the plain one: an Image.
+            if (type == typeof(UI.Graphic) || type == typeof(UI.MaskableGraphic)) type = typeof(UI.Image);
             if (typeof(Component).IsAssignableFrom(type) && !typeof(Transform).IsAssignableFrom(type))
             {
                 for (int i = s_Filling.Count - 1; i >= 0; i--)

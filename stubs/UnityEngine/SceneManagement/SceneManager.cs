@@ -1,7 +1,8 @@
 // Unity engine stand-in: UnityEngine.SceneManagement. A scene is a name; loading one runs through the
 // frame loop (progress to 0.9, activation when allowed), destroys the objects of the old scene that
 // DontDestroyOnLoad did not keep, then builds the new scene's objects with the builder the start program
-// or a test registered for that name (EngineLoop-side: SceneManager.RegisterScene), if any.
+// or a test registered for that name (EngineLoop-side: SceneManager.RegisterScene); a scene with none is
+// art not written, made blank (Placeholders.BlankScene).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,7 +60,7 @@ namespace UnityEngine.SceneManagement
         internal static SceneInfo Info(int handle) { SceneInfo i; return s_Infos.TryGetValue(handle, out i) ? i : null; }
 
         /// Not Unity API: names a scene of the build (its build index is the order of registration) and the
-        /// code that creates its objects when it loads. Scenes not registered load empty.
+        /// code that creates its objects when it loads. Scenes without it load blank (Placeholders.BlankScene).
         public static void RegisterScene(string name, Action build = null)
         {
             if (!s_BuildScenes.Contains(name)) s_BuildScenes.Add(name);
@@ -161,13 +162,12 @@ namespace UnityEngine.SceneManagement
                 var old = s_Active;
                 if (load.Mode == LoadSceneMode.Single) s_Active = scene;
                 Action build;
-                if (s_Builders.TryGetValue(load.Name, out build) && build != null)
-                {
-                    var prev = s_Active;
-                    s_Active = scene;
-                    try { build(); } catch (Exception e) { EngineLoop.Report(e); }
-                    s_Active = prev;
-                }
+                if (!s_Builders.TryGetValue(load.Name, out build) || build == null)
+                    build = () => Placeholders.BlankScene(load.Name);
+                var prev = s_Active;
+                s_Active = scene;
+                try { build(); } catch (Exception e) { EngineLoop.Report(e); }
+                s_Active = prev;
                 if (load.Mode == LoadSceneMode.Single && activeSceneChanged != null) activeSceneChanged(old, scene);
                 if (sceneLoaded != null) sceneLoaded(scene, load.Mode);
                 load.Op.Finish();
