@@ -17,7 +17,8 @@
 //                            scan is by name: in the files declaring the class or its bases, the
 //                            method named as a method group, or called on a line that adds a
 //                            listener or delegate (AddListener, +=, =>, delegate); in other files,
-//                            the same with a receiver ("x.Method").
+//                            the same with a receiver ("x.Method"); not a line handing it to the
+//                            smoke-test driver, which calls it itself and is no input.
 //   tap <Class>.<Method> [argument] in <name or path>   the same, on the instance at or above that
 //                            object: the one whose handler the prefab's button there calls (a list's
 //                            node among its like).
@@ -594,13 +595,30 @@ namespace HostStandIn
 		static readonly Regex stringOrComment = new Regex("@\"(?:[^\"]|\"\")*\"|\"(?:[^\"\\\\]|\\\\.)*\"|'(?:[^'\\\\]|\\\\.)*'|//.*$");
 
 		/// <summary>
-		/// The src/ line (file:line: text) that wires the handler in code, or null. In the files that
-		/// declare type or one of its bases: the method named as a method group ("AddListener(M)",
-		/// "+= M", "= M;"), or called on a line that adds a listener or a delegate ("() => M()"). In
-		/// other files, the same with a receiver ("x.M").
+		/// The classes of the project's smoke-test driver (src/SmokeTest): during an unattended run it
+		/// calls a screen's handler itself after a delay, and does nothing otherwise. It is no input: a
+		/// line handing it a handler wires that handler to nothing a user touches.
+		/// </summary>
+		static Regex SmokeTestDriver()
+		{
+			var names = Sources().Where(f => f.Key.StartsWith("src/SmokeTest/"))
+				.SelectMany(f => f.Value.Select(l => Regex.Match(stringOrComment.Replace(l, ""), @"\bclass\s+(\w+)")).Where(x => x.Success).Select(x => x.Groups[1].Value)).ToList();
+			return names.Count == 0 ? null : new Regex(@"\b(" + string.Join("|", names.Select(Regex.Escape)) + @")\b");
+		}
+
+		static readonly Regex localDeclaration = new Regex(@"^\s*(?!(?:else|return|yield|await|new)\b)(?:var|[\w.]+(?:<[\w.,\s<>]*>)?(?:\[\])?)\s+(\w+)\s*=(?!=)");
+
+		/// <summary>
+		/// The src/ line (file:line: text) that wires the handler to an input in code, or null. In the
+		/// files that declare type or one of its bases: the method named as a method group
+		/// ("AddListener(M)", "+= M", "= M;", an argument), or called on a line that adds a listener or a
+		/// delegate ("() => M()"). In other files, the same with a receiver ("x.M"). Not a line that hands
+		/// it to the smoke-test driver (SmokeTestDriver); a local variable given the handler wires it
+		/// where a later line of its file passes the variable on (not to the driver).
 		/// </summary>
 		public static string WiredBy(Type type, string method)
 		{
+			var driver = SmokeTestDriver();
 			var classNames = new List<string>();
 			for (var t = type; t != null && t.Assembly == type.Assembly; t = t.BaseType) classNames.Add(t.Name);
 			var declares = new Regex(@"\b(class|struct)\s+(" + string.Join("|", classNames.Select(Regex.Escape)) + @")\b");
@@ -619,12 +637,22 @@ namespace HostStandIn
 				for (int i = 0; i < file.Value.Length; i++)
 				{
 					string line = stringOrComment.Replace(file.Value[i], "\"\"");
-					if (!line.Contains(method)) continue;
-					// The smoke test's automatic click (SmokeTestManager...TrySimple(() => M())) wires no button.
-					if (line.Contains("SmokeTestManager")) continue;
+					if (!line.Contains(method) || (driver != null && driver.IsMatch(line))) continue;
 					bool group = dottedGroup.IsMatch(line) || (own && bareGroup.IsMatch(line) && !Regex.IsMatch(line, @"\b(void|override|virtual|nameof)\b[^;]*\b" + m + @"\b"));
 					bool call = delegateLine.IsMatch(line) && (dottedCall.IsMatch(line) || (own && bareCall.IsMatch(line)));
-					if (group || call) return file.Key + ":" + (i + 1) + " (" + file.Value[i].Trim() + ")";
+					if (!group && !call) continue;
+					var local = localDeclaration.Match(line);
+					if (!local.Success) return file.Key + ":" + (i + 1) + " (" + file.Value[i].Trim() + ")";
+					var use = new Regex(@"(?<![\w.])" + Regex.Escape(local.Groups[1].Value) + @"\b");
+					// The later lines of the variable's block.
+					int depth = 0;
+					for (int j = i + 1; j < file.Value.Length && depth >= 0; j++)
+					{
+						string later = stringOrComment.Replace(file.Value[j], "\"\"");
+						if (use.IsMatch(later) && (driver == null || !driver.IsMatch(later)))
+							return file.Key + ":" + (j + 1) + " (" + file.Value[j].Trim() + ", given " + method + " on line " + (i + 1) + ")";
+						depth += later.Count(c => c == '{') - later.Count(c => c == '}');
+					}
 				}
 			}
 			return null;
