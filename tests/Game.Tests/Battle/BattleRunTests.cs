@@ -73,8 +73,8 @@ public class BattleRunTests : System.IDisposable
         return (BattleManager)typeof(BattlePackage).GetField("battleManager", Fields).GetValue(package);
     }
 
-    /// A deck of one rider (unit 10, its leader), master rows, the battle preload's assets, the
-    /// BattleMain scene's camera, then the Battle package as SceneManager opens it after the preload:
+    /// A deck of one rider (unit 10, its leader), master rows, the battle's Unity scene, the battle
+    /// preload's assets, then the Battle package as SceneManager opens it after the preload:
     /// AddPackage, then OnCreate with the scene parameters BattlePreloadPackage passes.
     static BattlePackage OpenBattle(Round round, App.Model.Battle battle)
     {
@@ -90,15 +90,16 @@ public class BattleRunTests : System.IDisposable
             new UnitAttribute { id = 2, vs_type = (int)UnitAttribute.UnitAttributeType.DamageRate, vs_attribute_1 = 10000, vs_attribute_2 = 10000 },
             new UnitAttribute { id = 2, vs_type = (int)UnitAttribute.UnitAttributeType.CriticalRate, vs_attribute_1 = 10000, vs_attribute_2 = 10000 } });
 
+        // The battle's Unity scene, loaded as SceneManager loads it for the package: not written, the
+        // engine stand-in makes it blank, with the main camera that the battle's camera rig is on.
+        var unityScene = SceneTable.GetUnitySceneName(SceneLabel.Battle);
+        UnityEngine.SceneManagement.SceneManager.LoadScene(unityScene);
+        Assert.True(EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == unityScene, 10));
+
         var start = new ResponseBattleStart { round_count = 1, round = round, supports = new Support[0] };
         var scene = new System.Collections.Hashtable { { "Stage", new Stage() }, { "Battle", battle }, { "Deck", deck },
             { "BattleStart", start }, { "EffectMap", new Dictionary<string, EffectObject>() } };
         Preload(scene);
-
-        // The BattleMain scene's 3D camera, which the battle UI manager takes up when it wakes.
-        var camera = new GameObject("Main3DCamera", typeof(Camera));
-        camera.tag = "MainCamera";
-        camera.AddComponent<BattleCamera>();
 
         var scenes = Singleton<SceneManager>.Instance;
         typeof(SceneManager).GetMethod("AddPackage", Fields).Invoke(scenes, new object[] { "Battle" });
@@ -134,9 +135,6 @@ public class BattleRunTests : System.IDisposable
             loaded.AddAnimationClip(id, Blank<AnimationClip>(id));
         }
         for (int i = 0; i < 10; i++) loaded.AddTexture("round_num" + i, Blank<Texture2D>("round_num" + i));
-        // The SpriteStudio effect the placeholder prefabs' attach controllers name: their
-        // TargetPrefabName is prefab data, blank ("") on a placeholder.
-        loaded.AddEffect("", Blank<GameObject>("SpriteStudio effect"));
     }
 
     static T Blank<T>(string name) where T : Object
