@@ -63,7 +63,7 @@ namespace GameServerStandIn
 			On("user/changeComment", c => { c.User.Comment = c.Get("comment"); return Ok(); });
 			On("user/useicon", c => { c.User.IconId = c.GetInt("icon_id"); return Ok(); });
 			On("user/changefavorite", c => { c.User.FavoriteId = c.GetInt("favorite_id"); return Ok(); });
-			On("user/open", c => { c.User.Status = "open"; return Ok(); });
+			On("user/open", OpenUser);
 			On("user/profile", c =>
 			{
 				UserState other;
@@ -111,9 +111,12 @@ namespace GameServerStandIn
 				{ "nickname", u.Nickname }, { "comment", u.Comment }, { "favorite_id", u.FavoriteId },
 				{ "icon_id", u.IconId }, { "status", u.Status }, { "login_num", 1 }, { "continue_login_num", 1 },
 				{ "last_login_date", Now() }, { "open_date", date }, { "platform", "android" },
-				{ "active_deck", 1 }, { "term_accepted", true }, { "termbbs_accepted", true },
+				{ "last_gasha_pay_only_date", "2000-01-01 00:00:00" }, { "last_stage_id", 0 }, { "last_stage_difficult", 0 },
+				{ "max_deck_cost", Masters["level"].First(l => Convert.ToInt32(l["level"]) == u.Level)["max_deck_cost"] },
+				{ "follow_num", u.Follows.Count },
+				{ "active_deck", 1 }, { "term_accepted", u.TermAccepted }, { "termbbs_accepted", u.TermBbsAccepted },
 				{ "option", new Dictionary<string, object> { { "push_system", 1 }, { "push_ap", 1 }, { "push_patrol", 1 }, { "push_friend", 1 }, { "push_guild_rival_pop", 1 }, { "bgm", 5 }, { "se", 5 } } },
-				{ "tutorial", new Dictionary<string, object> { { "done_navigation_ids", u.DoneNavigationIds }, { "step", u.TutorialStep }, { "default_name", "Player" + u.Uid } } },
+				{ "tutorial", TutorialBlock(u) },
 				{ "purchased_coin", u.PayCoin > 0 }, { "guild_id", 0 } };
 			var items = u.Items.Select((i, n) => new Dictionary<string, object> {
 				{ "id", n + 1 }, { "item_id", i.ItemId }, { "count", i.Count }, { "has_master_expiry", 0 } }).ToList();
