@@ -21,7 +21,7 @@ namespace GameServerStandIn
 			{
 				int step = c.GetInt("step");
 				if (step <= 0 || step > TutorialStepDone) return c.Error(400, "no such tutorial step: " + c.Get("step"), "Return");
-				if (c.User.Status != "open") c.User.TutorialStep = Math.Max(c.User.TutorialStep, step);
+				if (c.User.Status != "open") SetTutorialStep(c.User, step);
 				return Ok(new Dictionary<string, object> { { "step", c.User.TutorialStep } });
 			});
 			On("tutorial/loadNavigationScript", c =>
@@ -39,9 +39,17 @@ namespace GameServerStandIn
 				int id = Convert.ToInt32(row["id"]);
 				if (!u.DoneNavigationIds.Contains(id)) u.DoneNavigationIds.Add(id);
 				// An init navigation brings the user to its step (the step TutorialManager.NextScene reads next).
-				if ((string)row["type"] == "init" && u.Status != "open") u.TutorialStep = Math.Max(u.TutorialStep, Convert.ToInt32(row["init_step"]));
+				if ((string)row["type"] == "init" && u.Status != "open") SetTutorialStep(u, Convert.ToInt32(row["init_step"]));
 				return Ok(new Dictionary<string, object> { { "step", u.TutorialStep } });
 			});
+		}
+
+		/// <summary>The user's step goes forward only; the log says each change.</summary>
+		private void SetTutorialStep(UserState u, int step)
+		{
+			if (step <= u.TutorialStep) return;
+			Write("tutorial: user " + u.Uid + " step " + u.TutorialStep + " -> " + step);
+			u.TutorialStep = step;
 		}
 
 		private Dictionary<string, object> TutorialRow(int id)
@@ -55,8 +63,9 @@ namespace GameServerStandIn
 			var u = c.User;
 			if (u.Status == "open") return Ok();
 			if (u.TutorialStep < TutorialStepQuest) return c.Error(400, "tutorial not finished (step " + u.TutorialStep + ")", "Return");
+			SetTutorialStep(u, TutorialStepDone);
 			u.Status = "open";
-			u.TutorialStep = TutorialStepDone;
+			Write("tutorial: user " + u.Uid + " is open");
 			return Ok();
 		}
 
