@@ -15,8 +15,17 @@ namespace GameServerStandIn
 		private const int TutorialStepQuest = 20;
 		private const int TutorialStepDone = 21;
 
+		/// <summary>new_user's type for coins (the client's Receivable.Type.Coin).</summary>
+		private const int ReceivableCoin = 7;
+
 		private void RegisterTutorial()
 		{
+			// A new user's coins (new_user): the tutorial's gasha draw is paid with them.
+			onNewUser.Add(u =>
+			{
+				u.FreeCoin += Masters["new_user"].Where(r => Convert.ToInt32(r["type"]) == ReceivableCoin).Sum(r => Convert.ToInt32(r["count"]));
+				u.Coin = u.FreeCoin + u.PayCoin;
+			});
 			On("tutorial/done", c =>
 			{
 				int step = c.GetInt("step");
