@@ -1,10 +1,14 @@
 // Stand-in for the native side of the Sollevik platform SDK (the Android library the game's
-// Sollevik services call): a plain local sign-in and billing service. The device account and its
-// session are kept in PlayerPrefs; replies go back through the SDK's handler objects the way the
-// native library sends them (handler method + JSON). Billing answers unpaid: a purchase passes only
-// for a product a test has marked paid with PurchaseAndroidService.SetPaid.
+// Sollevik services call): a plain local sign-in service, inherit codes and reset tokens. The
+// device's account is kept in a file of the SDK's own in the app's data folder (not in the game's
+// PlayerPrefs, which the game wipes after an account transfer); the platform's side (codes issued,
+// reset tokens pending) is kept in this process. A session id names its account ("<guid>.<nonce>"),
+// the way the game server learns a session's account from the platform. Replies go back through the
+// SDK's handler objects the way the native library sends them (handler method + JSON). Billing is in
+// SollevikBilling.cs.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using JsonFx;
 using UnityEngine;
 
@@ -13,8 +17,7 @@ namespace Sollevik
 	/// <summary>State of the native SDK stand-in and the way it replies to the handlers.</summary>
 	public static class SollevikNative
 	{
-		public const string DeviceGuidKey = "sollevik.device.guid";
-		public const string DeviceSessionKey = "sollevik.device.session";
+		public const string DeviceFileName = "sollevik_device.txt";
 		public const string AppId = "standin";
 
 		/// <summary>The session of the last sign-in, null before one.</summary>
@@ -23,27 +26,59 @@ namespace Sollevik
 		/// <summary>Inherit codes issued: code to (account guid, password).</summary>
 		public static readonly Dictionary<string, KeyValuePair<string, string>> InheritCodes = new Dictionary<string, KeyValuePair<string, string>>();
 
+		/// <summary>Reset tokens the platform holds for an account (guid to token), handed out with its sessions until used.</summary>
+		public static readonly Dictionary<string, string> ResetTokens = new Dictionary<string, string>();
+
+		/// <summary>Forgets the platform's state and this device's account.</summary>
 		public static void Reset()
 		{
 			CurrentSession = null;
 			InheritCodes.Clear();
+			ResetTokens.Clear();
 			PurchaseAndroidService.ClearPaid();
+			if (File.Exists(DeviceFile())) File.Delete(DeviceFile());
+		}
+
+		/// <summary>The platform issues a reset token for the account (as its support would); its next sign-in carries it.</summary>
+		public static string IssueResetToken(string guid)
+		{
+			string token = Guid.NewGuid().ToString("N");
+			ResetTokens[guid] = token;
+			return token;
+		}
+
+		static string DeviceFile()
+		{
+			return Path.Combine(Application.persistentDataPath, DeviceFileName);
+		}
+
+		/// <summary>A new session id of the account: it names the account's guid.</summary>
+		public static string NewSessionId(string guid)
+		{
+			return guid + "." + Guid.NewGuid().ToString("N");
+		}
+
+		/// <summary>Keeps the device's account and session in the SDK's file.</summary>
+		public static void StoreDevice(string guid, string sessionId)
+		{
+			File.WriteAllLines(DeviceFile(), new[] { guid, sessionId });
 		}
 
 		/// <summary>Signs the device in: its stored account, or a new guest account on first use.</summary>
 		public static Session SignInDevice()
 		{
-			string guid = PlayerPrefs.GetString(DeviceGuidKey, string.Empty);
-			string sessionId = PlayerPrefs.GetString(DeviceSessionKey, string.Empty);
+			string[] stored = File.Exists(DeviceFile()) ? File.ReadAllLines(DeviceFile()) : new string[0];
+			string guid = stored.Length == 2 ? stored[0] : string.Empty;
+			string sessionId = stored.Length == 2 ? stored[1] : string.Empty;
 			if (string.IsNullOrEmpty(guid) || string.IsNullOrEmpty(sessionId))
 			{
 				guid = Guid.NewGuid().ToString();
-				sessionId = Guid.NewGuid().ToString("N");
-				PlayerPrefs.SetString(DeviceGuidKey, guid);
-				PlayerPrefs.SetString(DeviceSessionKey, sessionId);
-				PlayerPrefs.Save();
+				sessionId = NewSessionId(guid);
+				StoreDevice(guid, sessionId);
 			}
-			CurrentSession = new Session { SessionId = sessionId, Guid = guid, AppId = AppId };
+			string resetToken;
+			ResetTokens.TryGetValue(guid, out resetToken);
+			CurrentSession = new Session { SessionId = sessionId, Guid = guid, AppId = AppId, ResetToken = resetToken };
 			return CurrentSession;
 		}
 
@@ -150,7 +185,10 @@ namespace Sollevik
 			AuthorizeWithCode(code, password, false, lang, onSuccess, onCancel, onError);
 		}
 
-		/// <summary>A code issued on this SDK with its password moves the device to that account.</summary>
+		/// <summary>
+		/// A code issued on the platform, with its password, moves the device to the account that
+		/// issued it (an exclusive transfer uses the code up).
+		/// </summary>
 		public void AuthorizeWithCode(string code, string password, bool isExclusive, string lang, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
 		{
 			Listen(onSuccess, onCancel, onError);
@@ -160,17 +198,27 @@ namespace Sollevik
 				Fail(Error.INVALID_CREDENTIALS, "invalid code or password");
 				return;
 			}
-			PlayerPrefs.SetString(SollevikNative.DeviceGuidKey, entry.Key);
-			PlayerPrefs.SetString(SollevikNative.DeviceSessionKey, Guid.NewGuid().ToString("N"));
-			PlayerPrefs.Save();
+			if (isExclusive) SollevikNative.InheritCodes.Remove(code);
+			SollevikNative.StoreDevice(entry.Key, SollevikNative.NewSessionId(entry.Key));
 			Session session = SollevikNative.SignInDevice();
 			SollevikNative.Send<AuthorizationHandler>(h => h.DidAuthorize(SollevikNative.Json(session)));
 		}
 
+		/// <summary>The reset token the platform holds for the device's account is used up; the account is signed in anew.</summary>
 		public void Reset(string resetToken, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
 		{
 			Listen(onSuccess, onCancel, onError);
-			Fail(Error.INVALID_ACCOUNT_RECOVERY_TOKEN, "invalid reset token");
+			Session current = SollevikNative.CurrentSession;
+			string pending;
+			if (current == null || !SollevikNative.ResetTokens.TryGetValue(current.Guid, out pending) || pending != resetToken)
+			{
+				Fail(Error.INVALID_ACCOUNT_RECOVERY_TOKEN, "invalid reset token");
+				return;
+			}
+			SollevikNative.ResetTokens.Remove(current.Guid);
+			SollevikNative.StoreDevice(current.Guid, SollevikNative.NewSessionId(current.Guid));
+			Session session = SollevikNative.SignInDevice();
+			SollevikNative.Send<AuthorizationHandler>(h => h.DidAuthorize(SollevikNative.Json(session)));
 		}
 
 		public void LoginByFacebook(string lang, Action<Session> onSuccess, Action onCancel, Action<Error> onError)
