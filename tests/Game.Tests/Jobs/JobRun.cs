@@ -12,10 +12,12 @@
 //                           and downloads kept) and boots it to the title.
 //   JobRun.Run(command)     one device command (HostDevice.Run), JobRun.Screen() the read-out.
 //
-// Cost: one boot and one tutorial run for each AtMyPage call. Call it once per test class: make
-// the class take IClassFixture<JobRun.AtMyPageFixture> and let its tests share that program (each
-// test goes on from the screen the one before left, or back to My page itself); tests of one class
-// run one at a time, and the engine stand-in's state is static, so classes never run together.
+// Cost: one boot and one tutorial run for each AtMyPage call (about 25 s: the boot 3 s, the
+// tutorial battle 13 s). Call it once per test class: make the class take
+// IClassFixture<JobRun.AtMyPageFixture> and let its tests share that program and user (each test
+// goes on from the screen the one before left, or back to My page itself); tests of one class run
+// one at a time, and the engine stand-in's state is static, so classes never run together.
+// The program and the server stay in the process: the server keeps every user made.
 using System;
 using System.IO;
 using System.Linq;
