@@ -5,7 +5,8 @@
 // SettleFrames frames are run for it).
 //   tap <name or path>       a finger's touch on the first active object of that name on the screen,
 //                            front to back (SceneManager's canvases by sorting order, in each the
-//                            last sibling's subtree first), or on the path under a canvas, through
+//                            last sibling's subtree first), or on the path under a canvas (or the
+//                            first object whose path ends with the one given), through
 //                            the EventSystem stand-in: pointer down up its parents, a frame, pointer
 //                            up, and the click when the same object takes it. Behind an open popup
 //                            the touch lands on SceneManager's popup collider: nothing happens.
@@ -20,9 +21,7 @@
 //   type <name or path> <text>   taps the InputField (a quoted name may hold spaces), then answers
 //                            its touch keyboard with the text and Done; where the field opened no
 //                            keyboard, the text is keyed in and ended with the Enter key.
-//   back                     the Android back key: Input.GetKeyDown(KeyCode.Escape) for one frame;
-//                            while the Input stand-in holds no key state (no Input.keysDown), what
-//                            AndroidBackKeyHandler.Update does on that key.
+//   back                     the Android back key: Input.GetKeyDown(KeyCode.Escape) for one frame.
 //   wait <frames>            runs that many frames.
 //   until <SceneLabel> [frames]   runs frames until that scene's package is open and settled.
 //   screen                   the screen read out: the scene and its package, the popups and modules
@@ -322,7 +321,8 @@ namespace HostStandIn
 					if (t == null && canvas.name == first) t = Child(canvas, after);
 					if (t != null && Active(t.gameObject)) return t.gameObject;
 				}
-				return null;
+				// Else the first object front to back whose path ends with it.
+				return FrontToBack().FirstOrDefault(go => PathOf(go).EndsWith("/" + path));
 			}
 			return FrontToBack().FirstOrDefault(go => go.name == nameOrPath);
 		}
@@ -595,23 +595,10 @@ namespace HostStandIn
 
 		static void Back()
 		{
-			// The Input stand-in's key state, where it has one (keysDown: the keys down this frame).
-			var keysDown = typeof(Input).GetField("keysDown", BindingFlags.Public | BindingFlags.Static);
-			if (keysDown != null)
-			{
-				keysDown.SetValue(null, new[] { KeyCode.Escape });
-				try { RunFrames(() => false, 1); }
-				finally { keysDown.SetValue(null, new KeyCode[0]); }
-				Say("back: the Android back key (Input.GetKeyDown(KeyCode.Escape) for one frame)");
-				return;
-			}
-			// Without it: what AndroidBackKeyHandler.Update does on that key.
-			var handler = UnityEngine.Object.FindObjectOfType<App.Util.AndroidBackKeyHandler>();
-			if (handler == null) throw new HostDeviceException("back: no AndroidBackKeyHandler in the scene");
-			Say("back: the Android back key (the Input stand-in has no key state: AndroidBackKeyHandler.OnClickAndroidBackButton, as its Update calls it on KeyCode.Escape)");
-			try { typeof(App.Util.AndroidBackKeyHandler).GetMethod("OnClickAndroidBackButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(handler, null); }
-			catch (TargetInvocationException e) { EngineLoop.Exceptions.Add(e.InnerException); }
-			RunFrames(() => false, 1);
+			Input.keysDown = new[] { KeyCode.Escape };
+			try { RunFrames(() => false, 1); }
+			finally { Input.keysDown = new KeyCode[0]; }
+			Say("back: the Android back key (Input.GetKeyDown(KeyCode.Escape) for one frame)");
 		}
 
 		// ---- screen ----
