@@ -20,6 +20,12 @@ namespace Sollevik
 		public const string DeviceFileName = "sollevik_device.txt";
 		public const string AppId = "standin";
 
+		/// <summary>
+		/// The SDK's settings, which the build carries as the text asset Resources/SollevikConfig
+		/// (ConfigUtility reads it): the application, its store and the URL scheme of its web pages' messages.
+		/// </summary>
+		public const string ConfigJson = "{\"applicationId\":\"" + AppId + "\",\"store\":\"googleplay\",\"urlScheme\":\"standin://\"}";
+
 		/// <summary>The session of the last sign-in, null before one.</summary>
 		public static Session CurrentSession;
 

@@ -8,9 +8,9 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
 	/// <summary>
-	/// The title's own jobs and the Other menu's (issues 14 and 16), driven through the host's
-	/// device from the start: the options popup, the inherit code issued in Other and entered on a
-	/// fresh start, the reset token, and loading all assets.
+	/// The title's own jobs (issues 14 and 16), driven through the host's device from the start on
+	/// a new device each (the boot ends at the title): the options popup, the reset token, and
+	/// loading all assets. The inherit code entered on the title is OtherMenuTests', where it is issued.
 	/// </summary>
 	public class TitleOtherTests : IDisposable
 	{
@@ -129,6 +129,142 @@ namespace Game.Tests.Jobs
 			Assert.All(AssetBundleManager.GetAllAssetBundleNames(), name => Assert.Contains(bundles + name, fetched));
 			Assert.All(ResourceManager.Instance.AdxAssetLoader.GetCrcCheckList().Keys, zip => Assert.Contains(sounds + zip, fetched));
 			Assert.Contains("popups: none", HostDevice.Run("screen"));
+		}
+	}
+
+	/// <summary>
+	/// The Other menu's jobs (issue 16 jobs 7 and 8, and the inherit code of issue 14) on one
+	/// program that a new user's tutorial run brought to My page: each test goes to Other from the
+	/// screen the one before left.
+	/// </summary>
+	public class OtherMenuTests : IClassFixture<JobRun.AtMyPageFixture>
+	{
+		static void AtOther()
+		{
+			if (SceneManager.Instance.NowScene == SceneLabel.Other) return;
+			JobRun.Run("tap otherButtonObject/button");
+			JobRun.Run("until Other");
+		}
+
+		/// <summary>
+		/// News, help and terms open in the web view (it loads their pages, raises its events and is
+		/// shown) and close; the options popup opens and closes; the opening movie returns to Other
+		/// when it ends, and on Skip.
+		/// </summary>
+		[Fact]
+		public void OtherMenuShowsItsWebViewsTheOptionsAndTheOpeningMovie()
+		{
+			AtOther();
+			foreach (var page in new[] { "notificationButton webview/news/index", "helpButton webview/help/index", "contractButton https://legal.publisher.example/terms/game" })
+			{
+				var parts = page.Split(' ');
+				JobRun.Run("tap " + parts[0]);
+				// The page is read a second before its close button is touched.
+				JobRun.Run("wait 60");
+				Assert.Contains("WebViewModule", JobRun.Run("screen"));
+				var view = UnityEngine.Object.FindObjectOfType<UniWebView>();
+				Assert.Contains(parts[1], view.currentUrl);
+				Assert.True(view.IsShowing);
+				Assert.Equal(!parts[1].StartsWith("https"), view.currentUrl.Contains("_ss=" + App.Core.Cert.ApiSessionId));
+				JobRun.Run("tap WebViewModule.OnClickCloseButton");
+				Assert.DoesNotContain("WebViewModule", JobRun.Run("screen"));
+			}
+
+			int before = HostStart.Server.Requests.Count;
+			JobRun.Run("tap optionButton");
+			Assert.Contains("popups: OptionPopup", JobRun.Run("screen"));
+			JobRun.Run("tap OptionPopup.OnClickClose");
+			Assert.Contains("popups: none", JobRun.Run("screen"));
+			Assert.DoesNotContain(HostStart.Server.Requests.Skip(before), r => r.Path == "option/update");
+
+			JobRun.Run("tap movieButton");
+			JobRun.Run("until Opening");
+			JobRun.Run("until Other");
+			JobRun.Run("tap movieButton");
+			JobRun.Run("until Opening");
+			JobRun.Run("tap OpeningPackage.OnClickSkipButton");
+			JobRun.Run("until Other");
+		}
+
+		/// <summary>
+		/// Loading all assets from Other: every asset bundle and sound archive comes from the server,
+		/// and the popup's close goes back to Other, the screen before LoadAll in the scene history.
+		/// </summary>
+		[Fact]
+		public void LoadAllFromOtherDownloadsEverythingAndReturnsToOther()
+		{
+			AtOther();
+			JobRun.Run("tap optionButton");
+			JobRun.Run("tap OptionPopup.OnClickDownloadButton");
+			JobRun.Run("tap UI.Module.Common.ConfirmPopup.OnClickYesButton");
+			JobRun.Run("until LoadAll");
+			Assert.Contains("popups: CommonPopup", JobRun.Run("screen"));
+			Assert.Equal(SceneLabel.Other, SceneManager.Instance.GetSceneLabel(1));
+			JobRun.Run("tap CommonPopup.OnClickOK");
+			JobRun.Run("until Other");
+
+			var fetched = HostStart.Server.Requests.Where(r => r.Status == 200).Select(r => r.Path).ToList();
+			string version = HostStart.Server.AbVersion.ToString("x8");
+			Assert.All(AssetBundleManager.GetAllAssetBundleNames(), name => Assert.Contains("asset/" + version + "/Android/" + name, fetched));
+			Assert.All(ResourceManager.Instance.AdxAssetLoader.GetCrcCheckList().Keys, zip => Assert.Contains("asset/" + version + "/Common/Sounds/" + zip, fetched));
+		}
+
+		/// <summary>
+		/// The inherit code: issued in Other with a password (one of 3 letters refused), entered on
+		/// the title of a new device (a code of 9 characters refused): the platform hands back the
+		/// issuing account, cert/index finds its user and the title loads that user, not the new
+		/// device's guest; it goes on to My page.
+		/// </summary>
+		[Fact]
+		public void AnInheritCodeIssuedInOtherLoadsItsUserOnANewDevice()
+		{
+			long issuer = UserData.OwnUser.uid;
+			string issuerGuid = Sollevik.SollevikNative.CurrentSession.Guid;
+			AtOther();
+			JobRun.Run("tap dataButton");
+			JobRun.Run("type passwordInput abc");
+			JobRun.Run("tap InheritCodePopup.OnClickOKButton");
+			Assert.Contains("popups: InheritCodePopup 'Canvas4_ForeFront/InheritCodePopup(Clone)', ErrorPopup", JobRun.Run("screen"));
+			Assert.Empty(Sollevik.SollevikNative.InheritCodes);
+			JobRun.Run("tap ErrorPopup.OnClickClose");
+			JobRun.Run("type passwordInput abc123");
+			JobRun.Run("tap InheritCodePopup.OnClickOKButton");
+			var shown = JobRun.Run("screen");
+			Assert.Contains("popups: InheritCodeCompletePopup", shown);
+			var issued = Sollevik.SollevikNative.InheritCodes.Single();
+			Assert.Equal(issuerGuid, issued.Value.Key);
+			Assert.Contains("idLabel: text \"" + issued.Key + "\"", shown);
+			Assert.Contains("passwordLabel: text \"abc123\"", shown);
+
+			// A new device: its boot makes a guest user of its own.
+			HostStart.Log = s => { };
+			Sollevik.Service.Initialize();
+			HostStart.Begin(Path.Combine(Path.GetTempPath(), "game-inherit-test-" + Guid.NewGuid().ToString("N")));
+			Assert.True(HostStart.Run(3000), HostStart.StopReason);
+			long guest = UserData.OwnUser.uid;
+			Assert.NotEqual(issuer, guest);
+
+			JobRun.Run("tap TitlePackage.OnClickDataInheritButton");
+			JobRun.Run("type idInput " + issued.Key.Substring(1));
+			JobRun.Run("type passwordInput abc123");
+			JobRun.Run("tap InheritSubmitPopup.OnClick");
+			Assert.Contains("popups: InheritSubmitPopup 'Canvas4_ForeFront/InheritSubmitPopup(Clone)', InheritCodeErrorPopup", JobRun.Run("screen"));
+			JobRun.Run("tap InheritCodeErrorPopup.OnClickClose");
+			JobRun.Run("type idInput " + issued.Key);
+			JobRun.Run("tap InheritSubmitPopup.OnClick");
+			JobRun.Run("tap InheritConfirmPopup.OnClick");
+			JobRun.UntilShown("popups: InheritSubmitCompletePopup");
+
+			Assert.Equal(issuer, UserData.OwnUser.uid);
+			Assert.Equal(issuerGuid, Sollevik.SollevikNative.CurrentSession.Guid);
+			Assert.Equal(issuer, HostStart.Server.FindAccount(issuerGuid).Uid);
+			Assert.Contains(HostStart.Server.Requests, r => r.Path == "user/inherit" && r.Form["guid"] == issuerGuid);
+
+			JobRun.Run("tap InheritSubmitCompletePopup.OnClickClose");
+			JobRun.Run("tap TitlePackage.OnTapScreen");
+			JobRun.Run("tap ConfirmPopup.OnClickYesButton");
+			JobRun.Run("until MyPage");
+			Assert.Contains("nicknameText: text \"" + HostStart.Server.FindUser(issuer).Nickname + "\"", JobRun.Run("screen"));
 		}
 	}
 }
