@@ -335,7 +335,7 @@ namespace GameServerStandIn
 			Account a;
 			if (!accountsByBridge.TryGetValue(bridge, out a))
 			{
-				a = new Account { BridgeSessionId = bridge, Guid = System.Guid.NewGuid().ToString() };
+				a = PlatformAccount(bridge);
 				accountsByBridge[bridge] = a;
 			}
 			if (a.ApiSessionId != null && (ss.StartsWith("delete_") || !accountsByApiSession.ContainsKey(a.ApiSessionId)))
@@ -378,12 +378,11 @@ namespace GameServerStandIn
 			"guild/confirm", "guild/create", "guild/edit", "guild/expel", "guild/getScouts", "guild/info",
 			"guild/leave", "guild/mb/delete", "guild/mb/list", "guild/mb/next", "guild/mb/post", "guild/members",
 			"guild/permission", "guild/recommandlist", "guild/reject", "guild/scoutConfirm", "guild/search",
-			"guild/useRivalPopType", "guild/userScout", "item/create", "option/update",
+			"guild/useRivalPopType", "guild/userScout", "item/create",
 			"patrol/cancel", "patrol/complete", "patrol/list", "patrol/shortcut", "patrol/start",
 			"present/receiveAll", "present/receiveOne", "quest/feature", "review/decline", "review/increase",
 			"review/reward", "review/show",
 			"term/accept", "term/bbsaccept",
-			"user/inherit", "user/reset",
 			"friend/thank", "friend/thanksall", "friend/unitstatus", "friend/report",
 			"feature/gvgPortal", "feature/gvgLoad", "feature/gcLoad", "feature/gcSupplyList", "feature/gcSupply",
 			"feature/gcFloorInfo", "feature/gcContributions", "feature/gvgRescueRequest", "feature/gvgRescueList",

@@ -115,7 +115,6 @@ namespace GameServerStandIn
 				{ "max_deck_cost", Masters["level"].First(l => Convert.ToInt32(l["level"]) == u.Level)["max_deck_cost"] },
 				{ "follow_num", u.Follows.Count },
 				{ "active_deck", 1 }, { "term_accepted", u.TermAccepted }, { "termbbs_accepted", u.TermBbsAccepted },
-				{ "option", new Dictionary<string, object> { { "push_system", 1 }, { "push_ap", 1 }, { "push_patrol", 1 }, { "push_friend", 1 }, { "push_guild_rival_pop", 1 }, { "bgm", 5 }, { "se", 5 } } },
 				{ "tutorial", TutorialBlock(u) },
 				{ "purchased_coin", u.PayCoin > 0 }, { "guild_id", 0 } };
 			var items = u.Items.Select((i, n) => new Dictionary<string, object> {

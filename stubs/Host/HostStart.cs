@@ -67,6 +67,8 @@ namespace HostStandIn
 			Directory.CreateDirectory(runFolder);
 			RunFolder = runFolder;
 			EngineLoop.Reset(runFolder);
+			// The platform SDK's settings file, a text asset of the build's Resources.
+			EngineLoop.AddResource(Sollevik.ConfigUtility.SdkConfigResource, new TextAsset(Sollevik.SollevikNative.ConfigJson));
 			// The player the game is built for (its platform SDK factory is the Android one).
 			Application.platform = RuntimePlatform.Android;
 			Log("[host] Application.platform = " + Application.platform);
