@@ -25,9 +25,12 @@
 //   wait <frames>            runs that many frames.
 //   until <SceneLabel> [frames]   runs frames until that scene's package is open and settled.
 //   screen                   the screen read out: the scene and its package, the popups and modules
-//                            open, each active Text, InputField and Toggle and each button with
-//                            whether it is interactable, back to front, by path.
-// The log (HostStart.Log) names each command, each scene change and what the command did;
+//                            open, the BGM playing and the last SE, each active Text, InputField and
+//                            Toggle and each button with whether it is interactable, back to front, by path.
+//   maintenance on|off       the server's operators start or end a maintenance (HostStart.Server.Maintenance):
+//                            meanwhile the server refuses the API requests.
+// The log (HostStart.Log) names each command, each scene change, what the command did and each cue
+// the CRI stand-in plays (from the first command on);
 // HostStart's report adds the packages opened, the server's requests and the frame loop's exceptions.
 // Test API, after HostStart.Begin and HostStart.Run:
 //   HostDevice.Run(command)      runs one command, returns its output (the lines it logged, or the
@@ -68,6 +71,11 @@ namespace HostStandIn
 		static StringBuilder output;
 		static SceneLabel loggedScene;
 
+		static HostDevice()
+		{
+			CriAtomSource.Played = LogCue;
+		}
+
 		/// <summary>Runs each command line of the script; false when one failed (the rest are skipped).</summary>
 		public static bool RunScript(TextReader script)
 		{
@@ -106,7 +114,8 @@ namespace HostStandIn
 				case "screen":
 					foreach (var line in Screen().TrimEnd('\n').Split('\n')) Print(line);
 					break;
-				default: throw new HostDeviceException("unknown command '" + verb + "' (tap, type, back, wait, until, screen)");
+				case "maintenance": Maintenance(rest); break;
+				default: throw new HostDeviceException("unknown command '" + verb + "' (tap, type, back, wait, until, screen, maintenance)");
 			}
 			return output.ToString();
 		}
@@ -601,9 +610,49 @@ namespace HostStandIn
 			Say("back: the Android back key (Input.GetKeyDown(KeyCode.Escape) for one frame)");
 		}
 
+		// ---- maintenance ----
+
+		static void Maintenance(string rest)
+		{
+			if (rest != "on" && rest != "off") throw new HostDeviceException("maintenance: on or off, not '" + rest + "'");
+			HostStart.Server.Maintenance = rest == "on";
+			Say("maintenance " + rest + ": the server " + (rest == "on" ? "refuses the API requests" : "answers again"));
+		}
+
+		// ---- sound ----
+
+		/// <summary>The log's line for a cue the CRI stand-in was told to play.</summary>
+		static void LogCue(CriAtomSource source)
+		{
+			string what = "cue '" + source.cueName + "' of cue sheet '" + source.cueSheet + "'";
+			if (source.status == CriAtomSource.Status.Error)
+				Print("[sound] " + source.name + ": " + what + " does not play: " + source.playError);
+			else
+				Print("[sound] " + source.name + " plays " + what + " (" + AcbOf(source.cueSheet) + ")");
+		}
+
+		/// <summary>Where the cue sheet's cues come from: its ACB file, or none here (a built-in sheet, art not written: any cue plays).</summary>
+		static string AcbOf(string cueSheet)
+		{
+			var sheet = CriAtom.GetCueSheet(cueSheet);
+			if (sheet == null) return "no such cue sheet";
+			string path = Path.IsPathRooted(sheet.acbFile) ? sheet.acbFile : Path.Combine(Application.streamingAssetsPath, sheet.acbFile);
+			return File.Exists(path) ? "ACB " + Path.GetFileName(path) + " downloaded" : "built-in ACB " + sheet.acbFile + " not here: any cue plays";
+		}
+
+		/// <summary>The sound manager's BGM playing and its last SE, or null before there is one.</summary>
+		static string Sound()
+		{
+			var sound = Singleton<App.SoundManager>.CachedInstance;
+			if (sound == null || sound.bgmSource == null || sound.seSource == null) return null;
+			Func<CriAtomSource, string> cue = source => source.status == CriAtomSource.Status.Playing
+				? "'" + source.cueName + "' (cue sheet " + source.cueSheet + ")" : "none";
+			return "BGM " + cue(sound.bgmSource) + ", last SE " + cue(sound.seSource);
+		}
+
 		// ---- screen ----
 
-		/// <summary>The screen read out: scene and package, popups, modules, then each active text, field, toggle and button, back to front.</summary>
+		/// <summary>The screen read out: scene and package, popups, modules, sound, then each active text, field, toggle and button, back to front.</summary>
 		public static string Screen()
 		{
 			var text = new StringBuilder();
@@ -621,6 +670,8 @@ namespace HostStandIn
 				(string.IsNullOrEmpty(p.Title) ? "" : " \"" + p.Title + "\"")))) + "\n");
 			var modules = ordered.Select(go => Held<ModuleBase>(go.transform)).Where(mod => mod != null && !(mod is PopupBase) && mod.isActiveAndEnabled).ToList();
 			text.Append("  modules: " + (modules.Count == 0 ? "none" : string.Join(", ", modules.Select(mod => mod.GetType().Name + " '" + PathOf(mod.gameObject) + "'"))) + "\n");
+			string sound = Sound();
+			if (sound != null) text.Append("  sound: " + sound + "\n");
 			foreach (var go in ordered)
 			{
 				foreach (var c in go.GetComponents<Component>())

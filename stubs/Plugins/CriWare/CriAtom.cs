@@ -3,7 +3,8 @@
 // the cue names their ACB file lists, and a source keeps its cue sheet, cue name, volume and playback
 // status. An ACB file here is the stand-ins' own plain format (the game-server stand-in's sound zips
 // carry it): JSON {"cueSheet": "<name>", "cues": ["<cue name>", ...]}. A sheet whose ACB file is not
-// here (the built-in sheets under StreamingAssets are art not written) plays any cue.
+// here (the built-in sheets under StreamingAssets are art not written) plays any cue. Each Play is told
+// to CriAtomSource.Played (the host logs the cue that plays).
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -133,23 +134,24 @@ public class CriAtomSource : MonoBehaviour
 
 	public Status status { get; private set; }
 
+	/// <summary>Why the last Play ended in the Error status; empty when the cue plays.</summary>
+	public string playError { get; private set; }
+
+	/// <summary>Told of each Play, once the source's status says whether its cue plays.</summary>
+	public static System.Action<CriAtomSource> Played;
+
 	/// <summary>Starts the cue; with no such cue sheet added, or no such cue in it, it ends in the Error status.</summary>
 	public void Play()
 	{
 		CriAtomCueSheet sheet = CriAtom.GetCueSheet(cueSheet);
+		playError = string.Empty;
 		if (sheet == null)
-		{
-			Debug.LogError("[CRIWARE] Cue sheet \"" + cueSheet + "\" is not added.");
-			status = Status.Error;
-			return;
-		}
-		if (sheet.cueNames != null && !sheet.cueNames.Contains(cueName))
-		{
-			Debug.LogError("[CRIWARE] Cue \"" + cueName + "\" is not in cue sheet \"" + cueSheet + "\".");
-			status = Status.Error;
-			return;
-		}
-		status = Status.Playing;
+			playError = "Cue sheet \"" + cueSheet + "\" is not added.";
+		else if (sheet.cueNames != null && !sheet.cueNames.Contains(cueName))
+			playError = "Cue \"" + cueName + "\" is not in cue sheet \"" + cueSheet + "\".";
+		if (playError.Length > 0) Debug.LogError("[CRIWARE] " + playError);
+		status = playError.Length > 0 ? Status.Error : Status.Playing;
+		if (Played != null) Played(this);
 	}
 
 	public void Stop()
