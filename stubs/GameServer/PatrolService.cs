@@ -37,9 +37,7 @@ namespace GameServerStandIn
 		private static readonly int[] PatrolDurations = { 60, 180, 480 };
 		/// <summary>The patrol navigation (TutorialManager.NavigationId.FuncPatrol), whose own patrol completes at once.</summary>
 		private const int PatrolNavigationId = 204001;
-		private const string DateFormat = "yyyy-MM-dd HH:mm:ss";
-		/// <summary>The client's Receivable.Type of coins (items, cash: UnitService's).</summary>
-		private const int ReceivableCoin = 7;
+		private const string PatrolDateFormat = "yyyy-MM-dd HH:mm:ss";
 
 		private void RegisterPatrol()
 		{
@@ -56,7 +54,7 @@ namespace GameServerStandIn
 		private IEnumerable<Dictionary<string, object>> PatrolRows(UserState u)
 		{
 			var now = DateTime.Now;
-			return Masters["patrol"].Where(p => PatrolInt(p, "unlock_level") <= u.Level && InSession(p, now));
+			return Masters["patrol"].Where(p => PatrolInt(p, "unlock_level") <= u.Level && PatrolInSession(p, now));
 		}
 
 		private static int PatrolInt(Dictionary<string, object> row, string key)
@@ -65,10 +63,10 @@ namespace GameServerStandIn
 		}
 
 		/// <summary>Patrol.IsInSession: within start_date..end_date, within start_time..end_time (empty: all day), on day_of_week (9: every day).</summary>
-		private static bool InSession(Dictionary<string, object> p, DateTime now)
+		private static bool PatrolInSession(Dictionary<string, object> p, DateTime now)
 		{
-			var start = DateTime.ParseExact((string)p["start_date"], DateFormat, CultureInfo.InvariantCulture);
-			var end = DateTime.ParseExact((string)p["end_date"], DateFormat, CultureInfo.InvariantCulture);
+			var start = DateTime.ParseExact((string)p["start_date"], PatrolDateFormat, CultureInfo.InvariantCulture);
+			var end = DateTime.ParseExact((string)p["end_date"], PatrolDateFormat, CultureInfo.InvariantCulture);
 			if (now < start || now > end) return false;
 			int day = PatrolInt(p, "day_of_week");
 			if (day != 9 && (int)now.DayOfWeek != day) return false;
@@ -91,7 +89,7 @@ namespace GameServerStandIn
 			var patrol = new Dictionary<string, object>(row);
 			var state = UserPatrolOf(u, PatrolInt(row, "id"));
 			patrol["user_patrol"] = new Dictionary<string, object> {
-				{ "status", state.Status }, { "deck_id", state.DeckId }, { "start_date", state.StartDate.ToString(DateFormat) }, { "duration", state.Duration } };
+				{ "status", state.Status }, { "deck_id", state.DeckId }, { "start_date", state.StartDate.ToString(PatrolDateFormat) }, { "duration", state.Duration } };
 			return patrol;
 		}
 
@@ -104,7 +102,7 @@ namespace GameServerStandIn
 		{
 			var u = c.User;
 			var row = PatrolRows(u).FirstOrDefault(p => PatrolInt(p, "id") == c.GetInt("patrol_id"));
-			if (u.Level < PatrolConstant("patrol_unlock_level", 0) || row == null) return c.Error(400, "no such patrol open: " + c.Get("patrol_id"), "Return");
+			if (u.Level < ConstantInt("patrol_unlock_level", 0) || row == null) return c.Error(400, "no such patrol open: " + c.Get("patrol_id"), "Return");
 			var state = UserPatrolOf(u, PatrolInt(row, "id"));
 			if (state.IsOut) return c.Error(400, "the patrol is out already", "Return");
 			int duration = c.GetInt("duration");
@@ -124,8 +122,8 @@ namespace GameServerStandIn
 			state.StartDate = now;
 			state.Duration = duration;
 			deck["searching"] = 1;
-			Write("patrol: user " + u.Uid + " sends deck " + state.DeckId + " on patrol " + c.Get("patrol_id") + " for " + duration + " min, back at " + state.EndDate.ToString(DateFormat));
-			return Ok(new Dictionary<string, object> { { "server_time", now.ToString(DateFormat) } });
+			Write("patrol: user " + u.Uid + " sends deck " + state.DeckId + " on patrol " + c.Get("patrol_id") + " for " + duration + " min, back at " + state.EndDate.ToString(PatrolDateFormat));
+			return Ok(new Dictionary<string, object> { { "server_time", now.ToString(PatrolDateFormat) } });
 		}
 
 		/// <summary>The user's patrol out on that id (its row and state), or an error reply.</summary>
@@ -164,7 +162,7 @@ namespace GameServerStandIn
 		/// <summary>The coins that bring a patrol back now: patrol_shortcut_n for every patrol_shortcut_m minutes left, rounded up (PatrolStatusPopup.GetShortcutCoin).</summary>
 		private int ShortcutCoin(UserPatrolState state)
 		{
-			int m = PatrolConstant("patrol_shortcut_m", 1), n = PatrolConstant("patrol_shortcut_n", 1);
+			int m = ConstantInt("patrol_shortcut_m", 1), n = ConstantInt("patrol_shortcut_n", 1);
 			int minutes = (int)Math.Ceiling((state.EndDate - DateTime.Now).TotalSeconds / 60.0);
 			if (m <= 0 || minutes <= 0) return 0;
 			return (int)Math.Ceiling(minutes / (double)m) * n;
@@ -177,16 +175,14 @@ namespace GameServerStandIn
 			UserPatrolState state;
 			string error = OutPatrol(c, out row, out state);
 			if (error != null) return error;
-			if (u.Level < PatrolConstant("patrol_unlock_level", 0)) return c.Error(400, "the shortcut is not open at level " + u.Level, "Return");
-			int cost = ShortcutCoin(state);
-			if (u.FreeCoin + u.PayCoin < cost) return c.Error(400, "not enough coins: " + cost + " needed", "Return");
-			// Free coins are spent first.
-			int free = Math.Min(cost, u.FreeCoin);
-			u.FreeCoin -= free;
-			u.PayCoin -= cost - free;
-			u.Coin = u.FreeCoin + u.PayCoin;
-			Write("patrol: user " + u.Uid + " brings patrol " + c.Get("patrol_id") + " back now for " + cost + " coins");
-			return PatrolBack(c, row, state, cost);
+			if (u.Level < ConstantInt("patrol_unlock_level", 0)) return c.Error(400, "the shortcut is not open at level " + u.Level, "Return");
+			// The user pays what the status popup showed (use_coin), which the device's clock may round a
+			// minute above the server's; less than the server's price is refused.
+			int cost = ShortcutCoin(state), useCoin = c.GetInt("use_coin");
+			if (useCoin < cost) return c.Error(400, "the shortcut costs " + cost + " coins", "Return");
+			if (!ChargeCoins(u, useCoin)) return c.Error(400, "not enough coins: " + useCoin + " needed", "Return");
+			Write("patrol: user " + u.Uid + " brings patrol " + c.Get("patrol_id") + " back now for " + useCoin + " coins");
+			return PatrolBack(c, row, state, useCoin);
 		}
 
 		private string PatrolComplete(Call c)
@@ -199,7 +195,7 @@ namespace GameServerStandIn
 			// The patrol navigation's own patrol comes back at once, once.
 			bool navigation = c.Get("is_tutorial") == "1" && !u.DoneNavigationIds.Contains(PatrolNavigationId);
 			if (!navigation && state.EndDate > DateTime.Now)
-				return c.Error(400, "the patrol is not back yet (at " + state.EndDate.ToString(DateFormat) + ")", "Return");
+				return c.Error(400, "the patrol is not back yet (at " + state.EndDate.ToString(PatrolDateFormat) + ")", "Return");
 			return PatrolBack(c, row, state, 0);
 		}
 
@@ -221,48 +217,6 @@ namespace GameServerStandIn
 			return Ok(new Dictionary<string, object> {
 				{ "patrol_rewards", received }, { "achived_level", level }, { "use_coin", useCoin },
 				{ "coin", u.FreeCoin + u.PayCoin }, { "free_coin", u.FreeCoin }, { "pay_coin", u.PayCoin } });
-		}
-
-		/// <summary>Gives the reward rows (type, id, count as the client's Receivable.Type) and returns what the client's ResponseReceivable reads.</summary>
-		private Dictionary<string, object> GiveRewards(UserState u, List<Dictionary<string, object>> rewards)
-		{
-			int coin = 0, cash = 0;
-			var itemIds = new List<int>();
-			foreach (var r in rewards)
-			{
-				int type = Convert.ToInt32(r["type"]), id = Convert.ToInt32(r["id"]), count = Convert.ToInt32(r["count"]);
-				switch (type)
-				{
-					case ReceivableItem:
-						AddUnitItem(u, id, count);
-						if (!itemIds.Contains(id)) itemIds.Add(id);
-						break;
-					case ReceivableCash:
-						u.Cash += count;
-						cash += count;
-						break;
-					case ReceivableCoin:
-						u.FreeCoin += count;
-						u.Coin = u.FreeCoin + u.PayCoin;
-						coin += count;
-						break;
-					default:
-						throw new InvalidOperationException("reward type " + type + " is not one the patrol service gives");
-				}
-			}
-			var items = itemIds.Select(id => new Dictionary<string, object> {
-				{ "id", u.Items.FindIndex(i => i.ItemId == id) + 1 }, { "item_id", id },
-				{ "count", u.Items.First(i => i.ItemId == id).Count }, { "has_master_expiry", 0 } }).ToList();
-			return new Dictionary<string, object> {
-				{ "rewards", rewards }, { "user_items", items }, { "coin", coin }, { "cash", cash }, { "exp", 0 },
-				{ "friend_point", 0 }, { "medal", 0 } };
-		}
-
-		private int PatrolConstant(string key, int fallback)
-		{
-			var row = Masters["constant"].FirstOrDefault(r => (string)r["key"] == key);
-			int value;
-			return row != null && int.TryParse(Convert.ToString(row["value"], CultureInfo.InvariantCulture), out value) ? value : fallback;
 		}
 	}
 }
