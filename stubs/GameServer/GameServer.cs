@@ -271,8 +271,10 @@ namespace GameServerStandIn
 				return Ok(new Dictionary<string, object> { { "d", Maintenance } });
 			if (Maintenance)
 			{
+				// In the game a maintenance sends the user back to the title; there the sign-in is
+				// retried until it ends.
 				status = 503;
-				return ErrorBody("503", "maintenance", "Title");
+				return ErrorBody("503", "maintenance", path == "cert/index" ? "Retry" : "Title");
 			}
 			if (path == "cert/index") return Cert(form, out status);
 			if (path == "servertime/index") return Ok();
@@ -366,7 +368,6 @@ namespace GameServerStandIn
 			{ "guild/recommandlist", new[] { "guild_list" } },
 			{ "guild/scoutConfirm", new[] { "guild_abilities" } },
 			{ "guild/search", new[] { "guild_list" } },
-			{ "patrol/list", new[] { "list" } },
 			{ "present/list", new[] { "list" } },
 		};
 
@@ -379,7 +380,6 @@ namespace GameServerStandIn
 			"guild/leave", "guild/mb/delete", "guild/mb/list", "guild/mb/next", "guild/mb/post", "guild/members",
 			"guild/permission", "guild/recommandlist", "guild/reject", "guild/scoutConfirm", "guild/search",
 			"guild/useRivalPopType", "guild/userScout", "item/create",
-			"patrol/cancel", "patrol/complete", "patrol/list", "patrol/shortcut", "patrol/start",
 			"present/receiveAll", "present/receiveOne", "quest/feature", "review/decline", "review/increase",
 			"review/reward", "review/show",
 			"term/accept", "term/bbsaccept",
