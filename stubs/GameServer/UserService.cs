@@ -1,4 +1,5 @@
-// Game-server stand-in, user service: user/create, user/load and the user/* changes, item/delete.
+// Game-server stand-in, user service: user/create, user/load, user/open and user/coinrefresh (the
+// profile's user/* changes are in ProfileService.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -59,30 +60,12 @@ namespace GameServerStandIn
 		{
 			OnWithoutUser("user/create", c => CreateUser(c.Account));
 			On("user/load", c => LoadUser(c.User));
-			On("user/changeNickname", c => { c.User.Nickname = c.Get("nickname"); return Ok(); });
-			On("user/changeComment", c => { c.User.Comment = c.Get("comment"); return Ok(); });
-			On("user/useicon", c => { c.User.IconId = c.GetInt("icon_id"); return Ok(); });
-			On("user/changefavorite", c => { c.User.FavoriteId = c.GetInt("favorite_id"); return Ok(); });
 			On("user/open", c => { c.User.Status = "open"; return Ok(); });
-			On("user/profile", c =>
-			{
-				UserState other;
-				if (!users.TryGetValue(c.GetLong("target_uid"), out other)) return c.Error(400, "no such user", "Return");
-				return Ok(new Dictionary<string, object> { { "profile", FriendOf(other, "other") } });
-			});
 			On("user/coinrefresh", c =>
 			{
 				var u = c.User;
 				u.Coin = u.FreeCoin + u.PayCoin;
 				return Ok(new Dictionary<string, object> { { "coin", u.Coin }, { "pay_coin", u.PayCoin }, { "free_coin", u.FreeCoin } });
-			});
-			On("item/delete", c =>
-			{
-				int itemId = c.GetInt("item_id");
-				var item = c.User.Items.FirstOrDefault(i => i.ItemId == itemId);
-				if (item == null) return c.Error(400, "no such item", "Return");
-				c.User.Items.Remove(item);
-				return Ok();
 			});
 		}
 
