@@ -52,7 +52,7 @@ namespace GameServerStandIn
 			{
 				UserState other;
 				if (!users.TryGetValue(c.GetLong("target_uid"), out other)) return c.Error(400, "no such user", "Return");
-				var deck = ProfileDeck(other, 1);
+				var deck = ProfileDeck(other, other.ActiveDeck);
 				int riderId = other.FavoriteId != 0 ? other.FavoriteId : deck == null ? 0 : ProfileInt(deck, "leader_id");
 				var rider = other.Units.FirstOrDefault(r => ProfileInt(r, "id") == riderId);
 				if (rider == null) return c.Error(400, "no leader rider", "Return");

@@ -28,7 +28,7 @@ namespace GameServerStandIn
 	public partial class GameServer
 	{
 		/// <summary>The client's Receivable.Type values.</summary>
-		internal const int RewardItem = 1, RewardUnit = 2, RewardIcon = 4, RewardCoin = 7, RewardFriendPoint = 9, RewardAp = 10,
+		internal const int RewardItem = 1, RewardUnit = 2, RewardIcon = 4, RewardCash = 6, RewardCoin = 7, RewardFriendPoint = 9, RewardAp = 10,
 			RewardMedal = 12, RewardBgm = 13, RewardToBeSoldUnit = 14;
 		/// <summary>The client's Item.ResourceType values the present tabs read.</summary>
 		private const int PresentRankUp = 8, PresentLevelUp = 9, PresentSkillUp = 10, PresentSkillLimitBreak = 12, PresentApMedicine = 28;
@@ -49,7 +49,7 @@ namespace GameServerStandIn
 			public List<Dictionary<string, object>> Items = new List<Dictionary<string, object>>();
 			public List<Dictionary<string, object>> Icons = new List<Dictionary<string, object>>();
 			public List<Dictionary<string, object>> Bgms = new List<Dictionary<string, object>>();
-			public int Coin, FriendPoint, Medal;
+			public int Cash, Coin, FriendPoint, Medal;
 			public bool Ap;
 		}
 
@@ -71,6 +71,8 @@ namespace GameServerStandIn
 				item.Count += n;
 				r.Items.Add(new Dictionary<string, object> { { "id", u.Items.IndexOf(item) + 1 }, { "item_id", (int)id }, { "count", n }, { "has_master_expiry", 0 } });
 			};
+			presentRefusals[RewardCash] = (u, id, n) => u.Cash + n > PresentConstant("user_cash_max") ? "cash max" : null;
+			presentDeliveries[RewardCash] = (u, id, n, r) => { u.Cash += n; r.Cash += n; };
 			presentRefusals[RewardCoin] = (u, id, n) => u.FreeCoin + u.PayCoin + n > PresentConstant("user_coin_max") ? "coin max" : null;
 			presentDeliveries[RewardCoin] = (u, id, n, r) => { u.FreeCoin += n; u.Coin = u.FreeCoin + u.PayCoin; r.Coin += n; };
 			presentRefusals[RewardFriendPoint] = (u, id, n) => u.FriendPoint + n > PresentConstant("user_friendpoint_max") ? "friend point max" : null;
@@ -154,7 +156,7 @@ namespace GameServerStandIn
 			var response = new Dictionary<string, object> {
 				{ "rewards", r.Rewards }, { "user_items", r.Items }, { "user_units", new object[0] }, { "user_emblems", new object[0] },
 				{ "user_housing_items", new object[0] }, { "user_icons", r.Icons }, { "user_bgms", r.Bgms }, { "coin", r.Coin },
-				{ "cash", 0 }, { "exp", 0 }, { "friend_point", r.FriendPoint }, { "medal", r.Medal } };
+				{ "cash", r.Cash }, { "exp", 0 }, { "friend_point", r.FriendPoint }, { "medal", r.Medal } };
 			var fields = new Dictionary<string, object> { { "response", response } };
 			if (r.Ap)
 			{

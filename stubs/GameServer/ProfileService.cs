@@ -145,7 +145,7 @@ namespace GameServerStandIn
 		/// <summary>Another user's profile (the client's UserProfile): the user, the active deck's riders, leader and favourite.</summary>
 		private Dictionary<string, object> ProfileOf(UserState other)
 		{
-			var deck = ProfileDeck(other, 1);
+			var deck = ProfileDeck(other, other.ActiveDeck);
 			var riders = ProfileDeckRiders(other, deck);
 			var leader = deck == null ? null : other.Units.FirstOrDefault(r => ProfileInt(r, "id") == ProfileInt(deck, "leader_id"));
 			var favorite = other.Units.FirstOrDefault(r => ProfileInt(r, "id") == other.FavoriteId);
