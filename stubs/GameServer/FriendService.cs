@@ -24,11 +24,7 @@ namespace GameServerStandIn
 
 		private void RegisterFriend()
 		{
-			onLoadUser.Add((u, reply) =>
-			{
-				u.LastLogin = DateTime.Now;
-				((Dictionary<string, object>)reply["user"])["follow_num"] = u.Follows.Count;
-			});
+			onLoadUser.Add((u, reply) => u.LastLogin = DateTime.Now);
 			On("friend/follows", c =>
 			{
 				var list = c.User.Follows.Select(uid => users[uid]).ToList();

@@ -28,8 +28,8 @@ namespace GameServerStandIn
 	public partial class GameServer
 	{
 		/// <summary>The client's Receivable.Type values.</summary>
-		internal const int RewardItem = 1, RewardUnit = 2, RewardIcon = 4, RewardCash = 6, RewardCoin = 7, RewardFriendPoint = 9, RewardAp = 10,
-			RewardMedal = 12, RewardBgm = 13, RewardToBeSoldUnit = 14;
+		internal const int PresentRewardItem = 1, PresentRewardUnit = 2, PresentRewardIcon = 4, PresentRewardCash = 6, PresentRewardCoin = 7, PresentRewardFriendPoint = 9, PresentRewardAp = 10,
+			PresentRewardMedal = 12, PresentRewardBgm = 13, PresentRewardToBeSoldUnit = 14;
 		/// <summary>The client's Item.ResourceType values the present tabs read.</summary>
 		private const int PresentRankUp = 8, PresentLevelUp = 9, PresentSkillUp = 10, PresentSkillLimitBreak = 12, PresentApMedicine = 28;
 		/// <summary>Days a present stays in the box.</summary>
@@ -59,27 +59,27 @@ namespace GameServerStandIn
 			On("present/receiveOne", PresentReceiveOne);
 			On("present/receiveAll", PresentReceiveAll);
 
-			presentRefusals[RewardItem] = (u, id, n) =>
+			presentRefusals[PresentRewardItem] = (u, id, n) =>
 			{
 				var item = u.Items.FirstOrDefault(i => i.ItemId == id);
 				return item != null && item.Count + n > PresentConstant("user_item_max") ? "item max" : null;
 			};
-			presentDeliveries[RewardItem] = (u, id, n, r) =>
+			presentDeliveries[PresentRewardItem] = (u, id, n, r) =>
 			{
 				var item = u.Items.FirstOrDefault(i => i.ItemId == id);
 				if (item == null) u.Items.Add(item = new ItemState { ItemId = (int)id });
 				item.Count += n;
 				r.Items.Add(new Dictionary<string, object> { { "id", u.Items.IndexOf(item) + 1 }, { "item_id", (int)id }, { "count", n }, { "has_master_expiry", 0 } });
 			};
-			presentRefusals[RewardCash] = (u, id, n) => u.Cash + n > PresentConstant("user_cash_max") ? "cash max" : null;
-			presentDeliveries[RewardCash] = (u, id, n, r) => { u.Cash += n; r.Cash += n; };
-			presentRefusals[RewardCoin] = (u, id, n) => u.FreeCoin + u.PayCoin + n > PresentConstant("user_coin_max") ? "coin max" : null;
-			presentDeliveries[RewardCoin] = (u, id, n, r) => { u.FreeCoin += n; u.Coin = u.FreeCoin + u.PayCoin; r.Coin += n; };
-			presentRefusals[RewardFriendPoint] = (u, id, n) => u.FriendPoint + n > PresentConstant("user_friendpoint_max") ? "friend point max" : null;
-			presentDeliveries[RewardFriendPoint] = (u, id, n, r) => { u.FriendPoint += n; r.FriendPoint += n; };
-			presentRefusals[RewardMedal] = (u, id, n) => u.Medal + n > PresentConstant("user_medal_max") ? "medal max" : null;
-			presentDeliveries[RewardMedal] = (u, id, n, r) => { u.Medal += n; r.Medal += n; };
-			presentDeliveries[RewardAp] = (u, id, n, r) => { u.Ap += n; r.Ap = true; };
+			presentRefusals[PresentRewardCash] = (u, id, n) => u.Cash + n > PresentConstant("user_cash_max") ? "cash max" : null;
+			presentDeliveries[PresentRewardCash] = (u, id, n, r) => { u.Cash += n; r.Cash += n; };
+			presentRefusals[PresentRewardCoin] = (u, id, n) => u.FreeCoin + u.PayCoin + n > PresentConstant("user_coin_max") ? "coin max" : null;
+			presentDeliveries[PresentRewardCoin] = (u, id, n, r) => { u.FreeCoin += n; u.Coin = u.FreeCoin + u.PayCoin; r.Coin += n; };
+			presentRefusals[PresentRewardFriendPoint] = (u, id, n) => u.FriendPoint + n > PresentConstant("user_friendpoint_max") ? "friend point max" : null;
+			presentDeliveries[PresentRewardFriendPoint] = (u, id, n, r) => { u.FriendPoint += n; r.FriendPoint += n; };
+			presentRefusals[PresentRewardMedal] = (u, id, n) => u.Medal + n > PresentConstant("user_medal_max") ? "medal max" : null;
+			presentDeliveries[PresentRewardMedal] = (u, id, n, r) => { u.Medal += n; r.Medal += n; };
+			presentDeliveries[PresentRewardAp] = (u, id, n, r) => { RecoverAp(u); u.Ap += n; r.Ap = true; };
 		}
 
 		/// <summary>Puts a reward in the user's present box and tells the user by a broadcast.</summary>
@@ -146,7 +146,7 @@ namespace GameServerStandIn
 			var u = c.User;
 			int tab = c.GetInt("tab_type");
 			var receipt = new PresentReceipt();
-			foreach (var present in PresentsOf(u).Where(p => PresentInTab(p, tab) && p.RewardType != RewardToBeSoldUnit))
+			foreach (var present in PresentsOf(u).Where(p => PresentInTab(p, tab) && p.RewardType != PresentRewardToBeSoldUnit))
 				if (PresentRefusal(u, present) == null) PresentDeliver(u, present, receipt);
 			return PresentReply(u, receipt);
 		}
@@ -161,7 +161,7 @@ namespace GameServerStandIn
 			if (r.Ap)
 			{
 				fields["ap"] = u.Ap;
-				fields["last_ap_date"] = Now();
+				fields["last_ap_date"] = u.LastApDate.ToString("yyyy-MM-dd HH:mm:ss");
 			}
 			return Ok(fields);
 		}
@@ -170,7 +170,7 @@ namespace GameServerStandIn
 		private bool PresentInTab(PresentState p, int tab)
 		{
 			int resource = -1;
-			if (p.RewardType == RewardItem)
+			if (p.RewardType == PresentRewardItem)
 			{
 				var item = Masters["item"].FirstOrDefault(r => Convert.ToInt64(r["id"]) == p.TargetId);
 				if (item != null) resource = Convert.ToInt32(item["resource_type"]);
@@ -178,11 +178,11 @@ namespace GameServerStandIn
 			bool enhance = resource == PresentRankUp || resource == PresentLevelUp || resource == PresentSkillUp || resource == PresentSkillLimitBreak;
 			switch (tab)
 			{
-				case 1: return p.RewardType == RewardUnit;
+				case 1: return p.RewardType == PresentRewardUnit;
 				case 2: return enhance;
-				case 3: return p.RewardType == RewardItem && !enhance && resource != PresentApMedicine;
-				case 4: return p.RewardType == RewardAp || resource == PresentApMedicine;
-				case 5: return p.RewardType != RewardUnit && p.RewardType != RewardItem && p.RewardType != RewardAp;
+				case 3: return p.RewardType == PresentRewardItem && !enhance && resource != PresentApMedicine;
+				case 4: return p.RewardType == PresentRewardAp || resource == PresentApMedicine;
+				case 5: return p.RewardType != PresentRewardUnit && p.RewardType != PresentRewardItem && p.RewardType != PresentRewardAp;
 			}
 			return false;
 		}

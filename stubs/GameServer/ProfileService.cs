@@ -1,8 +1,8 @@
 // Game-server stand-in, profile service: what the player changes in the profile (user/changeNickname,
 // user/changeComment, user/useicon, user/changefavorite), another user's profile (user/profile), the
-// user's icons and BGMs (the new user's, user/load's, as presents), a deck's BGM (deck/bgm) and
-// item/delete. Each change is checked against the user's state and refused as the client's own
-// rules would refuse it.
+// user's icons (the new user's, user/load's, as presents), BGMs as presents (the user's BGMs are the
+// shop service's), a deck's BGM (deck/bgm) and item/delete. Each change is checked against the user's
+// state and refused as the client's own rules would refuse it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -14,8 +14,6 @@ namespace GameServerStandIn
 	{
 		/// <summary>The icons the user owns (icon id -> when it came).</summary>
 		public Dictionary<int, DateTime> Icons = new Dictionary<int, DateTime>();
-		/// <summary>The BGMs the user owns.</summary>
-		public List<int> Bgms = new List<int>();
 	}
 
 	public partial class GameServer
@@ -30,18 +28,16 @@ namespace GameServerStandIn
 				foreach (var row in Masters["new_user"])
 				{
 					int type = Convert.ToInt32(row["type"]), id = Convert.ToInt32(row["id"]);
-					if (type == RewardIcon) ProfileAddIcon(u, id);
-					else if (type == RewardBgm) ProfileAddBgm(u, id);
+					if (type == PresentRewardIcon) ProfileAddIcon(u, id);
 				}
 				if (u.IconId == 0 && u.Icons.Count > 0) u.IconId = u.Icons.Keys.Min();
 			});
 			onLoadUser.Add((u, reply) =>
 			{
 				reply["icons"] = u.Icons.Select(kv => ProfileIconRow(kv.Key, kv.Value)).ToList();
-				reply["bgms"] = u.Bgms.Select(id => new Dictionary<string, object> { { "bgm_id", id } }).ToList();
 			});
-			presentDeliveries[RewardIcon] = (u, id, n, r) => { if (ProfileAddIcon(u, (int)id)) r.Icons.Add(ProfileIconRow((int)id, u.Icons[(int)id])); };
-			presentDeliveries[RewardBgm] = (u, id, n, r) => { if (ProfileAddBgm(u, (int)id)) r.Bgms.Add(new Dictionary<string, object> { { "bgm_id", (int)id } }); };
+			presentDeliveries[PresentRewardIcon] = (u, id, n, r) => { if (ProfileAddIcon(u, (int)id)) r.Icons.Add(ProfileIconRow((int)id, u.Icons[(int)id])); };
+			presentDeliveries[PresentRewardBgm] = (u, id, n, r) => { if (ProfileAddBgm(u, (int)id)) r.Bgms.Add(new Dictionary<string, object> { { "bgm_id", (int)id } }); };
 
 			On("user/changeNickname", c =>
 			{
