@@ -355,10 +355,6 @@ namespace GameServerStandIn
 
 		/// <summary>The list fields each of those replies' Response type reads; they come empty.</summary>
 		private static readonly Dictionary<string, string[]> EmptyLists = new Dictionary<string, string[]> {
-			{ "battle/list", new[] { "battles", "missions" } },
-			{ "battle/rewardlist", new[] { "stage_reward" } },
-			{ "battle/start", new[] { "missions", "supports", "favorite_series_ids", "guild_buf_ability_ids" } },
-			{ "battle/win", new[] { "missions" } },
 			{ "emblem/create", new[] { "user_emblems" } },
 			{ "gasha/list", new[] { "free_gasha_list", "pay_gasha_list", "premium_gasha_list", "box_gasha_list", "other_gasha_list" } },
 			{ "gasha/purchase", new[] { "result_riders" } },
@@ -380,17 +376,16 @@ namespace GameServerStandIn
 
 		/// <summary>Paths the client calls whose reply carries only the common fields here.</summary>
 		private static readonly HashSet<string> KnownPaths = new HashSet<string> {
-			"actlog/multi", "adv/done", "adv/get", "battle/continue", "battle/endtransaction", "battle/list",
-			"battle/lose", "battle/rewardlist", "battle/roundnext", "battle/start", "battle/validate", "battle/win",
+			"actlog/multi", "adv/done", "adv/get",
 			"deck/bgm", "deck/edit", "dliver/levelup", "dliver/setGrowthTree", "emblem/create", "emblem/enhance",
 			"emblem/equip", "emblem/unequip", "gasha/choice", "gasha/list", "gasha/purchase", "guild/apply",
 			"guild/confirm", "guild/create", "guild/edit", "guild/expel", "guild/getScouts", "guild/info",
 			"guild/leave", "guild/mb/delete", "guild/mb/list", "guild/mb/next", "guild/mb/post", "guild/members",
 			"guild/permission", "guild/recommandlist", "guild/reject", "guild/scoutConfirm", "guild/search",
-			"guild/useRivalPopType", "guild/userScout", "item/create", "item/recoverap", "option/update",
+			"guild/useRivalPopType", "guild/userScout", "item/create", "option/update",
 			"patrol/cancel", "patrol/complete", "patrol/list", "patrol/shortcut", "patrol/start",
 			"present/receiveAll", "present/receiveOne", "quest/feature", "review/decline", "review/increase",
-			"review/reward", "review/show", "shop/extendMaxUnitNum", "shop/mark", "shop/purchase", "shop/recoverap",
+			"review/reward", "review/show", "shop/extendMaxUnitNum", "shop/mark", "shop/purchase",
 			"skill/commitEvolve", "skill/execEvolve", "term/accept", "term/bbsaccept", "unit/enhance",
 			"unit/evolve", "unit/lock", "unit/sell", "user/inherit", "user/reset",
 			"friend/thank", "friend/thanksall", "friend/unitstatus", "friend/report",
