@@ -368,22 +368,17 @@ namespace GameServerStandIn
 			{ "guild/recommandlist", new[] { "guild_list" } },
 			{ "guild/scoutConfirm", new[] { "guild_abilities" } },
 			{ "guild/search", new[] { "guild_list" } },
-			{ "present/list", new[] { "list" } },
 		};
 
 		/// <summary>Paths the client calls whose reply carries only the common fields here.</summary>
 		private static readonly HashSet<string> KnownPaths = new HashSet<string> {
-			"actlog/multi", "adv/done", "adv/get",
-			"deck/bgm",
-			"guild/apply",
-			"guild/confirm", "guild/create", "guild/edit", "guild/expel", "guild/getScouts", "guild/info",
+			"actlog/multi", "guild/apply", "guild/confirm", "guild/create", "guild/edit", "guild/expel", "guild/getScouts", "guild/info",
 			"guild/leave", "guild/mb/delete", "guild/mb/list", "guild/mb/next", "guild/mb/post", "guild/members",
 			"guild/permission", "guild/recommandlist", "guild/reject", "guild/scoutConfirm", "guild/search",
 			"guild/useRivalPopType", "guild/userScout", "item/create",
-			"present/receiveAll", "present/receiveOne", "quest/feature", "review/decline", "review/increase",
+			"quest/feature", "review/decline", "review/increase",
 			"review/reward", "review/show",
-			"term/accept", "term/bbsaccept",
-			"friend/thank", "friend/thanksall", "friend/unitstatus", "friend/report",
+			"friend/thank", "friend/thanksall", "friend/report",
 			"feature/gvgPortal", "feature/gvgLoad", "feature/gcLoad", "feature/gcSupplyList", "feature/gcSupply",
 			"feature/gcFloorInfo", "feature/gcContributions", "feature/gvgRescueRequest", "feature/gvgRescueList",
 			"feature/gvgRescueStart", "feature/gvgRescueCancel", "feature/gvgRescueContributions", "feature/gvgDone" };
