@@ -308,11 +308,14 @@ namespace HostStandIn
 			return false;
 		}
 
-		static int SortingOrder(Transform canvas)
+		static long SortingOrder(Transform canvas)
 		{
 			var root = Held<CanvasRoot>(canvas);
 			var c = root != null ? root.canvas : Held<Canvas>(canvas);
 			if (c == null) return 0;
+			// A screen space overlay canvas is drawn after the cameras, and Unity's event system sends
+			// the touch to it first: in front of every camera's canvas, by its sorting order.
+			if (c.renderMode == RenderMode.ScreenSpaceOverlay) return 2L * int.MaxValue + c.sortingOrder;
 			// A canvas a camera of its own renders (TutorialNavigation's naviCamera, set so that the UI
 			// behind never comes over the navigation) is drawn and touched in front of the canvases
 			// SceneManager's UI camera renders.

@@ -88,6 +88,7 @@ namespace UnityEngine
                 s_Coroutines.RemoveAll(c => c.m_Done);
                 foreach (var p in s_PendingDestroy.ToArray())
                     if (p.Value <= Time.time + 1e-5f) { s_PendingDestroy.RemoveAll(x => ReferenceEquals(x.Key, p.Key) && x.Value == p.Value); DestroyNow(p.Key); }
+                Placeholders.RootCanvases();
             }
             finally { s_InFrame = false; }
         }
@@ -481,6 +482,7 @@ namespace UnityEngine
                 if (pair.Key is Component) CopyComponent((Component)pair.Key, (Component)pair.Value, map);
             root.name = srcGo.name + "(Clone)";
             if (parent != null) root.transform.SetParent(parent, worldPositionStays);
+            else Placeholders.CopiedAtRoot(root);
             if (position.HasValue) root.transform.position = position.Value;
             if (rotation.HasValue) root.transform.rotation = rotation.Value;
             RefreshActive(root);

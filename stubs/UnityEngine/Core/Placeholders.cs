@@ -6,8 +6,9 @@
 //     field of its own type; an Image for a graphic of open kind; a blank prefab outside the scene for
 //     a field the code instantiates; none for a field its class fills itself when unset), a blank asset
 //     for a sprite, material..., new [Serializable] objects, "" for strings; arrays and lists empty, but
-//     IndexedParts blank ones where the code addresses them by an index of its own, and an array the
-//     class's initializer sized full; of the engine's own components, a ScrollRect's content;
+//     IndexedParts blank ones where the code addresses them by an index of its own, one where it takes an
+//     element through a query that throws on none (Max, First...: Queried), and an array the class's
+//     initializer sized full; of the engine's own components, a ScrollRect's content;
 //   - the values the code's own use fixes: an int bounding a pool of copies of its prefab holds
 //     PooledCopies; a class whose own code enables it starts disabled;
 //   - a lookup of what it lacks adds it: GetComponent<T>, GetComponent(Type), GetComponentInChildren
@@ -16,6 +17,8 @@
 //     Transform.Find and GetChild of a child, a Renderer's material;
 //   - its copies (Instantiate) and the children made for it are placeholders too; an original it looked
 //     up by a name it holds blank is a blank prefab (MissingOriginal).
+// A copy of a blank prefab showing UI that the code leaves at the scene's root is a canvas of its own
+// (RootCanvases: Unity draws UI only under a canvas).
 // A scene that is not written loads as Unity makes a new scene: a main camera, holding the project's
 // camera rig (BlankScene). Other values a prefab holds (strings, numbers) are not known: they are blank.
 using System;
@@ -44,6 +47,7 @@ namespace UnityEngine
         {
             s_Logged.Clear();
             s_Filling.Clear();
+            s_CopiedAtRoot.Clear();
         }
 
         static void Note(string key, string line)
@@ -151,6 +155,36 @@ namespace UnityEngine
                         }
                 }
             return s_CameraRigs;
+        }
+
+        // ---- UI the code shows at the scene's root ----
+
+        static readonly List<GameObject> s_CopiedAtRoot = new List<GameObject>();
+
+        /// A copy of a placeholder made at the scene's root (Instantiate with no parent), for RootCanvases.
+        internal static void CopiedAtRoot(GameObject go)
+        {
+            if (go.m_Placeholder) s_CopiedAtRoot.Add(go);
+        }
+
+        /// At the end of a frame: each copy of a blank prefab made at the scene's root that the code has left
+        /// there, in the scene (not kept across scenes as the managers are), showing UI (a Graphic or a
+        /// Selectable in it) under no canvas, gets a Canvas as Unity adds one (screen space overlay, drawn
+        /// and touched over the camera's canvases). Unity draws UI only under a canvas: the prefab of UI that
+        /// the code shows where it made it, at the root, is a canvas itself.
+        internal static void RootCanvases()
+        {
+            if (s_CopiedAtRoot.Count == 0) return;
+            var copies = s_CopiedAtRoot.ToArray();
+            s_CopiedAtRoot.Clear();
+            foreach (var go in copies)
+            {
+                if (go.m_Destroyed || go.m_IsAsset || go.m_DontDestroyOnLoad || go.transform.parent != null) continue;
+                if (go.GetComponentsInChildren<Canvas>(true).Length > 0) continue;
+                if (go.GetComponentsInChildren<UI.Graphic>(true).Length == 0 && go.GetComponentsInChildren<UI.Selectable>(true).Length == 0) continue;
+                go.AddComponent<Canvas>();
+                Note("root canvas " + go.name, "'" + go.name + "': left at the scene's root showing UI, so its prefab is a canvas: Canvas (screen space overlay)");
+            }
         }
 
         // ---- an original the placeholder looked up by a blank name ----
@@ -505,6 +539,117 @@ namespace UnityEngine
                 if (!iterated.Contains(f)) s_Indexed.Add(f);
         }
 
+        // ---- lists the code takes an element of through a query ----
+
+        static HashSet<(Module, int)> s_Queried;
+
+        /// The queries that throw on an empty sequence: they take an element of it.
+        static readonly HashSet<string> s_TakesElement = new HashSet<string> { "Max", "Min", "First", "Last", "Single", "Average", "Aggregate", "ElementAt" };
+
+        /// The queries that hand on a sequence made from the one they take.
+        static readonly HashSet<string> s_Projects = new HashSet<string> { "Select", "Where", "OrderBy", "OrderByDescending", "ThenBy", "ThenByDescending", "Cast", "OfType", "Distinct", "Reverse", "AsEnumerable" };
+
+        /// True for a list or array field the code takes an element of through a query that throws on an
+        /// empty one (list.Select(x => x.key).Max(), list.First()), with no check of its own: the prefab
+        /// holds at least one. Found from the methods' IL: the loaded field followed, on straight-line code,
+        /// through the stack into such a call (directly or past queries that hand on a sequence of it).
+        static bool Queried(FieldInfo field)
+        {
+            if (s_Queried == null)
+            {
+                s_Queried = new HashSet<(Module, int)>();
+                foreach (var m in ProjectMethods())
+                {
+                    var ops = Instructions(m);
+                    for (int i = 0; i < ops.Count; i++)
+                    {
+                        if (ops[i].Op != OpCodes.Ldfld && ops[i].Op != OpCodes.Ldsfld) continue;
+                        var f = ResolveField(m, ops[i].Operand);
+                        if (f != null && ElementType(f.FieldType) != null && QueryTakesElement(m, ops, i)) s_Queried.Add(Key(f));
+                    }
+                }
+            }
+            return s_Queried.Contains(Key(field));
+        }
+
+        /// Follows the value loaded at ops[start] through the stack: true when an Enumerable query that
+        /// takes an element consumes it (or a sequence projected from it).
+        static bool QueryTakesElement(MethodBase method, List<Instruction> ops, int start)
+        {
+            // The stack above what start found: true for the loaded value or a sequence made from it.
+            var stack = new List<bool> { true };
+            for (int j = start + 1; j < ops.Count && j <= start + 30; j++)
+            {
+                var op = ops[j].Op;
+                if (op == OpCodes.Dup)
+                {
+                    if (stack.Count == 0) return false;
+                    stack.Add(stack[stack.Count - 1]);
+                    continue;
+                }
+                if (op.FlowControl == FlowControl.Return || op.FlowControl == FlowControl.Throw || op.FlowControl == FlowControl.Branch || op == OpCodes.Calli) return false;
+                int pops, pushes;
+                MethodBase called = null;
+                if (op == OpCodes.Call || op == OpCodes.Callvirt || op == OpCodes.Newobj)
+                {
+                    called = ResolveMethod(method, ops[j].Operand);
+                    if (called == null) return false;
+                    pops = called.GetParameters().Length + (!called.IsStatic && op != OpCodes.Newobj ? 1 : 0);
+                    var info = called as MethodInfo;
+                    pushes = op == OpCodes.Newobj || (info != null && info.ReturnType != typeof(void)) ? 1 : 0;
+                }
+                else
+                {
+                    pops = Pops(op.StackBehaviourPop);
+                    pushes = Pushes(op.StackBehaviourPush);
+                    if (pops < 0 || pushes < 0) return false;
+                }
+                // A value from below the followed one is taken: it was consumed on the way.
+                if (pops > stack.Count) return false;
+                bool followed = false;
+                for (int k = 0; k < pops; k++)
+                {
+                    followed |= stack[stack.Count - 1];
+                    stack.RemoveAt(stack.Count - 1);
+                }
+                if (followed)
+                {
+                    if (called == null || called.DeclaringType != typeof(Enumerable)) return false;
+                    if (s_TakesElement.Contains(called.Name)) return true;
+                    if (!s_Projects.Contains(called.Name)) return false;
+                    stack.Add(true);
+                    continue;
+                }
+                for (int k = 0; k < pushes; k++) stack.Add(false);
+            }
+            return false;
+        }
+
+        static int Pops(StackBehaviour pop)
+        {
+            switch (pop)
+            {
+                case StackBehaviour.Pop0: return 0;
+                case StackBehaviour.Pop1: case StackBehaviour.Popi: case StackBehaviour.Popref: return 1;
+                case StackBehaviour.Pop1_pop1: case StackBehaviour.Popi_pop1: case StackBehaviour.Popi_popi: case StackBehaviour.Popi_popi8:
+                case StackBehaviour.Popi_popr4: case StackBehaviour.Popi_popr8: case StackBehaviour.Popref_pop1: case StackBehaviour.Popref_popi: return 2;
+                case StackBehaviour.Popi_popi_popi: case StackBehaviour.Popref_popi_popi: case StackBehaviour.Popref_popi_popi8: case StackBehaviour.Popref_popi_popr4:
+                case StackBehaviour.Popref_popi_popr8: case StackBehaviour.Popref_popi_popref: case StackBehaviour.Popref_popi_pop1: return 3;
+                default: return -1;
+            }
+        }
+
+        static int Pushes(StackBehaviour push)
+        {
+            switch (push)
+            {
+                case StackBehaviour.Push0: return 0;
+                case StackBehaviour.Push1: case StackBehaviour.Pushi: case StackBehaviour.Pushi8: case StackBehaviour.Pushr4: case StackBehaviour.Pushr8: case StackBehaviour.Pushref: return 1;
+                case StackBehaviour.Push1_push1: return 2;
+                default: return -1;
+            }
+        }
+
         // ---- pools: copies of a prefab part made up to a count ----
 
         /// The size of a pool on a placeholder: a list pools as many rows as a screen shows (at most 8 of
@@ -771,7 +916,7 @@ namespace UnityEngine
             var element = ElementType(type);
             if (element != null)
             {
-                int count = field != null && typeof(Object).IsAssignableFrom(element) && Indexed(field) ? IndexedParts : 0;
+                int count = field == null ? 0 : typeof(Object).IsAssignableFrom(element) && Indexed(field) ? IndexedParts : Queried(field) ? 1 : 0;
                 var items = new List<object>();
                 for (int i = 0; i < count; i++)
                 {

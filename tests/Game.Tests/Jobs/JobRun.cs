@@ -5,7 +5,8 @@
 //                           TutorialScript: the title and its terms popup, the download, story
 //                           episode 1, the tutorial battle, episode 2 with the nickname popup (left
 //                           empty: the user gets the default name), My page, the gasha, the riders,
-//                           the deck, quest select (user/open) and back to My page. It returns the
+//                           the deck, quest select (user/open), back to My page and its login
+//                           bonus (the day's animation and reward popup touched away). It returns the
 //                           user's uid once My page stands open; JobRun.Uid, JobRun.Folder and
 //                           JobRun.Log (the host's log of the run) stay set.
 //   JobRun.Restart()        starts the program anew on the same device (its folder: its account
@@ -108,6 +109,9 @@ namespace Game.Tests.Jobs
 			"wait 100",
 			"tap commandButtonObject/button",
 			"until MyPage",
+			"# stage: login bonus",
+			"tap LoginBonusAnimation.OnClickEvent",
+			"tap ItemConfirmPopup.OnClickScreen",
 		};
 
 		public static string Folder { get; private set; }

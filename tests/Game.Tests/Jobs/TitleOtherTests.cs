@@ -264,6 +264,9 @@ namespace Game.Tests.Jobs
 			JobRun.Run("tap TitlePackage.OnTapScreen");
 			JobRun.Run("tap ConfirmPopup.OnClickYesButton");
 			JobRun.Run("until MyPage");
+			// The login bonus the new device's guest was granted on its boot shows; it is touched away.
+			JobRun.Run("tap LoginBonusAnimation.OnClickEvent");
+			JobRun.Run("tap ItemConfirmPopup.OnClickScreen");
 			Assert.Contains("nicknameText: text \"" + HostStart.Server.FindUser(issuer).Nickname + "\"", JobRun.Run("screen"));
 		}
 	}
