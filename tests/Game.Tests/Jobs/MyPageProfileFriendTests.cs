@@ -9,24 +9,27 @@ namespace Game.Tests.Jobs
 {
 	/// <summary>
 	/// My page, the profile and the friends, each from a user's arrival at My page after the tutorial
-	/// (JobRun's program, shared by the class), driven by device commands and checked on the screen and
-	/// in the server's state. Each test starts from My page with nothing open.
+	/// (one program shared by the class), driven by device commands and checked on the screen and in the
+	/// server's state. Each test starts from My page with nothing open.
 	/// </summary>
-	public class MyPageProfileFriendTests : IClassFixture<JobRun.AtMyPageFixture>
+	public class MyPageProfileFriendTests : IClassFixture<MyPageProfileFriendTests.Fixture>
 	{
-		/// <summary>
-		/// These pass once JobRun's tutorial reaches My page and the placeholders and device answer what
-		/// these screens need (issue 16's report: LoginBonusPositionPattern's list, DeckIconModule's icons,
-		/// ScrollRect's content and ScrollList's nodes, the LoginBonusAnimation the device sees, the
-		/// SollevikConfig the web view reads).
-		/// </summary>
-		const string Waits = "waits for the tutorial's run to My page and the placeholder and device gaps named in issue 16's report";
-
-		/// <summary>What the login bonus showed on the program's arrival at My page, by user.</summary>
-		static readonly Dictionary<long, string> loginBonusShown = new Dictionary<long, string>();
-
-		public MyPageProfileFriendTests(JobRun.AtMyPageFixture fixture)
+		/// <summary>JobRun's program at My page, with the screen the login bonus showed on the arrival.</summary>
+		public class Fixture
 		{
+			public string LoginBonusScreen { get; private set; }
+
+			public Fixture()
+			{
+				JobRun.AtMyPage(stage => { if (stage == "login bonus") LoginBonusScreen = JobRun.Screen(); });
+			}
+		}
+
+		readonly Fixture fixture;
+
+		public MyPageProfileFriendTests(Fixture fixture)
+		{
+			this.fixture = fixture;
 			PassArrival();
 		}
 
@@ -59,21 +62,15 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>
-		/// What My page shows on arrival, passed as the user passes it: the login bonus (its animation,
-		/// then the reward popup), the news web view and the publicity banners.
+		/// What an arrival at My page from the title shows, passed as the user passes it: the news web
+		/// view and the publicity banners.
 		/// </summary>
 		static void PassArrival()
 		{
 			for (int i = 0; i < 10; i++)
 			{
 				string screen = Screen();
-				if (screen.Contains("popups: DummyPopup"))
-				{
-					Run("tap LoginBonusAnimation.OnClickEvent");
-					loginBonusShown[UserData.OwnUser.uid] = Screen();
-					Run("tap ItemConfirmPopup.OnClickScreen");
-				}
-				else if (screen.Contains("/WebView(Clone)/"))
+				if (screen.Contains("/WebView(Clone)/"))
 				{
 					Run("wait 60");
 					Run("tap WebViewModule.OnClickCloseButton");
@@ -83,24 +80,24 @@ namespace Game.Tests.Jobs
 			}
 		}
 
-		/// <summary>The program started anew on the device, from the title to My page (passing what the arrival shows).</summary>
-		static void StartAgainAtMyPage(bool passArrival = true)
+		/// <summary>The program started anew on the device, from the title to My page.</summary>
+		static void StartAgainAtMyPage()
 		{
 			JobRun.Restart();
 			Run("tap TitlePackage.OnTapScreen");
 			if (Screen().Contains("popups: ConfirmPopup")) Run("tap ConfirmPopup.OnClickYesButton");
 			Run("until MyPage");
-			if (passArrival) PassArrival();
 		}
 
-		[Fact(Skip = Waits)]
-		public void MyPageGivesTheLoginBonusPresentsBroadcastsAndAnnouncementsAndLocksPatrolBelowItsLevel()
+		[Fact]
+		public void MyPageGivesTheLoginBonusPresentsBroadcastsBannersAndAnnouncementsAndLocksPatrolBelowItsLevel()
 		{
-			// The calendar's first login day: the bonus animation, then its reward (5 coins), which the
-			// server put in the present box.
+			// The calendar's first login day: the bonus animation and its reward popup showed on the
+			// arrival; the reward (5 coins) waits in the present box.
 			var user = User;
 			Assert.Equal(1, user.LoginBonusDays[1]);
-			Assert.Contains("ItemConfirmPopup(Clone)/countText: text \"×5\"", loginBonusShown[UserData.OwnUser.uid]);
+			Assert.Contains("LoginBonusAnimation(Clone)/bonusTypeText: text \"Login Bonus 1\"", fixture.LoginBonusScreen);
+			Assert.Contains(user.Presents, p => p.Message == "Login Bonus 1 Day 1" && p.RewardType == 7 && p.Count == 5);
 
 			// Mistake: Patrol below its unlock level (3) opens the lock popup and goes nowhere.
 			int before = HostStart.Server.Requests.Count;
@@ -111,12 +108,14 @@ namespace Game.Tests.Jobs
 			Assert.Equal(SceneLabel.MyPage, SceneManager.Instance.NowScene);
 			Assert.DoesNotContain(PathsSince(before), p => p.StartsWith("patrol/"));
 
-			// The header's banners (the banner rows for My page).
-			OnScreen("HeaderMenu/bannerScript/bannerButton: button, interactable");
+			// The header's banner (the first My page banner row by priority) opens its link in the web view.
+			Run("tap HeaderMenu/bannerScript/bannerButton");
+			OnScreen("WebViewModule 'Canvas4_ForeFront/WebView(Clone)'");
+			Assert.Contains("/news/2", Object.FindObjectOfType<UI.Module.WebView.WebViewModule>().Url);
+			Run("tap WebViewModule.OnClickCloseButton");
 
-			// The present box: the bonus (and any other coins) waits in the Other tab; receiving them all
-			// delivers the coins.
-			Assert.Contains(user.Presents, p => p.Message == "Login Bonus 1 Day 1" && p.RewardType == 7 && p.Count == 5);
+			// The present box: the bonus and the achievement's coins wait in the Other tab; receiving them
+			// all delivers the coins.
 			int coins = user.FreeCoin + user.Presents.Where(p => p.RewardType == 7).Sum(p => p.Count);
 			Run("tap MyPagePackage.OnClickPresentButton");
 			Run("tap TabButtonController.SelectTab 5");
@@ -133,7 +132,7 @@ namespace Game.Tests.Jobs
 			Run("tap PresentPopup.OnClickClose");
 
 			// What's new, loaded every whatsnew_load_interval_seconds (60): the user's broadcasts (the
-			// present's among them) turn in the ticker.
+			// presents' among them) turn in the ticker.
 			before = HostStart.Server.Requests.Count;
 			Run("wait 3700");
 			Sent(before, "whatsnew/index");
@@ -142,13 +141,9 @@ namespace Game.Tests.Jobs
 			string screen = Screen();
 			Assert.Contains(texts, t => screen.Contains("broadcastScript/broadcastText: text \"" + t + "\""));
 
-			// The announcements come with an arrival from the title: the program started anew.
-			StartAgainAtMyPage(false);
-			if (Screen().Contains("popups: DummyPopup"))
-			{
-				Run("tap LoginBonusAnimation.OnClickEvent");
-				Run("tap ItemConfirmPopup.OnClickScreen");
-			}
+			// The announcements come with an arrival from the title: the program started anew, the same
+			// app day (no second login bonus).
+			StartAgainAtMyPage();
 			OnScreen("/WebView(Clone)/");
 			Run("wait 60");
 			Run("tap WebViewModule.OnClickCloseButton");
@@ -158,8 +153,8 @@ namespace Game.Tests.Jobs
 			Assert.Equal(1, User.LoginBonusDays[1]);
 		}
 
-		[Fact(Skip = Waits)]
-		public void TheProfileChangesTheNicknameAndCommentAndABlankNicknameGetsTheCodesError()
+		[Fact]
+		public void TheProfileChangesNameCommentIconAndFavouriteAndABlankNicknameGetsTheCodesError()
 		{
 			var user = User;
 			Run("tap userIconImage");
@@ -183,28 +178,41 @@ namespace Game.Tests.Jobs
 			Run("tap ConfirmPopup.OnClickOKButton");
 			Sent(before, "user/changeNickname", false);
 			Assert.Equal("Kamen", user.Nickname);
-			Run("tap changeNameButton");
 			Run("type changeNameField Kamen");
 
 			Run("type changeCommentField Riding today");
 			Run("tap ConfirmPopup.OnClickOKButton");
 			Assert.Equal("Riding today", user.Comment);
 
-			// The achievements tab's list comes from the server.
-			before = HostStart.Server.Requests.Count;
-			Run("tap tabButtons2");
-			Sent(before, "achievement/list");
+			// The icon: the second of the icon rows, which the new user owns.
+			Run("tap changeUserIconButton");
+			Run("tap IconSelectPopup(Clone)/scrollListController/scrollList/scrollRect/m_Content/Node1/button");
+			OnScreen("IconSelectPopup(Clone)/confirmButton: button, interactable");
+			Run("tap IconSelectPopup(Clone)/confirmButton");
+			OnScreen("popups: MyDataPopup 'Canvas4_ForeFront/MyDataPopup(Clone)'\n");
+			Assert.Equal(2, user.IconId);
+			Assert.Equal(2, UserData.OwnUser.icon_id);
+
+			// The favourite rider: the second of the user's riders, protected from then on.
+			var rider = UserData.Unit.List[1];
+			Run("tap changeFavoriteButton");
+			Run("tap UnitSelectPopup(Clone)/scrollListController/scrollList/scrollRect/m_Content/Node1/button");
+			Run("tap UnitSelectPopup(Clone)/confirmButton");
+			Sent(before, "user/changefavorite");
+			Assert.Equal(rider.id, user.FavoriteId);
+			Assert.Equal(1, System.Convert.ToInt32(user.Units.First(r => System.Convert.ToInt32(r["id"]) == rider.id)["is_protected"]));
+			Assert.Equal(rider.id, UserData.OwnUser.favorite_id);
+
 			Run("tap MyDataPopup.OnClickClose");
 			OnScreen("popups: none");
 		}
 
-		[Fact(Skip = Waits)]
+		[Fact]
 		public void FriendsRecommendAnotherUserToFollowAndUnfollowAndAnEmptySearchIdAsksForOne()
 		{
 			// The user to find: the one this program made; a second phone makes the one who looks.
 			var other = User;
 			JobRun.AtMyPage();
-			PassArrival();
 			var user = User;
 			Assert.NotEqual(other.Uid, user.Uid);
 
@@ -235,6 +243,7 @@ namespace Game.Tests.Jobs
 			// The popup's close button is not reachable here (FriendPopup's OnClickClose is also set as a
 			// delegate in code), so the program is started anew, back at My page.
 			StartAgainAtMyPage();
+			PassArrival();
 			OnScreen("popups: none");
 		}
 	}
