@@ -452,6 +452,8 @@ namespace HostStandIn
 			}
 			var eventSystem = EventSystem.current;
 			var data = new PointerEventData(eventSystem) { button = PointerEventData.InputButton.Left };
+			// Whether each control under the finger took touches when it was touched (its click may change that).
+			var interactable = Above(go.transform).Select(o => Held<Selectable>(o.transform)).Where(b => b != null).ToDictionary(b => b, b => b.IsInteractable());
 			// Press: a selection elsewhere is dropped, then pointer down goes up the parents to the first
 			// that takes it (or the click handler, when none does).
 			if (eventSystem != null && ExecuteEvents.GetEventHandler<ISelectHandler>(go) != eventSystem.currentSelectedGameObject)
@@ -471,7 +473,7 @@ namespace HostStandIn
 			var handlers = clicked == null ? new Component[0] : clicked.GetComponents<Component>().Where(c => c is IPointerClickHandler).ToArray();
 			if (pressed == null)
 				Say(what + ": nothing there takes a touch");
-			else if (button != null && !button.IsInteractable())
+			else if (button != null && !(interactable.ContainsKey(button) ? interactable[button] : button.IsInteractable()))
 				Say(what + ": " + button.GetType().Name + " '" + button.name + "' is not interactable: nothing happened");
 			else if (handlers.Length == 1 && handlers[0] is Button && Listeners(((Button)handlers[0]).onClick) == 0)
 				Say(what + ": click on Button '" + clicked.name + "', which has no listener: its prefab's persistent listener is not here (tap <Class>.<Method>)");

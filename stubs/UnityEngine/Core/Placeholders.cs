@@ -6,7 +6,8 @@
 //     field of its own type; an Image for a graphic of open kind; a blank prefab outside the scene for
 //     a field the code instantiates; none for a field its class fills itself when unset), a blank asset
 //     for a sprite, material..., new [Serializable] objects, "" for strings; arrays and lists empty, but
-//     IndexedParts blank ones where the code addresses them by an index of its own, one where it takes an
+//     IndexedParts blank ones where the code addresses them by an index of its own or gives each a handler
+//     in a loop (Wired: buttons a user touches, as a tab bar's), one where it takes an
 //     element through a query that throws on none (Max, First...: Queried), and an array the class's
 //     initializer sized full; of the engine's own components, a ScrollRect's content;
 //   - the values the code's own use fixes: an int bounding a pool of copies of its prefab holds
@@ -403,6 +404,7 @@ namespace UnityEngine
             {
                 s_Indexed = new HashSet<(Module, int)>();
                 s_Appended = new HashSet<(Module, int)>();
+                s_Wired = new HashSet<(Module, int)>();
                 foreach (var m in ProjectMethods()) ScanIndexing(m);
             }
             return s_Indexed.Contains(Key(field)) && !s_Appended.Contains(Key(field));
@@ -497,6 +499,8 @@ namespace UnityEngine
             var ops = Instructions(method);
             var indexed = new HashSet<(Module, int)>();
             var iterated = new HashSet<(Module, int)>();
+            // Where an element is taken (by index, or an enumerator made), for the wiring rule.
+            var taken = new List<((Module, int) Field, int Offset, bool Enumerator)>();
             for (int i = 0; i < ops.Count; i++)
             {
                 if (ops[i].Op != OpCodes.Ldfld && ops[i].Op != OpCodes.Ldsfld) continue;
@@ -508,14 +512,15 @@ namespace UnityEngine
                 {
                     var op = ops[j].Op;
                     string name = op.Name;
-                    if (name.StartsWith("ldelem") || name.StartsWith("stelem")) { indexed.Add(Key(f)); break; }
+                    if (name.StartsWith("ldelem") || name.StartsWith("stelem")) { indexed.Add(Key(f)); taken.Add((Key(f), ops[j].Offset, false)); break; }
                     bool length = op == OpCodes.Ldlen;
                     if (op == OpCodes.Call || op == OpCodes.Callvirt)
                     {
                         var called = ResolveMethod(method, ops[j].Operand);
                         if (called == null) break;
                         if (called.DeclaringType == null || !(called.DeclaringType.IsGenericType && called.DeclaringType.GetGenericTypeDefinition() == typeof(List<>))) continue;
-                        if (called.Name == "get_Item" || called.Name == "set_Item") { indexed.Add(Key(f)); break; }
+                        if (called.Name == "get_Item" || called.Name == "set_Item") { indexed.Add(Key(f)); taken.Add((Key(f), ops[j].Offset, false)); break; }
+                        if (called.Name == "GetEnumerator") { taken.Add((Key(f), ops[j].Offset, true)); break; }
                         if (called.Name == "Add" || called.Name == "Insert" || called.Name == "AddRange" || called.Name == "InsertRange") { s_Appended.Add(Key(f)); break; }
                         length = called.Name == "get_Count";
                         if (!length) break;
@@ -537,6 +542,27 @@ namespace UnityEngine
             }
             foreach (var f in indexed)
                 if (!iterated.Contains(f)) s_Indexed.Add(f);
+            // A loop (a branch back) that takes an element and makes a delegate (ldftn) wires each part.
+            var loops = ops.Where(op => op.Target >= 0 && op.Target < op.Offset).Select(op => (Start: op.Target, End: op.Offset)).ToList();
+            var delegates = ops.Where(op => op.Op == OpCodes.Ldftn || op.Op == OpCodes.Ldvirtftn).Select(op => op.Offset).ToList();
+            foreach (var t in taken)
+            {
+                var loop = t.Enumerator ? loops.Where(l => l.Start > t.Offset).OrderBy(l => l.Start).FirstOrDefault()
+                    : loops.Where(l => l.Start <= t.Offset && t.Offset <= l.End).OrderBy(l => l.End - l.Start).FirstOrDefault();
+                if (loop.End > 0 && delegates.Any(d => loop.Start <= d && d <= loop.End)) s_Wired.Add(t.Field);
+            }
+        }
+
+        static HashSet<(Module, int)> s_Wired;
+
+        /// True for an array or list of parts that the code goes through in a loop giving each a handler
+        /// (a delegate made in the loop: onClick.AddListener(() => SelectTab(index)), SetOnSelected(OnSelected)):
+        /// buttons a user touches, which the prefab holds (IndexedParts of them, blank); not one the code fills
+        /// itself. Found from the methods' IL with Indexed's scan.
+        static bool Wired(FieldInfo field)
+        {
+            Indexed(field);
+            return s_Wired.Contains(Key(field)) && !s_Appended.Contains(Key(field));
         }
 
         // ---- lists the code takes an element of through a query ----
@@ -916,7 +942,7 @@ namespace UnityEngine
             var element = ElementType(type);
             if (element != null)
             {
-                int count = field == null ? 0 : typeof(Object).IsAssignableFrom(element) && Indexed(field) ? IndexedParts : Queried(field) ? 1 : 0;
+                int count = field == null ? 0 : typeof(Object).IsAssignableFrom(element) && (Indexed(field) || Wired(field)) ? IndexedParts : Queried(field) ? 1 : 0;
                 var items = new List<object>();
                 for (int i = 0; i < count; i++)
                 {
