@@ -17,8 +17,10 @@
 //                            scan is by name: in the files declaring the class or its bases, the
 //                            method named as a method group, or called on a line that adds a
 //                            listener or delegate (AddListener, +=, =>, delegate); in other files,
-//                            the same with a receiver ("x.Method"); not a line handing it to the
-//                            smoke-test driver, which calls it itself and is no input.
+//                            the same with a receiver ("x.Method"); only a line handing it to an
+//                            input (AddListener, or a member, call or control named before it for a
+//                            touch: Click, Select, Button...), not one handing it to code for something
+//                            else (an error callback) or to the smoke-test driver, which is no input.
 //   tap <Class>.<Method> [argument] in <name or path>   the same, on the instance at or above that
 //                            object: the one whose handler the prefab's button there calls (a list's
 //                            node among its like).
@@ -656,6 +658,7 @@ namespace HostStandIn
 					bool call = delegateLine.IsMatch(line) && (dottedCall.IsMatch(line) || (own && bareCall.IsMatch(line)));
 					if (!group && !call) continue;
 					var local = localDeclaration.Match(line);
+					if (!local.Success && !ToInput(line, method)) continue;
 					if (!local.Success) return file.Key + ":" + (i + 1) + " (" + file.Value[i].Trim() + ")";
 					var use = new Regex(@"(?<![\w.])" + Regex.Escape(local.Groups[1].Value) + @"\b");
 					// The later lines of the variable's block.
@@ -670,6 +673,24 @@ namespace HostStandIn
 				}
 			}
 			return null;
+		}
+
+		/// <summary>Names that say a member takes a touch (a control's event, a click or select callback).</summary>
+		static readonly Regex touchWord = new Regex("Click|Tap|Touch|Select|Press|Push|Drag|Drop|Button|Toggle|Submit|Listener|Pointer");
+
+		/// <summary>
+		/// True when the line hands the handler to an input: a listener added to a control's event, or a
+		/// name before the handler that says it takes a touch: the member or call it goes to, or the
+		/// control it is paired with ("icon.OnClickIconCallback = M", "item.SetOnSelectedTabButton(M)",
+		/// "{ helpButton, M }"). Not a line handing it to code for something else ("list.onApiError = M":
+		/// an error closes the popup as its close button does).
+		/// </summary>
+		static bool ToInput(string line, string method)
+		{
+			if (line.Contains("AddListener")) return true;
+			var named = Regex.Matches(line, @"(?<![\w])" + Regex.Escape(method) + @"\b");
+			string before = line.Substring(0, named.Count == 0 ? line.Length : named[named.Count - 1].Index);
+			return Regex.Matches(before, @"\w+").Cast<Match>().Any(x => touchWord.IsMatch(x.Value));
 		}
 
 		// ---- type ----

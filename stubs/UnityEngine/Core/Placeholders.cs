@@ -9,7 +9,8 @@
 //     IndexedParts blank ones where the code addresses them by an index of its own or gives each a handler
 //     in a loop (Wired: buttons a user touches, as a tab bar's), one where it takes an
 //     element through a query that throws on none (Max, First...: Queried), and an array the class's
-//     initializer sized full; of the engine's own components, a ScrollRect's content;
+//     initializer sized full; of the engine's own components, a ScrollRect's content; a Text the code
+//     reads and never sets is the text component of an input field (ShowsTyped: a user types what it shows);
 //   - the values the code's own use fixes: an int bounding a pool of copies of its prefab holds
 //     PooledCopies; a class whose own code enables it starts disabled;
 //   - a lookup of what it lacks adds it: GetComponent<T>, GetComponent(Type), GetComponentInChildren
@@ -602,53 +603,52 @@ namespace UnityEngine
         /// takes an element consumes it (or a sequence projected from it).
         static bool QueryTakesElement(MethodBase method, List<Instruction> ops, int start)
         {
-            // The stack above what start found: true for the loaded value or a sequence made from it.
-            var stack = new List<bool> { true };
+            for (int at = start; ;)
+            {
+                MethodBase called;
+                at = Consumer(method, ops, at, out called);
+                if (at < 0 || called == null || called.DeclaringType != typeof(Enumerable)) return false;
+                if (s_TakesElement.Contains(called.Name)) return true;
+                if (!s_Projects.Contains(called.Name)) return false;
+            }
+        }
+
+        /// The instruction that takes the value ops[start] pushed, followed through the stack on
+        /// straight-line code (at most 30 instructions), or -1; called is the method when it is a call.
+        /// A dup of the value counts as its taker.
+        static int Consumer(MethodBase method, List<Instruction> ops, int start, out MethodBase called)
+        {
+            called = null;
+            // How many values lie above the followed one.
+            int above = 0;
             for (int j = start + 1; j < ops.Count && j <= start + 30; j++)
             {
                 var op = ops[j].Op;
-                if (op == OpCodes.Dup)
-                {
-                    if (stack.Count == 0) return false;
-                    stack.Add(stack[stack.Count - 1]);
-                    continue;
-                }
-                if (op.FlowControl == FlowControl.Return || op.FlowControl == FlowControl.Throw || op.FlowControl == FlowControl.Branch || op == OpCodes.Calli) return false;
+                if (op.FlowControl == FlowControl.Return || op.FlowControl == FlowControl.Throw || op.FlowControl == FlowControl.Branch || op == OpCodes.Calli) return -1;
                 int pops, pushes;
-                MethodBase called = null;
+                MethodBase call = null;
                 if (op == OpCodes.Call || op == OpCodes.Callvirt || op == OpCodes.Newobj)
                 {
-                    called = ResolveMethod(method, ops[j].Operand);
-                    if (called == null) return false;
-                    pops = called.GetParameters().Length + (!called.IsStatic && op != OpCodes.Newobj ? 1 : 0);
-                    var info = called as MethodInfo;
+                    call = ResolveMethod(method, ops[j].Operand);
+                    if (call == null) return -1;
+                    pops = call.GetParameters().Length + (!call.IsStatic && op != OpCodes.Newobj ? 1 : 0);
+                    var info = call as MethodInfo;
                     pushes = op == OpCodes.Newobj || (info != null && info.ReturnType != typeof(void)) ? 1 : 0;
                 }
                 else
                 {
-                    pops = Pops(op.StackBehaviourPop);
-                    pushes = Pushes(op.StackBehaviourPush);
-                    if (pops < 0 || pushes < 0) return false;
+                    pops = op == OpCodes.Dup ? 1 : Pops(op.StackBehaviourPop);
+                    pushes = op == OpCodes.Dup ? 2 : Pushes(op.StackBehaviourPush);
+                    if (pops < 0 || pushes < 0) return -1;
                 }
-                // A value from below the followed one is taken: it was consumed on the way.
-                if (pops > stack.Count) return false;
-                bool followed = false;
-                for (int k = 0; k < pops; k++)
+                if (pops > above)
                 {
-                    followed |= stack[stack.Count - 1];
-                    stack.RemoveAt(stack.Count - 1);
+                    called = call;
+                    return j;
                 }
-                if (followed)
-                {
-                    if (called == null || called.DeclaringType != typeof(Enumerable)) return false;
-                    if (s_TakesElement.Contains(called.Name)) return true;
-                    if (!s_Projects.Contains(called.Name)) return false;
-                    stack.Add(true);
-                    continue;
-                }
-                for (int k = 0; k < pushes; k++) stack.Add(false);
+                above += pushes - pops;
             }
-            return false;
+            return -1;
         }
 
         static int Pops(StackBehaviour pop)
@@ -781,6 +781,62 @@ namespace UnityEngine
             return s_Optional.Contains(Key(field));
         }
 
+        // ---- texts that show what a user types ----
+
+        static HashSet<(Module, int)> s_TextsRead, s_TextsOtherwise;
+
+        /// True for a Text field whose text the code reads and never sets, nor hands to code of its own or
+        /// keeps elsewhere: what it shows comes from a user's typing, so it is the text component of an
+        /// input field (Unity's InputField shows its text there). Found from the methods' IL: what takes
+        /// each loaded value of the field (Consumer).
+        static bool ShowsTyped(FieldInfo field)
+        {
+            if (s_TextsRead == null)
+            {
+                s_TextsRead = new HashSet<(Module, int)>();
+                s_TextsOtherwise = new HashSet<(Module, int)>();
+                foreach (var m in ProjectMethods())
+                {
+                    var ops = Instructions(m);
+                    for (int i = 0; i < ops.Count; i++)
+                    {
+                        if (ops[i].Op != OpCodes.Ldfld) continue;
+                        var f = ResolveField(m, ops[i].Operand);
+                        if (f == null || !typeof(UI.Text).IsAssignableFrom(f.FieldType)) continue;
+                        MethodBase called;
+                        int j = Consumer(m, ops, i, out called);
+                        bool text = called != null && called.Name.EndsWith("_text") && typeof(UI.Graphic).IsAssignableFrom(called.DeclaringType);
+                        if (text && called.Name == "get_text") s_TextsRead.Add(Key(f));
+                        // A null check or another engine call on it says nothing of its text.
+                        else if (j >= 0 && (ops[j].Op.FlowControl == FlowControl.Cond_Branch
+                            || (called != null && !text && called.DeclaringType.Assembly == typeof(Object).Assembly))) continue;
+                        else s_TextsOtherwise.Add(Key(f));
+                    }
+                }
+            }
+            return s_TextsRead.Contains(Key(field)) && !s_TextsOtherwise.Contains(Key(field));
+        }
+
+        /// After a component's fields are filled: each of its Text fields that shows what a user types
+        /// (ShowsTyped) is made the text component of its input field: the component's one InputField
+        /// field, else an InputField on the text's own object (the prefab's field the code does not name).
+        static void TypedTexts(Component c)
+        {
+            var inputs = SerializedFields(c.GetType()).Where(f => typeof(UI.InputField).IsAssignableFrom(f.FieldType)).ToList();
+            foreach (var f in SerializedFields(c.GetType()))
+            {
+                if (!typeof(UI.Text).IsAssignableFrom(f.FieldType) || !ShowsTyped(f)) continue;
+                var text = f.GetValue(c) as UI.Text;
+                if (text == null) continue;
+                var input = inputs.Count == 1 ? inputs[0].GetValue(c) as UI.InputField : null;
+                string where = input != null ? "its " + inputs[0].Name : "an InputField on it";
+                if (input == null) input = text.gameObject.GetComponents<UI.InputField>().FirstOrDefault() ?? text.gameObject.AddComponent<UI.InputField>();
+                if (input.textComponent != null) continue;
+                input.textComponent = text;
+                Note("typed " + c.GetType().FullName + "." + f.Name, c.GetType().Name + "." + f.Name + ": read and never set, it shows what a user types: the text component of " + where);
+            }
+        }
+
         // ---- prefab fields: the originals the code copies ----
 
         static HashSet<(Module, int)> s_Prefabs;
@@ -876,6 +932,7 @@ namespace UnityEngine
             s_Filling.Add(c);
             try { FillObject(c, c, parts, c.GetType().Name); }
             finally { s_Filling.RemoveAt(s_Filling.Count - 1); }
+            TypedTexts(c);
             if (!c.gameObject.m_IsAsset)
                 foreach (var part in parts) EngineLoop.MarkLive(part);
             return parts;

@@ -1,7 +1,8 @@
-// Unity UI stand-in (UnityEngine.UI): InputField. Setting text applies the character limit and
-// invokes onValueChanged; ActivateInputField focuses the field on the next LateUpdate (selecting it
-// in the current EventSystem and opening the touch keyboard where one is supported); leaving the
-// field (deselect, keyboard done, disable) invokes onEndEdit with the text. Nothing is drawn.
+// Unity UI stand-in (UnityEngine.UI): InputField. Setting text applies the character limit, shows
+// it in the text component and invokes onValueChanged; ActivateInputField focuses the field on the
+// next LateUpdate (selecting it in the current EventSystem and opening the touch keyboard where one
+// is supported); leaving the field (deselect, keyboard done, disable) invokes onEndEdit with the
+// text. Nothing is drawn.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -19,6 +20,7 @@ namespace UnityEngine.UI
         protected TouchScreenKeyboard m_Keyboard;
 
         [SerializeField] protected string m_Text = string.Empty;
+        [SerializeField] private Text m_TextComponent;
         [SerializeField] private int m_CharacterLimit = 0;
         [SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
@@ -40,8 +42,17 @@ namespace UnityEngine.UI
                 m_Text = m_CharacterLimit > 0 && value.Length > m_CharacterLimit ? value.Substring(0, m_CharacterLimit) : value;
                 if (m_Keyboard != null)
                     m_Keyboard.text = m_Text;
+                if (m_TextComponent != null)
+                    m_TextComponent.text = m_Text;
                 m_OnValueChanged.Invoke(m_Text);
             }
+        }
+
+        // The Text that shows the field's text.
+        public Text textComponent
+        {
+            get { return m_TextComponent; }
+            set { m_TextComponent = value; }
         }
 
         public int characterLimit
