@@ -91,7 +91,7 @@ namespace JsonFx
 					members.Add(member);
 				}
 				else if (member is PropertyInfo property && property.CanRead && property.CanWrite
-					&& property.GetGetMethod() != null && property.GetIndexParameters().Length == 0)
+					&& property.GetIndexParameters().Length == 0)
 				{
 					members.Add(member);
 				}

@@ -80,6 +80,17 @@ namespace Game.Tests.Jobs
 			}
 		}
 
+		/// <summary>The path of the list row (up to its NodeN) whose part shows the text on the screen.</summary>
+		static string RowShowing(string text)
+		{
+			string screen = Screen();
+			var line = screen.Split('\n').FirstOrDefault(l => l.Contains(": text \"" + text + "\""));
+			if (line == null) throw new Xunit.Sdk.XunitException("no row shows " + text + "\n" + screen);
+			string path = line.Trim();
+			int node = path.LastIndexOf("/Node");
+			return path.Substring(0, path.IndexOf('/', node + 1));
+		}
+
 		/// <summary>The program started anew on the device, from the title to My page.</summary>
 		static void StartAgainAtMyPage()
 		{
@@ -108,16 +119,28 @@ namespace Game.Tests.Jobs
 			Assert.Equal(SceneLabel.MyPage, SceneManager.Instance.NowScene);
 			Assert.DoesNotContain(PathsSince(before), p => p.StartsWith("patrol/"));
 
-			// The header's banner (the first My page banner row by priority) opens its link in the web view.
+			// The header's banner (My page's banner rows, shown in turn) opens the shown row's link in
+			// the web view.
 			Run("tap HeaderMenu/bannerScript/bannerButton");
 			OnScreen("WebViewModule 'Canvas4_ForeFront/WebView(Clone)'");
-			Assert.Contains("/news/2", Object.FindObjectOfType<UI.Module.WebView.WebViewModule>().Url);
+			string url = Object.FindObjectOfType<UI.Module.WebView.WebViewModule>().Url;
+			Assert.Contains(HostStart.Server.Masters["banner"], b => System.Convert.ToInt32(b["scene"]) == 0 && url.Contains("/" + b["link"] + "?"));
 			Run("tap WebViewModule.OnClickCloseButton");
 
-			// The present box: the bonus and the achievement's coins wait in the Other tab; receiving them
-			// all delivers the coins.
-			int coins = user.FreeCoin + user.Presents.Where(p => p.RewardType == 7).Sum(p => p.Count);
+			// The present box: the achievement's item waits in the Items tab, the bonus's coins in the
+			// Other tab; receiving a tab's presents delivers them to the user's state.
+			Assert.Contains(user.Presents, p => p.Message == "Achievement 3 (bronze)" && p.RewardType == 1 && p.TargetId == 25);
 			Run("tap MyPagePackage.OnClickPresentButton");
+			Run("tap TabButtonController.SelectTab 3");
+			before = HostStart.Server.Requests.Count;
+			Run("tap receiveAllButton");
+			Sent(before, "present/receiveAll");
+			Run("tap PresentReceiveAllPopup.OnClickClose");
+			Assert.Equal(1, user.Items.Single(i => i.ItemId == 25).Count);
+			Assert.Equal(1, UserData.Item.List.Single(i => i.item_id == 25).count);
+			OnScreen("PresentPopup(Clone)/receiveAllButton: button, not interactable");
+
+			int coins = user.FreeCoin + user.Presents.Where(p => p.RewardType == 7).Sum(p => p.Count);
 			Run("tap TabButtonController.SelectTab 5");
 			OnScreen("PresentPopup(Clone)/receiveAllButton: button, interactable");
 			before = HostStart.Server.Requests.Count;
@@ -154,7 +177,7 @@ namespace Game.Tests.Jobs
 		}
 
 		[Fact]
-		public void TheProfileChangesNameCommentIconAndFavouriteAndABlankNicknameGetsTheCodesError()
+		public void TheProfileChangesNameCommentIconAndFavouriteListsAchievementsAndEmblemsDeletesAnItemAndABlankNicknameGetsTheCodesError()
 		{
 			var user = User;
 			Run("tap userIconImage");
@@ -203,12 +226,32 @@ namespace Game.Tests.Jobs
 			Assert.Equal(1, System.Convert.ToInt32(user.Units.First(r => System.Convert.ToInt32(r["id"]) == rider.id)["is_protected"]));
 			Assert.Equal(rider.id, UserData.OwnUser.favorite_id);
 
+			// The achievements tab lists the server's rows with the user's progress, the emblems tab the
+			// user's emblems.
+			Run("tap tabButtons2");
+			OnScreen("achievementModule/scrollListController/scrollList/scrollRect/m_Content/Node0/title: text \"Achievement 1\"");
+			OnScreen("/description/text: text \"Own 5 riders\"");
+			Run("tap tabButtons3");
+			OnScreen("emblemModule/scrollListController/scrollList/scrollRect/m_Content/Node" + (user.Emblems.Count - 1) + "/numText: text \"1\"");
+
+			// The items tab: an enhance item cannot be deleted; a plain one is, on the server too.
+			Run("tap tabButtons4");
+			OnScreen(RowShowing("Item 2") + "/deleteButton: button, not interactable");
+			before = HostStart.Server.Requests.Count;
+			Run("tap " + RowShowing("Item 24") + "/deleteButton");
+			Run("tap ConfirmPopup.OnClickOKButton");
+			Sent(before, "item/delete");
+			OnScreen("popups: MyDataPopup 'Canvas4_ForeFront/MyDataPopup(Clone)', CommonPopup");
+			Run("tap CommonPopup.OnClickOK");
+			Assert.DoesNotContain(user.Items, i => i.ItemId == 24);
+			Assert.DoesNotContain("\"Item 24\"", Screen());
+
 			Run("tap MyDataPopup.OnClickClose");
 			OnScreen("popups: none");
 		}
 
 		[Fact]
-		public void FriendsRecommendAnotherUserToFollowAndUnfollowAndAnEmptySearchIdAsksForOne()
+		public void FriendsRecommendAnotherUserToFollowAndUnfollowFindHimByIdAndAnEmptySearchIdAsksForOne()
 		{
 			// The user to find: the one this program made; a second phone makes the one who looks.
 			var other = User;
@@ -219,31 +262,41 @@ namespace Game.Tests.Jobs
 			Run("tap MyPagePackage.OnClickFriendButton");
 			OnScreen("popups: FriendPopup");
 
-			// Mistake: a search with no id asks for one (FRIEND_SEARCH_INPUT), sending nothing.
-			Run("tap TabButtonController.SelectTab 4");
-			int before = HostStart.Server.Requests.Count;
-			Run("tap FriendSearchModule.OnClickSearchUserButton");
-			Sent(before, "friend/search", false);
-			Assert.True(GameObject.Find("textNoUser").activeInHierarchy);
-
-			// Recommended: the other user, followed and then unfollowed.
+			// Recommended: the other user, followed and then unfollowed from the follows tab.
 			Run("tap TabButtonController.SelectTab 3");
 			OnScreen("Node0/nameLabel: text \"" + other.Nickname + "\"");
-			before = HostStart.Server.Requests.Count;
+			int before = HostStart.Server.Requests.Count;
 			Run("tap FriendFollowListNode.OnClickFollow in Node0");
 			Sent(before, "friend/follow");
 			Assert.Equal(new[] { other.Uid }, user.Follows);
 			Run("tap TabButtonController.SelectTab 1");
-			OnScreen("Node0/nameLabel: text \"" + other.Nickname + "\"");
+			OnScreen("friendListModuleScript/scrollListController/scrollList/scrollRect/m_Content/Node0/nameLabel: text \"" + other.Nickname + "\"");
 			OnScreen("friendListModuleScript/textFollowNum: text \"1/21\"");
-			Run("tap FriendFollowListNode.OnClickFollow in Node0");
+			Run("tap FriendFollowListNode.OnClickFollow in friendListModuleScript/scrollListController/scrollList/scrollRect/m_Content/Node0");
 			Sent(before, "friend/unfollow");
 			Assert.Empty(user.Follows);
 			Assert.Equal(0, UserData.OwnUser.follow_num);
-			// The popup's close button is not reachable here (FriendPopup's OnClickClose is also set as a
-			// delegate in code), so the program is started anew, back at My page.
-			StartAgainAtMyPage();
-			PassArrival();
+
+			// Mistake: a search with no id asks for one (FRIEND_SEARCH_INPUT), sending nothing.
+			Run("tap TabButtonController.SelectTab 4");
+			OnScreen("friendSearchModuleScript/textMyId: text \"" + user.Uid + "\"");
+			before = HostStart.Server.Requests.Count;
+			Run("tap FriendSearchModule.OnClickSearchUserButton");
+			Sent(before, "friend/search", false);
+			Assert.True(GameObject.Find("textNoUser").activeInHierarchy);
+
+			// The search by the other user's id finds him; followed from the result.
+			Run("type textSearchID " + other.Uid);
+			Run("tap FriendSearchModule.OnClickSearchUserButton");
+			Sent(before, "friend/search");
+			OnScreen("friendSearchModuleScript/friendFollowListNode/nameLabel: text \"" + other.Nickname + "\"");
+			before = HostStart.Server.Requests.Count;
+			Run("tap FriendFollowListNode.OnClickFollow in friendSearchModuleScript/friendFollowListNode");
+			Sent(before, "friend/follow");
+			Assert.Equal(new[] { other.Uid }, user.Follows);
+			Assert.Equal(1, UserData.OwnUser.follow_num);
+
+			Run("tap FriendPopup.OnClickClose");
 			OnScreen("popups: none");
 		}
 	}
