@@ -250,6 +250,27 @@ namespace Game.Tests.Jobs
 			OnScreen("popups: none");
 		}
 
+		[Fact(Skip = "BgmPopup never shows: its list's pooled blank nodes have no node class before any row comes (ScrollSelectListController.cs:155 NRE; gaps.md [FM])")]
+		public void TheProfilesBgmPopupSetsTheDeckBgm()
+		{
+			// The user's BGMs by series, each under its series' row: Bgm 1 (series 1), Bgm 2 (series 2,
+			// a default BGM any deck may use).
+			var user = User;
+			Run("tap userIconImage");
+			OnScreen("profileModule/bgmInfo/bgmText/text: text \"Bgm 1\"");
+			Run("tap BgmInfo.OnClickBgmButton");
+			OnScreen("popups: MyDataPopup 'Canvas4_ForeFront/MyDataPopup(Clone)', BgmPopup");
+			int before = HostStart.Server.Requests.Count;
+			Run("tap BgmPopup(Clone)/scrollListController/scrollList/scrollRect/m_Content/Node3/button");
+			Run("tap BgmPopup.OnClickOk");
+			Sent(before, "deck/bgm");
+			var deck = user.Decks.First(d => System.Convert.ToInt32(d["deck_id"]) == user.ActiveDeck);
+			Assert.Equal(2, System.Convert.ToInt32(deck["bgm_id"]));
+			OnScreen("popups: MyDataPopup 'Canvas4_ForeFront/MyDataPopup(Clone)'\n");
+			OnScreen("profileModule/bgmInfo/bgmText/text: text \"Bgm 2\"");
+			Run("tap MyDataPopup.OnClickClose");
+		}
+
 		[Fact]
 		public void FriendsRecommendAnotherUserToFollowAndUnfollowFindHimByIdAndAnEmptySearchIdAsksForOne()
 		{
