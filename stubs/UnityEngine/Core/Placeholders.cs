@@ -11,6 +11,9 @@
 //     element through a query that throws on none (Max, First...: Queried), and an array the class's
 //     initializer sized full; of the engine's own components, a ScrollRect's content; a Text the code
 //     reads and never sets is the text component of an input field (ShowsTyped: a user types what it shows);
+//     a component field's part is of the class below the declared one that the code shows (HeldClass): the
+//     one the owner's code casts it to, else the one whose name shares the owner's own words
+//     (EvolveUnitSelectModule's list is a UnitEvolveSelectListController);
 //   - the values the code's own use fixes: an int bounding a pool of copies of its prefab holds
 //     PooledCopies; a class whose own code enables it starts disabled;
 //   - a lookup of what it lacks adds it: GetComponent<T>, GetComponent(Type), GetComponentInChildren
@@ -837,6 +840,71 @@ namespace UnityEngine
             }
         }
 
+        // ---- the class a part's prefab holds, below the field's type ----
+
+        static readonly Dictionary<(Type, FieldInfo), Type> s_HeldClasses = new Dictionary<(Type, FieldInfo), Type>();
+
+        /// The class the prefab's part of a component field holds, for an owner of that class: the field's
+        /// own type, or a class below it that the code shows. (1) The owner's code casts the field's value
+        /// (read directly or through a getter of its own) to a class below the declared one: it holds that
+        /// class. (2) Else, where classes below the declared one each add words to its name and the owner's
+        /// class adds words to the name of the class declaring the field (a parallel pair of hierarchies:
+        /// EvolveUnitSelectModule : UnitSelectModule holding a UnitScrollSelectListController), the one
+        /// class below that shares the owner's words (UnitEvolveSelectListController).
+        static Type HeldClass(FieldInfo field, Type ownerType, Type declared)
+        {
+            if (declared.IsSealed || declared.Assembly == typeof(Object).Assembly || !typeof(Component).IsAssignableFrom(declared)) return declared;
+            Type held;
+            if (s_HeldClasses.TryGetValue((ownerType, field), out held)) return held;
+            held = CastTo(field, ownerType, declared);
+            string why = held == null ? null : "its code casts it to that class";
+            if (held == null)
+            {
+                var ownerWords = Words(ownerType.Name).Except(Words(field.DeclaringType.Name)).ToList();
+                var below = LoadableTypes(declared.Assembly).Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && t.IsSubclassOf(declared))
+                    .Select(t => new { t, shared = Words(t.Name).Except(Words(declared.Name)).Intersect(ownerWords).Count() })
+                    .Where(x => x.shared > 0).OrderByDescending(x => x.shared).ToList();
+                if (below.Count > 0 && (below.Count == 1 || below[1].shared < below[0].shared)) held = below[0].t;
+                why = held == null ? null : "its class's name shares the owner's word with it";
+            }
+            s_HeldClasses[(ownerType, field)] = held ?? declared;
+            if (held == null) return declared;
+            Note("held " + ownerType.FullName + "." + field.Name, ownerType.Name + "." + field.Name + " (declared " + declared.Name + ") holds a " + held.Name + ": " + why);
+            return held;
+        }
+
+        /// The class below declared that the owner's code casts the field's value to, or null.
+        static Type CastTo(FieldInfo field, Type ownerType, Type declared)
+        {
+            var methods = new List<MethodBase>();
+            for (var t = ownerType; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType) methods.AddRange(DeclaredMethods(t));
+            // Getters that hand the field on: a short method loading it and returning.
+            var getters = new HashSet<MethodBase>(methods.Where(m => m is MethodInfo && ((MethodInfo)m).ReturnType == field.FieldType && m.GetParameters().Length == 0)
+                .Where(m => { var ops = Instructions(m); return ops.Count <= 8 && ops.Any(op => op.Op == OpCodes.Ldfld && ResolveField(m, op.Operand) is FieldInfo f && Key(f) == Key(field)); }));
+            foreach (var m in methods)
+            {
+                var ops = Instructions(m);
+                for (int i = 0; i < ops.Count; i++)
+                {
+                    bool loads = ops[i].Op == OpCodes.Ldfld && ResolveField(m, ops[i].Operand) is FieldInfo f && Key(f) == Key(field);
+                    bool gets = (ops[i].Op == OpCodes.Call || ops[i].Op == OpCodes.Callvirt) && ResolveMethod(m, ops[i].Operand) is MethodBase g && getters.Contains(g);
+                    if (!loads && !gets) continue;
+                    MethodBase called;
+                    int j = Consumer(m, ops, i, out called);
+                    if (j < 0 || (ops[j].Op != OpCodes.Isinst && ops[j].Op != OpCodes.Castclass)) continue;
+                    var cast = ResolveType(m, ops[j].Operand);
+                    if (cast != null && cast.IsSubclassOf(declared) && !cast.IsAbstract) return cast;
+                }
+            }
+            return null;
+        }
+
+        /// The words of a class name written in PascalCase.
+        static IEnumerable<string> Words(string name)
+        {
+            return System.Text.RegularExpressions.Regex.Matches(name, "[A-Z][a-z0-9]*|[a-z0-9]+").Cast<System.Text.RegularExpressions.Match>().Select(x => x.Value);
+        }
+
         // ---- prefab fields: the originals the code copies ----
 
         static HashSet<(Module, int)> s_Prefabs;
@@ -1029,6 +1097,7 @@ namespace UnityEngine
                         made = "blank prefab";
                         return Make(type, name, owner.GetType().Name + "." + name);
                     }
+                    if (field != null) type = HeldClass(field, owner.GetType(), type);
                     return Part(type, name, owner, parts, out made);
                 }
                 if (!IsArt(type)) return null;
