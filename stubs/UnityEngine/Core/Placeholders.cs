@@ -8,9 +8,11 @@
 //     for a sprite, material..., new [Serializable] objects, "" for strings; arrays and lists empty, but
 //     IndexedParts blank ones where the code addresses them by an index of its own or gives each a handler
 //     in a loop (Wired: buttons a user touches, as a tab bar's), one where it takes an
-//     element through a query that throws on none (Max, First...: Queried), and an array the class's
-//     initializer sized full; of the engine's own components, a ScrollRect's content; a Text the code
-//     reads and never sets is the text component of an input field (ShowsTyped: a user types what it shows);
+//     element through a query that throws on none (Max, First...: Queried), one for each value but None of
+//     the enum keying its items where they are choices keyed by an enum not their own (KeyField: a popup's
+//     growth tree choices), and an array the class's initializer sized full (one it made empty is blank);
+//     of the engine's own components, a ScrollRect's content; a Text the code reads and never sets is the
+//     text component of an input field (ShowsTyped: a user types what it shows);
 //     a component field's part is of the class below the declared one that the code shows (HeldClass): the
 //     one the owner's code casts it to, else the one whose name shares the owner's own words
 //     (EvolveUnitSelectModule's list is a UnitEvolveSelectListController);
@@ -840,6 +842,36 @@ namespace UnityEngine
             }
         }
 
+        // ---- parts keyed by an enum, one for each key ----
+
+        /// The key of a part type that a list of choices holds one of for each key: the one enum field it
+        /// serializes, of an enum that is not its own (a nested enum of its class is a setting of its own,
+        /// a mode), where the part is a component or a [Serializable] holder of parts (a button, an image),
+        /// every one of which a placeholder can make; else null. Such a list (sort choices keyed by
+        /// UnitSort.Keys, a popup's tree buttons keyed by its Keys) holds one part for each value of the
+        /// enum, in its order, each keyed with it; a value named None keys no choice.
+        static FieldInfo KeyField(Type element)
+        {
+            if (element.IsAbstract || element.IsPrimitive || element.IsEnum || element == typeof(string)) return null;
+            var fields = SerializedFields(element).ToList();
+            var keys = fields.Where(f => f.FieldType.IsEnum).ToList();
+            if (keys.Count != 1) return null;
+            for (var t = keys[0].FieldType.DeclaringType; t != null; t = t.DeclaringType)
+                if (t == element || t.IsAssignableFrom(element)) return null;
+            if (typeof(Component).IsAssignableFrom(element)) return keys[0];
+            if (!element.IsDefined(typeof(SerializableAttribute), false) || typeof(Object).IsAssignableFrom(element)) return null;
+            var parts = fields.Where(f => f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)).ToList();
+            if (parts.Count == 0 || parts.Any(f => f.FieldType.IsAbstract && f.FieldType != typeof(UI.Graphic) && f.FieldType != typeof(UI.MaskableGraphic))) return null;
+            return keys[0];
+        }
+
+        /// True for a list the code adds to itself (List Add, Insert, AddRange).
+        static bool Appended(FieldInfo field)
+        {
+            Indexed(field);
+            return s_Appended.Contains(Key(field));
+        }
+
         // ---- the class a part's prefab holds, below the field's type ----
 
         static readonly Dictionary<(Type, FieldInfo), Type> s_HeldClasses = new Dictionary<(Type, FieldInfo), Type>();
@@ -1014,7 +1046,7 @@ namespace UnityEngine
             {
                 var value = f.GetValue(target);
                 string made;
-                if (value is Array && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()))
+                if (value is Array && ((Array)value).Length > 0 && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()))
                 {
                     // An array the class's initializer sized: the prefab holds that many parts.
                     made = FillSlots((Array)value, f.Name, owner, parts, origin + "." + f.Name);
@@ -1027,10 +1059,12 @@ namespace UnityEngine
                     filled.Add(f.Name + " (" + PooledCopies + ", a pool's size)");
                     continue;
                 }
-                if (value != null && !(value is Object && (Object)value == null)) continue;
+                // An empty list or array the class's initializer made is blank too: the prefab's list replaces it.
+                bool empty = value is IList && ((IList)value).Count == 0 && ElementType(f.FieldType) != null;
+                if (value != null && !empty && !(value is Object && (Object)value == null)) continue;
                 if (typeof(Object).IsAssignableFrom(f.FieldType) && Optional(f)) continue;
                 var v = Value(f.FieldType, f.Name, f, owner, parts, origin + "." + f.Name, out made);
-                if (v == null) continue;
+                if (v == null || (empty && ((IList)v).Count == 0)) continue;
                 f.SetValue(target, v);
                 if (made != null) filled.Add(f.Name + " (" + made + ")");
             }
@@ -1067,16 +1101,19 @@ namespace UnityEngine
             var element = ElementType(type);
             if (element != null)
             {
-                int count = field == null ? 0 : typeof(Object).IsAssignableFrom(element) && (Indexed(field) || Wired(field)) ? IndexedParts : Queried(field) ? 1 : 0;
+                var key = field == null || owner == null ? null : KeyField(element);
+                var keys = key == null || Appended(field) ? null : Enum.GetValues(key.FieldType).Cast<object>().Where(k => k.ToString() != "None").ToList();
+                int count = keys != null ? keys.Count : field == null ? 0 : typeof(Object).IsAssignableFrom(element) && (Indexed(field) || Wired(field)) ? IndexedParts : Queried(field) ? 1 : 0;
                 var items = new List<object>();
                 for (int i = 0; i < count; i++)
                 {
                     string part;
                     var item = Value(element, name + i, null, owner, parts, origin + "[" + i + "]", out part);
                     if (item == null) break;
+                    if (keys != null) key.SetValue(item, keys[i]);
                     items.Add(item);
                 }
-                if (items.Count > 0) made = items.Count + " x " + element.Name;
+                if (items.Count > 0) made = items.Count + " x " + element.Name + (keys == null ? "" : ", one for each " + key.FieldType.Name + " but None");
                 if (type.IsArray)
                 {
                     var array = Array.CreateInstance(element, items.Count);
