@@ -10,14 +10,17 @@
 //     in a loop (Wired: buttons a user touches, as a tab bar's), one where it takes an
 //     element through a query that throws on none (Max, First...: Queried), one for each value but None of
 //     the enum keying its items where they are choices keyed by an enum not their own (KeyField: a popup's
-//     growth tree choices), and an array the class's initializer sized full (one it made empty is blank);
+//     growth tree choices), as many as a list of fixed size where the code requires its parts to match it
+//     (MatchedCount: EmblemIcons' four slot icons), and an array the class's initializer sized full (one
+//     it made empty is blank);
 //     of the engine's own components, a ScrollRect's content; a Text the code reads and never sets is the
 //     text component of an input field (ShowsTyped: a user types what it shows);
 //     a component field's part is of the class below the declared one that the code shows (HeldClass): the
 //     one the owner's code casts it to, else the one whose name shares the owner's own words
 //     (EvolveUnitSelectModule's list is a UnitEvolveSelectListController);
 //   - the values the code's own use fixes: an int bounding a pool of copies of its prefab holds
-//     PooledCopies; a class whose own code enables it starts disabled;
+//     PooledCopies; a class whose own code enables it starts disabled; a part's bool named for taking
+//     touches (isSelectable) is true where its owner's code hands it a touch handler (TouchedPart);
 //   - a lookup of what it lacks adds it: GetComponent<T>, GetComponent(Type), GetComponentInChildren
 //     and GetComponent(string) of a concrete class that no class derives from (AddsOnLookup), or for a
 //     node base class or interface on a list's row, the node class that takes that row (RowClass);
@@ -459,8 +462,9 @@ namespace UnityEngine
                 {
                     case OperandType.InlineNone: break;
                     case OperandType.ShortInlineBrTarget: operand = (sbyte)il[pos]; pos += 1; break;
-                    case OperandType.ShortInlineI: case OperandType.ShortInlineVar: pos += 1; break;
-                    case OperandType.InlineVar: pos += 2; break;
+                    case OperandType.ShortInlineI: pos += 1; break;
+                    case OperandType.ShortInlineVar: operand = il[pos]; pos += 1; break;
+                    case OperandType.InlineVar: operand = BitConverter.ToUInt16(il, pos); pos += 2; break;
                     case OperandType.InlineI8: case OperandType.InlineR: pos += 8; break;
                     case OperandType.InlineSwitch: pos += 4 + 4 * BitConverter.ToInt32(il, pos); break;
                     default: operand = BitConverter.ToInt32(il, pos); pos += 4; break;
@@ -623,7 +627,16 @@ namespace UnityEngine
         /// A dup of the value counts as its taker.
         static int Consumer(MethodBase method, List<Instruction> ops, int start, out MethodBase called)
         {
+            int slot;
+            return Consumer(method, ops, start, out called, out slot);
+        }
+
+        /// Consumer, also saying which of the values the taker pops is the followed one (slot 0 is the
+        /// deepest: a call's receiver, else its first argument).
+        static int Consumer(MethodBase method, List<Instruction> ops, int start, out MethodBase called, out int slot)
+        {
             called = null;
+            slot = -1;
             // How many values lie above the followed one.
             int above = 0;
             for (int j = start + 1; j < ops.Count && j <= start + 30; j++)
@@ -649,6 +662,7 @@ namespace UnityEngine
                 if (pops > above)
                 {
                     called = call;
+                    slot = pops - 1 - above;
                     return j;
                 }
                 above += pushes - pops;
@@ -840,6 +854,172 @@ namespace UnityEngine
                 input.textComponent = text;
                 Note("typed " + c.GetType().FullName + "." + f.Name, c.GetType().Name + "." + f.Name + ": read and never set, it shows what a user types: the text component of " + where);
             }
+        }
+
+        // ---- parts as many as a list of fixed size they are matched with ----
+
+        static Dictionary<(Module, int), int> s_Matched;
+        static readonly Dictionary<MethodBase, int> s_FixedCounts = new Dictionary<MethodBase, int>();
+
+        /// The number of parts of a list or array field that the code requires to be as many as the items
+        /// of a list of fixed size (EmblemIcons.UpdateView shows nothing unless its icons are as many as the
+        /// rider's emblem slot categories, of which Unit.GetEmblemSlotCategories lists four), or 0. Found from
+        /// the methods' IL: the field's count compared with the count of a parameter of its method, and a
+        /// call of that method passing there what a method returns that builds its list of a fixed number
+        /// of items (Adds, no loop).
+        static int MatchedCount(FieldInfo field)
+        {
+            if (s_Matched == null)
+            {
+                s_Matched = new Dictionary<(Module, int), int>();
+                // (method, parameter) -> the fields whose count is compared with the parameter's.
+                var compared = new Dictionary<(Module, int, int), List<FieldInfo>>();
+                foreach (var m in ProjectMethods())
+                {
+                    var ops = Instructions(m);
+                    for (int i = 2; i + 1 < ops.Count; i++)
+                    {
+                        if (ops[i].Op != OpCodes.Ldfld || !IsCount(m, ops[i + 1])) continue;
+                        var f = ResolveField(m, ops[i].Operand);
+                        var element = f == null ? null : ElementType(f.FieldType);
+                        if (element == null || !typeof(Object).IsAssignableFrom(element)) continue;
+                        MethodBase called;
+                        int compare = Consumer(m, ops, i + 1, out called);
+                        if (compare < 0 || called != null || !(ops[compare].Op == OpCodes.Ceq || (ops[compare].Op.FlowControl == FlowControl.Cond_Branch && Pops(ops[compare].Op.StackBehaviourPop) == 2))) continue;
+                        // The other count: just before the compare, or just before this one (this, ldfld, count).
+                        int other = compare - 1 == i + 1 ? i - 2 : compare - 1;
+                        if (other < 1 || !IsCount(m, ops[other])) continue;
+                        int parameter = Argument(ops[other - 1]) - (m.IsStatic ? 0 : 1);
+                        if (parameter < 0) continue;
+                        var key = (m.Module, m.MetadataToken, parameter);
+                        if (!compared.ContainsKey(key)) compared[key] = new List<FieldInfo>();
+                        compared[key].Add(f);
+                    }
+                }
+                if (compared.Count > 0)
+                    foreach (var m in ProjectMethods())
+                    {
+                        var ops = Instructions(m);
+                        for (int i = 0; i < ops.Count; i++)
+                        {
+                            if (ops[i].Op != OpCodes.Call && ops[i].Op != OpCodes.Callvirt) continue;
+                            var built = ResolveMethod(m, ops[i].Operand) as MethodInfo;
+                            if (built == null || ElementType(built.ReturnType) == null) continue;
+                            MethodBase taker;
+                            int slot;
+                            if (Consumer(m, ops, i, out taker, out slot) < 0 || taker == null) continue;
+                            List<FieldInfo> fields;
+                            if (!compared.TryGetValue((taker.Module, taker.MetadataToken, slot - (taker.IsStatic ? 0 : 1)), out fields)) continue;
+                            int n = FixedCount(built);
+                            if (n > 0)
+                                foreach (var f in fields) s_Matched[Key(f)] = n;
+                        }
+                    }
+            }
+            int count;
+            return s_Matched.TryGetValue(Key(field), out count) ? count : 0;
+        }
+
+        /// True for an instruction taking a count: an array's length or a list's Count.
+        static bool IsCount(MethodBase method, Instruction op)
+        {
+            if (op.Op == OpCodes.Ldlen) return true;
+            if (op.Op != OpCodes.Call && op.Op != OpCodes.Callvirt) return false;
+            var called = ResolveMethod(method, op.Operand);
+            return called != null && called.Name == "get_Count" && called.DeclaringType.IsGenericType && called.DeclaringType.GetGenericTypeDefinition() == typeof(List<>);
+        }
+
+        /// The argument an instruction loads (0 for this in an instance method), or -1.
+        static int Argument(Instruction op)
+        {
+            if (op.Op == OpCodes.Ldarg_0) return 0;
+            if (op.Op == OpCodes.Ldarg_1) return 1;
+            if (op.Op == OpCodes.Ldarg_2) return 2;
+            if (op.Op == OpCodes.Ldarg_3) return 3;
+            if (op.Op == OpCodes.Ldarg_S || op.Op == OpCodes.Ldarg) return op.Operand;
+            return -1;
+        }
+
+        /// The number of items of the list a method builds with a fixed number of Adds (no loop), or 0.
+        static int FixedCount(MethodBase method)
+        {
+            int n;
+            if (s_FixedCounts.TryGetValue(method, out n)) return n;
+            var ops = Instructions(method);
+            n = ops.Any(op => op.Target >= 0 && op.Target < op.Offset) ? 0
+                : ops.Count(op => (op.Op == OpCodes.Call || op.Op == OpCodes.Callvirt) && ResolveMethod(method, op.Operand) is MethodBase add
+                    && add.Name == "Add" && add.DeclaringType.IsGenericType && add.DeclaringType.GetGenericTypeDefinition() == typeof(List<>));
+            s_FixedCounts[method] = n;
+            return n;
+        }
+
+        // ---- parts whose owner takes their touches ----
+
+        /// Words that say a member takes a touch.
+        static readonly System.Text.RegularExpressions.Regex s_TouchWord = new System.Text.RegularExpressions.Regex("Click|Tap|Touch|Select|Press|Push");
+
+        /// A bool's name that says its object takes touches (isSelectable, clickable), not what they do.
+        static readonly System.Text.RegularExpressions.Regex s_TakesTouches = new System.Text.RegularExpressions.Regex("(click|tap|touch|select|press|push)able$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+
+        /// After a part is made for an owner's field: when the owner's code hands the part a handler for its
+        /// touches (sets a delegate member of the part named for a touch: icons.OnClickEmblemIconCallback =
+        /// ...), each serialized bool of the part named for taking touches (isSelectable) that no code sets
+        /// holds true: the prefab lets through the touches its owner waits for. Blank, it would be false.
+        static void TouchedPart(FieldInfo field, Component owner, Component part)
+        {
+            var flags = SerializedFields(part.GetType()).Where(f => f.FieldType == typeof(bool) && s_TakesTouches.IsMatch(f.Name) && !(bool)f.GetValue(part) && !Stored(f)).ToList();
+            if (flags.Count == 0 || !HandsTouchHandler(field, owner.GetType(), part.GetType())) return;
+            foreach (var f in flags) f.SetValue(part, true);
+            Note("touched " + owner.GetType().FullName + "." + field.Name, owner.GetType().Name + "." + field.Name + ": its owner takes its touches, so its "
+                + string.Join(", ", flags.Select(f => f.Name)) + " is true");
+        }
+
+        static HashSet<(Module, int)> s_Stored;
+
+        /// True for a field some method of the project stores a value in.
+        static bool Stored(FieldInfo field)
+        {
+            if (s_Stored == null)
+            {
+                s_Stored = new HashSet<(Module, int)>();
+                foreach (var m in ProjectMethods())
+                    foreach (var op in Instructions(m))
+                        if (op.Op == OpCodes.Stfld && ResolveField(m, op.Operand) is FieldInfo f) s_Stored.Add(Key(f));
+            }
+            return s_Stored.Contains(Key(field));
+        }
+
+        /// True when the owner's code sets a delegate member of the part held in field that is named for a
+        /// touch (a property, an event or a field of the part's class).
+        static bool HandsTouchHandler(FieldInfo field, Type ownerType, Type partType)
+        {
+            for (var t = ownerType; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var m in DeclaredMethods(t))
+                {
+                    var ops = Instructions(m);
+                    for (int i = 0; i < ops.Count; i++)
+                    {
+                        if (ops[i].Op != OpCodes.Ldfld || !(ResolveField(m, ops[i].Operand) is FieldInfo f) || Key(f) != Key(field)) continue;
+                        MethodBase called;
+                        int j = Consumer(m, ops, i, out called);
+                        if (j < 0) continue;
+                        string member = null;
+                        Type type = null;
+                        if (called != null && (called.Name.StartsWith("set_") || called.Name.StartsWith("add_")) && called.GetParameters().Length == 1)
+                        {
+                            member = called.Name.Substring(4);
+                            type = called.GetParameters()[0].ParameterType;
+                        }
+                        else if (ops[j].Op == OpCodes.Stfld && ResolveField(m, ops[j].Operand) is FieldInfo stored)
+                        {
+                            member = stored.Name;
+                            type = stored.FieldType;
+                        }
+                        if (member != null && typeof(Delegate).IsAssignableFrom(type) && s_TouchWord.IsMatch(member)
+                            && (called == null || called.DeclaringType.IsAssignableFrom(partType))) return true;
+                    }
+                }
+            return false;
         }
 
         // ---- parts keyed by an enum, one for each key ----
@@ -1067,6 +1247,7 @@ namespace UnityEngine
                 if (v == null || (empty && ((IList)v).Count == 0)) continue;
                 f.SetValue(target, v);
                 if (made != null) filled.Add(f.Name + " (" + made + ")");
+                if (v is Component && owner != null && v != owner && ((Component)v).transform.parent == owner.transform) TouchedPart(f, owner, (Component)v);
             }
             if (filled.Count > 0)
                 Note("fields of " + origin, "fields of " + origin + ": " + string.Join(", ", filled));
@@ -1103,7 +1284,9 @@ namespace UnityEngine
             {
                 var key = field == null || owner == null ? null : KeyField(element);
                 var keys = key == null || Appended(field) ? null : Enum.GetValues(key.FieldType).Cast<object>().Where(k => k.ToString() != "None").ToList();
-                int count = keys != null ? keys.Count : field == null ? 0 : typeof(Object).IsAssignableFrom(element) && (Indexed(field) || Wired(field)) ? IndexedParts : Queried(field) ? 1 : 0;
+                int matched = field == null || !typeof(Object).IsAssignableFrom(element) ? 0 : MatchedCount(field);
+                int count = keys != null ? keys.Count : matched > 0 ? matched : field == null ? 0
+                    : typeof(Object).IsAssignableFrom(element) && (Indexed(field) || Wired(field)) ? IndexedParts : Queried(field) ? 1 : 0;
                 var items = new List<object>();
                 for (int i = 0; i < count; i++)
                 {
@@ -1113,7 +1296,7 @@ namespace UnityEngine
                     if (keys != null) key.SetValue(item, keys[i]);
                     items.Add(item);
                 }
-                if (items.Count > 0) made = items.Count + " x " + element.Name + (keys == null ? "" : ", one for each " + key.FieldType.Name + " but None");
+                if (items.Count > 0) made = items.Count + " x " + element.Name + (keys != null ? ", one for each " + key.FieldType.Name + " but None" : matched > 0 ? ", as many as the list it is matched with" : "");
                 if (type.IsArray)
                 {
                     var array = Array.CreateInstance(element, items.Count);
