@@ -23,7 +23,8 @@
 //     touches (isSelectable) is true where its owner's code hands it a touch handler (TouchedPart);
 //   - a lookup of what it lacks adds it: GetComponent<T>, GetComponent(Type), GetComponentInChildren
 //     and GetComponent(string) of a concrete class that no class derives from (AddsOnLookup), or for a
-//     node base class or interface on a list's row, the node class that takes that row (RowClass);
+//     node base class or interface on a list's row, the node class that takes that row (RowClass; before
+//     the list has rows, the row class its controller's own code names: GetList<Bgm>);
 //     Transform.Find and GetChild of a child, a Renderer's material;
 //   - its copies (Instantiate) and the children made for it are placeholders too; an original it looked
 //     up by a name it holds blank is a blank prefab (MissingOriginal).
@@ -271,7 +272,8 @@ namespace UnityEngine
         }
 
         /// The class of the rows of the nearest list up go's parents (its first row's, or the list's element
-        /// type when it is empty), or null.
+        /// type when it is empty, or for an untyped list not yet set the class its holder's code takes its
+        /// rows as: CodedRowType), or null.
         static Type RowType(GameObject go, out Component holder)
         {
             holder = null;
@@ -283,6 +285,14 @@ namespace UnityEngine
                         foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         {
                             var list = f.GetValue(c) as IList;
+                            if (list == null && (f.FieldType == typeof(IList) || f.FieldType == typeof(List<object>)))
+                            {
+                                // No rows yet: the class its own code takes them as.
+                                var coded = CodedRowType(c.GetType(), type);
+                                if (coded == null) continue;
+                                holder = c;
+                                return coded;
+                            }
                             if (list == null || list is Array) continue;
                             var element = list.GetType().IsGenericType ? list.GetType().GetGenericArguments()[0] : typeof(object);
                             if (typeof(Object).IsAssignableFrom(element)) continue;
@@ -294,6 +304,24 @@ namespace UnityEngine
                             return row;
                         }
                 }
+            return null;
+        }
+
+        /// The class of the rows a list holder's own code takes from its untyped list, before it holds any: the
+        /// type argument of a generic method of the list's class that it calls (BgmListController's
+        /// GetList<Bgm>), when it is a project class; else null.
+        static Type CodedRowType(Type holder, Type listClass)
+        {
+            for (var t = holder; t != null && t != listClass && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var m in DeclaredMethods(t))
+                    foreach (var op in Instructions(m))
+                    {
+                        if (op.Op != OpCodes.Call && op.Op != OpCodes.Callvirt) continue;
+                        var g = ResolveMethod(m, op.Operand) as MethodInfo;
+                        if (g == null || !g.IsGenericMethod || g.GetGenericArguments().Length != 1 || !(g.DeclaringType == listClass || listClass.IsSubclassOf(g.DeclaringType))) continue;
+                        var row = g.GetGenericArguments()[0];
+                        if (row.IsClass && !row.ContainsGenericParameters && ProjectAssemblies().Contains(row.Assembly)) return row;
+                    }
             return null;
         }
 
