@@ -177,7 +177,7 @@ namespace Game.Tests.Jobs
 		}
 
 		[Fact]
-		public void TheProfileChangesNameCommentIconAndFavouriteListsAchievementsAndEmblemsDeletesAnItemAndABlankNicknameGetsTheCodesError()
+		public void TheProfileChangesNameCommentIconFavouriteAndBgmListsAchievementsAndEmblemsDeletesAnItemAndABlankNicknameGetsTheCodesError()
 		{
 			var user = User;
 			Run("tap userIconImage");
@@ -226,6 +226,19 @@ namespace Game.Tests.Jobs
 			Assert.Equal(1, System.Convert.ToInt32(user.Units.First(r => System.Convert.ToInt32(r["id"]) == rider.id)["is_protected"]));
 			Assert.Equal(rider.id, UserData.OwnUser.favorite_id);
 
+			// The BGM popup lists the user's BGMs by series, each series under its own row (Bgm 1 of
+			// series 1, Bgm 2 of series 2, a default BGM any deck may use): Bgm 2 becomes the deck's.
+			Run("tap BgmInfo.OnClickBgmButton");
+			OnScreen("popups: MyDataPopup 'Canvas4_ForeFront/MyDataPopup(Clone)', BgmPopup");
+			before = HostStart.Server.Requests.Count;
+			Run("tap BgmPopup(Clone)/scrollListController/scrollList/scrollRect/m_Content/Node3/button");
+			Run("tap BgmPopup.OnClickOk");
+			Sent(before, "deck/bgm");
+			var deck = user.Decks.First(d => System.Convert.ToInt32(d["deck_id"]) == user.ActiveDeck);
+			Assert.Equal(2, System.Convert.ToInt32(deck["bgm_id"]));
+			OnScreen("popups: MyDataPopup 'Canvas4_ForeFront/MyDataPopup(Clone)'\n");
+			OnScreen("profileModule/bgmInfo/bgmText/text: text \"Bgm 2\"");
+
 			// The achievements tab lists the server's rows with the user's progress, the emblems tab the
 			// user's emblems.
 			Run("tap tabButtons2");
@@ -248,27 +261,6 @@ namespace Game.Tests.Jobs
 
 			Run("tap MyDataPopup.OnClickClose");
 			OnScreen("popups: none");
-		}
-
-		[Fact(Skip = "BgmPopup never shows: its list's pooled blank nodes have no node class before any row comes (ScrollSelectListController.cs:155 NRE; gaps.md [FM])")]
-		public void TheProfilesBgmPopupSetsTheDeckBgm()
-		{
-			// The user's BGMs by series, each under its series' row: Bgm 1 (series 1), Bgm 2 (series 2,
-			// a default BGM any deck may use).
-			var user = User;
-			Run("tap userIconImage");
-			OnScreen("profileModule/bgmInfo/bgmText/text: text \"Bgm 1\"");
-			Run("tap BgmInfo.OnClickBgmButton");
-			OnScreen("popups: MyDataPopup 'Canvas4_ForeFront/MyDataPopup(Clone)', BgmPopup");
-			int before = HostStart.Server.Requests.Count;
-			Run("tap BgmPopup(Clone)/scrollListController/scrollList/scrollRect/m_Content/Node3/button");
-			Run("tap BgmPopup.OnClickOk");
-			Sent(before, "deck/bgm");
-			var deck = user.Decks.First(d => System.Convert.ToInt32(d["deck_id"]) == user.ActiveDeck);
-			Assert.Equal(2, System.Convert.ToInt32(deck["bgm_id"]));
-			OnScreen("popups: MyDataPopup 'Canvas4_ForeFront/MyDataPopup(Clone)'\n");
-			OnScreen("profileModule/bgmInfo/bgmText/text: text \"Bgm 2\"");
-			Run("tap MyDataPopup.OnClickClose");
 		}
 
 		[Fact]
