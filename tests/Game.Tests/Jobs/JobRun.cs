@@ -142,9 +142,9 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>The program started anew on the same device, booted to the title.</summary>
-		public static void Restart()
+		public static void Restart(string folder = null)
 		{
-			Boot(Folder, false);
+			Boot(folder ?? Folder, false);
 		}
 
 		static void Boot(string folder, bool newDevice)
@@ -153,10 +153,11 @@ namespace Game.Tests.Jobs
 			Log = new StringBuilder();
 			var log = Log;
 			HostStart.Log = line => { lock (log) log.AppendLine(line); };
-			if (newDevice) Sollevik.SollevikNative.Reset();
 			Sollevik.Service.Initialize();
 			HostStart.StallFrames = 60;
 			HostStart.Begin(folder);
+			// After Begin points the app's data at this device's folder: a device used before keeps its account.
+			if (newDevice) Sollevik.SollevikNative.Reset();
 			Assert.True(HostStart.Run(3000), "the boot did not end: " + HostStart.Where() + "\n" + LogTail());
 			Assert.False(InitializeSequence.Instance.IsError, "the boot erred: " + HostStart.StopReason + "\n" + LogTail());
 		}

@@ -128,14 +128,15 @@ namespace Game.Tests.Jobs
 			Run("tap WebViewModule.OnClickCloseButton");
 
 			// The present box: the achievement's item waits in the Items tab, the bonus's coins in the
-			// Other tab; receiving a tab's presents delivers them to the user's state.
+			// Other tab; receiving one present, or a tab's presents, delivers them to the user's state.
 			Assert.Contains(user.Presents, p => p.Message == "Achievement 3 (bronze)" && p.RewardType == 1 && p.TargetId == 25);
 			Run("tap MyPagePackage.OnClickPresentButton");
 			Run("tap TabButtonController.SelectTab 3");
+			OnScreen("m_Content/Node0/messageText: text \"Achievement 3 (bronze)\"");
 			before = HostStart.Server.Requests.Count;
-			Run("tap receiveAllButton");
-			Sent(before, "present/receiveAll");
-			Run("tap PresentReceiveAllPopup.OnClickClose");
+			Run("tap m_Content/Node0/receiveButton");
+			Sent(before, "present/receiveOne");
+			Run("tap PresentReceivePopup.OnClickConfirm");
 			Assert.Equal(1, user.Items.Single(i => i.ItemId == 25).Count);
 			Assert.Equal(1, UserData.Item.List.Single(i => i.item_id == 25).count);
 			OnScreen("PresentPopup(Clone)/receiveAllButton: button, not interactable");
@@ -268,6 +269,7 @@ namespace Game.Tests.Jobs
 		{
 			// The user to find: the one this program made; a second phone makes the one who looks.
 			var other = User;
+			string otherPhone = JobRun.Folder;
 			JobRun.AtMyPage();
 			var user = User;
 			Assert.NotEqual(other.Uid, user.Uid);
@@ -308,7 +310,18 @@ namespace Game.Tests.Jobs
 			Sent(before, "friend/follow");
 			Assert.Equal(new[] { other.Uid }, user.Follows);
 			Assert.Equal(1, UserData.OwnUser.follow_num);
+			Run("tap FriendPopup.OnClickClose");
 
+			// The other user's phone: his followers tab shows the user.
+			JobRun.Restart(otherPhone);
+			Run("tap TitlePackage.OnTapScreen");
+			if (Screen().Contains("popups: ConfirmPopup")) Run("tap ConfirmPopup.OnClickYesButton");
+			Run("until MyPage");
+			PassArrival();
+			Assert.Equal(other.Uid, UserData.OwnUser.uid);
+			Run("tap MyPagePackage.OnClickFriendButton");
+			Run("tap TabButtonController.SelectTab 2");
+			OnScreen("friendListModuleScript/scrollListController/scrollList/scrollRect/m_Content/Node0/nameLabel: text \"" + user.Nickname + "\"");
 			Run("tap FriendPopup.OnClickClose");
 			OnScreen("popups: none");
 		}
