@@ -13,9 +13,8 @@ using Xunit;
 // round's master rows (Round, RoundUnit, Unit, UnitEffect, UnitAttribute), its enemies spawned by
 // EnemyCharacterCreator with their models from the battle preload's loaded assets, its start and
 // clear shown by BattleEffectBattleState (SpriteStudio animations run by the frame loop), and ended
-// by the round's own win condition. Then the whole battle as BattlePackage runs it (OnStart, then its
-// BattleManager each frame) with a one-rider deck whose leader the start effect summons: won when its
-// last round is cleared, lost when its time limit passes.
+// by the round's own win condition: a time-limit round, which the quest stages do not hold. The
+// battle from the sortie (its rounds, win and defeat) is Jobs/QuestBattleTests'.
 // The program is booted as the host starts it (the battle's user is the one the boot loads), and
 // SceneManager adds the Battle package from its prefab: the package's modules and their parts are the
 // engine stand-in's blank placeholders, built by BattlePackage.OnCreate as on a device.
@@ -62,15 +61,6 @@ public class BattleRunTests : System.IDisposable
     {
         OpenBattle(round, new App.Model.Battle { id = 1 });
         return new RoundManager(1, Singleton<BattleUIManager>.Instance.EffectBattleState);
-    }
-
-    /// The battle, started as SceneManager starts the package (OnStart); the package's Update runs
-    /// its BattleManager each frame.
-    static BattleManager StartBattle(Round round, App.Model.Battle battle)
-    {
-        var package = OpenBattle(round, battle);
-        package.OnStart();
-        return (BattleManager)typeof(BattlePackage).GetField("battleManager", Fields).GetValue(package);
     }
 
     /// A deck of one rider (unit 10, its leader), master rows, the battle's Unity scene, the battle
@@ -142,68 +132,15 @@ public class BattleRunTests : System.IDisposable
         return (T)Placeholders.Make(typeof(T), name, "the battle preload's asset '" + name + "'");
     }
 
-    static object StateOf(BattleManager manager)
-    {
-        return typeof(BattleManager).GetField("state", Fields).GetValue(manager).ToString();
-    }
-
     static System.Collections.IEnumerator Then(System.Collections.IEnumerator routine, System.Action done)
     {
         yield return routine;
         done();
     }
 
-    /// Any attacker: the hits here are fixed damage.
-    class Striker : BattleDamageContext.IAttacable
-    {
-        public int GetCriticalRate() { return 0; }
-        public int GetAttackPower() { return 0; }
-        public int GetAttackWeight() { return 0; }
-        public SpecialSkill GetSpecialSkill() { return null; }
-        public float GetAttackAttributeRate(int attr) { return 1f; }
-        public int GetAttackAttribute() { return 0; }
-        public int GetBaseDamageRate(int baseRate, BattleDamageContext context) { return baseRate; }
-        public int GetEffectiveValue(BattleAbility.UniqueType uniqueType) { return 0; }
-    }
-
-    static void Hit(Character target, int damage)
-    {
-        var context = new BattleDamageContext(new Striker(), BattleDamageContext.DamageType.Normal,
-            BattleDamageContext.DamageCalcType.FixedDamge, damage, null, 0,
-            BattleDamageContext.CriticalType.NoCritical, false, BattleDamageContext.KnockBackType.NoKnockBack,
-            0, BattleDamageContext.AttributeType.OwnAttribute);
-        context.CalcDamage(target);
-        target.SetDamage(context);
-    }
-
     static bool RunUntilRound(RoundManager rounds, RoundManager.RoundUpdateState state)
     {
         return EngineLoop.RunUntil(() => rounds.Update(EngineLoop.FrameSeconds) == state, 600);
-    }
-
-    [Fact]
-    public void RoundOfDefeatEnemiesIsClearedWhenItsEnemiesFall()
-    {
-        var round = OneEnemyRound(Round.WinCondition.EnemiesDefeat);
-        var rounds = SetupBattle(round);
-        Assert.Equal(RoundManager.RoundUpdateState.Cleared, rounds.Update(0f));
-        Assert.True(rounds.HasNextRound());
-
-        rounds.SetNextRound(round, 0f);
-        Assert.Equal(RoundManager.RoundUpdateState.WaitForStart, rounds.Update(0f));
-        Assert.Equal(1, Singleton<BattleUserState>.Instance.CurrentRoundNum);
-        Assert.Equal(1, Singleton<BattleUserState>.Instance.LesserEnemy);
-        var enemy = Assert.Single(Singleton<BattleObjectList>.Instance.Find<EnemyCharacter>());
-        Assert.True(RunUntilRound(rounds, RoundManager.RoundUpdateState.Running));
-
-        Hit(enemy, 99);
-        Assert.Equal(RoundManager.RoundUpdateState.Running, rounds.Update(0f));
-        Hit(enemy, 1000);
-        Assert.True(enemy.IsDefeat());
-        Assert.True(RunUntilRound(rounds, RoundManager.RoundUpdateState.Cleared));
-        Assert.False(rounds.HasNextRound());
-        Assert.Equal(new[] { 1L }, Singleton<BattleUserState>.Instance.GetDefeatedEnemies());
-        Assert.Empty(EngineLoop.Exceptions.Skip(bootExceptions));
     }
 
     [Fact]
@@ -220,41 +157,6 @@ public class BattleRunTests : System.IDisposable
         Singleton<BattleConditionNotifier>.Instance.NotifyTimeCallback(41f);
         Assert.True(RunUntilRound(rounds, RoundManager.RoundUpdateState.Cleared));
         Assert.True(enemy.IsRetreated());
-        Assert.Empty(EngineLoop.Exceptions.Skip(bootExceptions));
-    }
-
-    [Fact]
-    public void BattleIsLostWhenItsTimeLimitPasses()
-    {
-        // An enemy the leader cannot bring down in the time given.
-        var round = OneEnemyRound(Round.WinCondition.EnemiesDefeat);
-        round.round_units[0].health_rate = 100000000;
-        var manager = StartBattle(round,
-            new App.Model.Battle { id = 1, lose_condition = (int)App.Model.Battle.LoseCondition.TimeLimit, time_limit = 30 });
-        Assert.True(EngineLoop.RunUntil(() => (string)StateOf(manager) == "Round", 600));
-        Assert.True(EngineLoop.RunUntil(() => (string)StateOf(manager) != "Round", 6000));
-
-        Assert.Equal("Lose", StateOf(manager));
-        Assert.Equal(App.Service.BattleService.BattleLoseReason.TimeUp, typeof(BattleManager).GetField("loseReason", Fields).GetValue(manager));
-        Assert.InRange(Singleton<BattleUserState>.Instance.RealTotalTime, 29.9f, 31f);
-        Assert.Empty(EngineLoop.Exceptions.Skip(bootExceptions));
-    }
-
-    [Fact]
-    public void BattleIsWonWhenItsLastRoundIsCleared()
-    {
-        var manager = StartBattle(OneEnemyRound(Round.WinCondition.EnemiesDefeat), new App.Model.Battle { id = 1 });
-        Assert.True(EngineLoop.RunUntil(() => (string)StateOf(manager) == "Round", 600));
-        var enemy = Assert.Single(Singleton<BattleObjectList>.Instance.Find<EnemyCharacter>());
-        var leader = Assert.Single(Singleton<BattleObjectList>.Instance.Find<UserCharacter>());
-        Assert.True(EngineLoop.RunUntil(() => (string)StateOf(manager) == "Clear", 6000));
-
-        Assert.True(enemy.IsDefeat());
-        Assert.False(leader.IsDefeat());
-        var userState = Singleton<BattleUserState>.Instance;
-        Assert.Equal(userState.Constant.RoundNum, userState.CurrentRoundNum);
-        Assert.Equal(new[] { 1L }, userState.GetDefeatedEnemies());
-        Assert.True(Singleton<BattleUIManager>.Instance.BattleEffect.GetEffectBattleClear().IsPlaying);
         Assert.Empty(EngineLoop.Exceptions.Skip(bootExceptions));
     }
 }
