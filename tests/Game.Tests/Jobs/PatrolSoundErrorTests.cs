@@ -103,7 +103,7 @@ namespace Game.Tests.Jobs
 		/// patrol comes back at once with its rewards; then a patrol of the user's own goes out, is
 		/// brought back by the shortcut for coins with its rewards, and another is called back.
 		/// </summary>
-		[Fact(Skip = "Needs list nodes on the placeholder art (PatrolPackage.areaList makes none: its prefab's node class and count are blank) and the battle job's device run to raise the level (ReachLevel)")]
+		[Fact(Skip = "Reaching patrol_unlock_level takes battles won from quest select, and the battle's rider slots all answer slot 0 (BattleRiderSlotModule.index, gaps.md [FQ]): the battle past round 1 is lost")]
 		public void Job4_PatrolLockedBelowItsLevelThenStartedShortcutAndCancelled()
 		{
 			ToMyPage();
@@ -118,7 +118,7 @@ namespace Game.Tests.Jobs
 			Assert.Equal(lists, Requests("patrol/list"));
 			Tap("ConfirmPopup.OnClickOKButton");
 
-			ReachLevel(unlockLevel);
+			ReachLevel(u, unlockLevel);
 
 			// The patrol's introduction, then the list of the patrols the user's level opens.
 			Tap("MyPagePackage.OnClickPatrolButton");
@@ -220,7 +220,7 @@ namespace Game.Tests.Jobs
 		/// (Retry: sent again, refused again, and once the maintenance is over, sent again and
 		/// answered); a patrol sent with a deck holding no rider is refused (Return: the popup closes).
 		/// </summary>
-		[Fact(Skip = "Needs the server to answer the title's sign-in in maintenance with Retry (GameServer.cs), and for the refused deck the patrol's level (ReachLevel) and list nodes, as Job4")]
+		[Fact(Skip = "The refused patrol needs patrol_unlock_level, reached by battles won from quest select, and the battle's rider slots all answer slot 0 (BattleRiderSlotModule.index, gaps.md [FQ]): the battle past round 1 is lost")]
 		public void Job7_RefusalsRetryReturnAndGoBackToTheTitle()
 		{
 			ToMyPage();
@@ -256,7 +256,7 @@ namespace Game.Tests.Jobs
 			Assert.Equal(uid, UserData.OwnUser.uid);
 
 			// Return: a deck without riders, chosen in the start popup, is refused; the popup closes and the list is read again.
-			if (u.Level < PatrolUnlockLevel) ReachLevel(PatrolUnlockLevel);
+			if (u.Level < PatrolUnlockLevel) ReachLevel(u, PatrolUnlockLevel);
 			var empty = u.Decks.First(d => ((IEnumerable<int>)d["rider_ids"]).All(id => id == 0));
 			string emptyId = Convert.ToString(empty["deck_id"]);
 			Tap("MyPagePackage.OnClickPatrolButton");
@@ -277,13 +277,26 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>
-		/// The user's level raised to level the way the game raises it: battles won (battle/win's exp
-		/// against the level table; 180 exp for level 3, the tutorial's battle gives 30). Winning a
-		/// battle from quest select through the device is the battle job's run (helper Q1), not here yet.
+		/// The user's level raised to level the way the game raises it: battles won from quest select
+		/// (stage 20101, its stories skipped; battle/win's exp against the level table).
 		/// </summary>
-		static void ReachLevel(int level)
+		static void ReachLevel(UserState u, int level)
 		{
-			throw new NotSupportedException("level " + level + " is reached by battles won; the battle job's device run is not here yet");
+			for (int i = 0; i < 5 && u.Level < level; i++)
+			{
+				QuestBattleTests.ToQuestSelect();
+				QuestBattleTests.Sortie(4, "Stage 20101", 0);
+				if (Screen().Contains("screen: scene Adv")) Run("tap skipButton");
+				QuestBattleTests.PlayUntil("WinPopup");
+				Run("tap WinPopup.OnClickOK");
+				JobRun.UntilShown("popups: BonusPopup", 10);
+				Run("tap BonusPopup.OnClickConfirm");
+				Run("wait 60");
+				if (Screen().Contains("screen: scene Adv")) Run("tap skipButton");
+				Run("until QuestSelect");
+			}
+			Assert.Equal(level, u.Level);
+			ToMyPage();
 		}
 	}
 }

@@ -37,7 +37,7 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>The stage's node in the stage window, found by its title.</summary>
-		static string StageNode(string title)
+		internal static string StageNode(string title)
 		{
 			string screen = Screen();
 			for (int i = 0; i < 10; i++)
@@ -46,7 +46,7 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>Quest select opened anew from My page (its footer buttons).</summary>
-		static void ToQuestSelect()
+		internal static void ToQuestSelect()
 		{
 			if (!Screen().Contains("screen: scene MyPage"))
 			{
@@ -58,7 +58,7 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>From quest select: the area, the stage and the stage, the difficulty plate, then the battle button.</summary>
-		static void Sortie(int areaNode, string stage, int plate)
+		internal static void Sortie(int areaNode, string stage, int plate)
 		{
 			// Back from the stage window quest select reopened on, to the areas.
 			for (int i = 0; i < 2 && !Screen().Contains(Areas + "Node" + areaNode + "/button"); i++) Run("tap Canvas3_HeaderFooter/HeaderMenu/menuButton");
@@ -78,7 +78,7 @@ namespace Game.Tests.Jobs
 		/// The battle played by frames: once a round runs, the second and third riders are summoned
 		/// (their slots touched) and touched again for boosts, until the battle ends in the popup named.
 		/// </summary>
-		static void PlayUntil(string popup, int seconds = 240)
+		internal static void PlayUntil(string popup, int seconds = 240)
 		{
 			Run("until Battle");
 			for (int i = 0; i < seconds && !Screen().Contains("popups: " + popup); i += 5)
