@@ -20,7 +20,8 @@
 //     (EvolveUnitSelectModule's list is a UnitEvolveSelectListController);
 //   - the values the code's own use fixes: an int bounding a pool of copies of its prefab holds
 //     PooledCopies; a class whose own code enables it starts disabled; a part's bool named for taking
-//     touches (isSelectable) is true where its owner's code hands it a touch handler (TouchedPart);
+//     touches (isSelectable) is true where its owner's code hands it a touch handler (TouchedPart); a part
+//     made for a list holds its place in its int named index that no code sets (Place);
 //   - a lookup of what it lacks adds it: GetComponent<T>, GetComponent(Type), GetComponentInChildren
 //     and GetComponent(string) of a concrete class that no class derives from (AddsOnLookup), or for a
 //     node base class or interface on a list's row, the node class that takes that row (RowClass; before
@@ -884,6 +885,21 @@ namespace UnityEngine
             }
         }
 
+        // ---- a part's place in its list ----
+
+        /// A part made as item i of a list or array holds i in its serialized int named index, which no code
+        /// sets: its place among its like, as the prefab numbers them (BattleRiderSlotModule.index, the slot
+        /// a touch asks for). Blank, every part would be 0.
+        static void Place(Component part, int i)
+        {
+            foreach (var f in SerializedFields(part.GetType()))
+                if (f.FieldType == typeof(int) && string.Equals(f.Name, "index", StringComparison.OrdinalIgnoreCase) && (int)f.GetValue(part) == 0 && !Stored(f))
+                {
+                    f.SetValue(part, i);
+                    if (i == 1) Note("place " + part.GetType().FullName, part.GetType().Name + "." + f.Name + ": each part made for a list holds its place in it (0, 1...)");
+                }
+        }
+
         // ---- parts as many as a list of fixed size they are matched with ----
 
         static Dictionary<(Module, int), int> s_Matched;
@@ -1294,6 +1310,7 @@ namespace UnityEngine
                 var made = Value(element, name + i, null, owner, parts, origin + "[" + i + "]", out part);
                 if (made == null) return null;
                 array.SetValue(made, i);
+                if (made is Component) Place((Component)made, i);
                 count++;
             }
             return count == 0 ? null : count + " x " + element.Name + " in its " + array.Length + " slots";
@@ -1322,6 +1339,7 @@ namespace UnityEngine
                     var item = Value(element, name + i, null, owner, parts, origin + "[" + i + "]", out part);
                     if (item == null) break;
                     if (keys != null) key.SetValue(item, keys[i]);
+                    if (item is Component) Place((Component)item, i);
                     items.Add(item);
                 }
                 if (items.Count > 0) made = items.Count + " x " + element.Name + (keys != null ? ", one for each " + key.FieldType.Name + " but None" : matched > 0 ? ", as many as the list it is matched with" : "");
