@@ -186,7 +186,12 @@ namespace HostStandIn
 		{
 			switch (seq)
 			{
-				case InitializeSequence.Sequence.MaintenanceCheck: return ": not in maintenance";
+				case InitializeSequence.Sequence.MaintenanceCheck:
+				{
+					// The step keeps no reply (its service is a local) and reads no flag: it only stops on an error.
+					var check = Server == null ? null : Server.Requests.LastOrDefault(r => r.Path == "maintenance/check");
+					return check == null ? ": no request" : ": maintenance/check answered " + check.Status + " (the step reads only whether it failed)";
+				}
 				case InitializeSequence.Sequence.AuthBridge:
 				{
 					var session = (Sollevik.Session)Field("bridgeSession");
