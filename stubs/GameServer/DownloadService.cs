@@ -4,8 +4,9 @@
 // own format (the engine stand-in's AssetBundle.cs and the CRI stand-in's CriAtom.cs read it): a
 // bundle is JSON listing its assets, data as bytes and art by name only; a sound zip holds
 // <name>/<name>.acb, a JSON list of the cue sheet's cues. The master bundle and the bundles and sounds
-// the client names from master rows are built from Masters at request time. It listens for TLS on a
-// port of its own, with a certificate made at start that the host has the client's WWW trust.
+// the client names from master rows are built from Masters at request time; an image it names (a
+// banner) is art, answered with a blank PNG. It listens for TLS on a port of its own, with a
+// certificate made at start that the host has the client's WWW trust.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -142,8 +143,52 @@ namespace GameServerStandIn
 				if (parts[3] == parts[2]) return ManifestBundle(parts[2], bundles);
 				if (parts[3] == "master") return BundleFile("master", bundles["master"]);
 			}
+			// An image the client names from master rows (banners, gasha banners) is art: a blank one.
+			string extension = Path.GetExtension(path).ToLowerInvariant();
+			if (parts[0] != "asset" && parts[0] != "masterasset" && (extension == ".png" || extension == ".jpg" || extension == ".jpeg"))
+				return BlankPng();
 			status = 404;
 			return Encoding.UTF8.GetBytes("not found: " + path);
+		}
+
+		/// <summary>A blank image: a PNG of one transparent pixel.</summary>
+		private static byte[] BlankPng()
+		{
+			var png = new MemoryStream();
+			png.Write(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 0x0D, 0x0A, 0x1A, 0x0A }, 0, 8);
+			// 1 x 1, 8 bits a channel, RGBA, no interlace.
+			PngChunk(png, "IHDR", new byte[] { 0, 0, 0, 1, 0, 0, 0, 1, 8, 6, 0, 0, 0 });
+			var pixels = new MemoryStream();
+			using (var zlib = new ZLibStream(pixels, CompressionLevel.Optimal, true))
+				zlib.Write(new byte[] { 0, 0, 0, 0, 0 }, 0, 5);
+			PngChunk(png, "IDAT", pixels.ToArray());
+			PngChunk(png, "IEND", new byte[0]);
+			return png.ToArray();
+		}
+
+		private static void PngChunk(Stream png, string type, byte[] data)
+		{
+			var typed = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+			WriteBigEndian(png, (uint)data.Length);
+			png.Write(typed, 0, typed.Length);
+			WriteBigEndian(png, PngCrc(typed));
+		}
+
+		private static void WriteBigEndian(Stream stream, uint value)
+		{
+			stream.Write(new[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value }, 0, 4);
+		}
+
+		/// <summary>The CRC-32 a PNG chunk ends with.</summary>
+		private static uint PngCrc(byte[] bytes)
+		{
+			uint crc = 0xFFFFFFFF;
+			foreach (var b in bytes)
+			{
+				crc ^= b;
+				for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+			}
+			return crc ^ 0xFFFFFFFF;
 		}
 
 		/// <summary>An asset in a bundle the server builds: data carries bytes, art is named only.</summary>
