@@ -8,13 +8,24 @@
 //     for a sprite, material..., new [Serializable] objects, "" for strings; arrays and lists empty, but
 //     IndexedParts blank ones where the code addresses them by an index of its own or gives each a handler
 //     in a loop (Wired: buttons a user touches, as a tab bar's), one where it takes an
-//     element through a query that throws on none (Max, First...: Queried), and an array the class's
-//     initializer sized full; of the engine's own components, a ScrollRect's content;
+//     element through a query that throws on none (Max, First...: Queried), one for each value but None of
+//     the enum keying its items where they are choices keyed by an enum not their own (KeyField: a popup's
+//     growth tree choices), as many as a list of fixed size where the code requires its parts to match it
+//     (MatchedCount: EmblemIcons' four slot icons), and an array the class's initializer sized full (one
+//     it made empty is blank);
+//     of the engine's own components, a ScrollRect's content; a Text the code reads and never sets is the
+//     text component of an input field (ShowsTyped: a user types what it shows);
+//     a component field's part is of the class below the declared one that the code shows (HeldClass): the
+//     one the owner's code casts it to, else the one whose name shares the owner's own words
+//     (EvolveUnitSelectModule's list is a UnitEvolveSelectListController);
 //   - the values the code's own use fixes: an int bounding a pool of copies of its prefab holds
-//     PooledCopies; a class whose own code enables it starts disabled;
+//     PooledCopies; a class whose own code enables it starts disabled; a part's bool named for taking
+//     touches (isSelectable) is true where its owner's code hands it a touch handler (TouchedPart); a part
+//     made for a list holds its place in its int named index that no code sets (Place);
 //   - a lookup of what it lacks adds it: GetComponent<T>, GetComponent(Type), GetComponentInChildren
 //     and GetComponent(string) of a concrete class that no class derives from (AddsOnLookup), or for a
-//     node base class or interface on a list's row, the node class that takes that row (RowClass);
+//     node base class or interface on a list's row, the node class that takes that row (RowClass; before
+//     the list has rows, the row class its controller's own code names: GetList<Bgm>);
 //     Transform.Find and GetChild of a child, a Renderer's material;
 //   - its copies (Instantiate) and the children made for it are placeholders too; an original it looked
 //     up by a name it holds blank is a blank prefab (MissingOriginal).
@@ -262,7 +273,8 @@ namespace UnityEngine
         }
 
         /// The class of the rows of the nearest list up go's parents (its first row's, or the list's element
-        /// type when it is empty), or null.
+        /// type when it is empty, or for an untyped list not yet set the class its holder's code takes its
+        /// rows as: CodedRowType), or null.
         static Type RowType(GameObject go, out Component holder)
         {
             holder = null;
@@ -274,6 +286,14 @@ namespace UnityEngine
                         foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                         {
                             var list = f.GetValue(c) as IList;
+                            if (list == null && (f.FieldType == typeof(IList) || f.FieldType == typeof(List<object>)))
+                            {
+                                // No rows yet: the class its own code takes them as.
+                                var coded = CodedRowType(c.GetType(), type);
+                                if (coded == null) continue;
+                                holder = c;
+                                return coded;
+                            }
                             if (list == null || list is Array) continue;
                             var element = list.GetType().IsGenericType ? list.GetType().GetGenericArguments()[0] : typeof(object);
                             if (typeof(Object).IsAssignableFrom(element)) continue;
@@ -285,6 +305,24 @@ namespace UnityEngine
                             return row;
                         }
                 }
+            return null;
+        }
+
+        /// The class of the rows a list holder's own code takes from its untyped list, before it holds any: the
+        /// type argument of a generic method of the list's class that it calls (BgmListController's
+        /// GetList<Bgm>), when it is a project class; else null.
+        static Type CodedRowType(Type holder, Type listClass)
+        {
+            for (var t = holder; t != null && t != listClass && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var m in DeclaredMethods(t))
+                    foreach (var op in Instructions(m))
+                    {
+                        if (op.Op != OpCodes.Call && op.Op != OpCodes.Callvirt) continue;
+                        var g = ResolveMethod(m, op.Operand) as MethodInfo;
+                        if (g == null || !g.IsGenericMethod || g.GetGenericArguments().Length != 1 || !(g.DeclaringType == listClass || listClass.IsSubclassOf(g.DeclaringType))) continue;
+                        var row = g.GetGenericArguments()[0];
+                        if (row.IsClass && !row.ContainsGenericParameters && ProjectAssemblies().Contains(row.Assembly)) return row;
+                    }
             return null;
         }
 
@@ -453,8 +491,9 @@ namespace UnityEngine
                 {
                     case OperandType.InlineNone: break;
                     case OperandType.ShortInlineBrTarget: operand = (sbyte)il[pos]; pos += 1; break;
-                    case OperandType.ShortInlineI: case OperandType.ShortInlineVar: pos += 1; break;
-                    case OperandType.InlineVar: pos += 2; break;
+                    case OperandType.ShortInlineI: pos += 1; break;
+                    case OperandType.ShortInlineVar: operand = il[pos]; pos += 1; break;
+                    case OperandType.InlineVar: operand = BitConverter.ToUInt16(il, pos); pos += 2; break;
                     case OperandType.InlineI8: case OperandType.InlineR: pos += 8; break;
                     case OperandType.InlineSwitch: pos += 4 + 4 * BitConverter.ToInt32(il, pos); break;
                     default: operand = BitConverter.ToInt32(il, pos); pos += 4; break;
@@ -602,53 +641,62 @@ namespace UnityEngine
         /// takes an element consumes it (or a sequence projected from it).
         static bool QueryTakesElement(MethodBase method, List<Instruction> ops, int start)
         {
-            // The stack above what start found: true for the loaded value or a sequence made from it.
-            var stack = new List<bool> { true };
+            for (int at = start; ;)
+            {
+                MethodBase called;
+                at = Consumer(method, ops, at, out called);
+                if (at < 0 || called == null || called.DeclaringType != typeof(Enumerable)) return false;
+                if (s_TakesElement.Contains(called.Name)) return true;
+                if (!s_Projects.Contains(called.Name)) return false;
+            }
+        }
+
+        /// The instruction that takes the value ops[start] pushed, followed through the stack on
+        /// straight-line code (at most 30 instructions), or -1; called is the method when it is a call.
+        /// A dup of the value counts as its taker.
+        static int Consumer(MethodBase method, List<Instruction> ops, int start, out MethodBase called)
+        {
+            int slot;
+            return Consumer(method, ops, start, out called, out slot);
+        }
+
+        /// Consumer, also saying which of the values the taker pops is the followed one (slot 0 is the
+        /// deepest: a call's receiver, else its first argument).
+        static int Consumer(MethodBase method, List<Instruction> ops, int start, out MethodBase called, out int slot)
+        {
+            called = null;
+            slot = -1;
+            // How many values lie above the followed one.
+            int above = 0;
             for (int j = start + 1; j < ops.Count && j <= start + 30; j++)
             {
                 var op = ops[j].Op;
-                if (op == OpCodes.Dup)
-                {
-                    if (stack.Count == 0) return false;
-                    stack.Add(stack[stack.Count - 1]);
-                    continue;
-                }
-                if (op.FlowControl == FlowControl.Return || op.FlowControl == FlowControl.Throw || op.FlowControl == FlowControl.Branch || op == OpCodes.Calli) return false;
+                if (op.FlowControl == FlowControl.Return || op.FlowControl == FlowControl.Throw || op.FlowControl == FlowControl.Branch || op == OpCodes.Calli) return -1;
                 int pops, pushes;
-                MethodBase called = null;
+                MethodBase call = null;
                 if (op == OpCodes.Call || op == OpCodes.Callvirt || op == OpCodes.Newobj)
                 {
-                    called = ResolveMethod(method, ops[j].Operand);
-                    if (called == null) return false;
-                    pops = called.GetParameters().Length + (!called.IsStatic && op != OpCodes.Newobj ? 1 : 0);
-                    var info = called as MethodInfo;
+                    call = ResolveMethod(method, ops[j].Operand);
+                    if (call == null) return -1;
+                    pops = call.GetParameters().Length + (!call.IsStatic && op != OpCodes.Newobj ? 1 : 0);
+                    var info = call as MethodInfo;
                     pushes = op == OpCodes.Newobj || (info != null && info.ReturnType != typeof(void)) ? 1 : 0;
                 }
                 else
                 {
-                    pops = Pops(op.StackBehaviourPop);
-                    pushes = Pushes(op.StackBehaviourPush);
-                    if (pops < 0 || pushes < 0) return false;
+                    pops = op == OpCodes.Dup ? 1 : Pops(op.StackBehaviourPop);
+                    pushes = op == OpCodes.Dup ? 2 : Pushes(op.StackBehaviourPush);
+                    if (pops < 0 || pushes < 0) return -1;
                 }
-                // A value from below the followed one is taken: it was consumed on the way.
-                if (pops > stack.Count) return false;
-                bool followed = false;
-                for (int k = 0; k < pops; k++)
+                if (pops > above)
                 {
-                    followed |= stack[stack.Count - 1];
-                    stack.RemoveAt(stack.Count - 1);
+                    called = call;
+                    slot = pops - 1 - above;
+                    return j;
                 }
-                if (followed)
-                {
-                    if (called == null || called.DeclaringType != typeof(Enumerable)) return false;
-                    if (s_TakesElement.Contains(called.Name)) return true;
-                    if (!s_Projects.Contains(called.Name)) return false;
-                    stack.Add(true);
-                    continue;
-                }
-                for (int k = 0; k < pushes; k++) stack.Add(false);
+                above += pushes - pops;
             }
-            return false;
+            return -1;
         }
 
         static int Pops(StackBehaviour pop)
@@ -781,6 +829,338 @@ namespace UnityEngine
             return s_Optional.Contains(Key(field));
         }
 
+        // ---- texts that show what a user types ----
+
+        static HashSet<(Module, int)> s_TextsRead, s_TextsOtherwise;
+
+        /// True for a Text field whose text the code reads and never sets, nor hands to code of its own or
+        /// keeps elsewhere: what it shows comes from a user's typing, so it is the text component of an
+        /// input field (Unity's InputField shows its text there). Found from the methods' IL: what takes
+        /// each loaded value of the field (Consumer).
+        static bool ShowsTyped(FieldInfo field)
+        {
+            if (s_TextsRead == null)
+            {
+                s_TextsRead = new HashSet<(Module, int)>();
+                s_TextsOtherwise = new HashSet<(Module, int)>();
+                foreach (var m in ProjectMethods())
+                {
+                    var ops = Instructions(m);
+                    for (int i = 0; i < ops.Count; i++)
+                    {
+                        if (ops[i].Op != OpCodes.Ldfld) continue;
+                        var f = ResolveField(m, ops[i].Operand);
+                        if (f == null || !typeof(UI.Text).IsAssignableFrom(f.FieldType)) continue;
+                        MethodBase called;
+                        int j = Consumer(m, ops, i, out called);
+                        bool text = called != null && called.Name.EndsWith("_text") && typeof(UI.Graphic).IsAssignableFrom(called.DeclaringType);
+                        if (text && called.Name == "get_text") s_TextsRead.Add(Key(f));
+                        // A null check or another engine call on it says nothing of its text.
+                        else if (j >= 0 && (ops[j].Op.FlowControl == FlowControl.Cond_Branch
+                            || (called != null && !text && called.DeclaringType.Assembly == typeof(Object).Assembly))) continue;
+                        else s_TextsOtherwise.Add(Key(f));
+                    }
+                }
+            }
+            return s_TextsRead.Contains(Key(field)) && !s_TextsOtherwise.Contains(Key(field));
+        }
+
+        /// After a component's fields are filled: each of its Text fields that shows what a user types
+        /// (ShowsTyped) is made the text component of its input field: the component's one InputField
+        /// field, else an InputField on the text's own object (the prefab's field the code does not name).
+        static void TypedTexts(Component c)
+        {
+            var inputs = SerializedFields(c.GetType()).Where(f => typeof(UI.InputField).IsAssignableFrom(f.FieldType)).ToList();
+            foreach (var f in SerializedFields(c.GetType()))
+            {
+                if (!typeof(UI.Text).IsAssignableFrom(f.FieldType) || !ShowsTyped(f)) continue;
+                var text = f.GetValue(c) as UI.Text;
+                if (text == null) continue;
+                var input = inputs.Count == 1 ? inputs[0].GetValue(c) as UI.InputField : null;
+                string where = input != null ? "its " + inputs[0].Name : "an InputField on it";
+                if (input == null) input = text.gameObject.GetComponents<UI.InputField>().FirstOrDefault() ?? text.gameObject.AddComponent<UI.InputField>();
+                if (input.textComponent != null) continue;
+                input.textComponent = text;
+                Note("typed " + c.GetType().FullName + "." + f.Name, c.GetType().Name + "." + f.Name + ": read and never set, it shows what a user types: the text component of " + where);
+            }
+        }
+
+        // ---- a part's place in its list ----
+
+        /// A part made as item i of a list or array holds i in its serialized int named index, which no code
+        /// sets: its place among its like, as the prefab numbers them (BattleRiderSlotModule.index, the slot
+        /// a touch asks for). Blank, every part would be 0.
+        static void Place(Component part, int i)
+        {
+            foreach (var f in SerializedFields(part.GetType()))
+                if (f.FieldType == typeof(int) && string.Equals(f.Name, "index", StringComparison.OrdinalIgnoreCase) && (int)f.GetValue(part) == 0 && !Stored(f))
+                {
+                    f.SetValue(part, i);
+                    if (i == 1) Note("place " + part.GetType().FullName, part.GetType().Name + "." + f.Name + ": each part made for a list holds its place in it (0, 1...)");
+                }
+        }
+
+        // ---- parts as many as a list of fixed size they are matched with ----
+
+        static Dictionary<(Module, int), int> s_Matched;
+        static readonly Dictionary<MethodBase, int> s_FixedCounts = new Dictionary<MethodBase, int>();
+
+        /// The number of parts of a list or array field that the code requires to be as many as the items
+        /// of a list of fixed size (EmblemIcons.UpdateView shows nothing unless its icons are as many as the
+        /// rider's emblem slot categories, of which Unit.GetEmblemSlotCategories lists four), or 0. Found from
+        /// the methods' IL: the field's count compared with the count of a parameter of its method, and a
+        /// call of that method passing there what a method returns that builds its list of a fixed number
+        /// of items (Adds, no loop).
+        static int MatchedCount(FieldInfo field)
+        {
+            if (s_Matched == null)
+            {
+                s_Matched = new Dictionary<(Module, int), int>();
+                // (method, parameter) -> the fields whose count is compared with the parameter's.
+                var compared = new Dictionary<(Module, int, int), List<FieldInfo>>();
+                foreach (var m in ProjectMethods())
+                {
+                    var ops = Instructions(m);
+                    for (int i = 2; i + 1 < ops.Count; i++)
+                    {
+                        if (ops[i].Op != OpCodes.Ldfld || !IsCount(m, ops[i + 1])) continue;
+                        var f = ResolveField(m, ops[i].Operand);
+                        var element = f == null ? null : ElementType(f.FieldType);
+                        if (element == null || !typeof(Object).IsAssignableFrom(element)) continue;
+                        MethodBase called;
+                        int compare = Consumer(m, ops, i + 1, out called);
+                        if (compare < 0 || called != null || !(ops[compare].Op == OpCodes.Ceq || (ops[compare].Op.FlowControl == FlowControl.Cond_Branch && Pops(ops[compare].Op.StackBehaviourPop) == 2))) continue;
+                        // The other count: just before the compare, or just before this one (this, ldfld, count).
+                        int other = compare - 1 == i + 1 ? i - 2 : compare - 1;
+                        if (other < 1 || !IsCount(m, ops[other])) continue;
+                        int parameter = Argument(ops[other - 1]) - (m.IsStatic ? 0 : 1);
+                        if (parameter < 0) continue;
+                        var key = (m.Module, m.MetadataToken, parameter);
+                        if (!compared.ContainsKey(key)) compared[key] = new List<FieldInfo>();
+                        compared[key].Add(f);
+                    }
+                }
+                if (compared.Count > 0)
+                    foreach (var m in ProjectMethods())
+                    {
+                        var ops = Instructions(m);
+                        for (int i = 0; i < ops.Count; i++)
+                        {
+                            if (ops[i].Op != OpCodes.Call && ops[i].Op != OpCodes.Callvirt) continue;
+                            var built = ResolveMethod(m, ops[i].Operand) as MethodInfo;
+                            if (built == null || ElementType(built.ReturnType) == null) continue;
+                            MethodBase taker;
+                            int slot;
+                            if (Consumer(m, ops, i, out taker, out slot) < 0 || taker == null) continue;
+                            List<FieldInfo> fields;
+                            if (!compared.TryGetValue((taker.Module, taker.MetadataToken, slot - (taker.IsStatic ? 0 : 1)), out fields)) continue;
+                            int n = FixedCount(built);
+                            if (n > 0)
+                                foreach (var f in fields) s_Matched[Key(f)] = n;
+                        }
+                    }
+            }
+            int count;
+            return s_Matched.TryGetValue(Key(field), out count) ? count : 0;
+        }
+
+        /// True for an instruction taking a count: an array's length or a list's Count.
+        static bool IsCount(MethodBase method, Instruction op)
+        {
+            if (op.Op == OpCodes.Ldlen) return true;
+            if (op.Op != OpCodes.Call && op.Op != OpCodes.Callvirt) return false;
+            var called = ResolveMethod(method, op.Operand);
+            return called != null && called.Name == "get_Count" && called.DeclaringType.IsGenericType && called.DeclaringType.GetGenericTypeDefinition() == typeof(List<>);
+        }
+
+        /// The argument an instruction loads (0 for this in an instance method), or -1.
+        static int Argument(Instruction op)
+        {
+            if (op.Op == OpCodes.Ldarg_0) return 0;
+            if (op.Op == OpCodes.Ldarg_1) return 1;
+            if (op.Op == OpCodes.Ldarg_2) return 2;
+            if (op.Op == OpCodes.Ldarg_3) return 3;
+            if (op.Op == OpCodes.Ldarg_S || op.Op == OpCodes.Ldarg) return op.Operand;
+            return -1;
+        }
+
+        /// The number of items of the list a method builds with a fixed number of Adds (no loop), or 0.
+        static int FixedCount(MethodBase method)
+        {
+            int n;
+            if (s_FixedCounts.TryGetValue(method, out n)) return n;
+            var ops = Instructions(method);
+            n = ops.Any(op => op.Target >= 0 && op.Target < op.Offset) ? 0
+                : ops.Count(op => (op.Op == OpCodes.Call || op.Op == OpCodes.Callvirt) && ResolveMethod(method, op.Operand) is MethodBase add
+                    && add.Name == "Add" && add.DeclaringType.IsGenericType && add.DeclaringType.GetGenericTypeDefinition() == typeof(List<>));
+            s_FixedCounts[method] = n;
+            return n;
+        }
+
+        // ---- parts whose owner takes their touches ----
+
+        /// Words that say a member takes a touch.
+        static readonly System.Text.RegularExpressions.Regex s_TouchWord = new System.Text.RegularExpressions.Regex("Click|Tap|Touch|Select|Press|Push");
+
+        /// A bool's name that says its object takes touches (isSelectable, clickable), not what they do.
+        static readonly System.Text.RegularExpressions.Regex s_TakesTouches = new System.Text.RegularExpressions.Regex("(click|tap|touch|select|press|push)able$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+
+        /// After a part is made for an owner's field: when the owner's code hands the part a handler for its
+        /// touches (sets a delegate member of the part named for a touch: icons.OnClickEmblemIconCallback =
+        /// ...), each serialized bool of the part named for taking touches (isSelectable) that no code sets
+        /// holds true: the prefab lets through the touches its owner waits for. Blank, it would be false.
+        static void TouchedPart(FieldInfo field, Component owner, Component part)
+        {
+            var flags = SerializedFields(part.GetType()).Where(f => f.FieldType == typeof(bool) && s_TakesTouches.IsMatch(f.Name) && !(bool)f.GetValue(part) && !Stored(f)).ToList();
+            if (flags.Count == 0 || !HandsTouchHandler(field, owner.GetType(), part.GetType())) return;
+            foreach (var f in flags) f.SetValue(part, true);
+            Note("touched " + owner.GetType().FullName + "." + field.Name, owner.GetType().Name + "." + field.Name + ": its owner takes its touches, so its "
+                + string.Join(", ", flags.Select(f => f.Name)) + " is true");
+        }
+
+        static HashSet<(Module, int)> s_Stored;
+
+        /// True for a field some method of the project stores a value in.
+        static bool Stored(FieldInfo field)
+        {
+            if (s_Stored == null)
+            {
+                s_Stored = new HashSet<(Module, int)>();
+                foreach (var m in ProjectMethods())
+                    foreach (var op in Instructions(m))
+                        if (op.Op == OpCodes.Stfld && ResolveField(m, op.Operand) is FieldInfo f) s_Stored.Add(Key(f));
+            }
+            return s_Stored.Contains(Key(field));
+        }
+
+        /// True when the owner's code sets a delegate member of the part held in field that is named for a
+        /// touch (a property, an event or a field of the part's class).
+        static bool HandsTouchHandler(FieldInfo field, Type ownerType, Type partType)
+        {
+            for (var t = ownerType; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var m in DeclaredMethods(t))
+                {
+                    var ops = Instructions(m);
+                    for (int i = 0; i < ops.Count; i++)
+                    {
+                        if (ops[i].Op != OpCodes.Ldfld || !(ResolveField(m, ops[i].Operand) is FieldInfo f) || Key(f) != Key(field)) continue;
+                        MethodBase called;
+                        int j = Consumer(m, ops, i, out called);
+                        if (j < 0) continue;
+                        string member = null;
+                        Type type = null;
+                        if (called != null && (called.Name.StartsWith("set_") || called.Name.StartsWith("add_")) && called.GetParameters().Length == 1)
+                        {
+                            member = called.Name.Substring(4);
+                            type = called.GetParameters()[0].ParameterType;
+                        }
+                        else if (ops[j].Op == OpCodes.Stfld && ResolveField(m, ops[j].Operand) is FieldInfo stored)
+                        {
+                            member = stored.Name;
+                            type = stored.FieldType;
+                        }
+                        if (member != null && typeof(Delegate).IsAssignableFrom(type) && s_TouchWord.IsMatch(member)
+                            && (called == null || called.DeclaringType.IsAssignableFrom(partType))) return true;
+                    }
+                }
+            return false;
+        }
+
+        // ---- parts keyed by an enum, one for each key ----
+
+        /// The key of a part type that a list of choices holds one of for each key: the one enum field it
+        /// serializes, of an enum that is not its own (a nested enum of its class is a setting of its own,
+        /// a mode), where the part is a component or a [Serializable] holder of parts (a button, an image),
+        /// every one of which a placeholder can make; else null. Such a list (sort choices keyed by
+        /// UnitSort.Keys, a popup's tree buttons keyed by its Keys) holds one part for each value of the
+        /// enum, in its order, each keyed with it; a value named None keys no choice.
+        static FieldInfo KeyField(Type element)
+        {
+            if (element.IsAbstract || element.IsPrimitive || element.IsEnum || element == typeof(string)) return null;
+            var fields = SerializedFields(element).ToList();
+            var keys = fields.Where(f => f.FieldType.IsEnum).ToList();
+            if (keys.Count != 1) return null;
+            for (var t = keys[0].FieldType.DeclaringType; t != null; t = t.DeclaringType)
+                if (t == element || t.IsAssignableFrom(element)) return null;
+            if (typeof(Component).IsAssignableFrom(element)) return keys[0];
+            if (!element.IsDefined(typeof(SerializableAttribute), false) || typeof(Object).IsAssignableFrom(element)) return null;
+            var parts = fields.Where(f => f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)).ToList();
+            if (parts.Count == 0 || parts.Any(f => f.FieldType.IsAbstract && f.FieldType != typeof(UI.Graphic) && f.FieldType != typeof(UI.MaskableGraphic))) return null;
+            return keys[0];
+        }
+
+        /// True for a list the code adds to itself (List Add, Insert, AddRange).
+        static bool Appended(FieldInfo field)
+        {
+            Indexed(field);
+            return s_Appended.Contains(Key(field));
+        }
+
+        // ---- the class a part's prefab holds, below the field's type ----
+
+        static readonly Dictionary<(Type, FieldInfo), Type> s_HeldClasses = new Dictionary<(Type, FieldInfo), Type>();
+
+        /// The class the prefab's part of a component field holds, for an owner of that class: the field's
+        /// own type, or a class below it that the code shows. (1) The owner's code casts the field's value
+        /// (read directly or through a getter of its own) to a class below the declared one: it holds that
+        /// class. (2) Else, where classes below the declared one each add words to its name and the owner's
+        /// class adds words to the name of the class declaring the field (a parallel pair of hierarchies:
+        /// EvolveUnitSelectModule : UnitSelectModule holding a UnitScrollSelectListController), the one
+        /// class below that shares the owner's words (UnitEvolveSelectListController).
+        static Type HeldClass(FieldInfo field, Type ownerType, Type declared)
+        {
+            if (declared.IsSealed || declared.Assembly == typeof(Object).Assembly || !typeof(Component).IsAssignableFrom(declared)) return declared;
+            Type held;
+            if (s_HeldClasses.TryGetValue((ownerType, field), out held)) return held;
+            held = CastTo(field, ownerType, declared);
+            string why = held == null ? null : "its code casts it to that class";
+            if (held == null)
+            {
+                var ownerWords = Words(ownerType.Name).Except(Words(field.DeclaringType.Name)).ToList();
+                var below = LoadableTypes(declared.Assembly).Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && t.IsSubclassOf(declared))
+                    .Select(t => new { t, shared = Words(t.Name).Except(Words(declared.Name)).Intersect(ownerWords).Count() })
+                    .Where(x => x.shared > 0).OrderByDescending(x => x.shared).ToList();
+                if (below.Count > 0 && (below.Count == 1 || below[1].shared < below[0].shared)) held = below[0].t;
+                why = held == null ? null : "its class's name shares the owner's word with it";
+            }
+            s_HeldClasses[(ownerType, field)] = held ?? declared;
+            if (held == null) return declared;
+            Note("held " + ownerType.FullName + "." + field.Name, ownerType.Name + "." + field.Name + " (declared " + declared.Name + ") holds a " + held.Name + ": " + why);
+            return held;
+        }
+
+        /// The class below declared that the owner's code casts the field's value to, or null.
+        static Type CastTo(FieldInfo field, Type ownerType, Type declared)
+        {
+            var methods = new List<MethodBase>();
+            for (var t = ownerType; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType) methods.AddRange(DeclaredMethods(t));
+            // Getters that hand the field on: a short method loading it and returning.
+            var getters = new HashSet<MethodBase>(methods.Where(m => m is MethodInfo && ((MethodInfo)m).ReturnType == field.FieldType && m.GetParameters().Length == 0)
+                .Where(m => { var ops = Instructions(m); return ops.Count <= 8 && ops.Any(op => op.Op == OpCodes.Ldfld && ResolveField(m, op.Operand) is FieldInfo f && Key(f) == Key(field)); }));
+            foreach (var m in methods)
+            {
+                var ops = Instructions(m);
+                for (int i = 0; i < ops.Count; i++)
+                {
+                    bool loads = ops[i].Op == OpCodes.Ldfld && ResolveField(m, ops[i].Operand) is FieldInfo f && Key(f) == Key(field);
+                    bool gets = (ops[i].Op == OpCodes.Call || ops[i].Op == OpCodes.Callvirt) && ResolveMethod(m, ops[i].Operand) is MethodBase g && getters.Contains(g);
+                    if (!loads && !gets) continue;
+                    MethodBase called;
+                    int j = Consumer(m, ops, i, out called);
+                    if (j < 0 || (ops[j].Op != OpCodes.Isinst && ops[j].Op != OpCodes.Castclass)) continue;
+                    var cast = ResolveType(m, ops[j].Operand);
+                    if (cast != null && cast.IsSubclassOf(declared) && !cast.IsAbstract) return cast;
+                }
+            }
+            return null;
+        }
+
+        /// The words of a class name written in PascalCase.
+        static IEnumerable<string> Words(string name)
+        {
+            return System.Text.RegularExpressions.Regex.Matches(name, "[A-Z][a-z0-9]*|[a-z0-9]+").Cast<System.Text.RegularExpressions.Match>().Select(x => x.Value);
+        }
+
         // ---- prefab fields: the originals the code copies ----
 
         static HashSet<(Module, int)> s_Prefabs;
@@ -876,6 +1256,7 @@ namespace UnityEngine
             s_Filling.Add(c);
             try { FillObject(c, c, parts, c.GetType().Name); }
             finally { s_Filling.RemoveAt(s_Filling.Count - 1); }
+            TypedTexts(c);
             if (!c.gameObject.m_IsAsset)
                 foreach (var part in parts) EngineLoop.MarkLive(part);
             return parts;
@@ -889,7 +1270,7 @@ namespace UnityEngine
             {
                 var value = f.GetValue(target);
                 string made;
-                if (value is Array && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()))
+                if (value is Array && ((Array)value).Length > 0 && typeof(Object).IsAssignableFrom(f.FieldType.GetElementType()))
                 {
                     // An array the class's initializer sized: the prefab holds that many parts.
                     made = FillSlots((Array)value, f.Name, owner, parts, origin + "." + f.Name);
@@ -902,12 +1283,15 @@ namespace UnityEngine
                     filled.Add(f.Name + " (" + PooledCopies + ", a pool's size)");
                     continue;
                 }
-                if (value != null && !(value is Object && (Object)value == null)) continue;
+                // An empty list or array the class's initializer made is blank too: the prefab's list replaces it.
+                bool empty = value is IList && ((IList)value).Count == 0 && ElementType(f.FieldType) != null;
+                if (value != null && !empty && !(value is Object && (Object)value == null)) continue;
                 if (typeof(Object).IsAssignableFrom(f.FieldType) && Optional(f)) continue;
                 var v = Value(f.FieldType, f.Name, f, owner, parts, origin + "." + f.Name, out made);
-                if (v == null) continue;
+                if (v == null || (empty && ((IList)v).Count == 0)) continue;
                 f.SetValue(target, v);
                 if (made != null) filled.Add(f.Name + " (" + made + ")");
+                if (v is Component && owner != null && v != owner && ((Component)v).transform.parent == owner.transform) TouchedPart(f, owner, (Component)v);
             }
             if (filled.Count > 0)
                 Note("fields of " + origin, "fields of " + origin + ": " + string.Join(", ", filled));
@@ -926,6 +1310,7 @@ namespace UnityEngine
                 var made = Value(element, name + i, null, owner, parts, origin + "[" + i + "]", out part);
                 if (made == null) return null;
                 array.SetValue(made, i);
+                if (made is Component) Place((Component)made, i);
                 count++;
             }
             return count == 0 ? null : count + " x " + element.Name + " in its " + array.Length + " slots";
@@ -942,16 +1327,22 @@ namespace UnityEngine
             var element = ElementType(type);
             if (element != null)
             {
-                int count = field == null ? 0 : typeof(Object).IsAssignableFrom(element) && (Indexed(field) || Wired(field)) ? IndexedParts : Queried(field) ? 1 : 0;
+                var key = field == null || owner == null ? null : KeyField(element);
+                var keys = key == null || Appended(field) ? null : Enum.GetValues(key.FieldType).Cast<object>().Where(k => k.ToString() != "None").ToList();
+                int matched = field == null || !typeof(Object).IsAssignableFrom(element) ? 0 : MatchedCount(field);
+                int count = keys != null ? keys.Count : matched > 0 ? matched : field == null ? 0
+                    : typeof(Object).IsAssignableFrom(element) && (Indexed(field) || Wired(field)) ? IndexedParts : Queried(field) ? 1 : 0;
                 var items = new List<object>();
                 for (int i = 0; i < count; i++)
                 {
                     string part;
                     var item = Value(element, name + i, null, owner, parts, origin + "[" + i + "]", out part);
                     if (item == null) break;
+                    if (keys != null) key.SetValue(item, keys[i]);
+                    if (item is Component) Place((Component)item, i);
                     items.Add(item);
                 }
-                if (items.Count > 0) made = items.Count + " x " + element.Name;
+                if (items.Count > 0) made = items.Count + " x " + element.Name + (keys != null ? ", one for each " + key.FieldType.Name + " but None" : matched > 0 ? ", as many as the list it is matched with" : "");
                 if (type.IsArray)
                 {
                     var array = Array.CreateInstance(element, items.Count);
@@ -972,6 +1363,7 @@ namespace UnityEngine
                         made = "blank prefab";
                         return Make(type, name, owner.GetType().Name + "." + name);
                     }
+                    if (field != null) type = HeldClass(field, owner.GetType(), type);
                     return Part(type, name, owner, parts, out made);
                 }
                 if (!IsArt(type)) return null;
