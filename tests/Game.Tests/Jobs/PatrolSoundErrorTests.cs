@@ -103,7 +103,7 @@ namespace Game.Tests.Jobs
 		/// patrol comes back at once with its rewards; then a patrol of the user's own goes out, is
 		/// brought back by the shortcut for coins with its rewards, and another is called back.
 		/// </summary>
-		[Fact(Skip = "Reaching patrol_unlock_level takes battles won from quest select, and the battle's rider slots all answer slot 0 (BattleRiderSlotModule.index, gaps.md [FQ]): the battle past round 1 is lost")]
+		[Fact]
 		public void Job4_PatrolLockedBelowItsLevelThenStartedShortcutAndCancelled()
 		{
 			ToMyPage();
@@ -220,7 +220,7 @@ namespace Game.Tests.Jobs
 		/// (Retry: sent again, refused again, and once the maintenance is over, sent again and
 		/// answered); a patrol sent with a deck holding no rider is refused (Return: the popup closes).
 		/// </summary>
-		[Fact(Skip = "The refused patrol needs patrol_unlock_level, reached by battles won from quest select, and the battle's rider slots all answer slot 0 (BattleRiderSlotModule.index, gaps.md [FQ]): the battle past round 1 is lost")]
+		[Fact]
 		public void Job7_RefusalsRetryReturnAndGoBackToTheTitle()
 		{
 			ToMyPage();

@@ -178,7 +178,7 @@ namespace Game.Tests.Jobs
 		/// battle_continue_coin (battle/continue), the second defeat with too few coins opens the
 		/// payment (the mistake), and giving up sends battle/lose and returns to quest select.
 		/// </summary>
-		[Fact(Skip = "The battle's rider slots all answer slot 0 (BattleRiderSlotModule.index, gaps.md [FQ]): no rider but the leader is summoned, the battle past round 1 is lost")]
+		[Fact]
 		public void Job2_BattleWonByFramesThenLostAndContinuedForCoins()
 		{
 			var u = User;
