@@ -9,24 +9,27 @@ namespace Game.Tests.Jobs
 {
 	/// <summary>
 	/// My page, the profile and the friends, each from a user's arrival at My page after the tutorial
-	/// (JobRun's program, shared by the class), driven by device commands and checked on the screen and
-	/// in the server's state. Each test starts from My page with nothing open.
+	/// (one program shared by the class), driven by device commands and checked on the screen and in the
+	/// server's state. Each test starts from My page with nothing open.
 	/// </summary>
-	public class MyPageProfileFriendTests : IClassFixture<JobRun.AtMyPageFixture>
+	public class MyPageProfileFriendTests : IClassFixture<MyPageProfileFriendTests.Fixture>
 	{
-		/// <summary>
-		/// These pass once JobRun's tutorial reaches My page and the placeholders and device answer what
-		/// these screens need (issue 16's report: LoginBonusPositionPattern's list, DeckIconModule's icons,
-		/// ScrollRect's content and ScrollList's nodes, the LoginBonusAnimation the device sees, the
-		/// SollevikConfig the web view reads).
-		/// </summary>
-		const string Waits = "waits for the tutorial's run to My page and the placeholder and device gaps named in issue 16's report";
-
-		/// <summary>What the login bonus showed on the program's arrival at My page, by user.</summary>
-		static readonly Dictionary<long, string> loginBonusShown = new Dictionary<long, string>();
-
-		public MyPageProfileFriendTests(JobRun.AtMyPageFixture fixture)
+		/// <summary>JobRun's program at My page, with the screen the login bonus showed on the arrival.</summary>
+		public class Fixture
 		{
+			public string LoginBonusScreen { get; private set; }
+
+			public Fixture()
+			{
+				JobRun.AtMyPage(stage => { if (stage == "login bonus") LoginBonusScreen = JobRun.Screen(); });
+			}
+		}
+
+		readonly Fixture fixture;
+
+		public MyPageProfileFriendTests(Fixture fixture)
+		{
+			this.fixture = fixture;
 			PassArrival();
 		}
 
@@ -59,21 +62,15 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>
-		/// What My page shows on arrival, passed as the user passes it: the login bonus (its animation,
-		/// then the reward popup), the news web view and the publicity banners.
+		/// What an arrival at My page from the title shows, passed as the user passes it: the news web
+		/// view and the publicity banners.
 		/// </summary>
 		static void PassArrival()
 		{
 			for (int i = 0; i < 10; i++)
 			{
 				string screen = Screen();
-				if (screen.Contains("popups: DummyPopup"))
-				{
-					Run("tap LoginBonusAnimation.OnClickEvent");
-					loginBonusShown[UserData.OwnUser.uid] = Screen();
-					Run("tap ItemConfirmPopup.OnClickScreen");
-				}
-				else if (screen.Contains("/WebView(Clone)/"))
+				if (screen.Contains("/WebView(Clone)/"))
 				{
 					Run("wait 60");
 					Run("tap WebViewModule.OnClickCloseButton");
@@ -83,24 +80,35 @@ namespace Game.Tests.Jobs
 			}
 		}
 
-		/// <summary>The program started anew on the device, from the title to My page (passing what the arrival shows).</summary>
-		static void StartAgainAtMyPage(bool passArrival = true)
+		/// <summary>The path of the list row (up to its NodeN) whose part shows the text on the screen.</summary>
+		static string RowShowing(string text)
+		{
+			string screen = Screen();
+			var line = screen.Split('\n').FirstOrDefault(l => l.Contains(": text \"" + text + "\""));
+			if (line == null) throw new Xunit.Sdk.XunitException("no row shows " + text + "\n" + screen);
+			string path = line.Trim();
+			int node = path.LastIndexOf("/Node");
+			return path.Substring(0, path.IndexOf('/', node + 1));
+		}
+
+		/// <summary>The program started anew on the device, from the title to My page.</summary>
+		static void StartAgainAtMyPage()
 		{
 			JobRun.Restart();
 			Run("tap TitlePackage.OnTapScreen");
 			if (Screen().Contains("popups: ConfirmPopup")) Run("tap ConfirmPopup.OnClickYesButton");
 			Run("until MyPage");
-			if (passArrival) PassArrival();
 		}
 
-		[Fact(Skip = Waits)]
-		public void MyPageGivesTheLoginBonusPresentsBroadcastsAndAnnouncementsAndLocksPatrolBelowItsLevel()
+		[Fact]
+		public void MyPageGivesTheLoginBonusPresentsBroadcastsBannersAndAnnouncementsAndLocksPatrolBelowItsLevel()
 		{
-			// The calendar's first login day: the bonus animation, then its reward (5 coins), which the
-			// server put in the present box.
+			// The calendar's first login day: the bonus animation and its reward popup showed on the
+			// arrival; the reward (5 coins) waits in the present box.
 			var user = User;
 			Assert.Equal(1, user.LoginBonusDays[1]);
-			Assert.Contains("ItemConfirmPopup(Clone)/countText: text \"×5\"", loginBonusShown[UserData.OwnUser.uid]);
+			Assert.Contains("LoginBonusAnimation(Clone)/bonusTypeText: text \"Login Bonus 1\"", fixture.LoginBonusScreen);
+			Assert.Contains(user.Presents, p => p.Message == "Login Bonus 1 Day 1" && p.RewardType == 7 && p.Count == 5);
 
 			// Mistake: Patrol below its unlock level (3) opens the lock popup and goes nowhere.
 			int before = HostStart.Server.Requests.Count;
@@ -111,14 +119,28 @@ namespace Game.Tests.Jobs
 			Assert.Equal(SceneLabel.MyPage, SceneManager.Instance.NowScene);
 			Assert.DoesNotContain(PathsSince(before), p => p.StartsWith("patrol/"));
 
-			// The header's banners (the banner rows for My page).
-			OnScreen("HeaderMenu/bannerScript/bannerButton: button, interactable");
+			// The header's banner (My page's banner rows, shown in turn) opens the shown row's link in
+			// the web view.
+			Run("tap HeaderMenu/bannerScript/bannerButton");
+			OnScreen("WebViewModule 'Canvas4_ForeFront/WebView(Clone)'");
+			string url = Object.FindObjectOfType<UI.Module.WebView.WebViewModule>().Url;
+			Assert.Contains(HostStart.Server.Masters["banner"], b => System.Convert.ToInt32(b["scene"]) == 0 && url.Contains("/" + b["link"] + "?"));
+			Run("tap WebViewModule.OnClickCloseButton");
 
-			// The present box: the bonus (and any other coins) waits in the Other tab; receiving them all
-			// delivers the coins.
-			Assert.Contains(user.Presents, p => p.Message == "Login Bonus 1 Day 1" && p.RewardType == 7 && p.Count == 5);
-			int coins = user.FreeCoin + user.Presents.Where(p => p.RewardType == 7).Sum(p => p.Count);
+			// The present box: the achievement's item waits in the Items tab, the bonus's coins in the
+			// Other tab; receiving a tab's presents delivers them to the user's state.
+			Assert.Contains(user.Presents, p => p.Message == "Achievement 3 (bronze)" && p.RewardType == 1 && p.TargetId == 25);
 			Run("tap MyPagePackage.OnClickPresentButton");
+			Run("tap TabButtonController.SelectTab 3");
+			before = HostStart.Server.Requests.Count;
+			Run("tap receiveAllButton");
+			Sent(before, "present/receiveAll");
+			Run("tap PresentReceiveAllPopup.OnClickClose");
+			Assert.Equal(1, user.Items.Single(i => i.ItemId == 25).Count);
+			Assert.Equal(1, UserData.Item.List.Single(i => i.item_id == 25).count);
+			OnScreen("PresentPopup(Clone)/receiveAllButton: button, not interactable");
+
+			int coins = user.FreeCoin + user.Presents.Where(p => p.RewardType == 7).Sum(p => p.Count);
 			Run("tap TabButtonController.SelectTab 5");
 			OnScreen("PresentPopup(Clone)/receiveAllButton: button, interactable");
 			before = HostStart.Server.Requests.Count;
@@ -133,7 +155,7 @@ namespace Game.Tests.Jobs
 			Run("tap PresentPopup.OnClickClose");
 
 			// What's new, loaded every whatsnew_load_interval_seconds (60): the user's broadcasts (the
-			// present's among them) turn in the ticker.
+			// presents' among them) turn in the ticker.
 			before = HostStart.Server.Requests.Count;
 			Run("wait 3700");
 			Sent(before, "whatsnew/index");
@@ -142,13 +164,9 @@ namespace Game.Tests.Jobs
 			string screen = Screen();
 			Assert.Contains(texts, t => screen.Contains("broadcastScript/broadcastText: text \"" + t + "\""));
 
-			// The announcements come with an arrival from the title: the program started anew.
-			StartAgainAtMyPage(false);
-			if (Screen().Contains("popups: DummyPopup"))
-			{
-				Run("tap LoginBonusAnimation.OnClickEvent");
-				Run("tap ItemConfirmPopup.OnClickScreen");
-			}
+			// The announcements come with an arrival from the title: the program started anew, the same
+			// app day (no second login bonus).
+			StartAgainAtMyPage();
 			OnScreen("/WebView(Clone)/");
 			Run("wait 60");
 			Run("tap WebViewModule.OnClickCloseButton");
@@ -158,8 +176,8 @@ namespace Game.Tests.Jobs
 			Assert.Equal(1, User.LoginBonusDays[1]);
 		}
 
-		[Fact(Skip = Waits)]
-		public void TheProfileChangesTheNicknameAndCommentAndABlankNicknameGetsTheCodesError()
+		[Fact]
+		public void TheProfileChangesNameCommentIconFavouriteAndBgmListsAchievementsAndEmblemsDeletesAnItemAndABlankNicknameGetsTheCodesError()
 		{
 			var user = User;
 			Run("tap userIconImage");
@@ -183,58 +201,115 @@ namespace Game.Tests.Jobs
 			Run("tap ConfirmPopup.OnClickOKButton");
 			Sent(before, "user/changeNickname", false);
 			Assert.Equal("Kamen", user.Nickname);
-			Run("tap changeNameButton");
 			Run("type changeNameField Kamen");
 
 			Run("type changeCommentField Riding today");
 			Run("tap ConfirmPopup.OnClickOKButton");
 			Assert.Equal("Riding today", user.Comment);
 
-			// The achievements tab's list comes from the server.
+			// The icon: the second of the icon rows, which the new user owns.
+			Run("tap changeUserIconButton");
+			Run("tap IconSelectPopup(Clone)/scrollListController/scrollList/scrollRect/m_Content/Node1/button");
+			OnScreen("IconSelectPopup(Clone)/confirmButton: button, interactable");
+			Run("tap IconSelectPopup(Clone)/confirmButton");
+			OnScreen("popups: MyDataPopup 'Canvas4_ForeFront/MyDataPopup(Clone)'\n");
+			Assert.Equal(2, user.IconId);
+			Assert.Equal(2, UserData.OwnUser.icon_id);
+
+			// The favourite rider: the second of the user's riders, protected from then on.
+			var rider = UserData.Unit.List[1];
+			Run("tap changeFavoriteButton");
+			Run("tap UnitSelectPopup(Clone)/scrollListController/scrollList/scrollRect/m_Content/Node1/button");
+			Run("tap UnitSelectPopup(Clone)/confirmButton");
+			Sent(before, "user/changefavorite");
+			Assert.Equal(rider.id, user.FavoriteId);
+			Assert.Equal(1, System.Convert.ToInt32(user.Units.First(r => System.Convert.ToInt32(r["id"]) == rider.id)["is_protected"]));
+			Assert.Equal(rider.id, UserData.OwnUser.favorite_id);
+
+			// The BGM popup lists the user's BGMs by series, each series under its own row (Bgm 1 of
+			// series 1, Bgm 2 of series 2, a default BGM any deck may use): Bgm 2 becomes the deck's.
+			Run("tap BgmInfo.OnClickBgmButton");
+			OnScreen("popups: MyDataPopup 'Canvas4_ForeFront/MyDataPopup(Clone)', BgmPopup");
 			before = HostStart.Server.Requests.Count;
+			Run("tap BgmPopup(Clone)/scrollListController/scrollList/scrollRect/m_Content/Node3/button");
+			Run("tap BgmPopup.OnClickOk");
+			Sent(before, "deck/bgm");
+			var deck = user.Decks.First(d => System.Convert.ToInt32(d["deck_id"]) == user.ActiveDeck);
+			Assert.Equal(2, System.Convert.ToInt32(deck["bgm_id"]));
+			OnScreen("popups: MyDataPopup 'Canvas4_ForeFront/MyDataPopup(Clone)'\n");
+			OnScreen("profileModule/bgmInfo/bgmText/text: text \"Bgm 2\"");
+
+			// The achievements tab lists the server's rows with the user's progress, the emblems tab the
+			// user's emblems.
 			Run("tap tabButtons2");
-			Sent(before, "achievement/list");
+			OnScreen("achievementModule/scrollListController/scrollList/scrollRect/m_Content/Node0/title: text \"Achievement 1\"");
+			OnScreen("/description/text: text \"Own 5 riders\"");
+			Run("tap tabButtons3");
+			OnScreen("emblemModule/scrollListController/scrollList/scrollRect/m_Content/Node" + (user.Emblems.Count - 1) + "/numText: text \"1\"");
+
+			// The items tab: an enhance item cannot be deleted; a plain one is, on the server too.
+			Run("tap tabButtons4");
+			OnScreen(RowShowing("Item 2") + "/deleteButton: button, not interactable");
+			before = HostStart.Server.Requests.Count;
+			Run("tap " + RowShowing("Item 24") + "/deleteButton");
+			Run("tap ConfirmPopup.OnClickOKButton");
+			Sent(before, "item/delete");
+			OnScreen("popups: MyDataPopup 'Canvas4_ForeFront/MyDataPopup(Clone)', CommonPopup");
+			Run("tap CommonPopup.OnClickOK");
+			Assert.DoesNotContain(user.Items, i => i.ItemId == 24);
+			Assert.DoesNotContain("\"Item 24\"", Screen());
+
 			Run("tap MyDataPopup.OnClickClose");
 			OnScreen("popups: none");
 		}
 
-		[Fact(Skip = Waits)]
-		public void FriendsRecommendAnotherUserToFollowAndUnfollowAndAnEmptySearchIdAsksForOne()
+		[Fact]
+		public void FriendsRecommendAnotherUserToFollowAndUnfollowFindHimByIdAndAnEmptySearchIdAsksForOne()
 		{
 			// The user to find: the one this program made; a second phone makes the one who looks.
 			var other = User;
 			JobRun.AtMyPage();
-			PassArrival();
 			var user = User;
 			Assert.NotEqual(other.Uid, user.Uid);
 
 			Run("tap MyPagePackage.OnClickFriendButton");
 			OnScreen("popups: FriendPopup");
 
-			// Mistake: a search with no id asks for one (FRIEND_SEARCH_INPUT), sending nothing.
-			Run("tap TabButtonController.SelectTab 4");
-			int before = HostStart.Server.Requests.Count;
-			Run("tap FriendSearchModule.OnClickSearchUserButton");
-			Sent(before, "friend/search", false);
-			Assert.True(GameObject.Find("textNoUser").activeInHierarchy);
-
-			// Recommended: the other user, followed and then unfollowed.
+			// Recommended: the other user, followed and then unfollowed from the follows tab.
 			Run("tap TabButtonController.SelectTab 3");
 			OnScreen("Node0/nameLabel: text \"" + other.Nickname + "\"");
-			before = HostStart.Server.Requests.Count;
+			int before = HostStart.Server.Requests.Count;
 			Run("tap FriendFollowListNode.OnClickFollow in Node0");
 			Sent(before, "friend/follow");
 			Assert.Equal(new[] { other.Uid }, user.Follows);
 			Run("tap TabButtonController.SelectTab 1");
-			OnScreen("Node0/nameLabel: text \"" + other.Nickname + "\"");
+			OnScreen("friendListModuleScript/scrollListController/scrollList/scrollRect/m_Content/Node0/nameLabel: text \"" + other.Nickname + "\"");
 			OnScreen("friendListModuleScript/textFollowNum: text \"1/21\"");
-			Run("tap FriendFollowListNode.OnClickFollow in Node0");
+			Run("tap FriendFollowListNode.OnClickFollow in friendListModuleScript/scrollListController/scrollList/scrollRect/m_Content/Node0");
 			Sent(before, "friend/unfollow");
 			Assert.Empty(user.Follows);
 			Assert.Equal(0, UserData.OwnUser.follow_num);
-			// The popup's close button is not reachable here (FriendPopup's OnClickClose is also set as a
-			// delegate in code), so the program is started anew, back at My page.
-			StartAgainAtMyPage();
+
+			// Mistake: a search with no id asks for one (FRIEND_SEARCH_INPUT), sending nothing.
+			Run("tap TabButtonController.SelectTab 4");
+			OnScreen("friendSearchModuleScript/textMyId: text \"" + user.Uid + "\"");
+			before = HostStart.Server.Requests.Count;
+			Run("tap FriendSearchModule.OnClickSearchUserButton");
+			Sent(before, "friend/search", false);
+			Assert.True(GameObject.Find("textNoUser").activeInHierarchy);
+
+			// The search by the other user's id finds him; followed from the result.
+			Run("type textSearchID " + other.Uid);
+			Run("tap FriendSearchModule.OnClickSearchUserButton");
+			Sent(before, "friend/search");
+			OnScreen("friendSearchModuleScript/friendFollowListNode/nameLabel: text \"" + other.Nickname + "\"");
+			before = HostStart.Server.Requests.Count;
+			Run("tap FriendFollowListNode.OnClickFollow in friendSearchModuleScript/friendFollowListNode");
+			Sent(before, "friend/follow");
+			Assert.Equal(new[] { other.Uid }, user.Follows);
+			Assert.Equal(1, UserData.OwnUser.follow_num);
+
+			Run("tap FriendPopup.OnClickClose");
 			OnScreen("popups: none");
 		}
 	}
