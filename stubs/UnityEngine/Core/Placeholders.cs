@@ -21,7 +21,8 @@
 //   - the values the code's own use fixes: an int bounding a pool of copies of its prefab holds
 //     PooledCopies; a class whose own code enables it starts disabled; a part's bool named for taking
 //     touches (isSelectable) is true where its owner's code hands it a touch handler (TouchedPart); a part
-//     made for a list holds its place in its int named index that no code sets (Place);
+//     made for a list holds its place in its int named index that no code sets (Place); a list whose own
+//     code asks whether its selections are full keeps several: its bool named multi is true (MultiSelect);
 //   - a lookup of what it lacks adds it: GetComponent<T>, GetComponent(Type), GetComponentInChildren
 //     and GetComponent(string) of a concrete class that no class derives from (AddsOnLookup), or for a
 //     node base class or interface on a list's row, the node class that takes that row (RowClass; before
@@ -885,6 +886,31 @@ namespace UnityEngine
             }
         }
 
+        // ---- lists that keep several selections ----
+
+        /// After a component's fields are filled: its serialized bool named for several selections (isMulti)
+        /// that no code sets is true when its class's own code, below the class declaring the bool, asks
+        /// whether the selections are full (a bool method of that class named IsMax...): a limit only a list
+        /// keeping several selections has (UnitSellSelectListController, UnitMaterialSelectListController).
+        static void MultiSelect(Component c)
+        {
+            foreach (var f in SerializedFields(c.GetType()))
+            {
+                if (f.FieldType != typeof(bool) || f.Name.IndexOf("multi", StringComparison.OrdinalIgnoreCase) < 0 || (bool)f.GetValue(c) || Stored(f)) continue;
+                bool full = false;
+                for (var t = c.GetType(); t != null && t != f.DeclaringType && !full; t = t.BaseType)
+                    foreach (var m in DeclaredMethods(t))
+                    {
+                        full = Instructions(m).Any(op => (op.Op == OpCodes.Call || op.Op == OpCodes.Callvirt) && ResolveMethod(m, op.Operand) is MethodInfo asked
+                            && asked.ReturnType == typeof(bool) && asked.Name.StartsWith("IsMax") && asked.DeclaringType.IsAssignableFrom(f.DeclaringType));
+                        if (full) break;
+                    }
+                if (!full) continue;
+                f.SetValue(c, true);
+                Note("multi " + c.GetType().FullName + "." + f.Name, c.GetType().Name + "." + f.Name + ": its code asks whether its selections are full, so it keeps several: true");
+            }
+        }
+
         // ---- a part's place in its list ----
 
         /// A part made as item i of a list or array holds i in its serialized int named index, which no code
@@ -1020,13 +1046,14 @@ namespace UnityEngine
 
         static HashSet<(Module, int)> s_Stored;
 
-        /// True for a field some method of the project stores a value in.
+        /// True for a field some method of the project stores a value in (not a constructor: an initializer
+        /// gives the class's default, which the prefab's value replaces).
         static bool Stored(FieldInfo field)
         {
             if (s_Stored == null)
             {
                 s_Stored = new HashSet<(Module, int)>();
-                foreach (var m in ProjectMethods())
+                foreach (var m in ProjectMethods().Where(m => !(m is ConstructorInfo)))
                     foreach (var op in Instructions(m))
                         if (op.Op == OpCodes.Stfld && ResolveField(m, op.Operand) is FieldInfo f) s_Stored.Add(Key(f));
             }
@@ -1257,6 +1284,7 @@ namespace UnityEngine
             try { FillObject(c, c, parts, c.GetType().Name); }
             finally { s_Filling.RemoveAt(s_Filling.Count - 1); }
             TypedTexts(c);
+            MultiSelect(c);
             if (!c.gameObject.m_IsAsset)
                 foreach (var part in parts) EngineLoop.MarkLive(part);
             return parts;
