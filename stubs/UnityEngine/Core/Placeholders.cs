@@ -18,6 +18,7 @@
 //     a component field's part is of the class below the declared one that the code shows (HeldClass): the
 //     one the owner's code casts it to, else the one whose name shares the owner's own words
 //     (EvolveUnitSelectModule's list is a UnitEvolveSelectListController);
+//     a field hidden from the inspector ([HideInInspector]) holds no part: a reference stays unset, a list empty;
 //   - the values the code's own use fixes: an int bounding a pool of copies of its prefab holds
 //     PooledCopies; a class whose own code enables it starts disabled; a part's bool named for taking
 //     touches (isSelectable) is true where its owner's code hands it a touch handler (TouchedPart); a part
@@ -1315,6 +1316,12 @@ namespace UnityEngine
                 bool empty = value is IList && ((IList)value).Count == 0 && ElementType(f.FieldType) != null;
                 if (value != null && !empty && !(value is Object && (Object)value == null)) continue;
                 if (typeof(Object).IsAssignableFrom(f.FieldType) && Optional(f)) continue;
+                // A field hidden from the inspector is one no prefab sets: a reference stays unset, a list empty.
+                if (f.IsDefined(typeof(HideInInspector), true) && (typeof(Object).IsAssignableFrom(f.FieldType) || ElementType(f.FieldType) != null))
+                {
+                    if (value == null && ElementType(f.FieldType) != null) f.SetValue(target, f.FieldType.IsArray ? (object)Array.CreateInstance(ElementType(f.FieldType), 0) : Activator.CreateInstance(f.FieldType));
+                    continue;
+                }
                 var v = Value(f.FieldType, f.Name, f, owner, parts, origin + "." + f.Name, out made);
                 if (v == null || (empty && ((IList)v).Count == 0)) continue;
                 f.SetValue(target, v);
