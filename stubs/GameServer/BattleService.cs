@@ -38,6 +38,8 @@ namespace GameServerStandIn
 		public Dictionary<int, int> BattleRanks = new Dictionary<int, int>();
 		/// <summary>Missions cleared, as (battle id, sequence).</summary>
 		public HashSet<(int, int)> ClearedMissions = new HashSet<(int, int)>();
+		/// <summary>The in-game money battles pay (the client's User.cash).</summary>
+		public int Cash;
 	}
 
 	public partial class GameServer
