@@ -153,7 +153,7 @@ namespace GameServerStandIn
 				var f = FeatureCall(c, "gc");
 				if (f == null) return FeatureRefusal(c, "gc");
 				var progress = GcProgressOf(GuildOf(c.User), f.FeatureId);
-				return Ok(new Dictionary<string, object> { { "rewards", RewardRows(GcFloorRow(f.FeatureId, progress), "rewards") }, { "logs", progress.Logs } });
+				return Ok(new Dictionary<string, object> { { "rewards", RewardRows(GcFloors(f.FeatureId)[progress.FloorIndex], "rewards") }, { "logs", progress.Logs } });
 			});
 			On("feature/gcContributions", c =>
 			{

@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using HostStandIn;
+using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+namespace Game.Tests.Jobs
+{
+	/// <summary>
+	/// The guild (FriendPopup's guild tabs) and the feature events (My page's feature banner, the
+	/// Feature scene, the feature quest's battle), driven through the host as users go: the user of
+	/// the class's program founds the guild; a second phone, as a second user, is scouted; a third
+	/// phone, in no guild, tries the GvG. The jobs build on each other (a guild before its guild
+	/// feature), so the tests run in the order written.
+	/// </summary>
+	[TestCaseOrderer("Game.Tests.Jobs.GuildFeatureTests+WrittenOrder", "Game.Tests")]
+	public class GuildFeatureTests : IClassFixture<JobRun.AtMyPageFixture>
+	{
+		const string Friend = "Canvas4_ForeFront/FriendPopup(Clone)/";
+		const string Banner = "Canvas1_PackageMain/MyPage/featureBannerRoot/FeatureBanner(Clone)/gvgPlate/";
+		const string Portal = "Canvas1_PackageMain/Feature/";
+
+		/// <summary>The class's first user and phone (the guild's founder).</summary>
+		static long founder;
+		static string founderPhone;
+		/// <summary>The second user's phone, and that user.</summary>
+		static string secondPhone;
+		static long second;
+
+		public GuildFeatureTests(JobRun.AtMyPageFixture fixture)
+		{
+			if (founder == 0)
+			{
+				founder = fixture.Uid;
+				founderPhone = JobRun.Folder;
+			}
+		}
+
+		static string Run(string command) { return JobRun.Run(command); }
+
+		/// <summary>The program started anew on a phone used before, through the title to My page.</summary>
+		static void AtMyPageOf(string phone)
+		{
+			Sollevik.Service.Initialize();
+			HostStart.Begin(phone);
+			Assert.True(HostStart.Run(3000), "the boot did not end: " + HostStart.Where());
+			Run("tap TitlePackage.OnTapScreen");
+			Run("tap ConfirmPopup.OnClickYesButton");
+			Run("until MyPage");
+		}
+
+		/// <summary>
+		/// Guild: the founder's blank name is refused as the code checks it (no request); a named guild
+		/// is founded and its information shows; a message goes on its board; a second user, found by
+		/// id, is scouted and sees the guild among the scouts. The server keeps the guild, its master,
+		/// board and scout.
+		/// </summary>
+		[Fact]
+		public void AGuildIsFoundedWithAName_InformedOnItsBoard_AndScoutsASecondUser()
+		{
+			var server = HostStart.Server;
+			Run("tap MyPagePackage.OnClickFriendButton");
+			// The tab buttons are not on the placeholder popup: the tab controller's SelectTab is the tap.
+			Run("tap TabButtonController.SelectTab 6 in " + Friend + "tabButtonController");
+
+			// Mistake: no name. The code refuses it before any request.
+			int creates = server.Requests.Count(r => r.Path == "guild/create");
+			Run("tap GuildEstablishModule.OnClickEstablishButton");
+			Assert.Contains("ConfirmPopup", Run("screen"));
+			Run("tap ConfirmPopup.OnClickYesButton");
+			Assert.Equal(creates, server.Requests.Count(r => r.Path == "guild/create"));
+			Assert.Empty(server.Guilds);
+
+			Run("type " + Friend + "guildEstablishModuleScript/guildNameInput/inputField Riders");
+			Run("type " + Friend + "guildEstablishModuleScript/guildCommentInput/inputField Ride together");
+			Run("tap GuildEstablishModule.OnClickEstablishButton");
+			Run("tap ConfirmPopup.OnClickYesButton");
+			var guild = server.Guilds.Single();
+			Assert.Equal("Riders", guild.Name);
+			Assert.Equal("Ride together", guild.Comment);
+			Assert.Equal("master", guild.Members.Single(m => m.Uid == founder).Type);
+			Assert.Equal(guild.Id, UserData.OwnUser.guild_id);
+			// Information: the popup goes on to the guild's tab.
+			var screen = Run("screen");
+			Assert.Contains("guildInformationModuleScript/guildName: text \"Riders\"", screen);
+			Assert.Contains("guildInformationModuleScript/comment: text \"Ride together\"", screen);
+			Assert.Contains("guildInformationModuleScript/memberNum: text \"1\"", screen);
+			Assert.Contains("guildInformationModuleScript/level: text \"1\"", screen);
+
+			// Board: the terms first, then a message.
+			Run("tap GuildInformationModule.OnBoardButton");
+			Run("tap Canvas4_ForeFront/GuildBoardTermsPopup(Clone)/agreeButton");
+			Run("type Canvas4_ForeFront/GuildBoardPopup(Clone)/inputField Hello riders");
+			Run("tap Canvas4_ForeFront/GuildBoardPopup(Clone)/submitButton");
+			Assert.Contains("/myMessage/messageText: text \"Hello riders\"", Run("screen"));
+			Assert.Contains(guild.Board, p => p.Uid == founder && p.Message == "Hello riders");
+			Assert.True(server.FindUser(founder).TermBbsAccepted);
+
+			// A second phone makes the second user; the founder finds it by id and scouts it.
+			second = JobRun.AtMyPage();
+			secondPhone = JobRun.Folder;
+			AtMyPageOf(founderPhone);
+			Run("tap MyPagePackage.OnClickFriendButton");
+			Run("tap TabButtonController.SelectTab 4 in " + Friend + "tabButtonController");
+			Run("type " + Friend + "friendSearchModuleScript/textSearchID " + second);
+			Run("tap FriendSearchModule.OnClickSearchUserButton");
+			Run("tap FriendFollowListNode.OnClickProfile");
+			Run("tap UserProfilePopup.OnGuildScout");
+			Run("tap ConfirmPopup.OnClickYesButton");
+			Assert.Contains(second, guild.Scouted);
+
+			// The second user sees the guild among the scouts.
+			AtMyPageOf(secondPhone);
+			Run("tap MyPagePackage.OnClickFriendButton");
+			Run("tap TabButtonController.SelectTab 7 in " + Friend + "tabButtonController");
+			Assert.Contains("guildScoutConfirmModuleScript/scrollListController/scrollList/scrollRect/m_Content/Node0/guildName: text \"Riders\"", Run("screen"));
+			Assert.Null(server.Guilds.Single().Members.FirstOrDefault(m => m.Uid == second));
+		}
+
+		/// <summary>
+		/// Feature: a third phone's user, in no guild, taps the GvG banner My page shows from the
+		/// server's features and gets the code's error, staying on My page. The founder goes from the
+		/// banner to the GvG's Feature scene (the server's EP, rank and guild), buys a guild ability in
+		/// the guild shop and comes back to the scene, whose ability list shows it; the sortie leads to
+		/// the GvG stage, whose won battle the server answers with the feature's EP and rival.
+		/// </summary>
+		[Fact]
+		public void AGuildFeatureGoesFromTheBannerThroughItsPortalAndShopToAWonBattle_ButNotWithoutAGuild()
+		{
+			var server = HostStart.Server;
+
+			// Mistake: no guild.
+			long loner = JobRun.AtMyPage();
+			Assert.Contains(server.Requests, r => r.Path == "quest/feature");
+			Assert.Equal(new[] { 1, 2, 3 }, server.FindUser(loner).Features.Keys.OrderBy(k => k));
+			Run("tap " + Banner + "upButton");
+			var screen = Run("screen");
+			Assert.Contains("scene MyPage", screen);
+			Assert.Contains("ConfirmPopup", screen);
+			Run("tap ConfirmPopup.OnClickYesButton");
+			Assert.Contains("scene MyPage", Run("screen"));
+			Assert.Equal(0, UserData.OwnUser.guild_id);
+
+			// The founder's GvG portal.
+			AtMyPageOf(founderPhone);
+			Run("tap " + Banner + "downButton");
+			Run("until Feature");
+			screen = Run("screen");
+			var guild = server.Guilds.Single(g => g.Members.Any(m => m.Uid == founder));
+			Assert.Contains(Portal + "gvgInfo/ownGuind/name/text: text \"" + guild.Name + "\"", screen);
+			Assert.Contains(Portal + "epText: text \"0\"", screen);
+			Assert.Contains(Portal + "rankText: text \"-\"", screen);
+
+			// A guild ability from the guild shop; the shop goes back to the Feature scene.
+			int coins = server.FindUser(founder).FreeCoin;
+			Run("tap " + Portal + "guildAbilityButton");
+			Run("tap Canvas4_ForeFront/GuildAbilityPopup(Clone)/shopButton");
+			Run("until Shop");
+			Run("tap Canvas1_PackageMain/Shop/scrollListController/scrollList/scrollRect/m_Content/Node0/button");
+			Run("tap ShopPurchaseConfirmPopup.OnClickPurchase");
+			Run("tap ShopPurchaseResultPopup.OnClickOK");
+			Assert.Equal(101, guild.Abilities.Single().AbilityId);
+			Assert.Equal(coins - 5, server.FindUser(founder).FreeCoin);
+			Run("tap Canvas3_HeaderFooter/HeaderMenu/menuButton");
+			Run("until Feature");
+			Run("tap " + Portal + "guildAbilityButton");
+			screen = Run("screen");
+			Assert.Contains("GuildAbilityPopup(Clone)/listController/scrollList/scrollRect/m_Content/Node0/nameLabel: text \"Ability 1\"", screen);
+			Assert.Contains("Node0/nicknameLabel: text \"" + server.FindUser(founder).Nickname + "\"", screen);
+			Run("tap GuildAbilityPopup.OnClickClose");
+
+			// The sortie: the GvG stage's battle, won.
+			Run("tap " + Portal + "sortieButton");
+			Run("until QuestSelect");
+			Assert.Contains("StageSelectWindow/areaTitle: text \"Area 501\"", Run("screen"));
+			Run("tap Canvas1_PackageMain/QuestSelect/StageSelectWindow/listStages/scrollList/scrollRect/m_Content/Node0/button");
+			Run("tap Canvas1_PackageMain/QuestSelect/SortieConfirmationWindow/battleButton");
+			Run("until Battle");
+			int wins = server.Requests.Count(r => r.Path == "battle/win");
+			for (int i = 0; i < 300 && server.Requests.Count(r => r.Path == "battle/win") == wins; i++) Run("wait 60");
+			var part = server.FindUser(founder).Features[2];
+			Assert.Equal(100, part.TotalEp);
+			Assert.NotEqual(0, part.OwnRivalId);
+			Assert.Equal(50101, server.FindFeatureRival(part.OwnRivalId).EncounterStageIds.Single());
+		}
+
+		/// <summary>Runs a class's tests in the order they are written.</summary>
+		public class WrittenOrder : ITestCaseOrderer
+		{
+			public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
+			{
+				return testCases.OrderBy(t => ((ReflectionMethodInfo)t.TestMethod.Method).MethodInfo.MetadataToken);
+			}
+		}
+	}
+}
