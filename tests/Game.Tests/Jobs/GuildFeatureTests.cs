@@ -53,9 +53,9 @@ namespace Game.Tests.Jobs
 
 		/// <summary>
 		/// Guild: the founder's blank name is refused as the code checks it (no request); a named guild
-		/// is founded and its information shows; a message goes on its board; a second user, found by
-		/// id, is scouted and sees the guild among the scouts. The server keeps the guild, its master,
-		/// board and scout.
+		/// is founded and its information and members show; a message goes on its board; a second
+		/// user, found by id, is scouted and sees the guild among the scouts. The server keeps the
+		/// guild, its master, board and scout.
 		/// </summary>
 		[Fact]
 		public void AGuildIsFoundedWithAName_InformedOnItsBoard_AndScoutsASecondUser()
@@ -88,6 +88,11 @@ namespace Game.Tests.Jobs
 			Assert.Contains("guildInformationModuleScript/comment: text \"Ride together\"", screen);
 			Assert.Contains("guildInformationModuleScript/memberNum: text \"1\"", screen);
 			Assert.Contains("guildInformationModuleScript/level: text \"1\"", screen);
+
+			// Members: the guild's own tab lists its master.
+			Run("tap TabButtonController.SelectTab 2 in " + Friend + "guildInformationModuleScript/tabButtonController");
+			Assert.Contains("guildInformationModuleScript/scrollListController/scrollList/scrollRect/m_Content/Node0/nameLabel: text \"" + server.FindUser(founder).Nickname + "\"", Run("screen"));
+			Assert.DoesNotContain("guildInformationModuleScript/scrollListController/scrollList/scrollRect/m_Content/Node1/", Run("screen"));
 
 			// Board: the terms first, then a message.
 			Run("tap GuildInformationModule.OnBoardButton");
@@ -122,9 +127,10 @@ namespace Game.Tests.Jobs
 		/// <summary>
 		/// Feature: a third phone's user, in no guild, taps the GvG banner My page shows from the
 		/// server's features and gets the code's error, staying on My page. The founder goes from the
-		/// banner to the GvG's Feature scene (the server's EP, rank and guild), buys a guild ability in
-		/// the guild shop and comes back to the scene, whose ability list shows it; the sortie leads to
-		/// the GvG stage, whose won battle the server answers with the feature's EP and rival.
+		/// banner to the GvG's Feature scene (the server's EP, rank and guild), reads the guild's board
+		/// there, buys a guild ability in the guild shop and comes back to the scene, whose ability list
+		/// shows it, and goes to the guild on My page; the sortie leads to the GvG stage, whose won
+		/// battle the server answers with the feature's EP and rival.
 		/// </summary>
 		[Fact]
 		public void AGuildFeatureGoesFromTheBannerThroughItsPortalAndShopToAWonBattle_ButNotWithoutAGuild()
@@ -153,6 +159,11 @@ namespace Game.Tests.Jobs
 			Assert.Contains(Portal + "epText: text \"0\"", screen);
 			Assert.Contains(Portal + "rankText: text \"-\"", screen);
 
+			// The guild's board from the portal: the message the guild test left.
+			Run("tap " + Portal + "guildBoardButton");
+			Assert.Contains("/messageText: text \"Hello riders\"", Run("screen"));
+			Run("tap GuildBoardPopup.OnClickClose");
+
 			// A guild ability from the guild shop; the shop goes back to the Feature scene.
 			int coins = server.FindUser(founder).FreeCoin;
 			Run("tap " + Portal + "guildAbilityButton");
@@ -170,6 +181,14 @@ namespace Game.Tests.Jobs
 			Assert.Contains("GuildAbilityPopup(Clone)/listController/scrollList/scrollRect/m_Content/Node0/nameLabel: text \"Ability 1\"", screen);
 			Assert.Contains("Node0/nicknameLabel: text \"" + server.FindUser(founder).Nickname + "\"", screen);
 			Run("tap GuildAbilityPopup.OnClickClose");
+
+			// The guild button: My page with the guild's popup.
+			Run("tap " + Portal + "guildButton");
+			Run("until MyPage");
+			Assert.Contains(Friend + "guildInformationModuleScript/guildName: text \"" + guild.Name + "\"", Run("screen"));
+			AtMyPageOf(founderPhone);
+			Run("tap " + Banner + "downButton");
+			Run("until Feature");
 
 			// The sortie: the GvG stage's battle, won.
 			Run("tap " + Portal + "sortieButton");
