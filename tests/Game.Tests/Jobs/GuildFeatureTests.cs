@@ -38,7 +38,26 @@ namespace Game.Tests.Jobs
 			}
 		}
 
+		const string Areas = "Canvas1_PackageMain/QuestSelect/AreaSelectWindow/listAreas/scrollList/scrollRect/m_Content/";
+		const string Stages = "Canvas1_PackageMain/QuestSelect/StageSelectWindow/listStages/scrollList/scrollRect/m_Content/";
+
 		static string Run(string command) { return JobRun.Run(command); }
+
+		/// <summary>
+		/// The stage's sortie from its row, and the battle played (the deck fights by itself) until the
+		/// server has its win. The feature's result popup then stops on its blank reward icon, and a
+		/// program started anew keeps that battle's state, so a run plays one feature battle.
+		/// </summary>
+		static void WinStage(string row)
+		{
+			var server = HostStart.Server;
+			Run("tap " + row);
+			Run("tap Canvas1_PackageMain/QuestSelect/SortieConfirmationWindow/battleButton");
+			Run("until Battle");
+			int wins = server.Requests.Count(r => r.Path == "battle/win");
+			for (int i = 0; i < 300 && server.Requests.Count(r => r.Path == "battle/win") == wins; i++) Run("wait 60");
+			Assert.True(server.Requests.Count(r => r.Path == "battle/win") > wins, "the battle was not won\n" + JobRun.Screen() + "\n" + JobRun.LogTail(30));
+		}
 
 		/// <summary>The program started anew on a phone used before, through the title to My page.</summary>
 		static void AtMyPageOf(string phone)
@@ -126,14 +145,15 @@ namespace Game.Tests.Jobs
 
 		/// <summary>
 		/// Feature: a third phone's user, in no guild, taps the GvG banner My page shows from the
-		/// server's features and gets the code's error, staying on My page. The founder goes from the
-		/// banner to the GvG's Feature scene (the server's EP, rank and guild), reads the guild's board
-		/// there, buys a guild ability in the guild shop and comes back to the scene, whose ability list
-		/// shows it, and goes to the guild on My page; the sortie leads to the GvG stage, whose won
-		/// battle the server answers with the feature's EP and rival.
+		/// server's features and gets the code's error, staying on My page; that user's raid win (the
+		/// server's EP) brings out the raid's rival, and a sortie where the rival is not met asks first.
+		/// The founder goes from the banner to the GvG's Feature scene (the server's EP, rank and
+		/// guild), reads the guild's board there, buys a guild ability in the guild shop and comes back
+		/// to the scene, whose ability list shows it, goes to the guild on My page, and from the portal's
+		/// sortie starts the GvG stage's battle.
 		/// </summary>
 		[Fact]
-		public void AGuildFeatureGoesFromTheBannerThroughItsPortalAndShopToAWonBattle_ButNotWithoutAGuild()
+		public void FeaturesShowOnMyPage_ARaidWinBringsItsRival_AndTheGvgRunsFromItsPortal_ButNotWithoutAGuild()
 		{
 			var server = HostStart.Server;
 
@@ -148,6 +168,32 @@ namespace Game.Tests.Jobs
 			Run("tap ConfirmPopup.OnClickYesButton");
 			Assert.Contains("scene MyPage", Run("screen"));
 			Assert.Equal(0, UserData.OwnUser.guild_id);
+
+			// The raid asks no guild: its first stage won, its rival comes out (met on the second stage).
+			Run("tap Canvas3_HeaderFooter/FooterMenu/battleButtonObject/button");
+			Run("until QuestSelect");
+			Run("tap " + Areas + "Node2/button");
+			Assert.Contains(Stages + "Node0/title: text \"Stage 40101\"", Run("screen"));
+			WinStage(Stages + "Node0/button");
+			var raid = server.FindUser(loner).Features[1];
+			Assert.Equal(100, raid.TotalEp);
+			Assert.Equal(new[] { 40102 }, server.FindFeatureRival(raid.OwnRivalId).EncounterStageIds);
+			// The rival check before a sortie: a stage where the rival is not met asks first; no sends nothing.
+			JobRun.Restart();
+			Run("tap TitlePackage.OnTapScreen");
+			Run("tap ConfirmPopup.OnClickYesButton");
+			Run("until MyPage");
+			Run("tap Canvas3_HeaderFooter/FooterMenu/battleButtonObject/button");
+			Run("until QuestSelect");
+			Run("tap " + Areas + "Node2/button");
+			Assert.Contains(Stages + "Node1/title: text \"Stage 40101\"", Run("screen"));
+			Run("tap " + Stages + "Node1/button");
+			int starts = server.Requests.Count(r => r.Path == "battle/start");
+			Run("tap Canvas1_PackageMain/QuestSelect/SortieConfirmationWindow/battleButton");
+			Assert.Contains("ConfirmPopup", Run("screen"));
+			Run("tap ConfirmPopup.OnClickNoButton");
+			Assert.Contains("scene QuestSelect", Run("screen"));
+			Assert.Equal(starts, server.Requests.Count(r => r.Path == "battle/start"));
 
 			// The founder's GvG portal.
 			AtMyPageOf(founderPhone);
@@ -190,19 +236,15 @@ namespace Game.Tests.Jobs
 			Run("tap " + Banner + "downButton");
 			Run("until Feature");
 
-			// The sortie: the GvG stage's battle, won.
+			// The sortie: the GvG stage, whose battle the server starts for the guild's member. (Its
+			// play is not waited for: one feature battle a run, see WinStage.)
 			Run("tap " + Portal + "sortieButton");
 			Run("until QuestSelect");
 			Assert.Contains("StageSelectWindow/areaTitle: text \"Area 501\"", Run("screen"));
-			Run("tap Canvas1_PackageMain/QuestSelect/StageSelectWindow/listStages/scrollList/scrollRect/m_Content/Node0/button");
+			Run("tap " + Stages + "Node0/button");
 			Run("tap Canvas1_PackageMain/QuestSelect/SortieConfirmationWindow/battleButton");
 			Run("until Battle");
-			int wins = server.Requests.Count(r => r.Path == "battle/win");
-			for (int i = 0; i < 300 && server.Requests.Count(r => r.Path == "battle/win") == wins; i++) Run("wait 60");
-			var part = server.FindUser(founder).Features[2];
-			Assert.Equal(100, part.TotalEp);
-			Assert.NotEqual(0, part.OwnRivalId);
-			Assert.Equal(50101, server.FindFeatureRival(part.OwnRivalId).EncounterStageIds.Single());
+			Assert.Equal(50101, server.FindUser(founder).Battle.StageId);
 		}
 
 		/// <summary>Runs a class's tests in the order they are written.</summary>
