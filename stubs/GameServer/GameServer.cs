@@ -271,8 +271,10 @@ namespace GameServerStandIn
 				return Ok(new Dictionary<string, object> { { "d", Maintenance } });
 			if (Maintenance)
 			{
+				// In the game a maintenance sends the user back to the title; there the sign-in is
+				// retried until it ends.
 				status = 503;
-				return ErrorBody("503", "maintenance", "Title");
+				return ErrorBody("503", "maintenance", path == "cert/index" ? "Retry" : "Title");
 			}
 			if (path == "cert/index") return Cert(form, out status);
 			if (path == "servertime/index") return Ok();
@@ -335,7 +337,7 @@ namespace GameServerStandIn
 			Account a;
 			if (!accountsByBridge.TryGetValue(bridge, out a))
 			{
-				a = new Account { BridgeSessionId = bridge, Guid = System.Guid.NewGuid().ToString() };
+				a = PlatformAccount(bridge);
 				accountsByBridge[bridge] = a;
 			}
 			if (a.ApiSessionId != null && (ss.StartsWith("delete_") || !accountsByApiSession.ContainsKey(a.ApiSessionId)))
@@ -355,9 +357,6 @@ namespace GameServerStandIn
 
 		/// <summary>The list fields each of those replies' Response type reads; they come empty.</summary>
 		private static readonly Dictionary<string, string[]> EmptyLists = new Dictionary<string, string[]> {
-			{ "emblem/create", new[] { "user_emblems" } },
-			{ "gasha/list", new[] { "free_gasha_list", "pay_gasha_list", "premium_gasha_list", "box_gasha_list", "other_gasha_list" } },
-			{ "gasha/purchase", new[] { "result_riders" } },
 			{ "guild/apply", new[] { "guild_abilities" } },
 			{ "guild/create", new[] { "guild_abilities" } },
 			{ "guild/getScouts", new[] { "list" } },
@@ -369,25 +368,17 @@ namespace GameServerStandIn
 			{ "guild/recommandlist", new[] { "guild_list" } },
 			{ "guild/scoutConfirm", new[] { "guild_abilities" } },
 			{ "guild/search", new[] { "guild_list" } },
-			{ "patrol/list", new[] { "list" } },
-			{ "present/list", new[] { "list" } },
 		};
 
 		/// <summary>Paths the client calls whose reply carries only the common fields here.</summary>
 		private static readonly HashSet<string> KnownPaths = new HashSet<string> {
-			"actlog/multi", "adv/done", "adv/get",
-			"deck/bgm", "dliver/levelup", "dliver/setGrowthTree", "emblem/create", "emblem/enhance",
-			"emblem/equip", "emblem/unequip", "gasha/choice", "gasha/list", "gasha/purchase", "guild/apply",
-			"guild/confirm", "guild/create", "guild/edit", "guild/expel", "guild/getScouts", "guild/info",
+			"actlog/multi", "guild/apply", "guild/confirm", "guild/create", "guild/edit", "guild/expel", "guild/getScouts", "guild/info",
 			"guild/leave", "guild/mb/delete", "guild/mb/list", "guild/mb/next", "guild/mb/post", "guild/members",
 			"guild/permission", "guild/recommandlist", "guild/reject", "guild/scoutConfirm", "guild/search",
-			"guild/useRivalPopType", "guild/userScout", "item/create", "option/update",
-			"patrol/cancel", "patrol/complete", "patrol/list", "patrol/shortcut", "patrol/start",
-			"present/receiveAll", "present/receiveOne", "quest/feature", "review/decline", "review/increase",
-			"review/reward", "review/show", "shop/extendMaxUnitNum", "shop/mark", "shop/purchase",
-			"skill/commitEvolve", "skill/execEvolve", "term/accept", "term/bbsaccept",
-			"user/inherit", "user/reset",
-			"friend/thank", "friend/thanksall", "friend/unitstatus", "friend/report",
+			"guild/useRivalPopType", "guild/userScout", "item/create",
+			"quest/feature", "review/decline", "review/increase",
+			"review/reward", "review/show",
+			"friend/thank", "friend/thanksall", "friend/report",
 			"feature/gvgPortal", "feature/gvgLoad", "feature/gcLoad", "feature/gcSupplyList", "feature/gcSupply",
 			"feature/gcFloorInfo", "feature/gcContributions", "feature/gvgRescueRequest", "feature/gvgRescueList",
 			"feature/gvgRescueStart", "feature/gvgRescueCancel", "feature/gvgRescueContributions", "feature/gvgDone" };

@@ -17,7 +17,8 @@
 //                            scan is by name: in the files declaring the class or its bases, the
 //                            method named as a method group, or called on a line that adds a
 //                            listener or delegate (AddListener, +=, =>, delegate); in other files,
-//                            the same with a receiver ("x.Method").
+//                            the same with a receiver ("x.Method"); not a line handing it to the
+//                            smoke-test driver, which calls it itself and is no input.
 //   tap <Class>.<Method> [argument] in <name or path>   the same, on the instance at or above that
 //                            object: the one whose handler the prefab's button there calls (a list's
 //                            node among its like).
@@ -31,10 +32,15 @@
 //   back                     the Android back key: Input.GetKeyDown(KeyCode.Escape) for one frame.
 //   wait <frames>            runs that many frames.
 //   until <SceneLabel> [frames]   runs frames until that scene's package is open and settled.
+//   restart                  the program closed and started anew on the same device (its folder:
+//                            the platform account and downloads it keeps), booted to the title.
 //   screen                   the screen read out: the scene and its package, the popups and modules
-//                            open, each active Text, InputField and Toggle and each button with
-//                            whether it is interactable, back to front, by path.
-// The log (HostStart.Log) names each command, each scene change and what the command did;
+//                            open, the BGM playing and the last SE, each active Text, InputField and
+//                            Toggle and each button with whether it is interactable, back to front, by path.
+//   maintenance on|off       the server's operators start or end a maintenance (HostStart.Server.Maintenance):
+//                            meanwhile the server refuses the API requests.
+// The log (HostStart.Log) names each command, each scene change, what the command did and each cue
+// the CRI stand-in plays (from the first command on);
 // HostStart's report adds the packages opened, the server's requests and the frame loop's exceptions.
 // Test API, after HostStart.Begin and HostStart.Run:
 //   HostDevice.Run(command)      runs one command, returns its output (the lines it logged, or the
@@ -75,6 +81,11 @@ namespace HostStandIn
 		static StringBuilder output;
 		static SceneLabel loggedScene;
 
+		static HostDevice()
+		{
+			CriAtomSource.Played = LogCue;
+		}
+
 		/// <summary>Runs each command line of the script; false when one failed (the rest are skipped).</summary>
 		public static bool RunScript(TextReader script)
 		{
@@ -111,10 +122,12 @@ namespace HostStandIn
 				case "back": Back(); break;
 				case "wait": Frames(Count(rest)); break;
 				case "until": Until(rest); break;
+				case "restart": Restart(); break;
 				case "screen":
 					foreach (var line in Screen().TrimEnd('\n').Split('\n')) Print(line);
 					break;
-				default: throw new HostDeviceException("unknown command '" + verb + "' (tap, type, back, wait, until, screen)");
+				case "maintenance": Maintenance(rest); break;
+				default: throw new HostDeviceException("unknown command '" + verb + "' (tap, drag, type, back, wait, until, restart, screen, maintenance)");
 			}
 			return output.ToString();
 		}
@@ -295,11 +308,20 @@ namespace HostStandIn
 			return false;
 		}
 
-		static int SortingOrder(Transform canvas)
+		static long SortingOrder(Transform canvas)
 		{
 			var root = Held<CanvasRoot>(canvas);
 			var c = root != null ? root.canvas : Held<Canvas>(canvas);
-			return c == null ? 0 : c.sortingOrder;
+			if (c == null) return 0;
+			// A screen space overlay canvas is drawn after the cameras, and Unity's event system sends
+			// the touch to it first: in front of every camera's canvas, by its sorting order.
+			if (c.renderMode == RenderMode.ScreenSpaceOverlay) return 2L * int.MaxValue + c.sortingOrder;
+			// A canvas a camera of its own renders (TutorialNavigation's naviCamera, set so that the UI
+			// behind never comes over the navigation) is drawn and touched in front of the canvases
+			// SceneManager's UI camera renders.
+			var sm = Scenes;
+			if (sm != null && c.renderMode == RenderMode.ScreenSpaceCamera && c.worldCamera != null && c.worldCamera != sm.UiCamera) return int.MaxValue;
+			return c.sortingOrder;
 		}
 
 		static IEnumerable<GameObject> Subtree(Transform t)
@@ -430,6 +452,8 @@ namespace HostStandIn
 			}
 			var eventSystem = EventSystem.current;
 			var data = new PointerEventData(eventSystem) { button = PointerEventData.InputButton.Left };
+			// Whether each control under the finger took touches when it was touched (its click may change that).
+			var interactable = Above(go.transform).Select(o => Held<Selectable>(o.transform)).Where(b => b != null).ToDictionary(b => b, b => b.IsInteractable());
 			// Press: a selection elsewhere is dropped, then pointer down goes up the parents to the first
 			// that takes it (or the click handler, when none does).
 			if (eventSystem != null && ExecuteEvents.GetEventHandler<ISelectHandler>(go) != eventSystem.currentSelectedGameObject)
@@ -449,7 +473,7 @@ namespace HostStandIn
 			var handlers = clicked == null ? new Component[0] : clicked.GetComponents<Component>().Where(c => c is IPointerClickHandler).ToArray();
 			if (pressed == null)
 				Say(what + ": nothing there takes a touch");
-			else if (button != null && !button.IsInteractable())
+			else if (button != null && !(interactable.ContainsKey(button) ? interactable[button] : button.IsInteractable()))
 				Say(what + ": " + button.GetType().Name + " '" + button.name + "' is not interactable: nothing happened");
 			else if (handlers.Length == 1 && handlers[0] is Button && Listeners(((Button)handlers[0]).onClick) == 0)
 				Say(what + ": click on Button '" + clicked.name + "', which has no listener: its prefab's persistent listener is not here (tap <Class>.<Method>)");
@@ -585,13 +609,30 @@ namespace HostStandIn
 		static readonly Regex stringOrComment = new Regex("@\"(?:[^\"]|\"\")*\"|\"(?:[^\"\\\\]|\\\\.)*\"|'(?:[^'\\\\]|\\\\.)*'|//.*$");
 
 		/// <summary>
-		/// The src/ line (file:line: text) that wires the handler in code, or null. In the files that
-		/// declare type or one of its bases: the method named as a method group ("AddListener(M)",
-		/// "+= M", "= M;"), or called on a line that adds a listener or a delegate ("() => M()"). In
-		/// other files, the same with a receiver ("x.M").
+		/// The classes of the project's smoke-test driver (src/SmokeTest): during an unattended run it
+		/// calls a screen's handler itself after a delay, and does nothing otherwise. It is no input: a
+		/// line handing it a handler wires that handler to nothing a user touches.
+		/// </summary>
+		static Regex SmokeTestDriver()
+		{
+			var names = Sources().Where(f => f.Key.StartsWith("src/SmokeTest/"))
+				.SelectMany(f => f.Value.Select(l => Regex.Match(stringOrComment.Replace(l, ""), @"\bclass\s+(\w+)")).Where(x => x.Success).Select(x => x.Groups[1].Value)).ToList();
+			return names.Count == 0 ? null : new Regex(@"\b(" + string.Join("|", names.Select(Regex.Escape)) + @")\b");
+		}
+
+		static readonly Regex localDeclaration = new Regex(@"^\s*(?!(?:else|return|yield|await|new)\b)(?:var|[\w.]+(?:<[\w.,\s<>]*>)?(?:\[\])?)\s+(\w+)\s*=(?!=)");
+
+		/// <summary>
+		/// The src/ line (file:line: text) that wires the handler to an input in code, or null. In the
+		/// files that declare type or one of its bases: the method named as a method group
+		/// ("AddListener(M)", "+= M", "= M;", an argument), or called on a line that adds a listener or a
+		/// delegate ("() => M()"). In other files, the same with a receiver ("x.M"). Not a line that hands
+		/// it to the smoke-test driver (SmokeTestDriver); a local variable given the handler wires it
+		/// where a later line of its file passes the variable on (not to the driver).
 		/// </summary>
 		public static string WiredBy(Type type, string method)
 		{
+			var driver = SmokeTestDriver();
 			var classNames = new List<string>();
 			for (var t = type; t != null && t.Assembly == type.Assembly; t = t.BaseType) classNames.Add(t.Name);
 			var declares = new Regex(@"\b(class|struct)\s+(" + string.Join("|", classNames.Select(Regex.Escape)) + @")\b");
@@ -610,10 +651,22 @@ namespace HostStandIn
 				for (int i = 0; i < file.Value.Length; i++)
 				{
 					string line = stringOrComment.Replace(file.Value[i], "\"\"");
-					if (!line.Contains(method)) continue;
+					if (!line.Contains(method) || (driver != null && driver.IsMatch(line))) continue;
 					bool group = dottedGroup.IsMatch(line) || (own && bareGroup.IsMatch(line) && !Regex.IsMatch(line, @"\b(void|override|virtual|nameof)\b[^;]*\b" + m + @"\b"));
 					bool call = delegateLine.IsMatch(line) && (dottedCall.IsMatch(line) || (own && bareCall.IsMatch(line)));
-					if (group || call) return file.Key + ":" + (i + 1) + " (" + file.Value[i].Trim() + ")";
+					if (!group && !call) continue;
+					var local = localDeclaration.Match(line);
+					if (!local.Success) return file.Key + ":" + (i + 1) + " (" + file.Value[i].Trim() + ")";
+					var use = new Regex(@"(?<![\w.])" + Regex.Escape(local.Groups[1].Value) + @"\b");
+					// The later lines of the variable's block.
+					int depth = 0;
+					for (int j = i + 1; j < file.Value.Length && depth >= 0; j++)
+					{
+						string later = stringOrComment.Replace(file.Value[j], "\"\"");
+						if (use.IsMatch(later) && (driver == null || !driver.IsMatch(later)))
+							return file.Key + ":" + (j + 1) + " (" + file.Value[j].Trim() + ", given " + method + " on line " + (i + 1) + ")";
+						depth += later.Count(c => c == '{') - later.Count(c => c == '}');
+					}
 				}
 			}
 			return null;
@@ -664,6 +717,20 @@ namespace HostStandIn
 			}
 		}
 
+		// ---- restart ----
+
+		/// <summary>A new process's start on the device: the SDK's statics anew, the host's Begin on the same folder, the boot run.</summary>
+		static void Restart()
+		{
+			Sollevik.Service.Initialize();
+			HostStart.Begin(HostStart.RunFolder);
+			if (!HostStart.Run(RestartFrames)) throw new HostDeviceException("restart: the boot did not end (" + HostStart.StopReason + ")");
+			Say("restarted: " + HostStart.StopReason);
+		}
+
+		/// <summary>Frames the boot of a restart may take.</summary>
+		public static int RestartFrames = 3000;
+
 		// ---- back ----
 
 		static void Back()
@@ -674,9 +741,49 @@ namespace HostStandIn
 			Say("back: the Android back key (Input.GetKeyDown(KeyCode.Escape) for one frame)");
 		}
 
+		// ---- maintenance ----
+
+		static void Maintenance(string rest)
+		{
+			if (rest != "on" && rest != "off") throw new HostDeviceException("maintenance: on or off, not '" + rest + "'");
+			HostStart.Server.Maintenance = rest == "on";
+			Say("maintenance " + rest + ": the server " + (rest == "on" ? "refuses the API requests" : "answers again"));
+		}
+
+		// ---- sound ----
+
+		/// <summary>The log's line for a cue the CRI stand-in was told to play.</summary>
+		static void LogCue(CriAtomSource source)
+		{
+			string what = "cue '" + source.cueName + "' of cue sheet '" + source.cueSheet + "'";
+			if (source.status == CriAtomSource.Status.Error)
+				Print("[sound] " + source.name + ": " + what + " does not play: " + source.playError);
+			else
+				Print("[sound] " + source.name + " plays " + what + " (" + AcbOf(source.cueSheet) + ")");
+		}
+
+		/// <summary>Where the cue sheet's cues come from: its ACB file, or none here (a built-in sheet, art not written: any cue plays).</summary>
+		static string AcbOf(string cueSheet)
+		{
+			var sheet = CriAtom.GetCueSheet(cueSheet);
+			if (sheet == null) return "no such cue sheet";
+			string path = Path.IsPathRooted(sheet.acbFile) ? sheet.acbFile : Path.Combine(Application.streamingAssetsPath, sheet.acbFile);
+			return File.Exists(path) ? "ACB " + Path.GetFileName(path) + " downloaded" : "built-in ACB " + sheet.acbFile + " not here: any cue plays";
+		}
+
+		/// <summary>The sound manager's BGM playing and its last SE, or null before there is one.</summary>
+		static string Sound()
+		{
+			var sound = Singleton<App.SoundManager>.CachedInstance;
+			if (sound == null || sound.bgmSource == null || sound.seSource == null) return null;
+			Func<CriAtomSource, string> cue = source => source.status == CriAtomSource.Status.Playing
+				? "'" + source.cueName + "' (cue sheet " + source.cueSheet + ")" : "none";
+			return "BGM " + cue(sound.bgmSource) + ", last SE " + cue(sound.seSource);
+		}
+
 		// ---- screen ----
 
-		/// <summary>The screen read out: scene and package, popups, modules, then each active text, field, toggle and button, back to front.</summary>
+		/// <summary>The screen read out: scene and package, popups, modules, sound, then each active text, field, toggle and button, back to front.</summary>
 		public static string Screen()
 		{
 			var text = new StringBuilder();
@@ -694,6 +801,8 @@ namespace HostStandIn
 				(string.IsNullOrEmpty(p.Title) ? "" : " \"" + p.Title + "\"")))) + "\n");
 			var modules = ordered.Select(go => Held<ModuleBase>(go.transform)).Where(mod => mod != null && !(mod is PopupBase) && mod.isActiveAndEnabled).ToList();
 			text.Append("  modules: " + (modules.Count == 0 ? "none" : string.Join(", ", modules.Select(mod => mod.GetType().Name + " '" + PathOf(mod.gameObject) + "'"))) + "\n");
+			string sound = Sound();
+			if (sound != null) text.Append("  sound: " + sound + "\n");
 			foreach (var go in ordered)
 			{
 				foreach (var c in go.GetComponents<Component>())

@@ -32,6 +32,8 @@ namespace HostStandIn
 		public const SceneLabel BootScene = SceneLabel.Title;
 
 		public static GameServer Server { get; private set; }
+		/// <summary>The device's folder the program runs on (Begin's runFolder).</summary>
+		public static string RunFolder { get; private set; }
 		public static GameManager GameManager { get; private set; }
 		public static Action<string> Log = Console.WriteLine;
 		/// <summary>Why the run stopped (empty while it runs).</summary>
@@ -63,7 +65,10 @@ namespace HostStandIn
 				Server.Start();
 			}
 			Directory.CreateDirectory(runFolder);
+			RunFolder = runFolder;
 			EngineLoop.Reset(runFolder);
+			// The platform SDK's settings file, a text asset of the build's Resources.
+			EngineLoop.AddResource(Sollevik.ConfigUtility.SdkConfigResource, new TextAsset(Sollevik.SollevikNative.ConfigJson));
 			// The player the game is built for (its platform SDK factory is the Android one).
 			Application.platform = RuntimePlatform.Android;
 			Log("[host] Application.platform = " + Application.platform);

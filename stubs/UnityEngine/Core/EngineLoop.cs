@@ -88,6 +88,7 @@ namespace UnityEngine
                 s_Coroutines.RemoveAll(c => c.m_Done);
                 foreach (var p in s_PendingDestroy.ToArray())
                     if (p.Value <= Time.time + 1e-5f) { s_PendingDestroy.RemoveAll(x => ReferenceEquals(x.Key, p.Key) && x.Value == p.Value); DestroyNow(p.Key); }
+                Placeholders.RootCanvases();
             }
             finally { s_InFrame = false; }
         }
@@ -274,11 +275,16 @@ namespace UnityEngine
             return found;
         }
 
+        /// The objects whose messages are running, innermost last.
+        static readonly List<object> s_Messaging = new List<object>();
+
         internal static object CallMessage(object target, string name, object arg)
         {
             MethodInfo m = FindMethod(target.GetType(), name, arg);
             if (m == null) return null;
-            return Invoke(m, target, m.GetParameters().Length == 0 ? new object[0] : new[] { arg });
+            s_Messaging.Add(target);
+            try { return Invoke(m, target, m.GetParameters().Length == 0 ? new object[0] : new[] { arg }); }
+            finally { s_Messaging.RemoveAt(s_Messaging.Count - 1); }
         }
 
         internal static bool SendMessageTo(MonoBehaviour mb, string name, object arg)
@@ -445,10 +451,14 @@ namespace UnityEngine
 
         // ---- Instantiate ----
 
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+        internal static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation, Type asked = null)
         {
             if (ReferenceEquals(original, null) || original.m_Destroyed)
-                throw new ArgumentException("The Object you want to instantiate is null.");
+            {
+                // A placeholder's own lookup by a blank name (Placeholders.MissingOriginal).
+                original = Placeholders.MissingOriginal(asked ?? typeof(Object), s_Messaging.Count == 0 ? null : s_Messaging[s_Messaging.Count - 1]);
+                if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+            }
             var srcGo = original as GameObject ?? (original is Component ? ((Component)original).gameObject : null);
             if (srcGo == null)
             {
@@ -472,6 +482,7 @@ namespace UnityEngine
                 if (pair.Key is Component) CopyComponent((Component)pair.Key, (Component)pair.Value, map);
             root.name = srcGo.name + "(Clone)";
             if (parent != null) root.transform.SetParent(parent, worldPositionStays);
+            else Placeholders.CopiedAtRoot(root);
             if (position.HasValue) root.transform.position = position.Value;
             if (rotation.HasValue) root.transform.rotation = rotation.Value;
             RefreshActive(root);
