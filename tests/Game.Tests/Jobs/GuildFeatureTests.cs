@@ -68,6 +68,12 @@ namespace Game.Tests.Jobs
 			Run("tap TitlePackage.OnTapScreen");
 			Run("tap ConfirmPopup.OnClickYesButton");
 			Run("until MyPage");
+			// The last run's login bonus shows again (gaps.md: the statics a restart keeps).
+			if (Run("screen").Contains("LoginBonusAnimation"))
+			{
+				Run("tap LoginBonusAnimation.OnClickEvent");
+				Run("tap ItemConfirmPopup.OnClickScreen");
+			}
 		}
 
 		/// <summary>
