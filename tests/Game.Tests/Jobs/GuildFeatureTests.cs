@@ -45,8 +45,9 @@ namespace Game.Tests.Jobs
 
 		/// <summary>
 		/// The stage's sortie from its row, and the battle played (the deck fights by itself) until the
-		/// server has its win. The feature's result popup then stops on its blank reward icon, and a
-		/// program started anew keeps that battle's state, so a run plays one feature battle.
+		/// server has its win, through the win's popups to the feature's result popup. That popup stops on
+		/// its reward icon's missing prefab (gaps.md), and a program started anew keeps that battle's
+		/// state, so a run plays one feature battle.
 		/// </summary>
 		static void WinStage(string row)
 		{
@@ -57,6 +58,15 @@ namespace Game.Tests.Jobs
 			int wins = server.Requests.Count(r => r.Path == "battle/win");
 			for (int i = 0; i < 300 && server.Requests.Count(r => r.Path == "battle/win") == wins; i++) Run("wait 60");
 			Assert.True(server.Requests.Count(r => r.Path == "battle/win") > wins, "the battle was not won\n" + JobRun.Screen() + "\n" + JobRun.LogTail(30));
+			// The win's popups, then the feature's result (feature_result).
+			JobRun.UntilShown("prefabLevelUpParam(Clone)");
+			Run("tap BattleEffectLevelUpParam.OnClickOk");
+			JobRun.UntilShown("WinPopup");
+			Run("tap WinPopup.OnClickOK");
+			JobRun.UntilShown("BonusPopup");
+			Run("tap BonusPopup.OnClickConfirm");
+			Run("wait 60");
+			Assert.Contains("EventResultPopup(Clone)/nextRewardNode/nextRewardPrefab(Clone)/textName", Run("screen"));
 		}
 
 		/// <summary>The program started anew on a phone used before, through the title to My page.</summary>
@@ -87,7 +97,7 @@ namespace Game.Tests.Jobs
 		{
 			var server = HostStart.Server;
 			Run("tap MyPagePackage.OnClickFriendButton");
-			// The tab buttons are not on the placeholder popup: the tab controller's SelectTab is the tap.
+			// The tab buttons' ids are blank prefab values on the placeholder popup: the tab controller's SelectTab is the tap.
 			Run("tap TabButtonController.SelectTab 6 in " + Friend + "tabButtonController");
 
 			// Mistake: no name. The code refuses it before any request.
@@ -145,8 +155,11 @@ namespace Game.Tests.Jobs
 			AtMyPageOf(secondPhone);
 			Run("tap MyPagePackage.OnClickFriendButton");
 			Run("tap TabButtonController.SelectTab 7 in " + Friend + "tabButtonController");
-			Assert.Contains("guildScoutConfirmModuleScript/scrollListController/scrollList/scrollRect/m_Content/Node0/guildName: text \"Riders\"", Run("screen"));
-			Assert.Null(server.Guilds.Single().Members.FirstOrDefault(m => m.Uid == second));
+			const string Scouts = Friend + "guildScoutConfirmModuleScript/";
+			Assert.Contains(Scouts + "scrollListController/scrollList/scrollRect/m_Content/Node0/guildName: text \"Riders\"", Run("screen"));
+			Assert.Null(guild.Members.FirstOrDefault(m => m.Uid == second));
+			// Its acceptance (the scout's guild information, apply: guild/scoutConfirm) waits for a
+			// placeholder gap: that information is made inside the list the node's touch hides (gaps.md).
 		}
 
 		/// <summary>
@@ -167,6 +180,8 @@ namespace Game.Tests.Jobs
 			long loner = JobRun.AtMyPage();
 			Assert.Contains(server.Requests, r => r.Path == "quest/feature");
 			Assert.Equal(new[] { 1, 2, 3 }, server.FindUser(loner).Features.Keys.OrderBy(k => k));
+			// Each feature came with its user_feature (My page merges them: UserFeatureData.Merge).
+			Assert.DoesNotContain(UnityEngine.EngineLoop.Exceptions, e => e.ToString().Contains("UserFeatureData"));
 			Run("tap " + Banner + "upButton");
 			var screen = Run("screen");
 			Assert.Contains("scene MyPage", screen);
