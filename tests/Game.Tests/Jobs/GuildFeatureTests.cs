@@ -168,8 +168,9 @@ namespace Game.Tests.Jobs
 		/// server's EP) brings out the raid's rival, and a sortie where the rival is not met asks first.
 		/// The founder goes from the banner to the GvG's Feature scene (the server's EP, rank and
 		/// guild), reads the guild's board there, buys a guild ability in the guild shop and comes back
-		/// to the scene, whose ability list shows it, goes to the guild on My page, and from the portal's
-		/// sortie starts the GvG stage's battle.
+		/// to the scene, whose ability list shows it, goes to the guild on My page, opens the guild's GC
+		/// area (its floor loaded on the server), and from the portal's sortie starts the GvG stage's
+		/// battle.
 		/// </summary>
 		[Fact]
 		public void FeaturesShowOnMyPage_ARaidWinBringsItsRival_AndTheGvgRunsFromItsPortal_ButNotWithoutAGuild()
@@ -253,6 +254,18 @@ namespace Game.Tests.Jobs
 			Run("tap " + Portal + "guildButton");
 			Run("until MyPage");
 			Assert.Contains(Friend + "guildInformationModuleScript/guildName: text \"" + guild.Name + "\"", Run("screen"));
+			AtMyPageOf(founderPhone);
+
+			// The guild's GC: its area loads the guild's floor (gcLoad), the first one on the server.
+			int gcLoads = server.Requests.Count(r => r.Path == "feature/gcLoad");
+			Run("tap Canvas3_HeaderFooter/FooterMenu/battleButtonObject/button");
+			Run("until QuestSelect");
+			Run("tap " + Areas + "Node0/button");
+			screen = Run("screen");
+			Assert.Contains("StageSelectWindow/areaTitle: text \"Area 601\"", screen);
+			Assert.Contains(Stages + "Node0/title: text \"Stage 60101\"", screen);
+			Assert.Equal(gcLoads + 1, server.Requests.Count(r => r.Path == "feature/gcLoad"));
+			Assert.Equal(0, server.FindGcProgress(guild.Id, 3).FloorIndex);
 			AtMyPageOf(founderPhone);
 			Run("tap " + Banner + "downButton");
 			Run("until Feature");
