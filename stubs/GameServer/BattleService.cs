@@ -123,6 +123,7 @@ namespace GameServerStandIn
 			var stage = MasterRow("stage", "id", QuestRows.Int(battle, "stage_id"));
 			if (stage == null || !StageOpen(u, stage) || !AreaOpen(u, MasterRow("area", "id", QuestRows.Int(stage, "area_id"))))
 				return c.Error(400, "stage is not open", "Return");
+			if (FeatureBattleRefusal(u, stage) != null) return c.Error(400, FeatureBattleRefusal(u, stage), "Return");
 			var record = u.StageRecordOf(QuestRows.Int(stage, "id"));
 			ResetStageLimit(record, stage);
 			int challengeLimit = QuestRows.Int(stage, "challenge_limit"), clearLimit = QuestRows.Int(stage, "clear_limit");
@@ -146,11 +147,11 @@ namespace GameServerStandIn
 
 			int battleId = QuestRows.Int(battle, "id");
 			var run = new BattleRun { Token = NewToken("bt"), UserBattleId = ++u.BattleCount, BattleId = battleId, StageId = record.StageId, DeckId = deckId };
-			string reply = Ok(new Dictionary<string, object> {
+			string reply = Ok(BattleReply(onBattleStart, c, run, new Dictionary<string, object> {
 				{ "user_ap", u.Ap }, { "last_ap_date", QuestRows.Date(u.LastApDate) }, { "battle_token", run.Token },
 				{ "user_battle_id", run.UserBattleId }, { "missions", MissionRows(u, battleId) },
 				{ "round", RoundRow(rounds[0], battleId) }, { "round_count", rounds.Count }, { "supports", new object[0] },
-				{ "feature", null }, { "guild_series_id", 0 }, { "favorite_series_ids", new int[0] }, { "guild_buf_ability_ids", new long[0] } });
+				{ "feature", null }, { "guild_series_id", 0 }, { "favorite_series_ids", new int[0] }, { "guild_buf_ability_ids", new long[0] } }));
 			if (key != "") run.Keyed[key] = reply;
 			u.Battle = run;
 			return reply;
@@ -271,7 +272,7 @@ namespace GameServerStandIn
 			GainExp(u, gainExp);
 			u.Battle = null;
 
-			return Ok(new Dictionary<string, object> {
+			return Ok(BattleReply(onBattleWin, c, run, new Dictionary<string, object> {
 				{ "disp_gain_exp", gainExp }, { "disp_gain_cash", gainCash }, { "gain_exp", gainExp }, { "gain_cash", gainCash },
 				{ "battle_rank", rank }, { "user_area", UserAreaRow(u, areaId) }, { "user_stage", UserStageRow(u, run.StageId) },
 				{ "battle", BattleRow(u, battle) }, { "missions", MissionRows(u, run.BattleId) },
@@ -281,7 +282,7 @@ namespace GameServerStandIn
 				{ "regular_clear_rewards", GiveRewards(u, QuestRows.Rows(stageReward, "regular_reward")) },
 				{ "defeat_rewards", GiveRewards(u, dropRewards) }, { "mission_rewards", GiveRewards(u, missionRewards) },
 				{ "feature_rewards", GiveRewards(u, new List<Dictionary<string, object>>()) }, { "feature_result", null },
-				{ "has_new_guild_board_message", false } });
+				{ "has_new_guild_board_message", false } }));
 		}
 
 		/// <summary>

@@ -311,9 +311,6 @@ namespace GameServerStandIn
 				status = call.Status;
 				return body;
 			}
-			string[] lists;
-			if (EmptyLists.TryGetValue(path, out lists))
-				return Ok(lists.ToDictionary(f => f, f => (object)new object[0]));
 			if (KnownPaths.Contains(path)) return Ok();
 			status = 404;
 			return ErrorBody("404", "no such api: " + path, "Return");
@@ -355,33 +352,10 @@ namespace GameServerStandIn
 				{ "api_session_id", a.ApiSessionId } });
 		}
 
-		/// <summary>The list fields each of those replies' Response type reads; they come empty.</summary>
-		private static readonly Dictionary<string, string[]> EmptyLists = new Dictionary<string, string[]> {
-			{ "guild/apply", new[] { "guild_abilities" } },
-			{ "guild/create", new[] { "guild_abilities" } },
-			{ "guild/getScouts", new[] { "list" } },
-			{ "guild/info", new[] { "guild_abilities" } },
-			{ "guild/mb/list", new[] { "list" } },
-			{ "guild/mb/next", new[] { "list" } },
-			{ "guild/mb/post", new[] { "list" } },
-			{ "guild/members", new[] { "list" } },
-			{ "guild/recommandlist", new[] { "guild_list" } },
-			{ "guild/scoutConfirm", new[] { "guild_abilities" } },
-			{ "guild/search", new[] { "guild_list" } },
-		};
-
 		/// <summary>Paths the client calls whose reply carries only the common fields here.</summary>
 		private static readonly HashSet<string> KnownPaths = new HashSet<string> {
-			"actlog/multi", "guild/apply", "guild/confirm", "guild/create", "guild/edit", "guild/expel", "guild/getScouts", "guild/info",
-			"guild/leave", "guild/mb/delete", "guild/mb/list", "guild/mb/next", "guild/mb/post", "guild/members",
-			"guild/permission", "guild/recommandlist", "guild/reject", "guild/scoutConfirm", "guild/search",
-			"guild/useRivalPopType", "guild/userScout", "item/create",
-			"quest/feature", "review/decline", "review/increase",
-			"review/reward", "review/show",
-			"friend/thank", "friend/thanksall", "friend/report",
-			"feature/gvgPortal", "feature/gvgLoad", "feature/gcLoad", "feature/gcSupplyList", "feature/gcSupply",
-			"feature/gcFloorInfo", "feature/gcContributions", "feature/gvgRescueRequest", "feature/gvgRescueList",
-			"feature/gvgRescueStart", "feature/gvgRescueCancel", "feature/gvgRescueContributions", "feature/gvgDone" };
+			"actlog/multi", "item/create", "review/decline", "review/increase", "review/reward", "review/show",
+			"friend/thank", "friend/thanksall", "friend/report" };
 	}
 
 	public static class Program

@@ -364,6 +364,9 @@ namespace GameServerStandIn
 						given.Bgms.Add(new Dictionary<string, object> { { "bgm_id", (int)id } });
 					}
 					break;
+				case 11:
+					GiveGuildAbility(u, (int)id, count);
+					break;
 				default:
 					throw new InvalidOperationException("reward type " + type + " is not given here");
 			}

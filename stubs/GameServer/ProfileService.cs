@@ -152,7 +152,7 @@ namespace GameServerStandIn
 					{ "last_login_date", other.LastLogin.ToString("yyyy-MM-dd HH:mm:ss") } } },
 				{ "leader_unit_id", leader == null ? 0L : Convert.ToInt64(leader["unit_id"]) },
 				{ "favorite_unit_id", favorite == null ? 0L : Convert.ToInt64(favorite["unit_id"]) },
-				{ "riders", riders }, { "guild_name", "" } };
+				{ "riders", riders }, { "guild_name", GuildNameOf(other) } };
 		}
 
 		/// <summary>

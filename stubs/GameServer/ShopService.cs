@@ -66,7 +66,7 @@ namespace GameServerStandIn
 				shown["shop_stock_user"] = ShopStockOf(u.ShopStocks, row, "user_restock_days");
 				return shown;
 			}).ToList();
-			return Ok(new Dictionary<string, object> { { "shop_list", list }, { "guild_abilities", new object[0] } });
+			return Ok(new Dictionary<string, object> { { "shop_list", list }, { "guild_abilities", GuildAbilitiesOf(u) } });
 		}
 
 		private string ShopPurchase(Call c)
@@ -91,6 +91,7 @@ namespace GameServerStandIn
 			if (rewards.Count > 0 && rewards.All(r => GashaInt(r, "type") == RewardBgm && u.Bgms.Contains(GashaInt(r, "id"))))
 				return c.Error(400, "that BGM is held already", "Return");
 
+			if (rewards.Any(r => GashaInt(r, "type") == 11) && GuildOf(u) == null) return c.Error(400, "not in a guild", "Return");
 			int price = GashaInt(row, "price");
 			switch (GashaInt(row, "price_type"))
 			{

@@ -98,11 +98,11 @@ namespace Game.Tests.Jobs
 		{
 			ToGasha();
 			var u = User;
-			int coins = Coins(u), units = u.Units.Count, purchases = Requests("shop/purchase");
+			int coins = Coins(u), units = u.Units.Count, purchases = Requests("shop/purchase"), lists = Requests("shop/list");
 			Run("tap GashaPackage.OnClickShop");
 			Run("until Shop");
 			var screen = Screen();
-			Assert.Equal(1, Requests("shop/list"));
+			Assert.Equal(lists + 1, Requests("shop/list"));
 			Assert.Contains(ShopRows + "Node2/titleLabel/text: text \"Shop 4\"", screen);
 			Assert.Contains(ShopRows + "Node2/priceText: text \"20\"", screen);
 			Assert.Contains(ShopRows + "Node3/titleLabel/text: text \"Shop 6\"", screen);
@@ -149,6 +149,7 @@ namespace Game.Tests.Jobs
 			// Coins for money: the age check, the store's products (user/load's paycoins), a product
 			// bought: the server allows it, the store answers unpaid, the code's error popup shows.
 			coins = Coins(u);
+			int checks = Requests("shop/canPurchaseCoin"), adds = HostStart.Server.Requests.Count(r => r.Path == "shop/addCoin");
 			Run("tap ShopPackage.ShowPaymentPopup");
 			Assert.Contains("popups: AgeVerifyInputPopup", Screen());
 			Run("type birthDayInputField 199001");
@@ -161,8 +162,8 @@ namespace Game.Tests.Jobs
 			Run("tap Canvas4_ForeFront/PaymentPopup(Clone)/listController/scrollList/scrollRect/m_Content/Node0/button");
 			screen = Screen();
 			Assert.Contains("ErrorPopup 'Canvas5_SystemPopup/ErrorPopup(Clone)'", screen);
-			Assert.Equal(1, Requests("shop/canPurchaseCoin"));
-			Assert.Equal(0, HostStart.Server.Requests.Count(r => r.Path == "shop/addCoin"));
+			Assert.Equal(checks + 1, Requests("shop/canPurchaseCoin"));
+			Assert.Equal(adds, HostStart.Server.Requests.Count(r => r.Path == "shop/addCoin"));
 			Assert.Equal(coins, Coins(u));
 			Assert.Contains(HeaderCoins(coins), screen);
 			Run("tap ErrorPopup.OnClickConfirm");

@@ -161,10 +161,11 @@ namespace Game.Tests.Jobs
 			Assert.Contains("APRecoverUsePopup(Clone)/beforeText: text \"" + coins + "\"", screen);
 			Assert.Contains("APRecoverUsePopup(Clone)/afterText: text \"" + (coins - 5) + "\"", screen);
 			Assert.Contains("APRecoverUsePopup", Screen());
+			int recovers = Requests("shop/recoverap");
 			Run("tap APRecoverUsePopup.OnClickUse");
 			screen = Screen();
 			Assert.Contains("APRecoverFinishPopup", screen);
-			Assert.Equal(1, Requests("shop/recoverap"));
+			Assert.Equal(recovers + 1, Requests("shop/recoverap"));
 			Assert.Equal(coins - 5, u.FreeCoin + u.PayCoin);
 			Assert.True(u.Ap >= 7, "AP after the recovery: " + u.Ap);
 			Run("tap APRecoverFinishPopup.OnClickOK");

@@ -1,0 +1,310 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using HostStandIn;
+using Xunit;
+using Xunit.Abstractions;
+using Xunit.Sdk;
+
+namespace Game.Tests.Jobs
+{
+	/// <summary>
+	/// The guild (FriendPopup's guild tabs) and the feature events (My page's feature banner, the
+	/// Feature scene, the feature quest's battle), driven through the host as users go: the user of
+	/// the class's program founds the guild; a second phone, as a second user, is scouted; a third
+	/// phone, in no guild, tries the GvG. The jobs build on each other (a guild before its guild
+	/// feature), so the tests run in the order written.
+	/// </summary>
+	[TestCaseOrderer("Game.Tests.Jobs.GuildFeatureTests+WrittenOrder", "Game.Tests")]
+	public class GuildFeatureTests : IClassFixture<JobRun.AtMyPageFixture>
+	{
+		const string Friend = "Canvas4_ForeFront/FriendPopup(Clone)/";
+		const string Banner = "Canvas1_PackageMain/MyPage/featureBannerRoot/FeatureBanner(Clone)/gvgPlate/";
+		const string Portal = "Canvas1_PackageMain/Feature/";
+
+		/// <summary>The class's first user and phone (the guild's founder).</summary>
+		static long founder;
+		static string founderPhone;
+		/// <summary>The second user's phone, and that user.</summary>
+		static string secondPhone;
+		static long second;
+
+		public GuildFeatureTests(JobRun.AtMyPageFixture fixture)
+		{
+			if (founder == 0)
+			{
+				founder = fixture.Uid;
+				founderPhone = JobRun.Folder;
+			}
+		}
+
+		const string Areas = "Canvas1_PackageMain/QuestSelect/AreaSelectWindow/listAreas/scrollList/scrollRect/m_Content/";
+		const string Stages = "Canvas1_PackageMain/QuestSelect/StageSelectWindow/listStages/scrollList/scrollRect/m_Content/";
+
+		static string Run(string command) { return JobRun.Run(command); }
+
+		/// <summary>
+		/// The stage's sortie from its row, and the battle played (the deck fights by itself) until the
+		/// server has its win, through the win's popups to the feature's result popup. That popup stops on
+		/// its reward icon's missing prefab (gaps.md), and a program started anew keeps that battle's
+		/// state, so a run plays one feature battle.
+		/// </summary>
+		static void WinStage(string row)
+		{
+			var server = HostStart.Server;
+			Run("tap " + row);
+			Run("tap Canvas1_PackageMain/QuestSelect/SortieConfirmationWindow/battleButton");
+			Run("until Battle");
+			int wins = server.Requests.Count(r => r.Path == "battle/win");
+			for (int i = 0; i < 300 && server.Requests.Count(r => r.Path == "battle/win") == wins; i++) Run("wait 60");
+			Assert.True(server.Requests.Count(r => r.Path == "battle/win") > wins, "the battle was not won\n" + JobRun.Screen() + "\n" + JobRun.LogTail(30));
+			// The win's popups, then the feature's result (feature_result).
+			JobRun.UntilShown("prefabLevelUpParam(Clone)");
+			Run("tap BattleEffectLevelUpParam.OnClickOk");
+			JobRun.UntilShown("WinPopup");
+			Run("tap WinPopup.OnClickOK");
+			JobRun.UntilShown("BonusPopup");
+			Run("tap BonusPopup.OnClickConfirm");
+			Run("wait 60");
+			Assert.Contains("EventResultPopup(Clone)/nextRewardNode/nextRewardPrefab(Clone)/textName", Run("screen"));
+		}
+
+		/// <summary>The program started anew on a phone used before, through the title to My page.</summary>
+		static void AtMyPageOf(string phone)
+		{
+			Sollevik.Service.Initialize();
+			HostStart.Begin(phone);
+			Assert.True(HostStart.Run(3000), "the boot did not end: " + HostStart.Where());
+			Run("tap TitlePackage.OnTapScreen");
+			Run("tap ConfirmPopup.OnClickYesButton");
+			Run("until MyPage");
+			// The last run's login bonus shows again (gaps.md: the statics a restart keeps).
+			if (Run("screen").Contains("LoginBonusAnimation"))
+			{
+				Run("tap LoginBonusAnimation.OnClickEvent");
+				Run("tap ItemConfirmPopup.OnClickScreen");
+			}
+		}
+
+		/// <summary>
+		/// Guild: the founder's blank name is refused as the code checks it (no request); a named guild
+		/// is founded and its information and members show; a message goes on its board; a second
+		/// user, found by id, is scouted and sees the guild among the scouts. The server keeps the
+		/// guild, its master, board and scout.
+		/// </summary>
+		[Fact]
+		public void AGuildIsFoundedWithAName_InformedOnItsBoard_AndScoutsASecondUser()
+		{
+			var server = HostStart.Server;
+			Run("tap MyPagePackage.OnClickFriendButton");
+			// The tab buttons' ids are blank prefab values on the placeholder popup: the tab controller's SelectTab is the tap.
+			Run("tap TabButtonController.SelectTab 6 in " + Friend + "tabButtonController");
+
+			// Mistake: no name. The code refuses it before any request.
+			int creates = server.Requests.Count(r => r.Path == "guild/create");
+			Run("tap GuildEstablishModule.OnClickEstablishButton");
+			Assert.Contains("ConfirmPopup", Run("screen"));
+			Run("tap ConfirmPopup.OnClickYesButton");
+			Assert.Equal(creates, server.Requests.Count(r => r.Path == "guild/create"));
+			Assert.Empty(server.Guilds);
+
+			Run("type " + Friend + "guildEstablishModuleScript/guildNameInput/inputField Riders");
+			Run("type " + Friend + "guildEstablishModuleScript/guildCommentInput/inputField Ride together");
+			Run("tap GuildEstablishModule.OnClickEstablishButton");
+			Run("tap ConfirmPopup.OnClickYesButton");
+			var guild = server.Guilds.Single();
+			Assert.Equal("Riders", guild.Name);
+			Assert.Equal("Ride together", guild.Comment);
+			Assert.Equal("master", guild.Members.Single(m => m.Uid == founder).Type);
+			Assert.Equal(guild.Id, UserData.OwnUser.guild_id);
+			// Information: the popup goes on to the guild's tab.
+			var screen = Run("screen");
+			Assert.Contains("guildInformationModuleScript/guildName: text \"Riders\"", screen);
+			Assert.Contains("guildInformationModuleScript/comment: text \"Ride together\"", screen);
+			Assert.Contains("guildInformationModuleScript/memberNum: text \"1\"", screen);
+			Assert.Contains("guildInformationModuleScript/level: text \"1\"", screen);
+
+			// Members: the guild's own tab lists its master.
+			Run("tap TabButtonController.SelectTab 2 in " + Friend + "guildInformationModuleScript/tabButtonController");
+			Assert.Contains("guildInformationModuleScript/scrollListController/scrollList/scrollRect/m_Content/Node0/nameLabel: text \"" + server.FindUser(founder).Nickname + "\"", Run("screen"));
+			Assert.DoesNotContain("guildInformationModuleScript/scrollListController/scrollList/scrollRect/m_Content/Node1/", Run("screen"));
+
+			// Board: the terms first, then a message.
+			Run("tap GuildInformationModule.OnBoardButton");
+			Run("tap Canvas4_ForeFront/GuildBoardTermsPopup(Clone)/agreeButton");
+			Run("type Canvas4_ForeFront/GuildBoardPopup(Clone)/inputField Hello riders");
+			Run("tap Canvas4_ForeFront/GuildBoardPopup(Clone)/submitButton");
+			Assert.Contains("/myMessage/messageText: text \"Hello riders\"", Run("screen"));
+			Assert.Contains(guild.Board, p => p.Uid == founder && p.Message == "Hello riders");
+			Assert.True(server.FindUser(founder).TermBbsAccepted);
+
+			// A second phone makes the second user; the founder finds it by id and scouts it.
+			second = JobRun.AtMyPage();
+			secondPhone = JobRun.Folder;
+			AtMyPageOf(founderPhone);
+			Run("tap MyPagePackage.OnClickFriendButton");
+			Run("tap TabButtonController.SelectTab 4 in " + Friend + "tabButtonController");
+			Run("type " + Friend + "friendSearchModuleScript/textSearchID " + second);
+			Run("tap FriendSearchModule.OnClickSearchUserButton");
+			Run("tap FriendFollowListNode.OnClickProfile");
+			Run("tap UserProfilePopup.OnGuildScout");
+			Run("tap ConfirmPopup.OnClickYesButton");
+			Assert.Contains(second, guild.Scouted);
+
+			// The second user sees the guild among the scouts.
+			AtMyPageOf(secondPhone);
+			Run("tap MyPagePackage.OnClickFriendButton");
+			Run("tap TabButtonController.SelectTab 7 in " + Friend + "tabButtonController");
+			const string Scouts = Friend + "guildScoutConfirmModuleScript/";
+			Assert.Contains(Scouts + "scrollListController/scrollList/scrollRect/m_Content/Node0/guildName: text \"Riders\"", Run("screen"));
+			Assert.Null(guild.Members.FirstOrDefault(m => m.Uid == second));
+			// Its acceptance (the scout's guild information, apply: guild/scoutConfirm) waits for a
+			// placeholder gap: that information is made inside the list the node's touch hides (gaps.md).
+		}
+
+		/// <summary>
+		/// Feature: a third phone's user, in no guild, taps the GvG banner My page shows from the
+		/// server's features and gets the code's error, staying on My page. The founder goes from the banner to the GvG's Feature scene (the server's EP, rank and
+		/// guild), reads the guild's board there, buys a guild ability in the guild shop and comes back
+		/// to the scene, whose ability list shows it, goes to the guild on My page, opens the guild's GC
+		/// area (its floor loaded on the server), and from the portal's sortie reaches the GvG stage's
+		/// sortie window.
+		/// </summary>
+		[Fact]
+		public void FeaturesShowOnMyPage_AndTheGvgRunsFromItsPortal_ButNotWithoutAGuild()
+		{
+			var server = HostStart.Server;
+
+			// Mistake: no guild.
+			long loner = JobRun.AtMyPage();
+			Assert.Contains(server.Requests, r => r.Path == "quest/feature");
+			Assert.Equal(new[] { 1, 2, 3 }, server.FindUser(loner).Features.Keys.OrderBy(k => k));
+			// Each feature came with its user_feature (My page merges them: UserFeatureData.Merge).
+			Assert.DoesNotContain(UnityEngine.EngineLoop.Exceptions, e => e.ToString().Contains("UserFeatureData"));
+			Run("tap " + Banner + "upButton");
+			var screen = Run("screen");
+			Assert.Contains("scene MyPage", screen);
+			Assert.Contains("ConfirmPopup", screen);
+			Run("tap ConfirmPopup.OnClickYesButton");
+			Assert.Contains("scene MyPage", Run("screen"));
+			Assert.Equal(0, UserData.OwnUser.guild_id);
+
+			// The founder's GvG portal.
+			AtMyPageOf(founderPhone);
+			Run("tap " + Banner + "downButton");
+			Run("until Feature");
+			screen = Run("screen");
+			var guild = server.Guilds.Single(g => g.Members.Any(m => m.Uid == founder));
+			Assert.Contains(Portal + "gvgInfo/ownGuind/name/text: text \"" + guild.Name + "\"", screen);
+			Assert.Contains(Portal + "epText: text \"0\"", screen);
+			Assert.Contains(Portal + "rankText: text \"-\"", screen);
+
+			// The guild's board from the portal: the message the guild test left.
+			Run("tap " + Portal + "guildBoardButton");
+			Assert.Contains("/messageText: text \"Hello riders\"", Run("screen"));
+			Run("tap GuildBoardPopup.OnClickClose");
+
+			// A guild ability from the guild shop; the shop goes back to the Feature scene.
+			int coins = server.FindUser(founder).FreeCoin;
+			Run("tap " + Portal + "guildAbilityButton");
+			Run("tap Canvas4_ForeFront/GuildAbilityPopup(Clone)/shopButton");
+			Run("until Shop");
+			Run("tap Canvas1_PackageMain/Shop/scrollListController/scrollList/scrollRect/m_Content/Node0/button");
+			Run("tap ShopPurchaseConfirmPopup.OnClickPurchase");
+			Run("tap ShopPurchaseResultPopup.OnClickOK");
+			Assert.Equal(101, guild.Abilities.Single().AbilityId);
+			Assert.Equal(coins - 5, server.FindUser(founder).FreeCoin);
+			Run("tap Canvas3_HeaderFooter/HeaderMenu/menuButton");
+			Run("until Feature");
+			Run("tap " + Portal + "guildAbilityButton");
+			screen = Run("screen");
+			Assert.Contains("GuildAbilityPopup(Clone)/listController/scrollList/scrollRect/m_Content/Node0/nameLabel: text \"Ability 1\"", screen);
+			Assert.Contains("Node0/nicknameLabel: text \"" + server.FindUser(founder).Nickname + "\"", screen);
+			Run("tap GuildAbilityPopup.OnClickClose");
+
+			// The guild button: My page with the guild's popup.
+			Run("tap " + Portal + "guildButton");
+			Run("until MyPage");
+			Assert.Contains(Friend + "guildInformationModuleScript/guildName: text \"" + guild.Name + "\"", Run("screen"));
+			AtMyPageOf(founderPhone);
+
+			// The guild's GC: its area loads the guild's floor (gcLoad), the first one on the server.
+			int gcLoads = server.Requests.Count(r => r.Path == "feature/gcLoad");
+			Run("tap Canvas3_HeaderFooter/FooterMenu/battleButtonObject/button");
+			Run("until QuestSelect");
+			Run("tap " + Areas + "Node0/button");
+			screen = Run("screen");
+			Assert.Contains("StageSelectWindow/areaTitle: text \"Area 601\"", screen);
+			Assert.Contains(Stages + "Node0/title: text \"Stage 60101\"", screen);
+			Assert.Equal(gcLoads + 1, server.Requests.Count(r => r.Path == "feature/gcLoad"));
+			Assert.Equal(0, server.FindGcProgress(guild.Id, 3).FloorIndex);
+			AtMyPageOf(founderPhone);
+			Run("tap " + Banner + "downButton");
+			Run("until Feature");
+
+			// The sortie: the GvG stage's confirmation (its battle: the skipped test below).
+			Run("tap " + Portal + "sortieButton");
+			Run("until QuestSelect");
+			Assert.Contains("StageSelectWindow/areaTitle: text \"Area 501\"", Run("screen"));
+			Run("tap " + Stages + "Node0/button");
+			Assert.Contains("SortieConfirmationWindow/battleButton: button, interactable", Run("screen"));
+		}
+
+		/// <summary>
+		/// Feature battles: a user's raid win (the server's EP) goes through the win's popups to the
+		/// feature's result popup and brings out the raid's rival; a sortie where the rival is not met
+		/// asks first. The founder's GvG sortie starts the GvG stage's battle for the guild's member.
+		/// </summary>
+		[Fact(Skip = "the feature result popup never ends the battle (gaps.md [GU] EventResultPopup.nextRewardIconPrefab), and the next battle in the process does not play")]
+		public void ARaidWinShowsTheFeatureResultAndBringsItsRival_AndTheGvgSortieStartsItsBattle()
+		{
+			var server = HostStart.Server;
+			long loner = JobRun.AtMyPage();
+			// The raid asks no guild: its first stage won, its rival comes out (met on the second stage).
+			Run("tap Canvas3_HeaderFooter/FooterMenu/battleButtonObject/button");
+			Run("until QuestSelect");
+			Run("tap " + Areas + "Node2/button");
+			Assert.Contains(Stages + "Node0/title: text \"Stage 40101\"", Run("screen"));
+			WinStage(Stages + "Node0/button");
+			var raid = server.FindUser(loner).Features[1];
+			Assert.Equal(100, raid.TotalEp);
+			Assert.Equal(new[] { 40102 }, server.FindFeatureRival(raid.OwnRivalId).EncounterStageIds);
+			// The rival check before a sortie: a stage where the rival is not met asks first; no sends nothing.
+			JobRun.Restart();
+			Run("tap TitlePackage.OnTapScreen");
+			Run("tap ConfirmPopup.OnClickYesButton");
+			Run("until MyPage");
+			Run("tap Canvas3_HeaderFooter/FooterMenu/battleButtonObject/button");
+			Run("until QuestSelect");
+			Run("tap " + Areas + "Node2/button");
+			Assert.Contains(Stages + "Node1/title: text \"Stage 40101\"", Run("screen"));
+			Run("tap " + Stages + "Node1/button");
+			int starts = server.Requests.Count(r => r.Path == "battle/start");
+			Run("tap Canvas1_PackageMain/QuestSelect/SortieConfirmationWindow/battleButton");
+			Assert.Contains("ConfirmPopup", Run("screen"));
+			Run("tap ConfirmPopup.OnClickNoButton");
+			Assert.Contains("scene QuestSelect", Run("screen"));
+			Assert.Equal(starts, server.Requests.Count(r => r.Path == "battle/start"));
+
+
+			AtMyPageOf(founderPhone);
+			Run("tap " + Banner + "downButton");
+			Run("until Feature");
+			Run("tap " + Portal + "sortieButton");
+			Run("until QuestSelect");
+			Run("tap " + Stages + "Node0/button");
+			Run("tap Canvas1_PackageMain/QuestSelect/SortieConfirmationWindow/battleButton");
+			Run("until Battle");
+			Assert.Equal(50101, server.FindUser(founder).Battle.StageId);
+		}
+
+		/// <summary>Runs a class's tests in the order they are written.</summary>
+		public class WrittenOrder : ITestCaseOrderer
+		{
+			public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
+			{
+				return testCases.OrderBy(t => ((ReflectionMethodInfo)t.TestMethod.Method).MethodInfo.MetadataToken);
+			}
+		}
+	}
+}
