@@ -65,10 +65,10 @@ namespace Game.Tests.Jobs
 
 			Open("specialSkillEvolutionButton", "RiderSpecialSkillEvolution");
 			Go("tap baseSelect/list/scrollList/scrollRect/m_Content/Node" + listed.IndexOf(rider) + "/icon/buttonObject");
-			Assert.Equal(UnitName(rider), Text(Go("screen"), "baseStatus/unitName"));
+			Assert.Equal(UnitName(rider), Text(Look(), "baseStatus/unitName"));
 			Go("tap SpecialSkillEvolutionUnitSelectModule.OnClickSelectButton");
 			string items0 = "materialItem/list/scrollList/scrollRect/m_Content/Node0/";
-			string screen = Go("screen");
+			string screen = Look();
 			Assert.Equal(cost.ToString(), Text(screen, items0 + "costText"));
 			Assert.Equal(items.ToString(), Text(screen, items0 + "ownText"));
 			// Mistake: no item chosen: the evolution button stays disabled.
@@ -78,7 +78,7 @@ namespace Game.Tests.Jobs
 			{
 				long before = Long(rider, "evolution_special_skill_id");
 				Go("tap " + items0 + "button");
-				Assert.True(Interactable(Go("screen"), "materialItem/evolutionButton"));
+				Assert.True(Interactable(Look(), "materialItem/evolutionButton"));
 				Go("tap evolutionButton");
 				Go("tap SpecialSkillEvolutionConfirmPopup.OnClickEvolutionButton");
 				Go("until RiderSpecialSkillEvolutionPlay");
@@ -91,7 +91,7 @@ namespace Game.Tests.Jobs
 				Assert.Equal(items, ItemCount(itemId));
 				long drawn = decide == "OnOk" ? Long(rider, "evolution_special_skill_id") : Long(rider, "evolution_special_skill_candidate_id");
 				Assert.Contains(drawn, drawable);
-				screen = Go("screen");
+				screen = Look();
 				Assert.Equal("+" + skillName(drawn) + ", level 1", Text(screen, "RiderSpecialSkillEvolutionResult/newEvolutionSkillText"));
 				Assert.Equal(cash.ToString(), Text(screen, "HeaderMenu/cashText"));
 				// OK alone without an evolved skill yet; overwrite and invalid once there is one.
@@ -99,10 +99,11 @@ namespace Game.Tests.Jobs
 				Assert.Equal(decide != "OnOk", Line(screen, "RiderSpecialSkillEvolutionResult/invalidButton") != null);
 
 				Go("tap RiderSpecialSkillEvolutionResultPackage." + decide);
+				screen = Look();
 				long kept = decide == "OnInvalid" ? before : drawn;
 				Assert.Equal(kept, Long(rider, "evolution_special_skill_id"));
 				Assert.Equal(0, Long(rider, "evolution_special_skill_candidate_id"));
-				Assert.Equal(skillName(kept), Text(Go("screen"), "SpecialSkillEvolutionConfirmPopup(Clone)/evolutionSkillText"));
+				Assert.Equal(skillName(kept), Text(screen, "SpecialSkillEvolutionConfirmPopup(Clone)/evolutionSkillText"));
 				Go("tap SpecialSkillEvolutionConfirmPopup.OnClickEvolutionButton");
 				Go("until RiderSpecialSkillEvolution");
 			}
@@ -129,21 +130,21 @@ namespace Game.Tests.Jobs
 			Func<Dictionary<string, object>, string> name = r => (string)Rows("emblem").First(m => Long(m, "id") == Long(r, "emblem_id"))["name"];
 
 			Open("emblemCreateButton", "RiderEmblemCreate");
-			string screen = Go("screen");
+			string screen = Look();
 			// Mistake: the recipe the user cannot pay: its create button is disabled.
 			Go("tap " + recipes + RowOf(screen, recipes, "nameText/text: text \"" + name(lacking) + "\"") + "/button");
-			screen = Go("screen");
+			screen = Look();
 			Assert.Equal(name(lacking), Text(screen, "EmblemCreatePopup(Clone)/emblemNode/nameText"));
 			Assert.False(Interactable(screen, "EmblemCreatePopup(Clone)/createButton"));
 			Go("tap EmblemCreatePopup.OnClickClose");
 			Assert.Equal(made, User.Emblems.Count);
 
-			Go("tap " + recipes + RowOf(Go("screen"), recipes, "nameText/text: text \"" + name(recipe) + "\"") + "/button");
-			screen = Go("screen");
+			Go("tap " + recipes + RowOf(Look(), recipes, "nameText/text: text \"" + name(recipe) + "\"") + "/button");
+			screen = Look();
 			Assert.Equal(cost.ToString(), Text(screen, "EmblemCreatePopup(Clone)/consumeCashParts/consumeCostText"));
 			Assert.True(Interactable(screen, "EmblemCreatePopup(Clone)/createButton"));
 			Go("tap EmblemCreatePopup(Clone)/createButton");
-			screen = Go("screen");
+			screen = Look();
 			Assert.Equal(name(recipe), Text(screen, "EmblemCreateResultPopup(Clone)/emblemNode/nameText"));
 			Assert.Equal(cash - cost, User.Cash);
 			Assert.Equal((cash - cost).ToString(), Text(screen, "HeaderMenu/cashText"));
@@ -159,7 +160,7 @@ namespace Game.Tests.Jobs
 			long category = Long(emblemMaster(emblem), "category");
 			int slot = Enumerable.Range(1, 4).First(s => Long(UnitMaster(rider), "slot_type_" + s) == category);
 			Go("tap unitSelect/list/scrollList/scrollRect/m_Content/Node" + Place(rider) + "/icon/buttonObject");
-			Assert.Equal(UnitName(rider), Text(Go("screen"), "UnitEmblemEquip/unitStatus/unitName"));
+			Assert.Equal(UnitName(rider), Text(Look(), "UnitEmblemEquip/unitStatus/unitName"));
 			Go("tap UnitSelectModule.OnClickSelectButton");
 			Slide();
 			Go("tap EmblemIcon.OnClick in UnitEmblemEquip/unitEmblem/icons/icons" + (slot - 1) + "/button");
@@ -169,7 +170,7 @@ namespace Game.Tests.Jobs
 			var groups = User.Emblems.Where(e => Long(emblemMaster(e), "is_limited") == 0).GroupBy(e => Long(e, "emblem_id") + "_" + Long(e, "level")).ToList();
 			var fitting = groups.Where(g => Long(emblemMaster(g.First()), "category") == category).ToList();
 			Assert.True(fitting.Count < groups.Count, "the user holds no emblem of another category");
-			screen = Go("screen");
+			screen = Look();
 			string rows = "UnitEmblemEquip/emblemList/list/listParent/List_";
 			Assert.Equal(1 + fitting.Count, screen.Split('\n').Count(l => Regex.IsMatch(l, Regex.Escape(rows) + "\\d+/button: ")));
 			int row = 2 + fitting.FindIndex(g => g.Contains(emblem));
@@ -179,7 +180,7 @@ namespace Game.Tests.Jobs
 			Slide();
 			Go("tap UnitEmblemModule.OnClickConfirmButton");
 			Go("tap ConfirmPopup.OnClickOKButton");
-			Assert.True(Interactable(Go("screen"), "UnitEmblemEquip/unequipAllButton"));
+			Assert.True(Interactable(Look(), "UnitEmblemEquip/unequipAllButton"));
 			var worn = User.Emblems.Single(e => Long(e, "rider_id") == Id(rider));
 			Assert.Equal(Long(emblem, "emblem_id"), Long(worn, "emblem_id"));
 			Assert.Equal(slot, Long(worn, "slot_no"));
@@ -187,7 +188,7 @@ namespace Game.Tests.Jobs
 
 			Go("tap UnitEmblemEquipPackage.OnClickRemoveAllButton");
 			Go("tap EmblemUnequipAllConfirmPopup.OnClickAll");
-			screen = Go("screen");
+			screen = Look();
 			Assert.All(User.Emblems, e => Assert.Equal(0, Long(e, "rider_id")));
 			Assert.Equal(new int[4], (int[])rider["emblem_ids"]);
 			Assert.Contains("ConfirmPopup", Popups(screen));
@@ -215,32 +216,32 @@ namespace Game.Tests.Jobs
 
 			Open("driverPowerupButton", "RiderDliverEnhance");
 			Go("tap unitSelect/list/scrollList/scrollRect/m_Content/Node" + listed.IndexOf(rider) + "/icon/buttonObject");
-			string screen = Go("screen");
+			string screen = Look();
 			Assert.Equal(UnitName(rider), Text(screen, status + "unitName"));
 			int hp = int.Parse(Text(screen, status + "hp"));
 			Go("tap DliverUnitSelectModule.OnClickSelectButton");
-			Assert.Contains("DliverGrowthTreeSelectPopup", Popups(Go("screen")));
+			Assert.Contains("DliverGrowthTreeSelectPopup", Popups(Look()));
 			Go("tap DliverGrowthTreeSelectPopup(Clone)/buttonGrowthTree/0/button");
 			Go("tap decideButton");
 			Go("tap ConfirmPopup.OnClickOKButton");
 			Slide();
 			Assert.Equal(1, Long(rider, "dliver_growth_tree_num"));
 			Assert.Equal(1, Long(rider, "dliver_level"));
-			screen = Go("screen");
+			screen = Look();
 			Assert.Equal((hp + Long(growth(1), "health")).ToString(), Text(screen, status + "hp"));
 			Assert.Equal("1", Text(screen, "materialMenu/nowGradeText"));
 			Assert.Equal("2", Text(screen, "materialMenu/enhanceGradeText"));
 			Assert.Equal(cost.ToString(), Text(screen, "materialMenu/costText"));
 
 			Go("tap enhanceButton");
-			screen = Go("screen");
+			screen = Look();
 			Assert.Equal((hp + Long(growth(1), "health")).ToString(), Text(screen, "RiderDiffPopup(Clone)/baseUnitStatus/hp"));
 			Assert.Equal((hp + Long(growth(2), "health")).ToString(), Text(screen, "RiderDiffPopup(Clone)/updateUnitStatus/hp"));
 			Go("tap updateButton");
 			Go("until RiderDliverEnhancePlay");
 			Go("tap RiderDliverEnhancePlayPackage.OnClickOverallButton");
 			Go("until RiderDliverEnhanceResult");
-			screen = Go("screen");
+			screen = Look();
 			Assert.Equal((hp + Long(growth(2), "health")).ToString(), Text(screen, "RiderDliverEnhanceResult/resultStatus/hp"));
 			Assert.Equal((cash - cost).ToString(), Text(screen, "HeaderMenu/cashText"));
 			Assert.Equal(2, Long(rider, "dliver_level"));
@@ -253,7 +254,7 @@ namespace Game.Tests.Jobs
 			Go("until RiderDliverEnhance");
 			Go("tap DliverUnitSelectModule.OnClickSelectButton");
 			Slide();
-			screen = Go("screen");
+			screen = Look();
 			Assert.Equal("2", Text(screen, "materialMenu/nowGradeText"));
 			Assert.Equal(Long(recipe(3), "cost").ToString(), Text(screen, "materialMenu/costText"));
 			Assert.False(Interactable(screen, "materialMenu/enhanceButton"));

@@ -35,6 +35,13 @@ namespace Game.Tests.Jobs
 			return JobRun.Run(command);
 		}
 
+		/// <summary>The screen once what the last touch started has settled (its request answered): the device settles before a command, and `screen` runs no frames.</summary>
+		static string Look()
+		{
+			Go("wait 1");
+			return Go("screen");
+		}
+
 		/// <summary>The screen's line for the object whose path ends with pathEnd (the first, back to front).</summary>
 		static string Line(string screen, string pathEnd)
 		{
@@ -120,15 +127,15 @@ namespace Game.Tests.Jobs
 			Go("tap riderSellButton");
 			Go("until RiderSell");
 			string list = "unitSelect/list/scrollList/scrollRect/m_Content/Node";
-			var screen = Go("screen");
+			var screen = Look();
 			foreach (var row in User.Units.Where(u => Place(u) < 8))
 				Assert.Equal(row["level"].ToString(), Text(screen, list + Place(row) + "/icon/levelText"));
 			// One for sale (out of the decks, unlocked), tapped: the status panel shows it, its detail too.
 			var newest = User.Units.Where(u => !InDeck(u) && Convert.ToInt32(u["is_protected"]) == 0).OrderByDescending(Id).First();
 			Go("tap " + list + Place(newest) + "/icon/buttonObject");
-			Assert.Equal(UnitName(newest), Text(Go("screen"), "unitStatus/unitName"));
+			Assert.Equal(UnitName(newest), Text(Look(), "unitStatus/unitName"));
 			Go("tap unitStatus/detailButton");
-			screen = Go("screen");
+			screen = Look();
 			Assert.Contains("UserRiderPopup", Popups(screen));
 			Assert.Equal(UnitName(newest), Text(screen, "UserRiderPopup(Clone)/titleObj"));
 			Go("tap UserRiderPopup.OnClickClose");
@@ -137,7 +144,7 @@ namespace Game.Tests.Jobs
 			ToRider();
 			Go("tap deckButton");
 			Go("until RiderDeck");
-			screen = Go("screen");
+			screen = Look();
 			foreach (var row in User.Units.Where(u => Place(u) < 12))
 			{
 				Assert.Equal(row["level"].ToString(), Text(screen, "RiderIconNode" + Place(row) + "/levelText"));
@@ -145,9 +152,10 @@ namespace Game.Tests.Jobs
 			}
 			var target = User.Units.First(u => Convert.ToInt32(u["is_protected"]) == 0 && Id(u) != User.FavoriteId);
 			Go("tap RiderIconNodeModule.OnClickIcon in " + Carousel + "RiderIconNode" + Place(target) + "/buttonObject");
-			Assert.Equal(UnitName(target), Text(Go("screen"), "UserRiderPopup(Clone)/titleObj"));
+			Assert.Equal(UnitName(target), Text(Look(), "UserRiderPopup(Clone)/titleObj"));
 			Go("tap UserRiderPopup.OnClickProtectButton");
 			Go("tap UserRiderPopup.OnClickClose");
+			Look();
 			Assert.Equal(1, Convert.ToInt32(target["is_protected"]));
 			var locked = HostStart.Server.Requests.Last(r => r.Path == "unit/lock");
 			Assert.Equal(Id(target).ToString(), locked.Form["user_unit_id"]);
@@ -155,6 +163,7 @@ namespace Game.Tests.Jobs
 			Go("tap RiderIconNodeModule.OnClickIcon in " + Carousel + "RiderIconNode" + Place(target) + "/buttonObject");
 			Go("tap UserRiderPopup.OnClickProtectButton");
 			Go("tap UserRiderPopup.OnClickClose");
+			Look();
 			Assert.Equal(0, Convert.ToInt32(target["is_protected"]));
 
 			// Mistake: a favourite rider's lock cannot be toggled. The favourite is chosen in the profile.
@@ -164,9 +173,10 @@ namespace Game.Tests.Jobs
 			Go("tap UnitSelectPopup(Clone)/scrollListController/scrollList/scrollRect/m_Content/Node" + User.Units.IndexOf(leader) + "/button");
 			Go("tap UnitSelectPopup(Clone)/confirmButton");
 			Go("tap MyDataPopup.OnClickClose");
+			Look();
 			Assert.Equal(Id(leader), User.FavoriteId);
 			Go("tap RiderIconNodeModule.OnClickIcon in " + Carousel + "RiderIconNode" + Place(leader) + "/buttonObject");
-			screen = Go("screen");
+			screen = Look();
 			Assert.Equal(UnitName(leader), Text(screen, "UserRiderPopup(Clone)/titleObj"));
 			Assert.False(Interactable(screen, "UserRiderPopup(Clone)/protectButton"));
 			Go("tap UserRiderPopup.OnClickClose");
@@ -187,14 +197,15 @@ namespace Game.Tests.Jobs
 
 			// Mistake: the leader a second time, into an empty slot: the same rider twice.
 			Go("drag " + Carousel + "RiderIconNode" + Place(leader) + "/dragNode " + DeckSlots + "cardPrefab(Clone)#" + empty + "/dragNode");
-			Assert.Contains("ErrorPopup", Popups(Go("screen")));
+			Assert.Contains("ErrorPopup", Popups(Look()));
 			Go("tap ConfirmPopup.OnClickOKButton");
 
 			// The rider from the bench takes the leader's slot (same combo category), and the deck is set.
 			Go("drag " + Carousel + "RiderIconNode" + Place(bench) + "/dragNode " + DeckSlots + "cardPrefab(Clone)#0/dragNode");
 			Go("tap setDeckButton");
-			Assert.Contains("ConfirmPopup", Popups(Go("screen")));
+			Assert.Contains("ConfirmPopup", Popups(Look()));
 			Go("tap ConfirmPopup.OnClickOKButton");
+			Look();
 			Assert.Equal(Id(bench), DeckIds()[0]);
 			Assert.Equal(Id(bench), Convert.ToInt32(User.Decks[0]["leader_id"]));
 			Assert.Equal(1, User.ActiveDeck);
@@ -204,16 +215,18 @@ namespace Game.Tests.Jobs
 			Go("drag " + Carousel + "RiderIconNode" + Place(leader) + "/dragNode " + DeckSlots + "cardPrefab(Clone)#0/dragNode");
 			Go("tap setDeckButton");
 			Go("tap ConfirmPopup.OnClickOKButton");
+			Look();
 			Assert.Equal(before, DeckIds());
 
 			// A rider dragged out of the deck, then the return button: the leaving popup; No keeps the saved deck.
 			Go("drag " + DeckSlots + "cardPrefab(Clone)#1/dragNode off");
 			Go("tap menuButton");
-			var screen = Go("screen");
+			var screen = Look();
 			Assert.True(Interactable(screen, "ConfirmPopup(Clone)/yesButton") && Interactable(screen, "ConfirmPopup(Clone)/noButton"), screen);
 			int edits = HostStart.Server.Requests.Count(r => r.Path == "deck/edit");
 			Go("tap ConfirmPopup.OnClickNoButton");
 			Go("until Rider");
+			Look();
 			Assert.Equal(before, DeckIds());
 			Assert.Equal(edits, HostStart.Server.Requests.Count(r => r.Path == "deck/edit"));
 		}
@@ -233,13 +246,13 @@ namespace Game.Tests.Jobs
 			// Mistake: no material: the power-up button does nothing.
 			int requests = HostStart.Server.Requests.Count;
 			Go("tap MaterialStockMenuModule.OnClickEnhanceButton");
-			Assert.Equal("popups: none", Popups(Go("screen")).Trim());
+			Assert.Equal("popups: none", Popups(Look()).Trim());
 			Assert.DoesNotContain(HostStart.Server.Requests.Skip(requests), r => r.Path == "unit/enhance");
 
 			// An exp item (item 2) from the material list.
 			Go("tap UnitMaterialListNode.OnClick in materialStock/list/listParent/List_1");
 			Slide();
-			var screen = Go("screen");
+			var screen = Look();
 			string node = screen.Split('\n').Select(l => Regex.Match(l, "materialSelect/list/scrollList/scrollRect/m_Content/(Node\\d+)/icon/buttonObject: button, interactable").Groups[1].Value)
 				.First(n => n.Length > 0 && Line(screen, "m_Content/" + n + "/icon/levelText") == null);
 			Go("tap materialSelect/list/scrollList/scrollRect/m_Content/" + node + "/icon/buttonObject");
@@ -247,7 +260,7 @@ namespace Game.Tests.Jobs
 			Slide();
 			int cash = User.Cash, items = ItemCount(2), exp = Convert.ToInt32(baseRow["exp"]);
 			Go("tap MaterialStockMenuModule.OnClickEnhanceButton");
-			screen = Go("screen");
+			screen = Look();
 			Assert.Equal(cash.ToString(), Text(screen, "UnitEnhanceConfirmPopup(Clone)/currentCash"));
 			int cost = int.Parse(Text(screen, "UnitEnhanceConfirmPopup(Clone)/consumeCash").Trim());
 			Go("tap UnitEnhanceConfirmPopup.OnClickEnhanceButton");
@@ -255,7 +268,7 @@ namespace Game.Tests.Jobs
 			Go("tap RiderPowerupPlayPackage.OnClickOverallButton");
 			Go("until RiderPowerupResult");
 
-			screen = Go("screen");
+			screen = Look();
 			Assert.Equal(UnitName(baseRow), Text(screen, "resultStatus/unitName"));
 			Assert.Equal(baseRow["level"].ToString(), Text(screen, "resultStatus/levelCurrent"));
 			Assert.True(Convert.ToInt32(baseRow["level"]) > 1);
@@ -287,7 +300,7 @@ namespace Game.Tests.Jobs
 
 			Go("tap " + list + Place(baseRow) + "/icon/buttonObject");
 			Go("tap EvolveUnitSelectModule.OnClickSelectButton");
-			var screen = Go("screen");
+			var screen = Look();
 			Assert.Equal(UnitName(baseRow), Text(screen, "RiderDiffPopup(Clone)/oldUnitStatus/unitName"));
 			Assert.Equal(evolvedName, Text(screen, "RiderDiffPopup(Clone)/evolveUnitStatus/unitName"));
 			Go("tap RiderDiffPopup(Clone)/evolveButton");
@@ -295,7 +308,7 @@ namespace Game.Tests.Jobs
 			Go("tap RiderEvolutionPlayPackage.OnClickOverallButton");
 			Go("until RiderEvolutionResult");
 
-			screen = Go("screen");
+			screen = Look();
 			Assert.Equal(evolvedName, Text(screen, "resultStatus/unitName"));
 			Assert.Equal(level.ToString(), Text(screen, "resultStatus/levelCurrent"));
 			Assert.Equal(evolvedId, Convert.ToInt64(baseRow["unit_id"]));
@@ -309,7 +322,7 @@ namespace Game.Tests.Jobs
 			int requests = HostStart.Server.Requests.Count;
 			Go("tap " + list + Place(baseRow) + "/icon/buttonObject");
 			Go("tap EvolveUnitSelectModule.OnClickSelectButton");
-			Assert.Equal("popups: none", Popups(Go("screen")).Trim());
+			Assert.Equal("popups: none", Popups(Look()).Trim());
 			Assert.DoesNotContain(HostStart.Server.Requests.Skip(requests), r => r.Path == "unit/evolve");
 		}
 
@@ -323,16 +336,16 @@ namespace Game.Tests.Jobs
 
 			// Mistake: nothing selected: the sell button opens nothing.
 			Go("tap SellUnitSelectModule.OnClickSelectButton");
-			Assert.Equal("popups: none", Popups(Go("screen")).Trim());
+			Assert.Equal("popups: none", Popups(Look()).Trim());
 
 			var sold = User.Units.Where(u => !InDeck(u) && Convert.ToInt32(u["is_protected"]) == 0).OrderBy(u => Convert.ToInt32(UnitMaster(u)["rarity"])).ThenByDescending(Id).First();
 			int cash = User.Cash, count = User.Units.Count;
 			Go("tap unitSelect/list/scrollList/scrollRect/m_Content/Node" + Place(sold) + "/icon/buttonObject");
-			string price = Text(Go("screen"), "unitSelect/cashText");
+			string price = Text(Look(), "unitSelect/cashText");
 			Go("tap SellUnitSelectModule.OnClickSelectButton");
 			Go("tap UI.Module.Rider.Sell.ConfirmPopup.OnClickSell");
 
-			var screen = Go("screen");
+			var screen = Look();
 			Assert.Contains("UnitSellResultPopup", Popups(screen));
 			Assert.Equal(price, Text(screen, "UnitSellResultPopup(Clone)/cashText"));
 			Assert.Equal(cash + int.Parse(price), User.Cash);
