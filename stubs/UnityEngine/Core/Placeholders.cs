@@ -9,7 +9,11 @@
 //     IndexedParts blank ones where the code addresses them by an index of its own or gives each a handler
 //     in a loop (Wired: buttons a user touches, as a tab bar's), one where it takes an
 //     element through a query that throws on none (Max, First...: Queried), and an array the class's
-//     initializer sized full; of the engine's own components, a ScrollRect's content;
+//     initializer sized full; of the engine's own components, a ScrollRect's content; a Text the code
+//     reads and never sets is the text component of an input field (ShowsTyped: a user types what it shows);
+//     a component field's part is of the class below the declared one that the code shows (HeldClass): the
+//     one the owner's code casts it to, else the one whose name shares the owner's own words
+//     (EvolveUnitSelectModule's list is a UnitEvolveSelectListController);
 //   - the values the code's own use fixes: an int bounding a pool of copies of its prefab holds
 //     PooledCopies; a class whose own code enables it starts disabled;
 //   - a lookup of what it lacks adds it: GetComponent<T>, GetComponent(Type), GetComponentInChildren
@@ -602,53 +606,52 @@ namespace UnityEngine
         /// takes an element consumes it (or a sequence projected from it).
         static bool QueryTakesElement(MethodBase method, List<Instruction> ops, int start)
         {
-            // The stack above what start found: true for the loaded value or a sequence made from it.
-            var stack = new List<bool> { true };
+            for (int at = start; ;)
+            {
+                MethodBase called;
+                at = Consumer(method, ops, at, out called);
+                if (at < 0 || called == null || called.DeclaringType != typeof(Enumerable)) return false;
+                if (s_TakesElement.Contains(called.Name)) return true;
+                if (!s_Projects.Contains(called.Name)) return false;
+            }
+        }
+
+        /// The instruction that takes the value ops[start] pushed, followed through the stack on
+        /// straight-line code (at most 30 instructions), or -1; called is the method when it is a call.
+        /// A dup of the value counts as its taker.
+        static int Consumer(MethodBase method, List<Instruction> ops, int start, out MethodBase called)
+        {
+            called = null;
+            // How many values lie above the followed one.
+            int above = 0;
             for (int j = start + 1; j < ops.Count && j <= start + 30; j++)
             {
                 var op = ops[j].Op;
-                if (op == OpCodes.Dup)
-                {
-                    if (stack.Count == 0) return false;
-                    stack.Add(stack[stack.Count - 1]);
-                    continue;
-                }
-                if (op.FlowControl == FlowControl.Return || op.FlowControl == FlowControl.Throw || op.FlowControl == FlowControl.Branch || op == OpCodes.Calli) return false;
+                if (op.FlowControl == FlowControl.Return || op.FlowControl == FlowControl.Throw || op.FlowControl == FlowControl.Branch || op == OpCodes.Calli) return -1;
                 int pops, pushes;
-                MethodBase called = null;
+                MethodBase call = null;
                 if (op == OpCodes.Call || op == OpCodes.Callvirt || op == OpCodes.Newobj)
                 {
-                    called = ResolveMethod(method, ops[j].Operand);
-                    if (called == null) return false;
-                    pops = called.GetParameters().Length + (!called.IsStatic && op != OpCodes.Newobj ? 1 : 0);
-                    var info = called as MethodInfo;
+                    call = ResolveMethod(method, ops[j].Operand);
+                    if (call == null) return -1;
+                    pops = call.GetParameters().Length + (!call.IsStatic && op != OpCodes.Newobj ? 1 : 0);
+                    var info = call as MethodInfo;
                     pushes = op == OpCodes.Newobj || (info != null && info.ReturnType != typeof(void)) ? 1 : 0;
                 }
                 else
                 {
-                    pops = Pops(op.StackBehaviourPop);
-                    pushes = Pushes(op.StackBehaviourPush);
-                    if (pops < 0 || pushes < 0) return false;
+                    pops = op == OpCodes.Dup ? 1 : Pops(op.StackBehaviourPop);
+                    pushes = op == OpCodes.Dup ? 2 : Pushes(op.StackBehaviourPush);
+                    if (pops < 0 || pushes < 0) return -1;
                 }
-                // A value from below the followed one is taken: it was consumed on the way.
-                if (pops > stack.Count) return false;
-                bool followed = false;
-                for (int k = 0; k < pops; k++)
+                if (pops > above)
                 {
-                    followed |= stack[stack.Count - 1];
-                    stack.RemoveAt(stack.Count - 1);
+                    called = call;
+                    return j;
                 }
-                if (followed)
-                {
-                    if (called == null || called.DeclaringType != typeof(Enumerable)) return false;
-                    if (s_TakesElement.Contains(called.Name)) return true;
-                    if (!s_Projects.Contains(called.Name)) return false;
-                    stack.Add(true);
-                    continue;
-                }
-                for (int k = 0; k < pushes; k++) stack.Add(false);
+                above += pushes - pops;
             }
-            return false;
+            return -1;
         }
 
         static int Pops(StackBehaviour pop)
@@ -781,6 +784,127 @@ namespace UnityEngine
             return s_Optional.Contains(Key(field));
         }
 
+        // ---- texts that show what a user types ----
+
+        static HashSet<(Module, int)> s_TextsRead, s_TextsOtherwise;
+
+        /// True for a Text field whose text the code reads and never sets, nor hands to code of its own or
+        /// keeps elsewhere: what it shows comes from a user's typing, so it is the text component of an
+        /// input field (Unity's InputField shows its text there). Found from the methods' IL: what takes
+        /// each loaded value of the field (Consumer).
+        static bool ShowsTyped(FieldInfo field)
+        {
+            if (s_TextsRead == null)
+            {
+                s_TextsRead = new HashSet<(Module, int)>();
+                s_TextsOtherwise = new HashSet<(Module, int)>();
+                foreach (var m in ProjectMethods())
+                {
+                    var ops = Instructions(m);
+                    for (int i = 0; i < ops.Count; i++)
+                    {
+                        if (ops[i].Op != OpCodes.Ldfld) continue;
+                        var f = ResolveField(m, ops[i].Operand);
+                        if (f == null || !typeof(UI.Text).IsAssignableFrom(f.FieldType)) continue;
+                        MethodBase called;
+                        int j = Consumer(m, ops, i, out called);
+                        bool text = called != null && called.Name.EndsWith("_text") && typeof(UI.Graphic).IsAssignableFrom(called.DeclaringType);
+                        if (text && called.Name == "get_text") s_TextsRead.Add(Key(f));
+                        // A null check or another engine call on it says nothing of its text.
+                        else if (j >= 0 && (ops[j].Op.FlowControl == FlowControl.Cond_Branch
+                            || (called != null && !text && called.DeclaringType.Assembly == typeof(Object).Assembly))) continue;
+                        else s_TextsOtherwise.Add(Key(f));
+                    }
+                }
+            }
+            return s_TextsRead.Contains(Key(field)) && !s_TextsOtherwise.Contains(Key(field));
+        }
+
+        /// After a component's fields are filled: each of its Text fields that shows what a user types
+        /// (ShowsTyped) is made the text component of its input field: the component's one InputField
+        /// field, else an InputField on the text's own object (the prefab's field the code does not name).
+        static void TypedTexts(Component c)
+        {
+            var inputs = SerializedFields(c.GetType()).Where(f => typeof(UI.InputField).IsAssignableFrom(f.FieldType)).ToList();
+            foreach (var f in SerializedFields(c.GetType()))
+            {
+                if (!typeof(UI.Text).IsAssignableFrom(f.FieldType) || !ShowsTyped(f)) continue;
+                var text = f.GetValue(c) as UI.Text;
+                if (text == null) continue;
+                var input = inputs.Count == 1 ? inputs[0].GetValue(c) as UI.InputField : null;
+                string where = input != null ? "its " + inputs[0].Name : "an InputField on it";
+                if (input == null) input = text.gameObject.GetComponents<UI.InputField>().FirstOrDefault() ?? text.gameObject.AddComponent<UI.InputField>();
+                if (input.textComponent != null) continue;
+                input.textComponent = text;
+                Note("typed " + c.GetType().FullName + "." + f.Name, c.GetType().Name + "." + f.Name + ": read and never set, it shows what a user types: the text component of " + where);
+            }
+        }
+
+        // ---- the class a part's prefab holds, below the field's type ----
+
+        static readonly Dictionary<(Type, FieldInfo), Type> s_HeldClasses = new Dictionary<(Type, FieldInfo), Type>();
+
+        /// The class the prefab's part of a component field holds, for an owner of that class: the field's
+        /// own type, or a class below it that the code shows. (1) The owner's code casts the field's value
+        /// (read directly or through a getter of its own) to a class below the declared one: it holds that
+        /// class. (2) Else, where classes below the declared one each add words to its name and the owner's
+        /// class adds words to the name of the class declaring the field (a parallel pair of hierarchies:
+        /// EvolveUnitSelectModule : UnitSelectModule holding a UnitScrollSelectListController), the one
+        /// class below that shares the owner's words (UnitEvolveSelectListController).
+        static Type HeldClass(FieldInfo field, Type ownerType, Type declared)
+        {
+            if (declared.IsSealed || declared.Assembly == typeof(Object).Assembly || !typeof(Component).IsAssignableFrom(declared)) return declared;
+            Type held;
+            if (s_HeldClasses.TryGetValue((ownerType, field), out held)) return held;
+            held = CastTo(field, ownerType, declared);
+            string why = held == null ? null : "its code casts it to that class";
+            if (held == null)
+            {
+                var ownerWords = Words(ownerType.Name).Except(Words(field.DeclaringType.Name)).ToList();
+                var below = LoadableTypes(declared.Assembly).Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && t.IsSubclassOf(declared))
+                    .Select(t => new { t, shared = Words(t.Name).Except(Words(declared.Name)).Intersect(ownerWords).Count() })
+                    .Where(x => x.shared > 0).OrderByDescending(x => x.shared).ToList();
+                if (below.Count > 0 && (below.Count == 1 || below[1].shared < below[0].shared)) held = below[0].t;
+                why = held == null ? null : "its class's name shares the owner's word with it";
+            }
+            s_HeldClasses[(ownerType, field)] = held ?? declared;
+            if (held == null) return declared;
+            Note("held " + ownerType.FullName + "." + field.Name, ownerType.Name + "." + field.Name + " (declared " + declared.Name + ") holds a " + held.Name + ": " + why);
+            return held;
+        }
+
+        /// The class below declared that the owner's code casts the field's value to, or null.
+        static Type CastTo(FieldInfo field, Type ownerType, Type declared)
+        {
+            var methods = new List<MethodBase>();
+            for (var t = ownerType; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType) methods.AddRange(DeclaredMethods(t));
+            // Getters that hand the field on: a short method loading it and returning.
+            var getters = new HashSet<MethodBase>(methods.Where(m => m is MethodInfo && ((MethodInfo)m).ReturnType == field.FieldType && m.GetParameters().Length == 0)
+                .Where(m => { var ops = Instructions(m); return ops.Count <= 8 && ops.Any(op => op.Op == OpCodes.Ldfld && ResolveField(m, op.Operand) is FieldInfo f && Key(f) == Key(field)); }));
+            foreach (var m in methods)
+            {
+                var ops = Instructions(m);
+                for (int i = 0; i < ops.Count; i++)
+                {
+                    bool loads = ops[i].Op == OpCodes.Ldfld && ResolveField(m, ops[i].Operand) is FieldInfo f && Key(f) == Key(field);
+                    bool gets = (ops[i].Op == OpCodes.Call || ops[i].Op == OpCodes.Callvirt) && ResolveMethod(m, ops[i].Operand) is MethodBase g && getters.Contains(g);
+                    if (!loads && !gets) continue;
+                    MethodBase called;
+                    int j = Consumer(m, ops, i, out called);
+                    if (j < 0 || (ops[j].Op != OpCodes.Isinst && ops[j].Op != OpCodes.Castclass)) continue;
+                    var cast = ResolveType(m, ops[j].Operand);
+                    if (cast != null && cast.IsSubclassOf(declared) && !cast.IsAbstract) return cast;
+                }
+            }
+            return null;
+        }
+
+        /// The words of a class name written in PascalCase.
+        static IEnumerable<string> Words(string name)
+        {
+            return System.Text.RegularExpressions.Regex.Matches(name, "[A-Z][a-z0-9]*|[a-z0-9]+").Cast<System.Text.RegularExpressions.Match>().Select(x => x.Value);
+        }
+
         // ---- prefab fields: the originals the code copies ----
 
         static HashSet<(Module, int)> s_Prefabs;
@@ -876,6 +1000,7 @@ namespace UnityEngine
             s_Filling.Add(c);
             try { FillObject(c, c, parts, c.GetType().Name); }
             finally { s_Filling.RemoveAt(s_Filling.Count - 1); }
+            TypedTexts(c);
             if (!c.gameObject.m_IsAsset)
                 foreach (var part in parts) EngineLoop.MarkLive(part);
             return parts;
@@ -972,6 +1097,7 @@ namespace UnityEngine
                         made = "blank prefab";
                         return Make(type, name, owner.GetType().Name + "." + name);
                     }
+                    if (field != null) type = HeldClass(field, owner.GetType(), type);
                     return Part(type, name, owner, parts, out made);
                 }
                 if (!IsArt(type)) return null;
