@@ -231,14 +231,44 @@ namespace Game.Tests.Jobs
 			Assert.Equal(edits, HostStart.Server.Requests.Count(r => r.Path == "deck/edit"));
 		}
 
-		/// <summary>Power-up: a base, an exp item as material, the confirm popup; the result shows the level the server computed, which took the item and the cash.</summary>
-		[Fact(Skip = "gaps.md [R1]/[FR]: the power-up's base list is not the prefab's UnitEnhanceSelectListController (NRE in EnhanceUnitSelectModule.InitializeEnhance)")]
+		/// <summary>
+		/// Power-up: the first visit's navigation powers up the base the user picks with the items it
+		/// shows (free, nothing used up); then a base, an exp item as material, the confirm popup; the
+		/// result shows the level the server computed, which took the item and the cash.
+		/// </summary>
+		[Fact(Skip = "gaps.md [FR] isMulti: the material list keeps one selection, so the navigation's power-up sends one of its three items and is refused")]
 		public void PowerupRaisesTheLevelWithTheMaterialsGone()
 		{
 			ToRider();
 			Go("tap riderPowerupButton");
 			Go("until RiderPowerup");
+			// The navigation's message typed out, a tap past it; the user picks the base, the navigation does the rest.
+			Go("wait 150");
+			Go("tap TutorialNavigation.OnTouchScreen");
+			Go("wait 30");
 			var baseRow = User.Units.Where(u => !InDeck(u)).OrderBy(Id).First();
+			int cash = User.Cash, items = ItemCount(2);
+			Go("tap baseSelect/list/scrollList/scrollRect/m_Content/Node" + Place(baseRow) + "/icon/buttonObject");
+			Go("tap EnhanceUnitSelectModule.OnClickSelectButton");
+			Go("until RiderPowerupPlay");
+			Go("tap RiderPowerupPlayPackage.OnClickOverallButton");
+			Go("until RiderPowerupResult");
+			Go("wait 150");
+			var screen = Look();
+			Assert.Equal(UnitName(baseRow), Text(screen, "resultStatus/unitName"));
+			Assert.Equal(baseRow["level"].ToString(), Text(screen, "resultStatus/levelCurrent"));
+			Assert.Equal(3 * 500, Convert.ToInt32(baseRow["exp"]));
+			Assert.Equal(items, ItemCount(2));
+			Assert.Equal(cash, User.Cash);
+			Go("tap TutorialNavigation.OnTouchScreen");
+			Go("wait 30");
+			Assert.Contains(200000, User.DoneNavigationIds);
+			// After the navigation the result closes to My page.
+			Go("tap ResultRiderStatusModule.OnClickClose");
+			Go("until MyPage");
+			ToRider();
+			Go("tap riderPowerupButton");
+			Go("until RiderPowerup");
 			Go("tap baseSelect/list/scrollList/scrollRect/m_Content/Node" + Place(baseRow) + "/icon/buttonObject");
 			Go("tap EnhanceUnitSelectModule.OnClickSelectButton");
 			Slide();
@@ -252,13 +282,14 @@ namespace Game.Tests.Jobs
 			// An exp item (item 2) from the material list.
 			Go("tap UnitMaterialListNode.OnClick in materialStock/list/listParent/List_1");
 			Slide();
-			var screen = Look();
+			screen = Look();
 			string node = screen.Split('\n').Select(l => Regex.Match(l, "materialSelect/list/scrollList/scrollRect/m_Content/(Node\\d+)/icon/buttonObject: button, interactable").Groups[1].Value)
 				.First(n => n.Length > 0 && Line(screen, "m_Content/" + n + "/icon/levelText") == null);
 			Go("tap materialSelect/list/scrollList/scrollRect/m_Content/" + node + "/icon/buttonObject");
 			Go("tap EnhanceMaterialUnitSelectModule.OnClickSelectButton");
 			Slide();
-			int cash = User.Cash, items = ItemCount(2), exp = Convert.ToInt32(baseRow["exp"]);
+			cash = User.Cash;
+			int exp = Convert.ToInt32(baseRow["exp"]);
 			Go("tap MaterialStockMenuModule.OnClickEnhanceButton");
 			screen = Look();
 			Assert.Equal(cash.ToString(), Text(screen, "UnitEnhanceConfirmPopup(Clone)/currentCash"));
