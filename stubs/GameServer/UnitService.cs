@@ -359,6 +359,18 @@ namespace GameServerStandIn
 			var evolved = evolvedId > 0 ? UnitMaster(evolvedId) : null;
 			var recipe = Masters["evolution_recipe"].FirstOrDefault(r => Convert.ToInt64(r["id"]) == recipeId);
 			if (recipeId <= 0 || evolved == null || recipe == null) return c.Error(400, "unit cannot evolve", "Return");
+			// A final evolution (the unit's final_evolve_start_date set) opens at that date, for a rider at its level cap,
+			// the base rank cap and its special skill's top level with no limit break left (UserRider.CanEvolve).
+			bool final = unit.TryGetValue("final_evolve_start_date", out var finalStart) && !string.IsNullOrEmpty(finalStart as string);
+			if (final)
+			{
+				int rank = UnitInt(row, "rank"), skillStage = UnitInt(row, "special_skill_evolve");
+				long skillId = UnitSkillId(unit, skillStage);
+				int skillMax = skillId > 0 ? Masters["special_skill"].Where(r => Convert.ToInt64(r["id"]) == skillId).Max(r => UnitInt(r, "level")) : 0;
+				if (DateTime.Parse((string)finalStart, System.Globalization.CultureInfo.InvariantCulture) > DateTime.Now || UnitInt(row, "level") < UnitMaxLevel(unit, rank)
+					|| rank != (int)UnitConstant("unit_rank_max") || skillId == 0 || UnitInt(row, "special_skill_level") < skillMax || (skillStage == 0 && UnitSkillId(unit, 1) > 0))
+					return c.Error(400, "unit cannot evolve yet", "Return");
+			}
 			int cost = UnitInt(recipe, "cost");
 			var needs = ((List<object>)recipe["items"]).Cast<Dictionary<string, object>>().ToList();
 			if (needs.Any(n => UnitItemCount(u, UnitInt(n, "id")) < UnitInt(n, "count"))) return c.Error(400, "not enough items", "Return");
@@ -372,6 +384,8 @@ namespace GameServerStandIn
 			int limitBreak = UnitInt(row, "special_skill_evolve");
 			if (UnitSkillId(evolved, limitBreak) > 0 && UnitInt(row, "special_skill_level") == 0) row["special_skill_level"] = 1;
 			row["unit_id"] = evolvedId;
+			// The final evolution brings the rider to the last rank (Evolve.GetEvolvedUnit).
+			if (final) row["rank"] = (int)UnitConstant("unit_rank_max_last");
 			return Ok(new Dictionary<string, object> { { "after", row }, { "cash", u.Cash }, { "decks", u.Decks } });
 		}
 

@@ -54,9 +54,9 @@ namespace Game.Tests.Jobs
 		[Fact]
 		public void SpecialSkillEvolutionDrawsASkillAndTheResultKeepsOrDropsTheNextOnes()
 		{
-			var listed = User.Units.Where(u => SkillAtTop(u) && Rows("special_skill_evolution").Any(e => Long(e, "target_rarity") == Long(UnitMaster(u), "rarity")))
-				.OrderByDescending(Id).ToList();
-			var rider = listed.First(u => Long(u, "evolution_special_skill_id") == 0);
+			// The list holds every rider at its skill's top level (SpecialSkillEvolution.IsEffective); the one taken has an evolution row for its rarity.
+			var listed = User.Units.Where(SkillAtTop).OrderByDescending(Id).ToList();
+			var rider = listed.First(u => Long(u, "evolution_special_skill_id") == 0 && Rows("special_skill_evolution").Any(e => Long(e, "target_rarity") == Long(UnitMaster(u), "rarity")));
 			var evolution = Rows("special_skill_evolution").First(e => Long(e, "target_rarity") == Long(UnitMaster(rider), "rarity"));
 			int itemId = (int)Long(evolution, "id"), cost = (int)Long(evolution, "cost");
 			int cash = User.Cash, items = ItemCount(itemId);

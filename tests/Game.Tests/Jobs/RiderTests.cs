@@ -307,6 +307,67 @@ namespace Game.Tests.Jobs
 			Assert.Equal(items - 1, ItemCount(2));
 			Assert.Equal(cash - cost, User.Cash);
 			Assert.Equal(User.Cash.ToString(), Text(screen, "HeaderMenu/cashText"));
+
+			// Mistake: a base with all maxed: the all-max popup. The rider with a final evolution needs no exp for its
+			// levels (exp growth 1): a power-up with two more of it brings it to the base rank cap and its level cap there,
+			// its final evolution to the last rank, where its level cap is the same.
+			var finalUnit = HostStart.Server.Masters["unit"].First(u => u.ContainsKey("final_evolve_start_date"));
+			var same = User.Units.Where(u => Convert.ToInt64(u["unit_id"]) == Convert.ToInt64(finalUnit["id"]) && !InDeck(u)).OrderBy(Id).ToList();
+			Go("tap ResultRiderStatusModule.OnClickClose");
+			Go("until RiderPowerup");
+			// The result leaves the powered-up rider as the base: the change button goes back to the list.
+			Go("tap baseStatus/changeButton");
+			Slide();
+			Go("tap baseSelect/list/scrollList/scrollRect/m_Content/Node" + Place(same[0]) + "/icon/buttonObject");
+			Go("tap EnhanceUnitSelectModule.OnClickSelectButton");
+			Slide();
+			Go("tap UnitMaterialListNode.OnClick in materialStock/list/listParent/List_1");
+			Slide();
+			// The material list shows the riders as the base list does.
+			Go("tap materialSelect/list/scrollList/scrollRect/m_Content/Node" + Place(same[1]) + "/icon/buttonObject");
+			Go("tap materialSelect/list/scrollList/scrollRect/m_Content/Node" + Place(same[2]) + "/icon/buttonObject");
+			Go("tap EnhanceMaterialUnitSelectModule.OnClickSelectButton");
+			Slide();
+			Go("tap MaterialStockMenuModule.OnClickEnhanceButton");
+			Go("tap UnitEnhanceConfirmPopup.OnClickEnhanceButton");
+			Go("until RiderPowerupPlay");
+			Go("tap RiderPowerupPlayPackage.OnClickOverallButton");
+			Go("until RiderPowerupResult");
+			int rankMax = UserRiderRank("unit_rank_max"), levelCap = Convert.ToInt32(finalUnit["max_level_base"]) + (rankMax - 1) * 10;
+			Assert.Equal(rankMax, Convert.ToInt32(same[0]["rank"]));
+			Assert.Equal(levelCap, Convert.ToInt32(same[0]["level"]));
+			Assert.Equal(levelCap.ToString(), Text(Look(), "resultStatus/levelCurrent"));
+			Assert.DoesNotContain(same[1], User.Units);
+
+			ToRider();
+			Go("tap riderEvolutionButton");
+			Go("until RiderEvolution");
+			Go("tap baseSelect/list/scrollList/scrollRect/m_Content/Node" + Place(same[0]) + "/icon/buttonObject");
+			Go("tap EvolveUnitSelectModule.OnClickSelectButton");
+			Go("tap RiderDiffPopup(Clone)/evolveButton");
+			Go("until RiderEvolutionPlay");
+			Go("tap RiderEvolutionPlayPackage.OnClickOverallButton");
+			Go("until RiderEvolutionResult");
+			Assert.Equal(Convert.ToInt64(finalUnit["evolution_unit_id"]), Convert.ToInt64(same[0]["unit_id"]));
+			Assert.Equal(UserRiderRank("unit_rank_max_last"), Convert.ToInt32(same[0]["rank"]));
+			Assert.Equal(levelCap.ToString(), Text(Look(), "resultStatus/levelCurrent"));
+
+			ToRider();
+			Go("tap riderPowerupButton");
+			Go("until RiderPowerup");
+			requests = HostStart.Server.Requests.Count;
+			Go("tap baseSelect/list/scrollList/scrollRect/m_Content/Node" + Place(same[0]) + "/icon/buttonObject");
+			Go("tap EnhanceUnitSelectModule.OnClickSelectButton");
+			screen = Look();
+			Assert.Contains("ConfirmPopup", Popups(screen));
+			Assert.NotNull(Line(screen, "baseSelect/list/scrollList/scrollRect/m_Content/Node" + Place(same[0]) + "/icon/buttonObject"));
+			Go("tap ConfirmPopup.OnClickOKButton");
+			Assert.DoesNotContain(HostStart.Server.Requests.Skip(requests), r => r.Path == "unit/enhance");
+		}
+
+		static int UserRiderRank(string constant)
+		{
+			return Convert.ToInt32(HostStart.Server.Masters["constant"].First(r => (string)r["key"] == constant)["value"]);
 		}
 
 		/// <summary>Evolution: a base with a recipe, the diff popup, the evolved rider in the result; the recipe's items and cash gone on the server. The evolved rider cannot evolve again.</summary>
