@@ -202,7 +202,7 @@ namespace Game.Tests.Jobs
 		/// items). The level after wants an item the user lacks: the enhance button stays disabled
 		/// and a tap sends nothing.
 		/// </summary>
-		[Fact(Skip = "gaps.md [R2]/[FR]: DliverGrowthTreeSelectPopup has no growth tree choices to tap")]
+		[Fact]
 		public void ADliverTakesAGrowthTreeAndALevelAndRefusesALevelItsMaterialsLack()
 		{
 			var listed = User.Units.Where(u => Long(UnitMaster(u), "dliver_id") > 0).OrderByDescending(Id).ToList();
@@ -221,7 +221,7 @@ namespace Game.Tests.Jobs
 			int hp = int.Parse(Text(screen, status + "hp"));
 			Go("tap DliverUnitSelectModule.OnClickSelectButton");
 			Assert.Contains("DliverGrowthTreeSelectPopup", Popups(Look()));
-			Go("tap DliverGrowthTreeSelectPopup(Clone)/buttonGrowthTree/0/button");
+			Go("tap DliverGrowthTreeSelectPopup(Clone)/selects0/button");
 			Go("tap decideButton");
 			Go("tap ConfirmPopup.OnClickOKButton");
 			Slide();
@@ -229,8 +229,8 @@ namespace Game.Tests.Jobs
 			Assert.Equal(1, Long(rider, "dliver_level"));
 			screen = Look();
 			Assert.Equal((hp + Long(growth(1), "health")).ToString(), Text(screen, status + "hp"));
-			Assert.Equal("1", Text(screen, "materialMenu/nowGradeText"));
-			Assert.Equal("2", Text(screen, "materialMenu/enhanceGradeText"));
+			Assert.Equal("1", Text(screen, "materialMenu/growthTreeStatus/nowGradeText"));
+			Assert.Equal("2", Text(screen, "materialMenu/growthTreeStatus/enhanceGradeText"));
 			Assert.Equal(cost.ToString(), Text(screen, "materialMenu/costText"));
 
 			Go("tap enhanceButton");
@@ -255,7 +255,7 @@ namespace Game.Tests.Jobs
 			Go("tap DliverUnitSelectModule.OnClickSelectButton");
 			Slide();
 			screen = Look();
-			Assert.Equal("2", Text(screen, "materialMenu/nowGradeText"));
+			Assert.Equal("2", Text(screen, "materialMenu/growthTreeStatus/nowGradeText"));
 			Assert.Equal(Long(recipe(3), "cost").ToString(), Text(screen, "materialMenu/costText"));
 			Assert.False(Interactable(screen, "materialMenu/enhanceButton"));
 			int requests = HostStart.Server.Requests.Count;

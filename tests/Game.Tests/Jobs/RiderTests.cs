@@ -234,7 +234,9 @@ namespace Game.Tests.Jobs
 		/// <summary>
 		/// Power-up: the first visit's navigation powers up the base the user picks with the items it
 		/// shows (free, nothing used up); then a base, an exp item as material, the confirm popup; the
-		/// result shows the level the server computed, which took the item and the cash.
+		/// result shows the level the server computed, which took the item and the cash. No material:
+		/// nothing happens; a base with everything at its cap (after a power-up and its final
+		/// evolution): the all-max popup.
 		/// </summary>
 		[Fact(Skip = "gaps.md [FR] isMulti: the material list keeps one selection, so the navigation's power-up sends one of its three items and is refused")]
 		public void PowerupRaisesTheLevelWithTheMaterialsGone()
