@@ -238,7 +238,7 @@ namespace Game.Tests.Jobs
 		/// nothing happens; a base with everything at its cap (after a power-up and its final
 		/// evolution): the all-max popup.
 		/// </summary>
-		[Fact(Skip = "gaps.md [FR] isMulti: the material list keeps one selection, so the navigation's power-up sends one of its three items and is refused")]
+		[Fact]
 		public void PowerupRaisesTheLevelWithTheMaterialsGone()
 		{
 			ToRider();
