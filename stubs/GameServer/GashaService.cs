@@ -37,6 +37,8 @@ namespace GameServerStandIn
 			On("gasha/purchase", GashaPurchase);
 			On("gasha/choice", GashaChoose);
 			onLoadUser.Add((u, reply) => ((Dictionary<string, object>)reply["user"])["last_gasha_pay_only_date"] = GashaDate(u.LastGashaPayOnlyDate));
+			// A new user's friend points (new_user): the free summon is drawn with them.
+			onNewUser.Add(u => u.FriendPoint += GashaRows("new_user").Where(r => GashaInt(r, "type") == RewardFriendPoint).Sum(r => GashaInt(r, "count")));
 		}
 
 		private string GashaList(Call c)

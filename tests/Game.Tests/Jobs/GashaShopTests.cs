@@ -184,10 +184,10 @@ namespace Game.Tests.Jobs
 			var u = User;
 			var screen = Screen();
 			Assert.True(Requests("gasha/list") > 0);
-			// Pay, premium, free (no friend points: 0 draws) and box.
+			// Pay, premium, free (the new user's 200 friend points: one draw) and box.
 			foreach (var node in new[] { "Node0", "Node1", "Node2", "Node3" }) Assert.Contains(GashaRows + node + "/button", screen);
 			Assert.DoesNotContain(GashaRows + "Node4/button", screen);
-			Assert.Contains(GashaRows + "Node2/lotCount: text \"0\"", screen);
+			Assert.Contains(GashaRows + "Node2/lotCount: text \"1\"", screen);
 
 			// The mistake: the lump draw with fewer coins than it costs opens the store (the age was
 			// registered by the shop's coin purchase, so its product list) and draws nothing.
@@ -239,6 +239,20 @@ namespace Game.Tests.Jobs
 			Assert.Contains("UserRiderPopup 'Canvas4_ForeFront/UserRiderPopup(Clone)' \"" + UnitName(u.Units.Last()["unit_id"]) + "\"", Screen());
 			Run("tap UserRiderPopup.OnClickClose");
 			Run("tap GashaResultPopup.OnConfirmButton");
+
+			// The free draw with the friend points: one rider of its lineup.
+			units = u.Units.Count;
+			Run("tap " + GashaRows + "Node2/button");
+			Run("wait 30");
+			Run("tap " + GashaMainButton);
+			Assert.Contains("FreeGashaSelectPopup(Clone)/fpLabel: text \"200\"", Screen());
+			Run("tap FreeGashaSelectPopup.OnClickOneGashaButton");
+			PlayThrough("GashaPlayPackage", "GashaPlay");
+			Assert.Equal(0, u.FriendPoint);
+			Assert.Equal(units + 1, u.Units.Count);
+			Assert.Equal(0, UserData.OwnUser.friend_point);
+			Assert.Contains("UserRiderPopup 'Canvas4_ForeFront/UserRiderPopup(Clone)' \"" + UnitName(u.Units.Last()["unit_id"]) + "\"", Screen());
+			Run("tap UserRiderPopup.OnClickClose");
 
 			// The box draw with the shop's box and bronze key: one of the bronze contents.
 			var held = u.Items.ToDictionary(i => i.ItemId, i => i.Count);
