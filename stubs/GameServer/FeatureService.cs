@@ -669,6 +669,8 @@ namespace GameServerStandIn
 			var epList = new List<int> { thresholds.Select(r => QuestRows.Int(r, "ep")).Where(ep => ep <= startEp).DefaultIfEmpty(0).Max() };
 			epList.AddRange(passed.Select(r => QuestRows.Int(r, "ep")));
 			reply["feature"] = UserFeatureRow(u, f);
+			// The win's rival is the one fought in this battle (the battle's start carried it); one met by this win shows from the next answer on.
+			((Dictionary<string, object>)reply["feature"])["rival"] = RivalRow(rival);
 			reply["feature_rewards"] = given.ToReply(true);
 			reply["feature_result"] = new Dictionary<string, object> {
 				{ "gain_ep", gainEp }, { "ep_list", epList },

@@ -4,7 +4,8 @@
 //   - a component added to it gets its serialized fields filled before its Awake (Fill): a child object
 //     named after the field for a GameObject or Component field (the component being filled, for a
 //     field of its own type; an Image for a graphic of open kind; a blank prefab outside the scene for
-//     a field the code instantiates; none for a field its class fills itself when unset), a blank asset
+//     a field the code instantiates, itself or through a method of its own it hands the field to, holding
+//     the class the code looks up on its copies; none for a field its class fills itself when unset), a blank asset
 //     for a sprite, material..., new [Serializable] objects, "" for strings; arrays and lists empty, but
 //     IndexedParts blank ones where the code addresses them by an index of its own or gives each a handler
 //     in a loop (Wired: buttons a user touches, as a tab bar's), one where it takes an
@@ -1192,15 +1193,18 @@ namespace UnityEngine
         // ---- prefab fields: the originals the code copies ----
 
         static HashSet<(Module, int)> s_Prefabs;
+        static Dictionary<(Module, int), Type> s_PrefabHolds;
 
         /// True for a field the code passes to Instantiate (a node, row or effect template): it refers to a
         /// prefab, an asset outside the scene, not to a part of the object. Found from the methods' IL: the
-        /// field loaded and, past at most its gameObject or transform, instantiated.
+        /// field loaded and, past at most its gameObject or transform, instantiated; or handed to a method
+        /// of the project that instantiates that argument (SetRewardItemData(..., nextRewardIconPrefab, ...)).
         static bool Prefab(FieldInfo field)
         {
             if (s_Prefabs == null)
             {
                 s_Prefabs = new HashSet<(Module, int)>();
+                s_PrefabHolds = new Dictionary<(Module, int), Type>();
                 foreach (var m in ProjectMethods())
                 {
                     var ops = Instructions(m);
@@ -1214,13 +1218,80 @@ namespace UnityEngine
                             if (ops[j].Op != OpCodes.Call && ops[j].Op != OpCodes.Callvirt) break;
                             var called = ResolveMethod(m, ops[j].Operand);
                             if (called == null) break;
-                            if (called.Name == "Instantiate" && called.DeclaringType == typeof(Object)) { s_Prefabs.Add(Key(f)); break; }
+                            if (IsInstantiate(called)) { AddPrefab(f, TakenFromCopy(m, ops, j)); break; }
                             if (called.Name != "get_gameObject" && called.Name != "get_transform") break;
+                        }
+                        MethodBase taker;
+                        int slot;
+                        int at = Consumer(m, ops, i, out taker, out slot);
+                        if (at < 0 || taker == null || IsInstantiate(taker) || !ProjectAssemblies().Contains(taker.Module.Assembly)) continue;
+                        // The callee's ldarg of that parameter (0 is this in an instance method, the receiver of a call).
+                        if (ops[at].Op != OpCodes.Newobj && !taker.IsStatic && slot == 0) continue;
+                        int argument = ops[at].Op == OpCodes.Newobj ? slot + 1 : slot;
+                        var calleeOps = Instructions(taker);
+                        for (int k = 0; k < calleeOps.Count; k++)
+                        {
+                            if (Argument(calleeOps[k]) != argument) continue;
+                            MethodBase copy;
+                            int c = Consumer(taker, calleeOps, k, out copy);
+                            if (c >= 0 && copy != null && IsInstantiate(copy)) { AddPrefab(f, TakenFromCopy(taker, calleeOps, c)); break; }
                         }
                     }
                 }
             }
             return s_Prefabs.Contains(Key(field));
+        }
+
+        static bool IsInstantiate(MethodBase called)
+        {
+            return called.Name == "Instantiate" && called.DeclaringType == typeof(Object);
+        }
+
+        static void AddPrefab(FieldInfo field, Type holds)
+        {
+            s_Prefabs.Add(Key(field));
+            if (holds != null) s_PrefabHolds[Key(field)] = holds;
+        }
+
+        /// The concrete component class the code looks up on the copy Instantiate made at ops[at] (the copy
+        /// taken by GetComponent<T>, directly or from the local it is kept in), or null: the prefab holds it.
+        static Type TakenFromCopy(MethodBase method, List<Instruction> ops, int at)
+        {
+            MethodBase called;
+            int j = Consumer(method, ops, at, out called);
+            if (j < 0) return null;
+            if (called != null) return LookedUp(called);
+            int local = Local(ops[j], "stloc");
+            if (local < 0) return null;
+            for (int k = j + 1; k < ops.Count; k++)
+                if (Local(ops[k], "ldloc") == local && Consumer(method, ops, k, out called) >= 0 && LookedUp(called) != null) return LookedUp(called);
+            return null;
+        }
+
+        /// The concrete component class of the project a GetComponent<T> call asks for, or null.
+        static Type LookedUp(MethodBase called)
+        {
+            var info = called as MethodInfo;
+            if (info == null || info.Name != "GetComponent" || !info.IsGenericMethod) return null;
+            var type = info.GetGenericArguments()[0];
+            return type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && typeof(Component).IsAssignableFrom(type)
+                && ProjectAssemblies().Contains(type.Assembly) ? type : null;
+        }
+
+        /// The local an instruction stores (kind "stloc") or loads ("ldloc"), or -1.
+        static int Local(Instruction op, string kind)
+        {
+            string name = op.Op.Name;
+            if (!name.StartsWith(kind) || name.StartsWith(kind + "a")) return -1;
+            if (name.Length > kind.Length + 1 && char.IsDigit(name[kind.Length + 1])) return name[kind.Length + 1] - '0';
+            return op.Operand;
+        }
+
+        /// The component class a prefab field's copies are looked up for (TakenFromCopy), or null.
+        static Type PrefabHolds(FieldInfo field)
+        {
+            Type type;
+            return Prefab(field) && s_PrefabHolds.TryGetValue(Key(field), out type) ? type : null;
         }
 
         // ---- components their prefab holds disabled ----
@@ -1396,7 +1467,16 @@ namespace UnityEngine
                     if (field != null && Prefab(field) && !type.IsAbstract)
                     {
                         made = "blank prefab";
-                        return Make(type, name, owner.GetType().Name + "." + name);
+                        var prefab = Make(type, name, owner.GetType().Name + "." + name);
+                        // The class the code looks up on its copies is the prefab's own.
+                        var holds = PrefabHolds(field);
+                        var go = prefab as GameObject;
+                        if (go != null && holds != null && go.FindComponent(holds) == null)
+                        {
+                            go.AddComponent(holds);
+                            made = "blank prefab holding " + holds.Name;
+                        }
+                        return prefab;
                     }
                     if (field != null) type = HeldClass(field, owner.GetType(), type);
                     return Part(type, name, owner, parts, out made);

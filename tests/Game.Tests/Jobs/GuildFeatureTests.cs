@@ -45,9 +45,8 @@ namespace Game.Tests.Jobs
 
 		/// <summary>
 		/// The stage's sortie from its row, and the battle played (the deck fights by itself) until the
-		/// server has its win, through the win's popups to the feature's result popup. That popup stops on
-		/// its reward icon's missing prefab (gaps.md), and a program started anew keeps that battle's
-		/// state, so a run plays one feature battle.
+		/// server has its win, through the win's popups to the feature's result popup, whose OK ends the
+		/// battle.
 		/// </summary>
 		static void WinStage(string row)
 		{
@@ -66,7 +65,12 @@ namespace Game.Tests.Jobs
 			JobRun.UntilShown("BonusPopup");
 			Run("tap BonusPopup.OnClickConfirm");
 			Run("wait 60");
-			Assert.Contains("EventResultPopup(Clone)/nextRewardNode/nextRewardPrefab(Clone)/textName", Run("screen"));
+			var screen = Run("screen");
+			Assert.Contains("popups: EventResultPopup", screen);
+			Assert.Contains("EventResultPopup(Clone)/nextRewardNode/nextRewardPrefab(Clone)/textName", screen);
+			// The result's OK ends the battle: back to the quest's stages.
+			Run("tap EventResultPopup.OnClickOK");
+			Run("until QuestSelect");
 		}
 
 		/// <summary>The program started anew on a phone used before, through the title to My page.</summary>
@@ -253,10 +257,10 @@ namespace Game.Tests.Jobs
 		/// <summary>
 		/// Feature battles: a user's raid win (the server's EP) goes through the win's popups to the
 		/// feature's result popup and brings out the raid's rival; a sortie where the rival is not met
-		/// asks first. The founder's GvG sortie starts the GvG stage's battle for the guild's member.
+		/// asks first. The founder's GvG sortie plays the GvG stage's battle to its win (the guild member's EP).
 		/// </summary>
-		[Fact(Skip = "the feature result popup never ends the battle (gaps.md [GU] EventResultPopup.nextRewardIconPrefab), and the next battle in the process does not play")]
-		public void ARaidWinShowsTheFeatureResultAndBringsItsRival_AndTheGvgSortieStartsItsBattle()
+		[Fact]
+		public void ARaidWinShowsTheFeatureResultAndBringsItsRival_AndTheGvgSortiePlaysItsBattle()
 		{
 			var server = HostStart.Server;
 			long loner = JobRun.AtMyPage();
@@ -292,10 +296,10 @@ namespace Game.Tests.Jobs
 			Run("until Feature");
 			Run("tap " + Portal + "sortieButton");
 			Run("until QuestSelect");
-			Run("tap " + Stages + "Node0/button");
-			Run("tap Canvas1_PackageMain/QuestSelect/SortieConfirmationWindow/battleButton");
-			Run("until Battle");
-			Assert.Equal(50101, server.FindUser(founder).Battle.StageId);
+			int gvgEp = server.FindUser(founder).Features[2].TotalEp;
+			WinStage(Stages + "Node0/button");
+			Assert.Equal(1, server.FindUser(founder).StageRecordOf(50101).ClearNum);
+			Assert.True(server.FindUser(founder).Features[2].TotalEp > gvgEp);
 		}
 
 		/// <summary>Runs a class's tests in the order they are written.</summary>
