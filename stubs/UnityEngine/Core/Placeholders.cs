@@ -20,6 +20,8 @@
 //     one the owner's code casts it to, else the one whose name shares the owner's own words
 //     (EvolveUnitSelectModule's list is a UnitEvolveSelectListController);
 //     a field hidden from the inspector ([HideInInspector]) holds no part: a reference stays unset, a list empty;
+//     a part's field that its code shows after hiding the part itself is its owner's field of that name
+//     (SharedPart: a scout module hands over to FriendPopup's guildInformationMenu, a sibling);
 //   - the values the code's own use fixes: an int bounding a pool of copies of its prefab holds
 //     PooledCopies; a class whose own code enables it starts disabled; a part's bool named for taking
 //     touches (isSelectable) is true where its owner's code hands it a touch handler (TouchedPart); a part
@@ -1294,6 +1296,68 @@ namespace UnityEngine
             return Prefab(field) && s_PrefabHolds.TryGetValue(Key(field), out type) ? type : null;
         }
 
+        // ---- parts a part hands over to: its owner's ----
+
+        static HashSet<(Module, int)> s_HandedOver;
+
+        /// True for a GameObject or component field that its class's code uses after hiding its own object
+        /// (gameObject.SetActive(false), then guildInformationMenu.SetActive(true)): what it hands over to
+        /// shows while it is hidden, so it is no child of it. Found from the methods' IL.
+        static bool HandedOver(FieldInfo field)
+        {
+            if (s_HandedOver == null)
+            {
+                s_HandedOver = new HashSet<(Module, int)>();
+                var getObject = typeof(Component).GetProperty("gameObject").GetGetMethod();
+                var setActive = typeof(GameObject).GetMethod("SetActive");
+                foreach (var m in ProjectMethods())
+                {
+                    var ops = Instructions(m);
+                    bool hidden = false;
+                    for (int i = 0; i < ops.Count; i++)
+                    {
+                        if (!hidden && i + 3 < ops.Count && ops[i].Op == OpCodes.Ldarg_0 && (ops[i + 1].Op == OpCodes.Call || ops[i + 1].Op == OpCodes.Callvirt)
+                            && ResolveMethod(m, ops[i + 1].Operand) == getObject && ops[i + 2].Op == OpCodes.Ldc_I4_0
+                            && (ops[i + 3].Op == OpCodes.Call || ops[i + 3].Op == OpCodes.Callvirt) && ResolveMethod(m, ops[i + 3].Operand) == setActive)
+                            hidden = true;
+                        if (hidden && ops[i].Op == OpCodes.Ldfld && ResolveField(m, ops[i].Operand) is FieldInfo f && f.DeclaringType.IsAssignableFrom(m.DeclaringType)
+                            && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)))
+                            s_HandedOver.Add(Key(f));
+                    }
+                }
+            }
+            return s_HandedOver.Contains(Key(field));
+        }
+
+        /// A field of a part that the part hands over to (HandedOver) holds the part of the same name and
+        /// type of a component being filled around it (FriendPopup's guildInformationMenu for its scout
+        /// module's): the prefab links the part to its owner's, a sibling. Made for that owner if it has none
+        /// yet. False when no owner around has such a field.
+        static bool SharedPart(FieldInfo field, Component part, List<GameObject> parts)
+        {
+            if (!(field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType)) || !HandedOver(field)) return false;
+            for (int i = s_Filling.Count - 1; i >= 0; i--)
+            {
+                var outer = s_Filling[i];
+                if (outer == part) continue;
+                var of = SerializedFields(outer.GetType()).FirstOrDefault(x => x.Name == field.Name && field.FieldType.IsAssignableFrom(x.FieldType));
+                if (of == null) continue;
+                var value = of.GetValue(outer) as Object;
+                if (value == null)
+                {
+                    string made;
+                    value = Value(of.FieldType, of.Name, of, outer, parts, outer.GetType().Name + "." + of.Name, out made) as Object;
+                    if (value == null) return false;
+                    of.SetValue(outer, value);
+                }
+                field.SetValue(part, value);
+                Note("shared " + part.GetType().FullName + "." + field.Name, part.GetType().Name + "." + field.Name + ": shown while it hides itself, so it is its owner's: "
+                    + outer.GetType().Name + "." + of.Name);
+                return true;
+            }
+            return false;
+        }
+
         // ---- components their prefab holds disabled ----
 
         static readonly Dictionary<Type, bool> s_EnablesItself = new Dictionary<Type, bool>();
@@ -1393,6 +1457,7 @@ namespace UnityEngine
                     if (value == null && ElementType(f.FieldType) != null) f.SetValue(target, f.FieldType.IsArray ? (object)Array.CreateInstance(ElementType(f.FieldType), 0) : Activator.CreateInstance(f.FieldType));
                     continue;
                 }
+                if (owner != null && target == owner && SharedPart(f, owner, parts)) continue;
                 var v = Value(f.FieldType, f.Name, f, owner, parts, origin + "." + f.Name, out made);
                 if (v == null || (empty && ((IList)v).Count == 0)) continue;
                 f.SetValue(target, v);

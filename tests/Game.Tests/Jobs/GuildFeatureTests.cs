@@ -93,11 +93,11 @@ namespace Game.Tests.Jobs
 		/// <summary>
 		/// Guild: the founder's blank name is refused as the code checks it (no request); a named guild
 		/// is founded and its information and members show; a message goes on its board; a second
-		/// user, found by id, is scouted and sees the guild among the scouts. The server keeps the
-		/// guild, its master, board and scout.
+		/// user, found by id, is scouted, sees the guild among the scouts and accepts. The server keeps
+		/// the guild, its master, board and new member.
 		/// </summary>
 		[Fact]
-		public void AGuildIsFoundedWithAName_InformedOnItsBoard_AndScoutsASecondUser()
+		public void AGuildIsFoundedWithAName_InformedOnItsBoard_AndAScoutedUserJoins()
 		{
 			var server = HostStart.Server;
 			Run("tap MyPagePackage.OnClickFriendButton");
@@ -162,8 +162,15 @@ namespace Game.Tests.Jobs
 			const string Scouts = Friend + "guildScoutConfirmModuleScript/";
 			Assert.Contains(Scouts + "scrollListController/scrollList/scrollRect/m_Content/Node0/guildName: text \"Riders\"", Run("screen"));
 			Assert.Null(guild.Members.FirstOrDefault(m => m.Uid == second));
-			// Its acceptance (the scout's guild information, apply: guild/scoutConfirm) waits for a
-			// placeholder gap: that information is made inside the list the node's touch hides (gaps.md).
+			// The scout's guild information, and its acceptance: the second user joins.
+			Run("tap " + Scouts + "scrollListController/scrollList/scrollRect/m_Content/Node0/selectButton");
+			Assert.Contains(Friend + "guildInformationModuleScript/guildName: text \"Riders\"", Run("screen"));
+			Assert.Contains(Friend + "guildInformationModuleScript/applyButton: button, interactable", Run("screen"));
+			Run("tap GuildInformationModule.OnApplyButton");
+			Run("tap ConfirmPopup.OnClickOKButton");
+			Assert.Equal("join", guild.Members.Single(m => m.Uid == second).Status);
+			Assert.DoesNotContain(second, guild.Scouted);
+			Assert.Equal(guild.Id, UserData.OwnUser.guild_id);
 		}
 
 		/// <summary>
