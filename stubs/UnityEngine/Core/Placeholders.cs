@@ -4,7 +4,8 @@
 //   - a component added to it gets its serialized fields filled before its Awake (Fill): a child object
 //     named after the field for a GameObject or Component field (the component being filled, for a
 //     field of its own type; an Image for a graphic of open kind; a blank prefab outside the scene for
-//     a field the code instantiates; none for a field its class fills itself when unset), a blank asset
+//     a field the code instantiates, itself or through a method of its own it hands the field to, holding
+//     the class the code looks up on its copies; none for a field its class fills itself when unset), a blank asset
 //     for a sprite, material..., new [Serializable] objects, "" for strings; arrays and lists empty, but
 //     IndexedParts blank ones where the code addresses them by an index of its own or gives each a handler
 //     in a loop (Wired: buttons a user touches, as a tab bar's), one where it takes an
@@ -19,6 +20,8 @@
 //     one the owner's code casts it to, else the one whose name shares the owner's own words
 //     (EvolveUnitSelectModule's list is a UnitEvolveSelectListController);
 //     a field hidden from the inspector ([HideInInspector]) holds no part: a reference stays unset, a list empty;
+//     a part's field that its code shows after hiding the part itself is its owner's field of that name
+//     (SharedPart: a scout module hands over to FriendPopup's guildInformationMenu, a sibling);
 //   - the values the code's own use fixes: an int bounding a pool of copies of its prefab holds
 //     PooledCopies; a class whose own code enables it starts disabled; a part's bool named for taking
 //     touches (isSelectable) is true where its owner's code hands it a touch handler (TouchedPart); a part
@@ -1192,15 +1195,18 @@ namespace UnityEngine
         // ---- prefab fields: the originals the code copies ----
 
         static HashSet<(Module, int)> s_Prefabs;
+        static Dictionary<(Module, int), Type> s_PrefabHolds;
 
         /// True for a field the code passes to Instantiate (a node, row or effect template): it refers to a
         /// prefab, an asset outside the scene, not to a part of the object. Found from the methods' IL: the
-        /// field loaded and, past at most its gameObject or transform, instantiated.
+        /// field loaded and, past at most its gameObject or transform, instantiated; or handed to a method
+        /// of the project that instantiates that argument (SetRewardItemData(..., nextRewardIconPrefab, ...)).
         static bool Prefab(FieldInfo field)
         {
             if (s_Prefabs == null)
             {
                 s_Prefabs = new HashSet<(Module, int)>();
+                s_PrefabHolds = new Dictionary<(Module, int), Type>();
                 foreach (var m in ProjectMethods())
                 {
                     var ops = Instructions(m);
@@ -1214,13 +1220,142 @@ namespace UnityEngine
                             if (ops[j].Op != OpCodes.Call && ops[j].Op != OpCodes.Callvirt) break;
                             var called = ResolveMethod(m, ops[j].Operand);
                             if (called == null) break;
-                            if (called.Name == "Instantiate" && called.DeclaringType == typeof(Object)) { s_Prefabs.Add(Key(f)); break; }
+                            if (IsInstantiate(called)) { AddPrefab(f, TakenFromCopy(m, ops, j)); break; }
                             if (called.Name != "get_gameObject" && called.Name != "get_transform") break;
+                        }
+                        MethodBase taker;
+                        int slot;
+                        int at = Consumer(m, ops, i, out taker, out slot);
+                        if (at < 0 || taker == null || IsInstantiate(taker) || !ProjectAssemblies().Contains(taker.Module.Assembly)) continue;
+                        // The callee's ldarg of that parameter (0 is this in an instance method, the receiver of a call).
+                        if (ops[at].Op != OpCodes.Newobj && !taker.IsStatic && slot == 0) continue;
+                        int argument = ops[at].Op == OpCodes.Newobj ? slot + 1 : slot;
+                        var calleeOps = Instructions(taker);
+                        for (int k = 0; k < calleeOps.Count; k++)
+                        {
+                            if (Argument(calleeOps[k]) != argument) continue;
+                            MethodBase copy;
+                            int c = Consumer(taker, calleeOps, k, out copy);
+                            if (c >= 0 && copy != null && IsInstantiate(copy)) { AddPrefab(f, TakenFromCopy(taker, calleeOps, c)); break; }
                         }
                     }
                 }
             }
             return s_Prefabs.Contains(Key(field));
+        }
+
+        static bool IsInstantiate(MethodBase called)
+        {
+            return called.Name == "Instantiate" && called.DeclaringType == typeof(Object);
+        }
+
+        static void AddPrefab(FieldInfo field, Type holds)
+        {
+            s_Prefabs.Add(Key(field));
+            if (holds != null) s_PrefabHolds[Key(field)] = holds;
+        }
+
+        /// The concrete component class the code looks up on the copy Instantiate made at ops[at] (the copy
+        /// taken by GetComponent<T>, directly or from the local it is kept in), or null: the prefab holds it.
+        static Type TakenFromCopy(MethodBase method, List<Instruction> ops, int at)
+        {
+            MethodBase called;
+            int j = Consumer(method, ops, at, out called);
+            if (j < 0) return null;
+            if (called != null) return LookedUp(called);
+            int local = Local(ops[j], "stloc");
+            if (local < 0) return null;
+            for (int k = j + 1; k < ops.Count; k++)
+                if (Local(ops[k], "ldloc") == local && Consumer(method, ops, k, out called) >= 0 && LookedUp(called) != null) return LookedUp(called);
+            return null;
+        }
+
+        /// The concrete component class of the project a GetComponent<T> call asks for, or null.
+        static Type LookedUp(MethodBase called)
+        {
+            var info = called as MethodInfo;
+            if (info == null || info.Name != "GetComponent" || !info.IsGenericMethod) return null;
+            var type = info.GetGenericArguments()[0];
+            return type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && typeof(Component).IsAssignableFrom(type)
+                && ProjectAssemblies().Contains(type.Assembly) ? type : null;
+        }
+
+        /// The local an instruction stores (kind "stloc") or loads ("ldloc"), or -1.
+        static int Local(Instruction op, string kind)
+        {
+            string name = op.Op.Name;
+            if (!name.StartsWith(kind) || name.StartsWith(kind + "a")) return -1;
+            if (name.Length > kind.Length + 1 && char.IsDigit(name[kind.Length + 1])) return name[kind.Length + 1] - '0';
+            return op.Operand;
+        }
+
+        /// The component class a prefab field's copies are looked up for (TakenFromCopy), or null.
+        static Type PrefabHolds(FieldInfo field)
+        {
+            Type type;
+            return Prefab(field) && s_PrefabHolds.TryGetValue(Key(field), out type) ? type : null;
+        }
+
+        // ---- parts a part hands over to: its owner's ----
+
+        static HashSet<(Module, int)> s_HandedOver;
+
+        /// True for a GameObject or component field that its class's code uses after hiding its own object
+        /// (gameObject.SetActive(false), then guildInformationMenu.SetActive(true)): what it hands over to
+        /// shows while it is hidden, so it is no child of it. Found from the methods' IL.
+        static bool HandedOver(FieldInfo field)
+        {
+            if (s_HandedOver == null)
+            {
+                s_HandedOver = new HashSet<(Module, int)>();
+                var getObject = typeof(Component).GetProperty("gameObject").GetGetMethod();
+                var setActive = typeof(GameObject).GetMethod("SetActive");
+                foreach (var m in ProjectMethods())
+                {
+                    var ops = Instructions(m);
+                    bool hidden = false;
+                    for (int i = 0; i < ops.Count; i++)
+                    {
+                        if (!hidden && i + 3 < ops.Count && ops[i].Op == OpCodes.Ldarg_0 && (ops[i + 1].Op == OpCodes.Call || ops[i + 1].Op == OpCodes.Callvirt)
+                            && ResolveMethod(m, ops[i + 1].Operand) == getObject && ops[i + 2].Op == OpCodes.Ldc_I4_0
+                            && (ops[i + 3].Op == OpCodes.Call || ops[i + 3].Op == OpCodes.Callvirt) && ResolveMethod(m, ops[i + 3].Operand) == setActive)
+                            hidden = true;
+                        if (hidden && ops[i].Op == OpCodes.Ldfld && ResolveField(m, ops[i].Operand) is FieldInfo f && f.DeclaringType.IsAssignableFrom(m.DeclaringType)
+                            && (f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)))
+                            s_HandedOver.Add(Key(f));
+                    }
+                }
+            }
+            return s_HandedOver.Contains(Key(field));
+        }
+
+        /// A field of a part that the part hands over to (HandedOver) holds the part of the same name and
+        /// type of a component being filled around it (FriendPopup's guildInformationMenu for its scout
+        /// module's): the prefab links the part to its owner's, a sibling. Made for that owner if it has none
+        /// yet. False when no owner around has such a field.
+        static bool SharedPart(FieldInfo field, Component part, List<GameObject> parts)
+        {
+            if (!(field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType)) || !HandedOver(field)) return false;
+            for (int i = s_Filling.Count - 1; i >= 0; i--)
+            {
+                var outer = s_Filling[i];
+                if (outer == part) continue;
+                var of = SerializedFields(outer.GetType()).FirstOrDefault(x => x.Name == field.Name && field.FieldType.IsAssignableFrom(x.FieldType));
+                if (of == null) continue;
+                var value = of.GetValue(outer) as Object;
+                if (value == null)
+                {
+                    string made;
+                    value = Value(of.FieldType, of.Name, of, outer, parts, outer.GetType().Name + "." + of.Name, out made) as Object;
+                    if (value == null) return false;
+                    of.SetValue(outer, value);
+                }
+                field.SetValue(part, value);
+                Note("shared " + part.GetType().FullName + "." + field.Name, part.GetType().Name + "." + field.Name + ": shown while it hides itself, so it is its owner's: "
+                    + outer.GetType().Name + "." + of.Name);
+                return true;
+            }
+            return false;
         }
 
         // ---- components their prefab holds disabled ----
@@ -1322,6 +1457,7 @@ namespace UnityEngine
                     if (value == null && ElementType(f.FieldType) != null) f.SetValue(target, f.FieldType.IsArray ? (object)Array.CreateInstance(ElementType(f.FieldType), 0) : Activator.CreateInstance(f.FieldType));
                     continue;
                 }
+                if (owner != null && target == owner && SharedPart(f, owner, parts)) continue;
                 var v = Value(f.FieldType, f.Name, f, owner, parts, origin + "." + f.Name, out made);
                 if (v == null || (empty && ((IList)v).Count == 0)) continue;
                 f.SetValue(target, v);
@@ -1396,7 +1532,16 @@ namespace UnityEngine
                     if (field != null && Prefab(field) && !type.IsAbstract)
                     {
                         made = "blank prefab";
-                        return Make(type, name, owner.GetType().Name + "." + name);
+                        var prefab = Make(type, name, owner.GetType().Name + "." + name);
+                        // The class the code looks up on its copies is the prefab's own.
+                        var holds = PrefabHolds(field);
+                        var go = prefab as GameObject;
+                        if (go != null && holds != null && go.FindComponent(holds) == null)
+                        {
+                            go.AddComponent(holds);
+                            made = "blank prefab holding " + holds.Name;
+                        }
+                        return prefab;
                     }
                     if (field != null) type = HeldClass(field, owner.GetType(), type);
                     return Part(type, name, owner, parts, out made);

@@ -45,9 +45,8 @@ namespace Game.Tests.Jobs
 
 		/// <summary>
 		/// The stage's sortie from its row, and the battle played (the deck fights by itself) until the
-		/// server has its win, through the win's popups to the feature's result popup. That popup stops on
-		/// its reward icon's missing prefab (gaps.md), and a program started anew keeps that battle's
-		/// state, so a run plays one feature battle.
+		/// server has its win, through the win's popups to the feature's result popup, whose OK ends the
+		/// battle.
 		/// </summary>
 		static void WinStage(string row)
 		{
@@ -66,7 +65,12 @@ namespace Game.Tests.Jobs
 			JobRun.UntilShown("BonusPopup");
 			Run("tap BonusPopup.OnClickConfirm");
 			Run("wait 60");
-			Assert.Contains("EventResultPopup(Clone)/nextRewardNode/nextRewardPrefab(Clone)/textName", Run("screen"));
+			var screen = Run("screen");
+			Assert.Contains("popups: EventResultPopup", screen);
+			Assert.Contains("EventResultPopup(Clone)/nextRewardNode/nextRewardPrefab(Clone)/textName", screen);
+			// The result's OK ends the battle: back to the quest's stages.
+			Run("tap EventResultPopup.OnClickOK");
+			Run("until QuestSelect");
 		}
 
 		/// <summary>The program started anew on a phone used before, through the title to My page.</summary>
@@ -89,11 +93,11 @@ namespace Game.Tests.Jobs
 		/// <summary>
 		/// Guild: the founder's blank name is refused as the code checks it (no request); a named guild
 		/// is founded and its information and members show; a message goes on its board; a second
-		/// user, found by id, is scouted and sees the guild among the scouts. The server keeps the
-		/// guild, its master, board and scout.
+		/// user, found by id, is scouted, sees the guild among the scouts and accepts. The server keeps
+		/// the guild, its master, board and new member.
 		/// </summary>
 		[Fact]
-		public void AGuildIsFoundedWithAName_InformedOnItsBoard_AndScoutsASecondUser()
+		public void AGuildIsFoundedWithAName_InformedOnItsBoard_AndAScoutedUserJoins()
 		{
 			var server = HostStart.Server;
 			Run("tap MyPagePackage.OnClickFriendButton");
@@ -158,8 +162,15 @@ namespace Game.Tests.Jobs
 			const string Scouts = Friend + "guildScoutConfirmModuleScript/";
 			Assert.Contains(Scouts + "scrollListController/scrollList/scrollRect/m_Content/Node0/guildName: text \"Riders\"", Run("screen"));
 			Assert.Null(guild.Members.FirstOrDefault(m => m.Uid == second));
-			// Its acceptance (the scout's guild information, apply: guild/scoutConfirm) waits for a
-			// placeholder gap: that information is made inside the list the node's touch hides (gaps.md).
+			// The scout's guild information, and its acceptance: the second user joins.
+			Run("tap " + Scouts + "scrollListController/scrollList/scrollRect/m_Content/Node0/selectButton");
+			Assert.Contains(Friend + "guildInformationModuleScript/guildName: text \"Riders\"", Run("screen"));
+			Assert.Contains(Friend + "guildInformationModuleScript/applyButton: button, interactable", Run("screen"));
+			Run("tap GuildInformationModule.OnApplyButton");
+			Run("tap ConfirmPopup.OnClickOKButton");
+			Assert.Equal("join", guild.Members.Single(m => m.Uid == second).Status);
+			Assert.DoesNotContain(second, guild.Scouted);
+			Assert.Equal(guild.Id, UserData.OwnUser.guild_id);
 		}
 
 		/// <summary>
@@ -253,10 +264,10 @@ namespace Game.Tests.Jobs
 		/// <summary>
 		/// Feature battles: a user's raid win (the server's EP) goes through the win's popups to the
 		/// feature's result popup and brings out the raid's rival; a sortie where the rival is not met
-		/// asks first. The founder's GvG sortie starts the GvG stage's battle for the guild's member.
+		/// asks first. The founder's GvG sortie plays the GvG stage's battle to its win (the guild member's EP).
 		/// </summary>
-		[Fact(Skip = "the feature result popup never ends the battle (gaps.md [GU] EventResultPopup.nextRewardIconPrefab), and the next battle in the process does not play")]
-		public void ARaidWinShowsTheFeatureResultAndBringsItsRival_AndTheGvgSortieStartsItsBattle()
+		[Fact]
+		public void ARaidWinShowsTheFeatureResultAndBringsItsRival_AndTheGvgSortiePlaysItsBattle()
 		{
 			var server = HostStart.Server;
 			long loner = JobRun.AtMyPage();
@@ -292,10 +303,10 @@ namespace Game.Tests.Jobs
 			Run("until Feature");
 			Run("tap " + Portal + "sortieButton");
 			Run("until QuestSelect");
-			Run("tap " + Stages + "Node0/button");
-			Run("tap Canvas1_PackageMain/QuestSelect/SortieConfirmationWindow/battleButton");
-			Run("until Battle");
-			Assert.Equal(50101, server.FindUser(founder).Battle.StageId);
+			int gvgEp = server.FindUser(founder).Features[2].TotalEp;
+			WinStage(Stages + "Node0/button");
+			Assert.Equal(1, server.FindUser(founder).StageRecordOf(50101).ClearNum);
+			Assert.True(server.FindUser(founder).Features[2].TotalEp > gvgEp);
 		}
 
 		/// <summary>Runs a class's tests in the order they are written.</summary>
