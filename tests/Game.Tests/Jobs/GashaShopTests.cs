@@ -43,10 +43,7 @@ namespace Game.Tests.Jobs
 
 		static string Screen() { return Run("screen"); }
 
-		static int Requests(string path, int status = 200)
-		{
-			return HostStart.Server.Requests.Count(r => r.Path == path && r.Status == status);
-		}
+		static int Requests(string path, int status = 200) { return JobRun.Requests(path, status); }
 
 		static int Coins(UserState u) { return u.FreeCoin + u.PayCoin; }
 

@@ -176,6 +176,12 @@ namespace Game.Tests.Jobs
 			if (!Screen().Contains(text)) throw new Xunit.Sdk.XunitException("not shown after " + seconds + " s: " + text + "\n" + Screen() + "\n" + LogTail());
 		}
 
+		/// <summary>How many requests to that path the server answered with that status so far.</summary>
+		public static int Requests(string path, int status = 200)
+		{
+			return HostStart.Server.Requests.Count(r => r.Path == path && r.Status == status);
+		}
+
 		public static string Screen()
 		{
 			return HostDevice.Screen();

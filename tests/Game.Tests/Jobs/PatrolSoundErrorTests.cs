@@ -49,10 +49,7 @@ namespace Game.Tests.Jobs
 		/// <summary>The screen read out once the frames before have settled.</summary>
 		static string Screen() { return Run("screen"); }
 
-		static int Requests(string path, int status = 200)
-		{
-			return HostStart.Server.Requests.Count(r => r.Path == path && r.Status == status);
-		}
+		static int Requests(string path, int status = 200) { return JobRun.Requests(path, status); }
 
 		static int PatrolUnlockLevel
 		{

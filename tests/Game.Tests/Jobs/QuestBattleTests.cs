@@ -31,10 +31,7 @@ namespace Game.Tests.Jobs
 
 		static string Screen() { return Run("screen"); }
 
-		static int Requests(string path, int status = 200)
-		{
-			return HostStart.Server.Requests.Count(r => r.Path == path && r.Status == status);
-		}
+		static int Requests(string path, int status = 200) { return JobRun.Requests(path, status); }
 
 		/// <summary>The stage's node in the stage window, found by its title.</summary>
 		internal static string StageNode(string title)
