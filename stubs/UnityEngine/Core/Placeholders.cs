@@ -11,7 +11,8 @@
 //     in a loop (Wired: buttons a user touches, as a tab bar's), one where it takes an
 //     element through a query that throws on none (Max, First...: Queried), one for each value but None of
 //     the enum keying its items where they are choices keyed by an enum not their own (KeyField: a popup's
-//     growth tree choices), as many as a list of fixed size where the code requires its parts to match it
+//     growth tree choices; where the choice's part is of an abstract class, one for each value a class below
+//     it is named for, holding that class: FeatureGvgInfoPlate for Gvg), as many as a list of fixed size where the code requires its parts to match it
 //     (MatchedCount: EmblemIcons' four slot icons), and an array the class's initializer sized full (one
 //     it made empty is blank);
 //     of the engine's own components, a ScrollRect's content; a Text the code reads and never sets is the
@@ -1116,9 +1117,35 @@ namespace UnityEngine
             if (typeof(Component).IsAssignableFrom(element)) return keys[0];
             if (!element.IsDefined(typeof(SerializableAttribute), false) || typeof(Object).IsAssignableFrom(element)) return null;
             var parts = fields.Where(f => f.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(f.FieldType)).ToList();
-            if (parts.Count == 0 || parts.Any(f => f.FieldType.IsAbstract && f.FieldType != typeof(UI.Graphic) && f.FieldType != typeof(UI.MaskableGraphic))) return null;
+            if (parts.Count == 0 || parts.Any(f => f.FieldType.IsAbstract && f.FieldType != typeof(UI.Graphic) && f.FieldType != typeof(UI.MaskableGraphic)
+                && !Enum.GetNames(keys[0].FieldType).Any(k => NamedFor(f.FieldType, k) != null))) return null;
             return keys[0];
         }
+
+        /// The keys a list of choices holds one of: each value but None; where its part is of an abstract
+        /// class, each value a class below it is named for (FeaturePlates' plate: FeatureRaidInfoPlate for
+        /// Raid, FeatureGvgInfoPlate for Gvg...), as the prefab holds one choice for each such class.
+        static List<object> Keys(Type element, FieldInfo key)
+        {
+            var keys = Enum.GetValues(key.FieldType).Cast<object>().Where(k => k.ToString() != "None").ToList();
+            if (!typeof(Component).IsAssignableFrom(element))
+                foreach (var f in SerializedFields(element))
+                    if (typeof(Component).IsAssignableFrom(f.FieldType) && f.FieldType.IsAbstract && !typeof(UI.Graphic).IsAssignableFrom(f.FieldType))
+                        keys = keys.Where(k => NamedFor(f.FieldType, k.ToString()) != null).ToList();
+            return keys;
+        }
+
+        /// The one concrete class below an abstract one whose name carries the word key (FeatureGvgInfoPlate
+        /// for Gvg), or null.
+        static Type NamedFor(Type type, string key)
+        {
+            var named = LoadableTypes(type.Assembly).Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters && t.IsSubclassOf(type)
+                && Words(t.Name).Contains(key)).ToList();
+            return named.Count == 1 ? named[0] : null;
+        }
+
+        /// The key of the choice being made (Value), for its part of an abstract class.
+        static string s_Key;
 
         /// True for a list the code adds to itself (List Add, Insert, AddRange).
         static bool Appended(FieldInfo field)
@@ -1417,8 +1444,11 @@ namespace UnityEngine
             }
             var parts = new List<GameObject>();
             s_Filling.Add(c);
+            // A choice's key names only the choice's own part, not the parts of that part.
+            var key = s_Key;
+            s_Key = null;
             try { FillObject(c, c, parts, c.GetType().Name); }
-            finally { s_Filling.RemoveAt(s_Filling.Count - 1); }
+            finally { s_Filling.RemoveAt(s_Filling.Count - 1); s_Key = key; }
             TypedTexts(c);
             MultiSelect(c);
             if (!c.gameObject.m_IsAsset)
@@ -1499,7 +1529,7 @@ namespace UnityEngine
             if (element != null)
             {
                 var key = field == null || owner == null ? null : KeyField(element);
-                var keys = key == null || Appended(field) ? null : Enum.GetValues(key.FieldType).Cast<object>().Where(k => k.ToString() != "None").ToList();
+                var keys = key == null || Appended(field) ? null : Keys(element, key);
                 int matched = field == null || !typeof(Object).IsAssignableFrom(element) ? 0 : MatchedCount(field);
                 int count = keys != null ? keys.Count : matched > 0 ? matched : field == null ? 0
                     : typeof(Object).IsAssignableFrom(element) && (Indexed(field) || Wired(field)) ? IndexedParts : Queried(field) ? 1 : 0;
@@ -1507,7 +1537,11 @@ namespace UnityEngine
                 for (int i = 0; i < count; i++)
                 {
                     string part;
-                    var item = Value(element, name + i, null, owner, parts, origin + "[" + i + "]", out part);
+                    var outerKey = s_Key;
+                    s_Key = keys != null ? keys[i].ToString() : null;
+                    object item;
+                    try { item = Value(element, name + i, null, owner, parts, origin + "[" + i + "]", out part); }
+                    finally { s_Key = outerKey; }
                     if (item == null) break;
                     if (keys != null) key.SetValue(item, keys[i]);
                     if (item is Component) Place((Component)item, i);
@@ -1544,6 +1578,8 @@ namespace UnityEngine
                         return prefab;
                     }
                     if (field != null) type = HeldClass(field, owner.GetType(), type);
+                    // The part of a choice keyed by an enum value, of an abstract class: the class named for it.
+                    if (type.IsAbstract && s_Key != null && NamedFor(type, s_Key) != null) type = NamedFor(type, s_Key);
                     return Part(type, name, owner, parts, out made);
                 }
                 if (!IsArt(type)) return null;

@@ -21,6 +21,9 @@ namespace Game.Tests.Jobs
 		const string Friend = "Canvas4_ForeFront/FriendPopup(Clone)/";
 		const string Banner = "Canvas1_PackageMain/MyPage/featureBannerRoot/FeatureBanner(Clone)/gvgPlate/";
 		const string Portal = "Canvas1_PackageMain/Feature/";
+		/// <summary>The stage window's plates of the GvG and the GC (StageSelectFeatureModule's typePaltes).</summary>
+		const string GvgPlate = "Canvas1_PackageMain/QuestSelect/StageSelectWindow/featureModule/typePaltes1/plate/";
+		const string GcPlate = "Canvas1_PackageMain/QuestSelect/StageSelectWindow/featureModule/typePaltes2/plate/";
 
 		/// <summary>The class's first user and phone (the guild's founder).</summary>
 		static long founder;
@@ -239,13 +242,13 @@ namespace Game.Tests.Jobs
 			Assert.Contains(Friend + "guildInformationModuleScript/guildName: text \"" + guild.Name + "\"", Run("screen"));
 			AtMyPageOf(founderPhone);
 
-			// The guild's GC: its area loads the guild's floor (gcLoad), the first one on the server.
+			// The guild's GC: its area loads the guild's floor (gcLoad), the first one on the server, whose name the GC plate makes the title.
 			int gcLoads = server.Requests.Count(r => r.Path == "feature/gcLoad");
 			Run("tap Canvas3_HeaderFooter/FooterMenu/battleButtonObject/button");
 			Run("until QuestSelect");
 			Run("tap " + Areas + "Node0/button");
 			screen = Run("screen");
-			Assert.Contains("StageSelectWindow/areaTitle: text \"Area 601\"", screen);
+			Assert.Contains("StageSelectWindow/areaTitle: text \"Floor 1\"", screen);
 			Assert.Contains(Stages + "Node0/title: text \"Stage 60101\"", screen);
 			Assert.Equal(gcLoads + 1, server.Requests.Count(r => r.Path == "feature/gcLoad"));
 			Assert.Equal(0, server.FindGcProgress(guild.Id, 3).FloorIndex);
@@ -253,10 +256,13 @@ namespace Game.Tests.Jobs
 			Run("tap " + Banner + "downButton");
 			Run("until Feature");
 
-			// The sortie: the GvG stage's confirmation (its battle: the skipped test below).
+			// The sortie: the GvG stage's confirmation (its battle: the test below).
 			Run("tap " + Portal + "sortieButton");
 			Run("until QuestSelect");
-			Assert.Contains("StageSelectWindow/areaTitle: text \"Area 501\"", Run("screen"));
+			// The stage window's GvG plate, with its buttons while no rival is out.
+			screen = Run("screen");
+			Assert.Contains(Stages + "Node0/title: text \"Stage 50101\"", screen);
+			Assert.Contains(GvgPlate + "rescueListButton: button, interactable", screen);
 			Run("tap " + Stages + "Node0/button");
 			Assert.Contains("SortieConfirmationWindow/battleButton: button, interactable", Run("screen"));
 		}
