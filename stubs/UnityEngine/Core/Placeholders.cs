@@ -22,7 +22,10 @@
 //     (EvolveUnitSelectModule's list is a UnitEvolveSelectListController);
 //     a field hidden from the inspector ([HideInInspector]) holds no part: a reference stays unset, a list empty;
 //     a part's field that its code shows after hiding the part itself is its owner's field of that name
-//     (SharedPart: a scout module hands over to FriendPopup's guildInformationMenu, a sibling);
+//     (SharedPart: a scout module hands over to FriendPopup's guildInformationMenu, a sibling); a part's
+//     field whose calls read what only another method of its class sets, one the part never calls but an
+//     owner calls on its own field of that class, is that owner's (OwnersShownPart: FeatureGcInfoPlate's
+//     infoPlate is StageSelectFeatureModule's commonPlate, which the module shows);
 //   - the values the code's own use fixes: an int bounding a pool of copies of its prefab holds
 //     PooledCopies; a class whose own code enables it starts disabled; a part's bool named for taking
 //     touches (isSelectable) is true where its owner's code hands it a touch handler (TouchedPart); a part
@@ -31,7 +34,8 @@
 //   - a lookup of what it lacks adds it: GetComponent<T>, GetComponent(Type), GetComponentInChildren
 //     and GetComponent(string) of a concrete class that no class derives from (AddsOnLookup), or for a
 //     node base class or interface on a list's row, the node class that takes that row (RowClass; before
-//     the list has rows, the row class its controller's own code names: GetList<Bgm>);
+//     the list has rows, the row class its controller's own code names: GetList<Bgm>, or its owner's code
+//     on the field holding it: FeatureGcInfoPlate's listSupply.GetList<GcSupplyItem>);
 //     Transform.Find and GetChild of a child, a Renderer's material;
 //   - its copies (Instantiate) and the children made for it are placeholders too; an original it looked
 //     up by a name it holds blank is a blank prefab (MissingOriginal).
@@ -295,7 +299,7 @@ namespace UnityEngine
                             if (list == null && (f.FieldType == typeof(IList) || f.FieldType == typeof(List<object>)))
                             {
                                 // No rows yet: the class its own code takes them as.
-                                var coded = CodedRowType(c.GetType(), type);
+                                var coded = CodedRowType(c.GetType(), type) ?? OwnerCodedRowType(c, type);
                                 if (coded == null) continue;
                                 holder = c;
                                 return coded;
@@ -316,7 +320,7 @@ namespace UnityEngine
 
         /// The class of the rows a list holder's own code takes from its untyped list, before it holds any: the
         /// type argument of a generic method of the list's class that it calls (BgmListController's
-        /// GetList<Bgm>), when it is a project class; else null.
+        /// GetList<Bgm>), when it is a project class and no engine object (not GetNodeList<ScrollSelectListNode>); else null.
         static Type CodedRowType(Type holder, Type listClass)
         {
             for (var t = holder; t != null && t != listClass && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
@@ -327,8 +331,39 @@ namespace UnityEngine
                         var g = ResolveMethod(m, op.Operand) as MethodInfo;
                         if (g == null || !g.IsGenericMethod || g.GetGenericArguments().Length != 1 || !(g.DeclaringType == listClass || listClass.IsSubclassOf(g.DeclaringType))) continue;
                         var row = g.GetGenericArguments()[0];
-                        if (row.IsClass && !row.ContainsGenericParameters && ProjectAssemblies().Contains(row.Assembly)) return row;
+                        if (row.IsClass && !row.ContainsGenericParameters && !typeof(Object).IsAssignableFrom(row) && ProjectAssemblies().Contains(row.Assembly)) return row;
                     }
+            return null;
+        }
+
+        /// The same, named by the code of an owner up the holder's parents, on the field holding the holder
+        /// (FeatureGcInfoPlate's listSupply.GetList<GcSupplyItem>, a plain ScrollSelectListController's rows).
+        static Type OwnerCodedRowType(Component holder, Type listClass)
+        {
+            for (var t = holder.transform.parent; t != null; t = t.parent)
+                foreach (var owner in t.gameObject.m_Components)
+                {
+                    if (owner == null || owner.GetType().Assembly == typeof(Object).Assembly) continue;
+                    for (var type = owner.GetType(); type != null && type.Assembly != typeof(Object).Assembly; type = type.BaseType)
+                    {
+                        var fields = type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                            .Where(f => ReferenceEquals(f.GetValue(owner), holder)).Select(Key).ToList();
+                        if (fields.Count == 0) continue;
+                        foreach (var m in DeclaredMethods(type))
+                        {
+                            FieldInfo loaded = null;
+                            foreach (var op in Instructions(m))
+                            {
+                                if (op.Op == OpCodes.Ldfld) loaded = ResolveField(m, op.Operand);
+                                if ((op.Op != OpCodes.Call && op.Op != OpCodes.Callvirt) || loaded == null || !fields.Contains(Key(loaded))) continue;
+                                var g = ResolveMethod(m, op.Operand) as MethodInfo;
+                                if (g == null || !g.IsGenericMethod || g.GetGenericArguments().Length != 1 || !(g.DeclaringType == listClass || listClass.IsSubclassOf(g.DeclaringType))) continue;
+                                var row = g.GetGenericArguments()[0];
+                                if (row.IsClass && !row.ContainsGenericParameters && !typeof(Object).IsAssignableFrom(row) && ProjectAssemblies().Contains(row.Assembly)) return row;
+                            }
+                        }
+                    }
+                }
             return null;
         }
 
@@ -1385,6 +1420,77 @@ namespace UnityEngine
             return false;
         }
 
+        /// A part's field whose class's methods the part's code calls (FeatureGcInfoPlate's infoPlate.UpdateEp)
+        /// read a field of that class set only by another of its methods (FeatureInfoPlate.Show sets feature)
+        /// that the part never calls but an owner around calls on its own field of that class
+        /// (StageSelectFeatureModule.commonPlate.Show): the prefab links the part to the owner's, which the
+        /// owner shows. Made for that owner if it has none yet. False when no owner around has such a field.
+        static bool OwnersShownPart(FieldInfo field, Component part, List<GameObject> parts)
+        {
+            var type = field.FieldType;
+            if (!typeof(Component).IsAssignableFrom(type) || type.Assembly == typeof(Object).Assembly) return false;
+            var used = CalledOn(part.GetType(), field);
+            if (used.Count == 0) return false;
+            var read = new HashSet<(Module, int)>();
+            foreach (var m in used)
+                foreach (var op in Instructions(m))
+                    if (op.Op == OpCodes.Ldfld && ResolveField(m, op.Operand) is FieldInfo r && r.DeclaringType.IsAssignableFrom(type)) read.Add(Key(r));
+            for (int i = s_Filling.Count - 1; i >= 0; i--)
+            {
+                var outer = s_Filling[i];
+                if (outer == part) continue;
+                foreach (var of in SerializedFields(outer.GetType()).Where(x => x.FieldType == type))
+                {
+                    // A method the owner calls on its field and the part never does, setting what the part's calls read.
+                    bool sets = CalledOn(outer.GetType(), of).Where(m => !used.Contains(m)).Any(m => Instructions(m).Any(op =>
+                        op.Op == OpCodes.Stfld && ResolveField(m, op.Operand) is FieldInfo w && read.Contains(Key(w))));
+                    if (!sets) continue;
+                    var value = of.GetValue(outer) as Object;
+                    if (value == null)
+                    {
+                        string made;
+                        value = Value(of.FieldType, of.Name, of, outer, parts, outer.GetType().Name + "." + of.Name, out made) as Object;
+                        if (value == null) return false;
+                        of.SetValue(outer, value);
+                    }
+                    field.SetValue(part, value);
+                    Note("owner's shown " + part.GetType().FullName + "." + field.Name, part.GetType().Name + "." + field.Name + ": its calls read what "
+                        + outer.GetType().Name + " sets on its " + of.Name + ", so it is that one");
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// The methods of a field's class (declared in the project) that a class's code (its coroutines and
+        /// lambdas too) calls after loading that field.
+        static HashSet<MethodBase> CalledOn(Type owner, FieldInfo field)
+        {
+            var called = new HashSet<MethodBase>();
+            for (var t = owner; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var m in WithNested(t).SelectMany(DeclaredMethods))
+                {
+                    bool loaded = false;
+                    foreach (var op in Instructions(m))
+                    {
+                        if (op.Op == OpCodes.Ldfld && ResolveField(m, op.Operand) is FieldInfo f && Key(f) == Key(field)) { loaded = true; continue; }
+                        if (!loaded || (op.Op != OpCodes.Call && op.Op != OpCodes.Callvirt)) continue;
+                        var c = ResolveMethod(m, op.Operand);
+                        if (c == null || c.DeclaringType == null || c.DeclaringType.Assembly == typeof(Object).Assembly || !c.DeclaringType.IsAssignableFrom(field.FieldType)) continue;
+                        called.Add(c);
+                        loaded = false;
+                    }
+                }
+            return called;
+        }
+
+        static IEnumerable<Type> WithNested(Type t)
+        {
+            yield return t;
+            foreach (var n in t.GetNestedTypes(BindingFlags.Public | BindingFlags.NonPublic))
+                foreach (var x in WithNested(n)) yield return x;
+        }
+
         // ---- components their prefab holds disabled ----
 
         static readonly Dictionary<Type, bool> s_EnablesItself = new Dictionary<Type, bool>();
@@ -1487,7 +1593,7 @@ namespace UnityEngine
                     if (value == null && ElementType(f.FieldType) != null) f.SetValue(target, f.FieldType.IsArray ? (object)Array.CreateInstance(ElementType(f.FieldType), 0) : Activator.CreateInstance(f.FieldType));
                     continue;
                 }
-                if (owner != null && target == owner && SharedPart(f, owner, parts)) continue;
+                if (owner != null && target == owner && (SharedPart(f, owner, parts) || OwnersShownPart(f, owner, parts))) continue;
                 var v = Value(f.FieldType, f.Name, f, owner, parts, origin + "." + f.Name, out made);
                 if (v == null || (empty && ((IList)v).Count == 0)) continue;
                 f.SetValue(target, v);
