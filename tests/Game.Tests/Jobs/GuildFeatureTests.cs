@@ -73,6 +73,8 @@ namespace Game.Tests.Jobs
 			Assert.Contains("EventResultPopup(Clone)/nextRewardNode/nextRewardPrefab(Clone)/textName", screen);
 			// The result's OK ends the battle: back to the quest's stages.
 			Run("tap EventResultPopup.OnClickOK");
+			// A rival's defeat animates longer: the first OK then ends the animations, the next one the battle.
+			if (Run("screen").Contains("popups: EventResultPopup")) Run("tap EventResultPopup.OnClickOK");
 			Run("until QuestSelect");
 		}
 
@@ -313,6 +315,104 @@ namespace Game.Tests.Jobs
 			WinStage(Stages + "Node0/button");
 			Assert.Equal(1, server.FindUser(founder).StageRecordOf(50101).ClearNum);
 			Assert.True(server.FindUser(founder).Features[2].TotalEp > gvgEp);
+		}
+
+		/// <summary>
+		/// The GC floor: the founder opens the guild's floor and its supply list (the server's supplies)
+		/// and supplies the items a new user is given; a supply that is full leaves its counter at 0 and
+		/// the supply button refuses the tap (no request). With every supply full the floor's rival
+		/// comes out; its stage won with the rival defeated clears the floor (the next floor, the floor's
+		/// rewards); the area opened again shows the rival's contributions, and the floor info the next
+		/// floor's rewards and the log of the floor cleared.
+		/// </summary>
+		[Fact]
+		public void TheGcFloorIsSupplied_ItsRivalIsDefeated_AndTheContributionsAndFloorInfoShow()
+		{
+			var server = HostStart.Server;
+			const string Supplies = GcPlate + "listSupply/scrollList/scrollRect/m_Content/";
+			var guild = server.Guilds.Single(g => g.Members.Any(m => m.Uid == founder));
+			AtMyPageOf(founderPhone);
+			var user = server.FindUser(founder);
+			Run("tap Canvas3_HeaderFooter/FooterMenu/battleButtonObject/button");
+			Run("until QuestSelect");
+			Run("tap " + Areas + "Node0/button");
+			var progress = server.FindGcProgress(guild.Id, 3);
+			Assert.Equal(1, progress.Status);
+
+			// The supply list: the floor's supplies, the first one chosen, its counter at what the user holds.
+			Run("tap " + GcPlate + "supplyListButton");
+			var screen = Run("screen");
+			Assert.Contains(Supplies + "Node0/itemName: text \"Item 11\"", screen);
+			Assert.Contains(Supplies + "Node0/reqCount: text \"x2\"", screen);
+			Assert.Contains(Supplies + "Node0/suplliedCount: text \"0\"", screen);
+			Assert.Contains(Supplies + "Node1/itemName: text \"Item 12\"", screen);
+			Assert.Contains(Supplies + "Node1/reqCount: text \"x1\"", screen);
+			Assert.Contains("StageSelectWindow/areaTitle: text \"Item 11\"", screen);
+			Assert.Contains(GcPlate + "supplyCounter/supplyNumText: text \"2\"", screen);
+			Assert.Contains(GcPlate + "supplyCounter/currentNumText: text \"2\"", screen);
+			Assert.Contains(GcPlate + "supplyCounter/addButton: button, not interactable", screen);
+
+			// Both items 11 the new user was given go to the floor.
+			Run("tap " + GcPlate + "supplyButton");
+			Run("tap ConfirmPopup.OnClickOKButton");
+			Assert.Equal(2, progress.Supplied[1]);
+			Assert.Equal(0, user.Items.Single(i => i.ItemId == 11).Count);
+			screen = Run("screen");
+			Assert.Contains(Supplies + "Node0/suplliedCount: text \"2\"", screen);
+
+			// Mistake: that supply is full (and no item 11 is left): the counter is at 0 and the supply button refuses the tap.
+			Assert.Contains(GcPlate + "supplyCounter/supplyNumText: text \"0\"", screen);
+			Assert.Contains(GcPlate + "supplyButton: button, not interactable", screen);
+			int supplies = JobRun.Requests("feature/gcSupply");
+			Assert.Contains("is not interactable: nothing happened", Run("tap " + GcPlate + "supplyButton"));
+			Assert.Equal(supplies, JobRun.Requests("feature/gcSupply"));
+
+			// Item 12, the last supply wanted: the floor's rival comes out.
+			Run("tap " + Supplies + "Node1/button");
+			Assert.Contains("StageSelectWindow/areaTitle: text \"Item 12\"", Run("screen"));
+			Run("tap " + GcPlate + "supplyButton");
+			Run("tap ConfirmPopup.OnClickOKButton");
+			Assert.Equal(1, progress.Supplied[2]);
+			Assert.Equal(0, user.Items.Single(i => i.ItemId == 12).Count);
+			Assert.Equal(2, progress.Status);
+			var rival = server.FindFeatureRival(progress.RivalId);
+			Assert.Equal(guild.Id, rival.GuildId);
+
+			// Back to the floor's stages: the rival's stage is open now.
+			Run("tap Canvas3_HeaderFooter/HeaderMenu/menuButton");
+			screen = Run("screen");
+			Assert.Contains("StageSelectWindow/areaTitle: text \"Floor 1\"", screen);
+			Assert.Contains(Stages + "Node0/title: text \"Stage 60102\"", screen);
+
+			// The rival's stage won with the rival defeated: the floor is cleared, its rewards given, the next floor open.
+			int coins = user.FreeCoin;
+			WinStage(Stages + "Node0/button");
+			Assert.True(rival.IsDefeat);
+			Assert.Equal(rival.Health, rival.Damage[founder]);
+			Assert.Equal(1, progress.FloorIndex);
+			Assert.Equal(1, progress.Status);
+			Assert.Empty(progress.Supplied);
+			Assert.Equal("Floor 1", progress.Logs.Single()["floor_name"]);
+			Assert.True(user.FreeCoin >= coins + 10);
+
+			// The area opens again (gcLoad) with the defeated rival's contributions.
+			screen = Run("screen");
+			Assert.Contains("popups: FeatureRivalInfoPopup", screen);
+			Assert.Contains("FeatureRivalInfoPopup(Clone)/contributionList/scrollList/scrollRect/m_Content/Node0/userName: text \"" + user.Nickname + "\"", screen);
+			Assert.Contains("StageSelectWindow/areaTitle: text \"Floor 2\"", screen);
+			Assert.Equal(1, JobRun.Requests("feature/gcContributions"));
+			Run("tap FeatureRivalInfoPopup.OnClickClose");
+
+			// Floor info: the next floor's rewards, and the log of the floor cleared.
+			const string FloorInfo = "Canvas4_ForeFront/FeatureGcFloorInfoPopup(Clone)/";
+			Run("tap " + GcPlate + "floorHistoryButton");
+			Assert.Contains(FloorInfo + "rewardListController/scrollList/scrollRect/m_Content/Node0/num: text \"20\"", Run("screen"));
+			Assert.Equal(1, JobRun.Requests("feature/gcFloorInfo"));
+			// The tab buttons' ids are blank prefab values on the placeholder popup: the tab controller's SelectTab is the tap.
+			Run("tap TabButtonController.SelectTab 2 in " + FloorInfo + "tabController");
+			Assert.Contains(FloorInfo + "logListController/scrollList/scrollRect/m_Content/Node0/floorNameText: text \"Floor 1\"", Run("screen"));
+			Run("tap FeatureGcFloorInfoPopup.OnClickClose");
+			Assert.Empty(UnityEngine.EngineLoop.Exceptions);
 		}
 
 		/// <summary>Runs a class's tests in the order they are written.</summary>
