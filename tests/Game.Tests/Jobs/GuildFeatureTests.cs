@@ -270,10 +270,14 @@ namespace Game.Tests.Jobs
 		/// <summary>
 		/// Feature battles: a user's raid win (the server's EP) goes through the win's popups to the
 		/// feature's result popup and brings out the raid's rival; a sortie where the rival is not met
-		/// asks first. The founder's GvG sortie plays the GvG stage's battle to its win (the guild member's EP).
+		/// asks first. The founder's GvG sortie plays the GvG stage's battle to its win (the guild member's EP),
+		/// which brings out the founder's rival: the founder asks for help (once); the second member
+		/// finds it on the rescue list, helps in a win on its stage, reads its contributions and cancels
+		/// the help; the founder's win defeats it, and its result's close pays the defeat's rewards. A
+		/// rescue list no one asks on gives the code's message.
 		/// </summary>
 		[Fact]
-		public void ARaidWinShowsTheFeatureResultAndBringsItsRival_AndTheGvgSortiePlaysItsBattle()
+		public void ARaidWinShowsTheFeatureResultAndBringsItsRival_AndAGvgRivalIsDefeatedWithAGuildMatesHelp()
 		{
 			var server = HostStart.Server;
 			long loner = JobRun.AtMyPage();
@@ -313,6 +317,97 @@ namespace Game.Tests.Jobs
 			WinStage(Stages + "Node0/button");
 			Assert.Equal(1, server.FindUser(founder).StageRecordOf(50101).ClearNum);
 			Assert.True(server.FindUser(founder).Features[2].TotalEp > gvgEp);
+
+			// No exception from the GvG plate's path (the GC plate's supply list throws on its own: gaps.md).
+			Action gvgRanClean = () => Assert.DoesNotContain(UnityEngine.EngineLoop.Exceptions, e => new[] {
+				"FeatureGvgInfoPlate", "StageSelectFeatureModule", "RescueListNode", "UserFeatureGvg", "FeatureRivalInfoPopup",
+				"FeatureRivalContributeListNode", "FeatureContributionRewardPopup" }.Any(e.ToString().Contains));
+
+			// The win brought out the founder's own GvG rival (shown from the next answer on): the
+			// founder asks the guild for help; the button then says so, and a second tap sends nothing.
+			var rival = server.FindFeatureRival(server.FindUser(founder).Features[2].OwnRivalId);
+			Assert.NotNull(rival);
+			AtMyPageOf(founderPhone);
+			Run("tap " + Banner + "downButton");
+			Run("until Feature");
+			Run("tap " + Portal + "sortieButton");
+			Run("until QuestSelect");
+			var screen = Run("screen");
+			Assert.Contains(GvgPlate + "rivalInfoPlate/hpCurrentText: text \"4000\"", screen);
+			Assert.Contains(GvgPlate + "rescueRequestButton: button, interactable", screen);
+			Run("tap " + GvgPlate + "rescueRequestButton");
+			Assert.Contains(GvgPlate + "rescueRequestButton: button, not interactable", Run("screen"));
+			Assert.True(rival.IsRescuable);
+			int rescueRequests = server.Requests.Count(r => r.Path == "feature/gvgRescueRequest");
+			Run("tap " + GvgPlate + "rescueRequestButton");
+			Run("wait 10");
+			Assert.Equal(rescueRequests, server.Requests.Count(r => r.Path == "feature/gvgRescueRequest"));
+			gvgRanClean();
+
+			// The second member's rescue list shows the founder's rival; selected, its help starts.
+			const string Rescues = "Canvas1_PackageMain/QuestSelect/StageSelectWindow/featureModule/listRescue/scrollList/scrollRect/m_Content/";
+			const string RivalInfo = "Canvas4_ForeFront/FeatureRivalInfoPopup(Clone)/";
+			AtMyPageOf(secondPhone);
+			Run("tap " + Banner + "downButton");
+			Run("until Feature");
+			Run("tap " + Portal + "sortieButton");
+			Run("until QuestSelect");
+			Run("tap " + GvgPlate + "rescueListButton");
+			screen = Run("screen");
+			Assert.Contains(Rescues + "Node0/nickname: text \"" + server.FindUser(founder).Nickname + "\"", screen);
+			Assert.Contains(Rescues + "Node0/rivalName: text \"Rival 1\"", screen);
+			Run("tap " + Rescues + "Node0/button");
+			Run("tap " + GvgPlate + "rescueSelectButton");
+			screen = Run("screen");
+			Assert.Equal(rival.Id, server.FindUser(second).Features[2].RescueRivalId);
+			Assert.Contains(GvgPlate + "rivalInfoButton: button, interactable", screen);
+			gvgRanClean();
+			// The helper's win on the rival's stage: the damage is the rival unit's health (unit 900060's 8000 at round 52's rate 2500).
+			WinStage(Stages + "Node0/button");
+			Assert.Equal(2000, rival.Damage[second]);
+			Assert.Equal(2000, rival.DefeatedHealth);
+			Run("tap " + GvgPlate + "rivalInfoButton");
+			screen = Run("screen");
+			Assert.Contains(RivalInfo + "contributionList/scrollList/scrollRect/m_Content/Node0/userName: text \"" + server.FindUser(second).Nickname + "\"", screen);
+			Assert.Contains(RivalInfo + "healthText: text \"2000/4000\"", screen);
+			Run("tap FeatureRivalInfoPopup.OnClickClose");
+			// The help cancelled: in the list again, the helped rival's select button cancels.
+			Run("tap " + GvgPlate + "rescueListButton");
+			Run("tap " + GvgPlate + "rescueSelectButton");
+			screen = Run("screen");
+			Assert.Equal(0, server.FindUser(second).Features[2].RescueRivalId);
+			Assert.DoesNotContain(GvgPlate + "rivalInfoButton", screen);
+			gvgRanClean();
+
+			// The founder's win defeats the rival: its result shows both contributions; closed, the
+			// rival is done with (gvgDone) and its defeat's rewards show.
+			AtMyPageOf(founderPhone);
+			Run("tap " + Banner + "downButton");
+			Run("until Feature");
+			Run("tap " + Portal + "sortieButton");
+			Run("until QuestSelect");
+			WinStage(Stages + "Node0/button");
+			Assert.True(rival.IsDefeat);
+			Run("tap " + GvgPlate + "rivalResultButton");
+			screen = Run("screen");
+			Assert.Contains(RivalInfo + "contributionList/scrollList/scrollRect/m_Content/Node1/userName: text \"" + server.FindUser(founder).Nickname + "\"", screen);
+			Assert.Contains(RivalInfo + "healthText: text \"0/4000\"", screen);
+			int coins = server.FindUser(founder).FreeCoin;
+			Run("tap FeatureRivalInfoPopup.OnClickClose");
+			screen = Run("screen");
+			Assert.Contains("popups: FeatureContributionRewardPopup", screen);
+			Assert.Contains("FeatureContributionRewardPopup(Clone)/rewardText: text \"", screen);
+			Assert.Contains("×10\"", screen);
+			Assert.Equal(0, server.FindUser(founder).Features[2].OwnRivalId);
+			Assert.Equal(coins + 10, server.FindUser(founder).FreeCoin);
+			Assert.Contains(GvgPlate + "rescueListButton: button, interactable", screen);
+			// Mistake: the rescue list when no one asks for help: the code's message, no list.
+			Run("tap FeatureContributionRewardPopup.OnClickClose");
+			Run("tap " + GvgPlate + "rescueListButton");
+			screen = Run("screen");
+			Assert.Contains("popups: ConfirmPopup", screen);
+			Assert.DoesNotContain(Rescues, screen);
+			gvgRanClean();
 		}
 
 		/// <summary>Runs a class's tests in the order they are written.</summary>
