@@ -61,8 +61,9 @@ namespace Game.Tests.Jobs
 			for (int i = 0; i < 300 && server.Requests.Count(r => r.Path == "battle/win") == wins; i++) Run("wait 60");
 			Assert.True(server.Requests.Count(r => r.Path == "battle/win") > wins, "the battle was not won\n" + JobRun.Screen() + "\n" + JobRun.LogTail(30));
 			// The win's popups, then the feature's result (feature_result).
-			JobRun.UntilShown("prefabLevelUpParam(Clone)");
-			Run("tap BattleEffectLevelUpParam.OnClickOk");
+			// The level-up's panel shows only when the user's level rose (BattleEffectLevelUpParam.SetData).
+			for (int i = 0; i < 200 && !JobRun.Screen().Contains("prefabLevelUpParam(Clone)") && !JobRun.Screen().Contains("WinPopup"); i++) Run("wait 60");
+			if (JobRun.Screen().Contains("prefabLevelUpParam(Clone)")) Run("tap BattleEffectLevelUpParam.OnClickOk");
 			JobRun.UntilShown("WinPopup");
 			Run("tap WinPopup.OnClickOK");
 			JobRun.UntilShown("BonusPopup");
