@@ -321,10 +321,8 @@ namespace Game.Tests.Jobs
 			Assert.Equal(1, server.FindUser(founder).StageRecordOf(50101).ClearNum);
 			Assert.True(server.FindUser(founder).Features[2].TotalEp > gvgEp);
 
-			// No exception from the GvG plate's path (the GC plate's supply list throws on its own: gaps.md).
-			Action gvgRanClean = () => Assert.DoesNotContain(UnityEngine.EngineLoop.Exceptions, e => new[] {
-				"FeatureGvgInfoPlate", "StageSelectFeatureModule", "RescueListNode", "UserFeatureGvg", "FeatureRivalInfoPopup",
-				"FeatureRivalContributeListNode", "FeatureContributionRewardPopup" }.Any(e.ToString().Contains));
+			// Nothing the project's code threw on the way (the engine keeps it: EngineLoop.Exceptions).
+			Action ranClean = () => Assert.Empty(UnityEngine.EngineLoop.Exceptions);
 
 			// The win brought out the founder's own GvG rival (shown from the next answer on): the
 			// founder asks the guild for help; the button then says so, and a second tap sends nothing.
@@ -345,7 +343,7 @@ namespace Game.Tests.Jobs
 			Run("tap " + GvgPlate + "rescueRequestButton");
 			Run("wait 10");
 			Assert.Equal(rescueRequests, server.Requests.Count(r => r.Path == "feature/gvgRescueRequest"));
-			gvgRanClean();
+			ranClean();
 
 			// The second member's rescue list shows the founder's rival; selected, its help starts.
 			const string Rescues = "Canvas1_PackageMain/QuestSelect/StageSelectWindow/featureModule/listRescue/scrollList/scrollRect/m_Content/";
@@ -364,7 +362,7 @@ namespace Game.Tests.Jobs
 			screen = Run("screen");
 			Assert.Equal(rival.Id, server.FindUser(second).Features[2].RescueRivalId);
 			Assert.Contains(GvgPlate + "rivalInfoButton: button, interactable", screen);
-			gvgRanClean();
+			ranClean();
 			// The helper's win on the rival's stage: the damage is the rival unit's health (unit 900060's 8000 at round 52's rate 2500).
 			WinStage(Stages + "Node0/button");
 			Assert.Equal(2000, rival.Damage[second]);
@@ -380,7 +378,7 @@ namespace Game.Tests.Jobs
 			screen = Run("screen");
 			Assert.Equal(0, server.FindUser(second).Features[2].RescueRivalId);
 			Assert.DoesNotContain(GvgPlate + "rivalInfoButton", screen);
-			gvgRanClean();
+			ranClean();
 
 			// The founder's win defeats the rival: its result shows both contributions; closed, the
 			// rival is done with (gvgDone) and its defeat's rewards show.
@@ -410,7 +408,7 @@ namespace Game.Tests.Jobs
 			screen = Run("screen");
 			Assert.Contains("popups: ConfirmPopup", screen);
 			Assert.DoesNotContain(Rescues, screen);
-			gvgRanClean();
+			ranClean();
 		}
 
 		/// <summary>
