@@ -181,8 +181,10 @@ namespace Game.Tests.Jobs
 
 		/// <summary>
 		/// Feature: a third phone's user, in no guild, taps the GvG banner My page shows from the
-		/// server's features and gets the code's error, staying on My page. The founder goes from the banner to the GvG's Feature scene (the server's EP, rank and
-		/// guild), reads the guild's board there, buys a guild ability in the guild shop and comes back
+		/// server's features and gets the code's error, staying on My page, then founds a guild of its own.
+		/// The founder goes from the banner to the GvG's Feature scene (the server's EP, rank and guild, and
+		/// the match against the other guild), opens the feature's manual and the match's info, reads the
+		/// guild's board there, buys a guild ability in the guild shop and comes back
 		/// to the scene, whose ability list shows it, goes to the guild on My page, opens the guild's GC
 		/// area (its floor loaded on the server), and from the portal's sortie reaches the GvG stage's
 		/// sortie window.
@@ -205,6 +207,14 @@ namespace Game.Tests.Jobs
 			Run("tap ConfirmPopup.OnClickYesButton");
 			Assert.Contains("scene MyPage", Run("screen"));
 			Assert.Equal(0, UserData.OwnUser.guild_id);
+			// The loner then founds a guild: the GvG's other guild.
+			Run("tap MyPagePackage.OnClickFriendButton");
+			Run("tap TabButtonController.SelectTab 6 in " + Friend + "tabButtonController");
+			Run("type " + Friend + "guildEstablishModuleScript/guildNameInput/inputField Rivals");
+			Run("type " + Friend + "guildEstablishModuleScript/guildCommentInput/inputField Race us");
+			Run("tap GuildEstablishModule.OnClickEstablishButton");
+			Run("tap ConfirmPopup.OnClickYesButton");
+			Assert.Contains(server.Guilds, g => g.Name == "Rivals" && g.Members.Single().Uid == loner);
 
 			// The founder's GvG portal.
 			AtMyPageOf(founderPhone);
@@ -220,6 +230,19 @@ namespace Game.Tests.Jobs
 			Run("tap " + Portal + "guildBoardButton");
 			Assert.Contains("/messageText: text \"Hello riders\"", Run("screen"));
 			Run("tap GuildBoardPopup.OnClickClose");
+
+			// The portal's info: the feature's manual in the web view (the day's announcements, open in
+			// it since My page, are closed first); the GvG info: the day's match against the other guild.
+			Run("tap WebViewModule.OnClickCloseButton");
+			Run("tap " + Portal + "infoButton");
+			screen = Run("screen");
+			Assert.Contains(UnityEngine.Object.FindObjectsOfType<UI.Module.WebView.WebViewModule>(), w => w.Url.Contains("/webview/feature/manual?feature_id=2&"));
+			Run("tap WebViewModule.OnClickCloseButton");
+			Assert.Contains(Portal + "gvgInfo/targetGuind/name/text: text \"Rivals\"", screen);
+			Assert.Contains(Portal + "gvgInfo/targetGuind/rank: text \"2\"", screen);
+			Run("tap " + Portal + "gvgInfoButton");
+			Assert.Contains("popups: FeatureGvgInfoPopup", Run("screen"));
+			Run("tap FeatureGvgInfoPopup.OnClickClose");
 
 			// A guild ability from the guild shop; the shop goes back to the Feature scene.
 			int coins = server.FindUser(founder).FreeCoin;
