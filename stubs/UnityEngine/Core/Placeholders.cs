@@ -319,8 +319,7 @@ namespace UnityEngine
         }
 
         /// The class of the rows a list holder's own code takes from its untyped list, before it holds any: the
-        /// type argument of a generic method of the list's class that it calls (BgmListController's
-        /// GetList<Bgm>), when it is a project class and no engine object (not GetNodeList<ScrollSelectListNode>); else null.
+        /// row class a call of its names (CodedRow: BgmListController's GetList<Bgm>); else null.
         static Type CodedRowType(Type holder, Type listClass)
         {
             for (var t = holder; t != null && t != listClass && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
@@ -328,12 +327,20 @@ namespace UnityEngine
                     foreach (var op in Instructions(m))
                     {
                         if (op.Op != OpCodes.Call && op.Op != OpCodes.Callvirt) continue;
-                        var g = ResolveMethod(m, op.Operand) as MethodInfo;
-                        if (g == null || !g.IsGenericMethod || g.GetGenericArguments().Length != 1 || !(g.DeclaringType == listClass || listClass.IsSubclassOf(g.DeclaringType))) continue;
-                        var row = g.GetGenericArguments()[0];
-                        if (row.IsClass && !row.ContainsGenericParameters && !typeof(Object).IsAssignableFrom(row) && ProjectAssemblies().Contains(row.Assembly)) return row;
+                        var row = CodedRow(m, op.Operand, listClass);
+                        if (row != null) return row;
                     }
             return null;
+        }
+
+        /// The row class a call names: the type argument of a generic method of the list's class, when it is
+        /// a project class and no engine object (not GetNodeList<ScrollSelectListNode>); else null.
+        static Type CodedRow(MethodBase m, int operand, Type listClass)
+        {
+            var g = ResolveMethod(m, operand) as MethodInfo;
+            if (g == null || !g.IsGenericMethod || g.GetGenericArguments().Length != 1 || !(g.DeclaringType == listClass || listClass.IsSubclassOf(g.DeclaringType))) return null;
+            var row = g.GetGenericArguments()[0];
+            return row.IsClass && !row.ContainsGenericParameters && !typeof(Object).IsAssignableFrom(row) && ProjectAssemblies().Contains(row.Assembly) ? row : null;
         }
 
         /// The same, named by the code of an owner up the holder's parents, on the field holding the holder
@@ -356,10 +363,8 @@ namespace UnityEngine
                             {
                                 if (op.Op == OpCodes.Ldfld) loaded = ResolveField(m, op.Operand);
                                 if ((op.Op != OpCodes.Call && op.Op != OpCodes.Callvirt) || loaded == null || !fields.Contains(Key(loaded))) continue;
-                                var g = ResolveMethod(m, op.Operand) as MethodInfo;
-                                if (g == null || !g.IsGenericMethod || g.GetGenericArguments().Length != 1 || !(g.DeclaringType == listClass || listClass.IsSubclassOf(g.DeclaringType))) continue;
-                                var row = g.GetGenericArguments()[0];
-                                if (row.IsClass && !row.ContainsGenericParameters && !typeof(Object).IsAssignableFrom(row) && ProjectAssemblies().Contains(row.Assembly)) return row;
+                                var row = CodedRow(m, op.Operand, listClass);
+                                if (row != null) return row;
                             }
                         }
                     }
@@ -1404,20 +1409,27 @@ namespace UnityEngine
                 if (outer == part) continue;
                 var of = SerializedFields(outer.GetType()).FirstOrDefault(x => x.Name == field.Name && field.FieldType.IsAssignableFrom(x.FieldType));
                 if (of == null) continue;
-                var value = of.GetValue(outer) as Object;
-                if (value == null)
-                {
-                    string made;
-                    value = Value(of.FieldType, of.Name, of, outer, parts, outer.GetType().Name + "." + of.Name, out made) as Object;
-                    if (value == null) return false;
-                    of.SetValue(outer, value);
-                }
-                field.SetValue(part, value);
-                Note("shared " + part.GetType().FullName + "." + field.Name, part.GetType().Name + "." + field.Name + ": shown while it hides itself, so it is its owner's: "
-                    + outer.GetType().Name + "." + of.Name);
-                return true;
+                return OwnersPart(field, part, outer, of, parts, "shared " + part.GetType().FullName + "." + field.Name,
+                    part.GetType().Name + "." + field.Name + ": shown while it hides itself, so it is its owner's: " + outer.GetType().Name + "." + of.Name);
             }
             return false;
+        }
+
+        /// The part's field set to the owner's field's part, made for the owner if it has none yet; false when
+        /// none can be made.
+        static bool OwnersPart(FieldInfo field, Component part, Component outer, FieldInfo of, List<GameObject> parts, string key, string note)
+        {
+            var value = of.GetValue(outer) as Object;
+            if (value == null)
+            {
+                string made;
+                value = Value(of.FieldType, of.Name, of, outer, parts, outer.GetType().Name + "." + of.Name, out made) as Object;
+                if (value == null) return false;
+                of.SetValue(outer, value);
+            }
+            field.SetValue(part, value);
+            Note(key, note);
+            return true;
         }
 
         /// A part's field whose class's methods the part's code calls (FeatureGcInfoPlate's infoPlate.UpdateEp)
@@ -1445,18 +1457,8 @@ namespace UnityEngine
                     bool sets = CalledOn(outer.GetType(), of).Where(m => !used.Contains(m)).Any(m => Instructions(m).Any(op =>
                         op.Op == OpCodes.Stfld && ResolveField(m, op.Operand) is FieldInfo w && read.Contains(Key(w))));
                     if (!sets) continue;
-                    var value = of.GetValue(outer) as Object;
-                    if (value == null)
-                    {
-                        string made;
-                        value = Value(of.FieldType, of.Name, of, outer, parts, outer.GetType().Name + "." + of.Name, out made) as Object;
-                        if (value == null) return false;
-                        of.SetValue(outer, value);
-                    }
-                    field.SetValue(part, value);
-                    Note("owner's shown " + part.GetType().FullName + "." + field.Name, part.GetType().Name + "." + field.Name + ": its calls read what "
-                        + outer.GetType().Name + " sets on its " + of.Name + ", so it is that one");
-                    return true;
+                    return OwnersPart(field, part, outer, of, parts, "owner's shown " + part.GetType().FullName + "." + field.Name,
+                        part.GetType().Name + "." + field.Name + ": its calls read what " + outer.GetType().Name + " sets on its " + of.Name + ", so it is that one");
                 }
             }
             return false;
