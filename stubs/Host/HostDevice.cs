@@ -36,6 +36,12 @@
 //   until <SceneLabel> [frames]   runs frames until that scene's package is open and settled.
 //   restart                  the program closed and started anew on the same device (its folder:
 //                            the platform account and downloads it keeps), booted to the title.
+//   device <name>            the program closed and started on the device of that name, against the
+//                            same server, booted to the title: the first time a new phone (its own
+//                            folder beside the first device's, so a new platform account through the
+//                            boot), later that phone with its folder (account, downloads, settings),
+//                            as restart. The first device (the folder the program started on, or a
+//                            test's Begin on a folder no device names) is main (Devices).
 //   screen                   the screen read out: the scene and its package, the popups and modules
 //                            open, the BGM playing and the last SE, each active Text, InputField and
 //                            Toggle and each button with whether it is interactable, back to front, by path.
@@ -125,11 +131,12 @@ namespace HostStandIn
 				case "wait": Frames(Count(rest)); break;
 				case "until": Until(rest); break;
 				case "restart": Restart(); break;
+				case "device": Device(rest); break;
 				case "screen":
 					foreach (var line in Screen().TrimEnd('\n').Split('\n')) Print(line);
 					break;
 				case "maintenance": Maintenance(rest); break;
-				default: throw new HostDeviceException("unknown command '" + verb + "' (tap, drag, type, back, wait, until, restart, screen, maintenance)");
+				default: throw new HostDeviceException("unknown command '" + verb + "' (tap, drag, type, back, wait, until, restart, device, screen, maintenance)");
 			}
 			return output.ToString();
 		}
@@ -743,10 +750,41 @@ namespace HostStandIn
 		/// <summary>A new process's start on the device: the SDK's statics anew, the host's Begin on the same folder, the boot run.</summary>
 		static void Restart()
 		{
-			Sollevik.Service.Initialize();
-			HostStart.Begin(HostStart.RunFolder);
-			if (!HostStart.Run(RestartFrames)) throw new HostDeviceException("restart: the boot did not end (" + HostStart.StopReason + ")");
+			Start(HostStart.RunFolder, "restart");
 			Say("restarted: " + HostStart.StopReason);
+		}
+
+		static void Start(string folder, string command)
+		{
+			Sollevik.Service.Initialize();
+			HostStart.Begin(folder);
+			if (!HostStart.Run(RestartFrames)) throw new HostDeviceException(command + ": the boot did not end (" + HostStart.StopReason + ")");
+		}
+
+		// ---- device ----
+
+		/// <summary>The devices' folders by name: main, the folder the program started on, and the others beside it.</summary>
+		public static readonly Dictionary<string, string> Devices = new Dictionary<string, string>();
+
+		/// <summary>A new process's start on the named device: a new phone's own folder the first time (no account yet), later its folder.</summary>
+		static void Device(string name)
+		{
+			if (!Regex.IsMatch(name, @"^\w+$")) throw new HostDeviceException("device: a name of letters and digits, not '" + name + "'");
+			// The program started on a folder no device names (the program's start, a test's Begin): that device is main.
+			if (!Devices.ContainsValue(HostStart.RunFolder))
+			{
+				Devices.Clear();
+				Devices["main"] = HostStart.RunFolder;
+			}
+			string folder;
+			bool known = Devices.TryGetValue(name, out folder);
+			if (!known)
+			{
+				folder = Devices[name] = Devices["main"] + "-" + name;
+				if (Directory.Exists(folder)) Directory.Delete(folder, true);
+			}
+			Start(folder, "device " + name);
+			Say("device " + name + (known ? "" : " (a new phone)") + ", folder " + folder + ": started: " + HostStart.StopReason);
 		}
 
 		/// <summary>Frames the boot of a restart may take.</summary>

@@ -5,6 +5,7 @@
 // script command failed, 1 when the host itself failed.
 using System;
 using System.IO;
+using System.Linq;
 
 namespace HostStandIn
 {
@@ -22,7 +23,7 @@ namespace HostStandIn
 					else script = File.OpenText(arg);
 				}
 				if (args.Length == 0 && Console.IsInputRedirected) script = Console.In;
-				// A run folder of this process's own (removed at the end), so runs side by side do not share one.
+				// A run folder of this process's own (removed at the end, with the other devices' folders beside it), so runs side by side do not share one.
 				string folder = Path.Combine(Path.GetTempPath(), "game-host-run-" + Environment.ProcessId);
 				if (Directory.Exists(folder)) Directory.Delete(folder, true);
 				HostStart.Begin(folder);
@@ -30,7 +31,7 @@ namespace HostStandIn
 				Console.WriteLine("[host] boot ended: " + HostStart.StopReason + "; " + HostStart.Where());
 				bool scriptRan = script == null || HostDevice.RunScript(script);
 				HostStart.Server.Stop();
-				Directory.Delete(folder, true);
+				foreach (var device in HostDevice.Devices.Values.Append(folder).Distinct()) Directory.Delete(device, true);
 				return !scriptRan ? 3 : ended ? 0 : 2;
 			}
 			catch (Exception e)
