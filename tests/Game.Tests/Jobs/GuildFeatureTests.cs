@@ -25,20 +25,14 @@ namespace Game.Tests.Jobs
 		const string GvgPlate = "Canvas1_PackageMain/QuestSelect/StageSelectWindow/featureModule/typePaltes1/plate/";
 		const string GcPlate = "Canvas1_PackageMain/QuestSelect/StageSelectWindow/featureModule/typePaltes2/plate/";
 
-		/// <summary>The class's first user and phone (the guild's founder).</summary>
+		/// <summary>The class's first user, on the main phone (the guild's founder).</summary>
 		static long founder;
-		static string founderPhone;
-		/// <summary>The second user's phone, and that user.</summary>
-		static string secondPhone;
+		/// <summary>The second user, on the phone named second.</summary>
 		static long second;
 
 		public GuildFeatureTests(JobRun.AtMyPageFixture fixture)
 		{
-			if (founder == 0)
-			{
-				founder = fixture.Uid;
-				founderPhone = JobRun.Folder;
-			}
+			if (founder == 0) founder = fixture.Uid;
 		}
 
 		const string Areas = "Canvas1_PackageMain/QuestSelect/AreaSelectWindow/listAreas/scrollList/scrollRect/m_Content/";
@@ -79,12 +73,10 @@ namespace Game.Tests.Jobs
 			Run("until QuestSelect");
 		}
 
-		/// <summary>The program started anew on a phone used before, through the title to My page.</summary>
+		/// <summary>The program started on a phone used before (`device <name>`), through the title to My page.</summary>
 		static void AtMyPageOf(string phone)
 		{
-			Sollevik.Service.Initialize();
-			HostStart.Begin(phone);
-			Assert.True(HostStart.Run(3000), "the boot did not end: " + HostStart.Where());
+			Run("device " + phone);
 			Run("tap TitlePackage.OnTapScreen");
 			Run("tap ConfirmPopup.OnClickYesButton");
 			Run("until MyPage");
@@ -149,9 +141,8 @@ namespace Game.Tests.Jobs
 			Assert.True(server.FindUser(founder).TermBbsAccepted);
 
 			// A second phone makes the second user; the founder finds it by id and scouts it.
-			second = JobRun.AtMyPage();
-			secondPhone = JobRun.Folder;
-			AtMyPageOf(founderPhone);
+			second = JobRun.AtMyPage(device: "second");
+			AtMyPageOf("main");
 			Run("tap MyPagePackage.OnClickFriendButton");
 			Run("tap TabButtonController.SelectTab 4 in " + Friend + "tabButtonController");
 			Run("type " + Friend + "friendSearchModuleScript/textSearchID " + second);
@@ -162,7 +153,7 @@ namespace Game.Tests.Jobs
 			Assert.Contains(second, guild.Scouted);
 
 			// The second user sees the guild among the scouts.
-			AtMyPageOf(secondPhone);
+			AtMyPageOf("second");
 			Run("tap MyPagePackage.OnClickFriendButton");
 			Run("tap TabButtonController.SelectTab 7 in " + Friend + "tabButtonController");
 			const string Scouts = Friend + "guildScoutConfirmModuleScript/";
@@ -195,7 +186,7 @@ namespace Game.Tests.Jobs
 			var server = HostStart.Server;
 
 			// Mistake: no guild.
-			long loner = JobRun.AtMyPage();
+			long loner = JobRun.AtMyPage(device: "third");
 			Assert.Contains(server.Requests, r => r.Path == "quest/feature");
 			Assert.Equal(new[] { 1, 2, 3 }, server.FindUser(loner).Features.Keys.OrderBy(k => k));
 			// Each feature came with its user_feature (My page merges them: UserFeatureData.Merge).
@@ -217,7 +208,7 @@ namespace Game.Tests.Jobs
 			Assert.Contains(server.Guilds, g => g.Name == "Rivals" && g.Members.Single().Uid == loner);
 
 			// The founder's GvG portal.
-			AtMyPageOf(founderPhone);
+			AtMyPageOf("main");
 			Run("tap " + Banner + "downButton");
 			Run("until Feature");
 			screen = Run("screen");
@@ -266,7 +257,7 @@ namespace Game.Tests.Jobs
 			Run("tap " + Portal + "guildButton");
 			Run("until MyPage");
 			Assert.Contains(Friend + "guildInformationModuleScript/guildName: text \"" + guild.Name + "\"", Run("screen"));
-			AtMyPageOf(founderPhone);
+			AtMyPageOf("main");
 
 			// The guild's GC: its area loads the guild's floor (gcLoad), the first one on the server, whose name the GC plate makes the title.
 			int gcLoads = server.Requests.Count(r => r.Path == "feature/gcLoad");
@@ -278,7 +269,7 @@ namespace Game.Tests.Jobs
 			Assert.Contains(Stages + "Node0/title: text \"Stage 60101\"", screen);
 			Assert.Equal(gcLoads + 1, server.Requests.Count(r => r.Path == "feature/gcLoad"));
 			Assert.Equal(0, server.FindGcProgress(guild.Id, 3).FloorIndex);
-			AtMyPageOf(founderPhone);
+			AtMyPageOf("main");
 			Run("tap " + Banner + "downButton");
 			Run("until Feature");
 
@@ -306,7 +297,7 @@ namespace Game.Tests.Jobs
 		public void ARaidWinShowsTheFeatureResultAndBringsItsRival_AndAGvgRivalIsDefeatedWithAGuildMatesHelp()
 		{
 			var server = HostStart.Server;
-			long loner = JobRun.AtMyPage();
+			long loner = JobRun.AtMyPage(device: "fourth");
 			// The raid asks no guild: its first stage won, its rival comes out (met on the second stage).
 			Run("tap Canvas3_HeaderFooter/FooterMenu/battleButtonObject/button");
 			Run("until QuestSelect");
@@ -334,7 +325,7 @@ namespace Game.Tests.Jobs
 			Assert.Equal(starts, server.Requests.Count(r => r.Path == "battle/start"));
 
 
-			AtMyPageOf(founderPhone);
+			AtMyPageOf("main");
 			Run("tap " + Banner + "downButton");
 			Run("until Feature");
 			Run("tap " + Portal + "sortieButton");
@@ -351,7 +342,7 @@ namespace Game.Tests.Jobs
 			// founder asks the guild for help; the button then says so, and a second tap sends nothing.
 			var rival = server.FindFeatureRival(server.FindUser(founder).Features[2].OwnRivalId);
 			Assert.NotNull(rival);
-			AtMyPageOf(founderPhone);
+			AtMyPageOf("main");
 			Run("tap " + Banner + "downButton");
 			Run("until Feature");
 			Run("tap " + Portal + "sortieButton");
@@ -371,7 +362,7 @@ namespace Game.Tests.Jobs
 			// The second member's rescue list shows the founder's rival; selected, its help starts.
 			const string Rescues = "Canvas1_PackageMain/QuestSelect/StageSelectWindow/featureModule/listRescue/scrollList/scrollRect/m_Content/";
 			const string RivalInfo = "Canvas4_ForeFront/FeatureRivalInfoPopup(Clone)/";
-			AtMyPageOf(secondPhone);
+			AtMyPageOf("second");
 			Run("tap " + Banner + "downButton");
 			Run("until Feature");
 			Run("tap " + Portal + "sortieButton");
@@ -405,7 +396,7 @@ namespace Game.Tests.Jobs
 
 			// The founder's win defeats the rival: its result shows both contributions; closed, the
 			// rival is done with (gvgDone) and its defeat's rewards show.
-			AtMyPageOf(founderPhone);
+			AtMyPageOf("main");
 			Run("tap " + Banner + "downButton");
 			Run("until Feature");
 			Run("tap " + Portal + "sortieButton");
@@ -448,7 +439,7 @@ namespace Game.Tests.Jobs
 			var server = HostStart.Server;
 			const string Supplies = GcPlate + "listSupply/scrollList/scrollRect/m_Content/";
 			var guild = server.Guilds.Single(g => g.Members.Any(m => m.Uid == founder));
-			AtMyPageOf(founderPhone);
+			AtMyPageOf("main");
 			var user = server.FindUser(founder);
 			Run("tap Canvas3_HeaderFooter/FooterMenu/battleButtonObject/button");
 			Run("until QuestSelect");

@@ -9,6 +9,8 @@
 //                           bonus (the day's animation and reward popup touched away). It returns the
 //                           user's uid once My page stands open; JobRun.Uid, JobRun.Folder and
 //                           JobRun.Log (the host's log of the run) stay set.
+//   JobRun.AtMyPage(device: name)   the same on a new phone of that name (the device command
+//                           `device <name>`; the class's first device is main), against the same server.
 //   JobRun.Restart()        starts the program anew on the same device (its folder: its account
 //                           and downloads kept) and boots it to the title.
 //   JobRun.Run(command)     one device command (HostDevice.Run), JobRun.Screen() the read-out.
@@ -114,14 +116,16 @@ namespace Game.Tests.Jobs
 			"tap ItemConfirmPopup.OnClickScreen",
 		};
 
-		public static string Folder { get; private set; }
+		/// <summary>The folder of the device the program runs on.</summary>
+		public static string Folder { get { return HostStart.RunFolder; } }
 		public static long Uid { get; private set; }
 		public static StringBuilder Log { get; private set; }
 
-		/// <summary>A new device through the tutorial to My page; the user's uid.</summary>
-		public static long AtMyPage(Action<string> atStage = null)
+		/// <summary>A new device (or the new phone of that name: `device <name>`) through the tutorial to My page; the user's uid.</summary>
+		public static long AtMyPage(Action<string> atStage = null, string device = null)
 		{
-			Boot(Path.Combine(Path.GetTempPath(), "job-run-" + Guid.NewGuid().ToString("N")), true);
+			if (device == null) Boot(Path.Combine(Path.GetTempPath(), "job-run-" + Guid.NewGuid().ToString("N")), true);
+			else Run("device " + device);
 			Uid = UserData.OwnUser.uid;
 			foreach (var line in TutorialScript)
 			{
@@ -149,7 +153,6 @@ namespace Game.Tests.Jobs
 
 		static void Boot(string folder, bool newDevice)
 		{
-			Folder = folder;
 			Log = new StringBuilder();
 			var log = Log;
 			HostStart.Log = line => { lock (log) log.AppendLine(line); };

@@ -267,10 +267,9 @@ namespace Game.Tests.Jobs
 		[Fact]
 		public void FriendsRecommendAnotherUserToFollowAndUnfollowFindHimByIdAndAnEmptySearchIdAsksForOne()
 		{
-			// The user to find: the one this program made; a second phone makes the one who looks.
+			// The user to find: the one this program made (the main phone); a second phone makes the one who looks.
 			var other = User;
-			string otherPhone = JobRun.Folder;
-			JobRun.AtMyPage();
+			JobRun.AtMyPage(device: "second");
 			var user = User;
 			Assert.NotEqual(other.Uid, user.Uid);
 
@@ -313,7 +312,7 @@ namespace Game.Tests.Jobs
 			Run("tap FriendPopup.OnClickClose");
 
 			// The other user's phone: his followers tab shows the user.
-			JobRun.Restart(otherPhone);
+			Run("device main");
 			Run("tap TitlePackage.OnTapScreen");
 			if (Screen().Contains("popups: ConfirmPopup")) Run("tap ConfirmPopup.OnClickYesButton");
 			Run("until MyPage");

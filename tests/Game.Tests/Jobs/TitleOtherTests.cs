@@ -237,10 +237,7 @@ namespace Game.Tests.Jobs
 			Assert.Contains("passwordLabel: text \"abc123\"", shown);
 
 			// A new device: its boot makes a guest user of its own.
-			HostStart.Log = s => { };
-			Sollevik.Service.Initialize();
-			HostStart.Begin(Path.Combine(Path.GetTempPath(), "game-inherit-test-" + Guid.NewGuid().ToString("N")));
-			Assert.True(HostStart.Run(3000), HostStart.StopReason);
+			JobRun.Run("device second");
 			long guest = UserData.OwnUser.uid;
 			Assert.NotEqual(issuer, guest);
 
