@@ -35,12 +35,16 @@
 //   wait <frames>            runs that many frames.
 //   until <SceneLabel> [frames]   runs frames until that scene's package is open and settled.
 //   restart                  the program closed and started anew on the same device (its folder:
-//                            the platform account and downloads it keeps), booted to the title.
+//                            the platform account, downloads and stored settings (PlayerPrefs) it
+//                            keeps), booted to the title.
 //   screen                   the screen read out: the scene and its package, the popups and modules
 //                            open, the BGM playing and the last SE, each active Text, InputField and
 //                            Toggle and each button with whether it is interactable, back to front, by path.
 //   maintenance on|off       the server's operators start or end a maintenance (HostStart.Server.Maintenance):
 //                            meanwhile the server refuses the API requests.
+//   support reset-token      the platform's support issues a reset token for the device's account (the
+//                            account of its last sign-in: SollevikNative.IssueResetToken); the next
+//                            sign-in carries it (after restart the title asks, ResetTokenPopup).
 // The log (HostStart.Log) names each command, each scene change, what the command did and each cue
 // the CRI stand-in plays (from the first command on);
 // HostStart's report adds the packages opened, the server's requests and the frame loop's exceptions.
@@ -129,7 +133,8 @@ namespace HostStandIn
 					foreach (var line in Screen().TrimEnd('\n').Split('\n')) Print(line);
 					break;
 				case "maintenance": Maintenance(rest); break;
-				default: throw new HostDeviceException("unknown command '" + verb + "' (tap, drag, type, back, wait, until, restart, screen, maintenance)");
+				case "support": Support(rest); break;
+				default: throw new HostDeviceException("unknown command '" + verb + "' (tap, drag, type, back, wait, until, restart, screen, maintenance, support)");
 			}
 			return output.ToString();
 		}
@@ -769,6 +774,17 @@ namespace HostStandIn
 			if (rest != "on" && rest != "off") throw new HostDeviceException("maintenance: on or off, not '" + rest + "'");
 			HostStart.Server.Maintenance = rest == "on";
 			Say("maintenance " + rest + ": the server " + (rest == "on" ? "refuses the API requests" : "answers again"));
+		}
+
+		// ---- the platform's support ----
+
+		static void Support(string rest)
+		{
+			if (rest != "reset-token") throw new HostDeviceException("support: reset-token, not '" + rest + "'");
+			var session = Sollevik.SollevikNative.CurrentSession;
+			if (session == null) throw new HostDeviceException("support reset-token: no account has signed in on the device");
+			Sollevik.SollevikNative.IssueResetToken(session.Guid);
+			Say("support reset-token: the platform holds a reset token for the device's account " + session.Guid + "; its next sign-in carries it");
 		}
 
 		// ---- sound ----

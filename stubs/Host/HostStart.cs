@@ -53,7 +53,8 @@ namespace HostStandIn
 		public static int StallFrames = 600;
 
 		/// <summary>
-		/// Starts the server (once per process), resets the engine to runFolder and loads the
+		/// Starts the server (once per process), resets the engine to runFolder (a folder used before
+		/// keeps what the device stored there: its account, downloads and PlayerPrefs) and loads the
 		/// "first scene": the manager prefabs and the GameManager object.
 		/// </summary>
 		public static void Begin(string runFolder)
@@ -66,13 +67,17 @@ namespace HostStandIn
 			}
 			Directory.CreateDirectory(runFolder);
 			RunFolder = runFolder;
+			// A new process: the asset bundle manager and the sound loader start uninitialized, as the
+			// version checks leave them on a new version (their statics hold what the last run loaded).
+			AssetBundleManager.ResetInitialized();
+			AssetBundleManager.UnloadAssetBundleAll();
+			typeof(App.AdxAssetLoader).GetProperty("IsInitialized").SetValue(null, false);
 			EngineLoop.Reset(runFolder);
 			// The platform SDK's settings file, a text asset of the build's Resources.
 			EngineLoop.AddResource(Sollevik.ConfigUtility.SdkConfigResource, new TextAsset(Sollevik.SollevikNative.ConfigJson));
 			// The player the game is built for (its platform SDK factory is the Android one).
 			Application.platform = RuntimePlatform.Android;
 			Log("[host] Application.platform = " + Application.platform);
-			PlayerPrefs.DeleteAll();
 			StopReason = string.Empty;
 			seenExceptions = 0;
 			lastSequence = InitializeSequence.Sequence.None;
