@@ -28,7 +28,7 @@ namespace Game.Tests.Jobs
 			return Path.Combine(Path.GetTempPath(), "game-title-test-" + Guid.NewGuid().ToString("N"));
 		}
 
-		/// <summary>Starts the program on the device's folder (a folder used before: the same device started again) and runs the boot to the title.</summary>
+		/// <summary>Starts the program on the device's folder and runs the boot to the title.</summary>
 		static void Start(string device)
 		{
 			HostStart.Log = s => { };
@@ -50,14 +50,14 @@ namespace Game.Tests.Jobs
 
 		/// <summary>
 		/// Options on the title: a BGM step down and the AP push switch off are sent on close, the
-		/// server keeps them for the user, and user/load hands them back at the next start.
+		/// server keeps them for the user, and user/load hands them back at the next start, whose
+		/// options show the volume the device kept.
 		/// </summary>
 		[Fact]
 		public void TitleOptionsAreKeptForTheUser()
 		{
 			Sollevik.SollevikNative.Reset();
-			string device = NewDevice();
-			Start(device);
+			Start(NewDevice());
 			long uid = UserData.OwnUser.uid;
 
 			HostDevice.Run("tap TitlePackage.OnOpenOption");
@@ -72,27 +72,37 @@ namespace Game.Tests.Jobs
 			Assert.Equal(0, option["push_ap"]);
 			Assert.Equal(1, option["push_system"]);
 
-			Start(device);
+			HostDevice.Run("restart");
 			Assert.Equal(uid, UserData.OwnUser.uid);
 			Assert.Equal(49, UserData.OwnUser.option.bgm);
 			Assert.Equal(0, UserData.OwnUser.option.push_ap);
+			HostDevice.Run("tap TitlePackage.OnOpenOption");
+			Assert.Contains("sliderButtonLRBGM/textNum: text \"49\"", HostDevice.Run("screen"));
 		}
 
 		/// <summary>
-		/// A reset token the platform holds for the device's account: the title asks, Yes resets it
-		/// through the SDK and user/reset, and the account starts over with a new user.
+		/// A reset token the platform's support issues for the device's account: at the next start
+		/// the title asks; No goes on with the user (the token still pending, the start after asks
+		/// again), Yes resets it through the SDK and user/reset, and the account starts over with a
+		/// new user.
 		/// </summary>
 		[Fact]
 		public void ResetTokenStartsTheAccountOverWithANewUser()
 		{
 			Sollevik.SollevikNative.Reset();
-			string device = NewDevice();
-			Start(device);
+			Start(NewDevice());
 			long before = UserData.OwnUser.uid;
 			string guid = Sollevik.SollevikNative.CurrentSession.Guid;
-			Sollevik.SollevikNative.IssueResetToken(guid);
+			HostDevice.Run("support reset-token");
 
-			Start(device);
+			HostDevice.Run("restart");
+			Assert.Contains("popups: ResetTokenPopup", HostDevice.Run("screen"));
+			HostDevice.Run("tap ResetTokenPopup.OnClickNo");
+			ScreenShows("touchScreenButton: button, interactable");
+			Assert.Equal(before, UserData.OwnUser.uid);
+			Assert.Equal(before, HostStart.Server.FindAccount(guid).Uid);
+
+			HostDevice.Run("restart");
 			Assert.Contains("popups: ResetTokenPopup", HostDevice.Run("screen"));
 			HostDevice.Run("tap ResetTokenPopup.OnClickYes");
 			ScreenShows("touchScreenButton: button, interactable");
