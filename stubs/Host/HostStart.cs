@@ -1,11 +1,13 @@
 // The host stand-in: does Unity's part of loading the first scene, and no more (not Unity, not game
 // code). Unity would load the start scene, in which GameManager holds its manager prefabs and its
-// startScene, and run the frame loop. Here: the engine stand-in is reset to a run folder, the
-// game-server stand-in is started on 127.0.0.1, the manager prefabs are placeholder prefabs of the
-// project's own classes (their art fields blank, Placeholders), GameManager is instantiated from a
-// prefab holding them (so Awake sees the fields set, as after a scene load), and EngineLoop frames
-// run until the boot ends or a frame limit passes. SceneManager opens the start scene's packages
-// from its startScene; the Title package's OnCreate makes the boot calls.
+// startScene, and run the frame loop. Here: the engine stand-in is reset to a run folder (a device's
+// folder keeps its PlayerPrefs; the asset bundle manager and sound loader start uninitialized, as in
+// a new process), the game-server stand-in is started on 127.0.0.1, the manager prefabs are
+// placeholder prefabs of the project's own classes (their art fields blank, Placeholders),
+// GameManager is instantiated from a prefab holding them (so Awake sees the fields set, as after a
+// scene load), and EngineLoop frames run until the boot ends or a frame limit passes. SceneManager
+// opens the start scene's packages from its startScene; the Title package's OnCreate makes the boot
+// calls.
 // GameManager.Initialize turns the game's log off (Debug.logger.logEnabled = false), so the host
 // prints what it sees: each placeholder made, the server's requests, each package SceneManager
 // opens, InitializeSequence's steps and their results, the exceptions the frame loop caught, and
