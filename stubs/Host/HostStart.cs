@@ -1,11 +1,13 @@
 // The host stand-in: does Unity's part of loading the first scene, and no more (not Unity, not game
 // code). Unity would load the start scene, in which GameManager holds its manager prefabs and its
-// startScene, and run the frame loop. Here: the engine stand-in is reset to a run folder, the
-// game-server stand-in is started on 127.0.0.1, the manager prefabs are placeholder prefabs of the
-// project's own classes (their art fields blank, Placeholders), GameManager is instantiated from a
-// prefab holding them (so Awake sees the fields set, as after a scene load), and EngineLoop frames
-// run until the boot ends or a frame limit passes. SceneManager opens the start scene's packages
-// from its startScene; the Title package's OnCreate makes the boot calls.
+// startScene, and run the frame loop. Here: the engine stand-in is reset to a run folder (a device's
+// folder keeps its PlayerPrefs; the asset bundle manager and sound loader start uninitialized, as in
+// a new process), the game-server stand-in is started on 127.0.0.1, the manager prefabs are
+// placeholder prefabs of the project's own classes (their art fields blank, Placeholders),
+// GameManager is instantiated from a prefab holding them (so Awake sees the fields set, as after a
+// scene load), and EngineLoop frames run until the boot ends or a frame limit passes. SceneManager
+// opens the start scene's packages from its startScene; the Title package's OnCreate makes the boot
+// calls.
 // GameManager.Initialize turns the game's log off (Debug.logger.logEnabled = false), so the host
 // prints what it sees: each placeholder made, the server's requests, each package SceneManager
 // opens, InitializeSequence's steps and their results, the exceptions the frame loop caught, and
@@ -53,7 +55,8 @@ namespace HostStandIn
 		public static int StallFrames = 600;
 
 		/// <summary>
-		/// Starts the server (once per process), resets the engine to runFolder and loads the
+		/// Starts the server (once per process), resets the engine to runFolder (a folder used before
+		/// keeps what the device stored there: its account, downloads and PlayerPrefs) and loads the
 		/// "first scene": the manager prefabs and the GameManager object.
 		/// </summary>
 		public static void Begin(string runFolder)
@@ -66,13 +69,17 @@ namespace HostStandIn
 			}
 			Directory.CreateDirectory(runFolder);
 			RunFolder = runFolder;
+			// A new process: the asset bundle manager and the sound loader start uninitialized, as the
+			// version checks leave them on a new version (their statics hold what the last run loaded).
+			AssetBundleManager.ResetInitialized();
+			AssetBundleManager.UnloadAssetBundleAll();
+			typeof(App.AdxAssetLoader).GetProperty("IsInitialized").SetValue(null, false);
 			EngineLoop.Reset(runFolder);
 			// The platform SDK's settings file, a text asset of the build's Resources.
 			EngineLoop.AddResource(Sollevik.ConfigUtility.SdkConfigResource, new TextAsset(Sollevik.SollevikNative.ConfigJson));
 			// The player the game is built for (its platform SDK factory is the Android one).
 			Application.platform = RuntimePlatform.Android;
 			Log("[host] Application.platform = " + Application.platform);
-			PlayerPrefs.DeleteAll();
 			StopReason = string.Empty;
 			seenExceptions = 0;
 			lastSequence = InitializeSequence.Sequence.None;
