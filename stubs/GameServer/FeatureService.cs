@@ -310,7 +310,7 @@ namespace GameServerStandIn
 				{ "rescue_gvg_rival_id", f.RescueRivalId }, { "rescue_count", RescueCount(u, f) },
 				{ "pop_rival_count", f.PopRivalCount }, { "pop_rival_id", 0 },
 				{ "use_rival_pop_type", guild == null ? null : guild.UseRivalPopType }, { "guild_member_type", member == null ? null : member.Type },
-				{ "round", type == "gvg" && guild != null ? GvgRoundRow(f.FeatureId) : null },
+				{ "round", type == "gvg" ? GvgRoundRow(f.FeatureId) : null },
 				{ "match", type == "gvg" && guild != null ? GvgMatchRow(guild, f.FeatureId) : null },
 				{ "feature_gvg_rival_pops", null },
 				{ "floor", type == "gc" && guild != null ? GcFloorRow(f.FeatureId, GcProgressOf(guild, f.FeatureId)) : null },

@@ -1,7 +1,7 @@
 // Game-server stand-in, master service: the master tables master/loadall/<table> answers, read from
 // Data/master.json (table name -> rows, with the field names of the client's App.Model classes). The
 // same file holds the server-only tables the other services answer from (battle, round, mission,
-// stage_reward, gashas, patrol, login_bonus, achievement, shop, new_user, tutorial_user, ...).
+// stage_reward, gashas, patrol, login_bonus, achievement, shop, new_user, new_user_present, tutorial_user, ...).
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

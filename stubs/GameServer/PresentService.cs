@@ -1,6 +1,7 @@
 // Game-server stand-in, present service: the user's present box (present/list, present/receiveOne,
-// present/receiveAll). The services put rewards in it with AddPresent (the login bonus, achievements...);
-// receiving one delivers it to the user's state and answers the client's ResponseReceivable.
+// present/receiveAll). The services put rewards in it with AddPresent (the login bonus, achievements...),
+// and a new user finds master.json's new_user_present rows in it; receiving one delivers it to the
+// user's state and answers the client's ResponseReceivable.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -80,6 +81,12 @@ namespace GameServerStandIn
 			presentRefusals[PresentRewardMedal] = (u, id, n) => u.Medal + n > PresentConstant("user_medal_max") ? "medal max" : null;
 			presentDeliveries[PresentRewardMedal] = (u, id, n, r) => { u.Medal += n; r.Medal += n; };
 			presentDeliveries[PresentRewardAp] = (u, id, n, r) => { RecoverAp(u); u.Ap += n; r.Ap = true; };
+			// A new user's box holds new_user_present's presents (the medals the shop's BGM costs).
+			onNewUser.Add(u =>
+			{
+				foreach (var row in Masters["new_user_present"])
+					AddPresent(u, Convert.ToInt32(row["type"]), Convert.ToInt64(row["id"]), Convert.ToInt32(row["count"]), (string)row["message"]);
+			});
 		}
 
 		/// <summary>Puts a reward in the user's present box and tells the user by a broadcast.</summary>
