@@ -87,7 +87,7 @@ namespace Game.Tests.Jobs
 		/// <summary>
 		/// Job 3: the shop lists the server's items; buying the box and key charges and delivers on the
 		/// server; the start-dash rider's buy button is disabled while the coins are short (the mistake),
-		/// as is the BGM's with no medals; a coin purchase goes through the age check to the store's
+		/// as is the BGM's with no medals; the present box's medals buy the BGM, once; a coin purchase goes through the age check to the store's
 		/// product list and the billing stand-in's unpaid answer: the error popup, and no coin added.
 		/// </summary>
 		[Fact]
@@ -133,7 +133,7 @@ namespace Game.Tests.Jobs
 			Run("tap ShopPurchaseConfirmPopup.OnClickClose");
 			Run("tap ShopStartDashUnitPopup.OnClickClose");
 
-			// The medal tab's BGM: the new user has no medals (no data gives any yet), so its buy button is disabled too.
+			// The medal tab's BGM: the new user's medals still wait in the present box, so its buy button is disabled too.
 			Run("tap Canvas1_PackageMain/Shop/tabButtonController/tabButtons1/button");
 			Assert.Contains(ShopRows + "Node1/titleLabel/text: text \"Shop 5\"", Screen());
 			Run("tap " + ShopRows + "Node1/button");
@@ -141,6 +141,35 @@ namespace Game.Tests.Jobs
 			Assert.Contains("popups: ShopBgmConfirmPopup", screen);
 			Assert.Contains("ShopBgmConfirmPopup(Clone)/purchaseButton: button, not interactable", screen);
 			Assert.Equal(0, u.Medal);
+			Run("tap ShopBgmConfirmPopup.OnClickClose");
+
+			// The medals received from My page's present box (the Other tab) buy the BGM, once.
+			var medals = u.Presents.Single(p => p.RewardType == 12);
+			Run("tap Canvas3_HeaderFooter/FooterMenu/commandButtonObject/button");
+			Run("until MyPage");
+			Run("tap MyPagePackage.OnClickPresentButton");
+			Run("tap TabButtonController.SelectTab 5");
+			var row = Screen().Split('\n').Single(l => l.EndsWith("/messageText: text \"" + medals.Message + "\""));
+			Run("tap " + row.Trim().Substring(0, row.Trim().IndexOf("/messageText")) + "/receiveButton");
+			Run("tap PresentReceivePopup.OnClickConfirm");
+			Run("tap PresentPopup.OnClickClose");
+			Assert.Equal(medals.Count, u.Medal);
+			Assert.Equal(medals.Count, UserData.OwnUser.medal);
+			ToGasha();
+			Run("tap GashaPackage.OnClickShop");
+			Run("until Shop");
+			Run("tap Canvas1_PackageMain/Shop/tabButtonController/tabButtons1/button");
+			Run("tap " + ShopRows + "Node1/button");
+			Assert.Contains("ShopBgmConfirmPopup(Clone)/purchaseButton: button, interactable", Screen());
+			Run("tap ShopBgmConfirmPopup.OnClickPurchase");
+			Assert.Contains("popups: ShopPurchaseResultPopup", Screen());
+			Assert.Equal(medals.Count - 5, u.Medal);
+			Assert.Contains(3, u.Bgms);
+			Run("tap ShopPurchaseResultPopup.OnClickOK");
+			// The mistake again: a second buy of the BGM held, with the medals spent.
+			Run("tap " + ShopRows + "Node1/button");
+			Assert.Contains("ShopBgmConfirmPopup(Clone)/purchaseButton: button, not interactable", Screen());
+			Assert.Equal(purchases + 2, Requests("shop/purchase"));
 			Run("tap ShopBgmConfirmPopup.OnClickClose");
 
 			// Coins for money: the age check, the store's products (user/load's paycoins), a product

@@ -181,7 +181,8 @@ namespace Game.Tests.Jobs
 
 		/// <summary>
 		/// Feature: a third phone's user, in no guild, taps the GvG banner My page shows from the
-		/// server's features and gets the code's error, staying on My page, then founds a guild of its own.
+		/// server's features and gets the code's not-in-a-guild error, staying on My page, then founds a guild
+		/// of its own, and the same banner goes on to its GvG portal.
 		/// The founder goes from the banner to the GvG's Feature scene (the server's EP, rank and guild, and
 		/// the match against the other guild), opens the feature's manual and the match's info, reads the
 		/// guild's board there, buys a guild ability in the guild shop and comes back
@@ -200,7 +201,10 @@ namespace Game.Tests.Jobs
 			Assert.Equal(new[] { 1, 2, 3 }, server.FindUser(loner).Features.Keys.OrderBy(k => k));
 			// Each feature came with its user_feature (My page merges them: UserFeatureData.Merge).
 			Assert.DoesNotContain(UnityEngine.EngineLoop.Exceptions, e => e.ToString().Contains("UserFeatureData"));
-			Run("tap " + Banner + "upButton");
+			// The plate counts down the day's round (the server sends it to all), so the down button's
+			// popup is DoClickButton's not-in-a-guild one, not the not-open one of a day without a round.
+			Assert.Contains(Banner + "timer/label: text \"", Run("screen"));
+			Run("tap " + Banner + "downButton");
 			var screen = Run("screen");
 			Assert.Contains("scene MyPage", screen);
 			Assert.Contains("ConfirmPopup", screen);
@@ -215,6 +219,11 @@ namespace Game.Tests.Jobs
 			Run("tap GuildEstablishModule.OnClickEstablishButton");
 			Run("tap ConfirmPopup.OnClickYesButton");
 			Assert.Contains(server.Guilds, g => g.Name == "Rivals" && g.Members.Single().Uid == loner);
+			// Its banner now goes on to the GvG portal, without a restart.
+			Run("tap FriendPopup.OnClickClose");
+			Run("tap " + Banner + "downButton");
+			Run("until Feature");
+			Assert.Contains(Portal + "gvgInfo/ownGuind/name/text: text \"Rivals\"", Run("screen"));
 
 			// The founder's GvG portal.
 			AtMyPageOf(founderPhone);
