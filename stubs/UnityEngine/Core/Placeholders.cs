@@ -14,18 +14,23 @@
 //     growth tree choices; where the choice's part is of an abstract class, one for each value a class below
 //     it is named for, holding that class: FeatureGvgInfoPlate for Gvg), as many as a list of fixed size where the code requires its parts to match it
 //     (MatchedCount: EmblemIcons' four slot icons), and an array the class's initializer sized full (one
-//     it made empty is blank);
+//     it made empty is blank); a list of values (colours, numbers) whose items the code takes by index,
+//     itself or through a copy it hands to a method that does, holds one blank value, a colour white, a
+//     tint that leaves the art as it is (IndexedValues: RiderEvolutionPlayPackage's itemColors);
 //     of the engine's own components, a ScrollRect's content; a Text the code reads and never sets is the
 //     text component of an input field (ShowsTyped: a user types what it shows);
 //     a component field's part is of the class below the declared one that the code shows (HeldClass): the
 //     one the owner's code casts it to, else the one whose name shares the owner's own words
 //     (EvolveUnitSelectModule's list is a UnitEvolveSelectListController);
 //     a field hidden from the inspector ([HideInInspector]) holds no part: a reference stays unset, a list empty;
+//     nor does a field of a class of the project that no code reads or sets (Used: one made would run as
+//     a copy of its own, as a popup's battlePackage a second battle's header);
 //     a part's field that its code shows after hiding the part itself is its owner's field of that name
 //     (SharedPart: a scout module hands over to FriendPopup's guildInformationMenu, a sibling); a part's
 //     field whose calls read what only another method of its class sets, one the part never calls but an
 //     owner calls on its own field of that class, is that owner's (OwnersShownPart: FeatureGcInfoPlate's
-//     infoPlate is StageSelectFeatureModule's commonPlate, which the module shows);
+//     infoPlate is StageSelectFeatureModule's commonPlate, which the module shows); a part made so for the
+//     owner is one of the owner's parts, and comes alive in the scene as the owner's do (OwnersPart);
 //   - the values the code's own use fixes: an int bounding a pool of copies of its prefab holds
 //     PooledCopies; a class whose own code enables it starts disabled; a part's bool named for taking
 //     touches (isSelectable) is true where its owner's code hands it a touch handler (TouchedPart); a part
@@ -64,11 +69,14 @@ namespace UnityEngine
         /// The components whose fields are being filled, outermost first: a field of one of their types
         /// refers back to it instead of making another (a part's reference to its owner).
         static readonly List<Component> s_Filling = new List<Component>();
+        /// The parts made for each of them (s_Filling's order): a part made for an owner joins the owner's.
+        static readonly List<List<GameObject>> s_FillingParts = new List<List<GameObject>>();
 
         internal static void ResetState()
         {
             s_Logged.Clear();
             s_Filling.Clear();
+            s_FillingParts.Clear();
             s_CopiedAtRoot.Clear();
         }
 
@@ -650,6 +658,51 @@ namespace UnityEngine
             return s_Wired.Contains(Key(field)) && !s_Appended.Contains(Key(field));
         }
 
+        // ---- lists of values the code takes by index ----
+
+        static HashSet<(Module, int)> s_IndexedValues;
+
+        /// True for a list or array of values (colours, numbers) whose items the code takes by index
+        /// (list[i], array[i]), itself or through its copy (ToArray) or a method of the project it hands
+        /// either to that takes that argument so (RiderEvolutionPlayPackage's itemColors, as
+        /// ArousalBranchPlayer's cardColors[i]): the prefab holds at least one. Found from the methods' IL.
+        static bool IndexedValues(FieldInfo field)
+        {
+            if (s_IndexedValues == null)
+            {
+                s_IndexedValues = new HashSet<(Module, int)>();
+                foreach (var m in ProjectMethods())
+                {
+                    var ops = Instructions(m);
+                    for (int i = 0; i < ops.Count; i++)
+                        if (ops[i].Op == OpCodes.Ldfld && ResolveField(m, ops[i].Operand) is FieldInfo f && ElementType(f.FieldType) is Type e && e.IsValueType
+                            && TakenByIndex(m, ops, i, 3)) s_IndexedValues.Add(Key(f));
+                }
+            }
+            return s_IndexedValues.Contains(Key(field));
+        }
+
+        /// True when the list or array that ops[at] pushes is taken by index (an element load, a List's
+        /// indexer), or its copy (ToArray) is, or it is an argument of a project method (up to depth calls
+        /// deep) that takes that argument so.
+        static bool TakenByIndex(MethodBase method, List<Instruction> ops, int at, int depth)
+        {
+            MethodBase called;
+            int slot;
+            int j = Consumer(method, ops, at, out called, out slot);
+            if (j < 0) return false;
+            if (ops[j].Op.Name.StartsWith("ldelem")) return slot == 0;
+            if (called == null || slot < 0) return false;
+            if (called.DeclaringType != null && called.DeclaringType.IsGenericType && called.DeclaringType.GetGenericTypeDefinition() == typeof(List<>))
+                return slot == 0 && (called.Name == "get_Item" || (called.Name == "ToArray" && TakenByIndex(method, ops, j, depth)));
+            if (depth == 0 || !ProjectAssemblies().Contains(called.Module.Assembly) || (ops[j].Op != OpCodes.Newobj && !called.IsStatic && slot == 0)) return false;
+            int argument = ops[j].Op == OpCodes.Newobj ? slot + 1 : slot;
+            var calleeOps = Instructions(called);
+            for (int k = 0; k < calleeOps.Count; k++)
+                if (Argument(calleeOps[k]) == argument && TakenByIndex(called, calleeOps, k, depth - 1)) return true;
+            return false;
+        }
+
         // ---- lists the code takes an element of through a query ----
 
         static HashSet<(Module, int)> s_Queried;
@@ -873,6 +926,24 @@ namespace UnityEngine
                 }
             }
             return s_Optional.Contains(Key(field));
+        }
+
+        static HashSet<(Module, int)> s_Used;
+
+        /// True for a field some method of the project reads or sets. A part of a class of the project held in
+        /// a field no code uses is not known (nothing tells what the prefab put there), and one made would
+        /// run as a copy of its own (a popup's battlePackage, a second battle's header): a placeholder leaves
+        /// it unset.
+        static bool Used(FieldInfo field)
+        {
+            if (s_Used == null)
+            {
+                s_Used = new HashSet<(Module, int)>();
+                foreach (var m in ProjectMethods())
+                    foreach (var op in Instructions(m))
+                        if ((op.Op == OpCodes.Ldfld || op.Op == OpCodes.Ldflda || op.Op == OpCodes.Stfld) && ResolveField(m, op.Operand) is FieldInfo f) s_Used.Add(Key(f));
+            }
+            return s_Used.Contains(Key(field));
         }
 
         // ---- texts that show what a user types ----
@@ -1400,7 +1471,7 @@ namespace UnityEngine
         /// type of a component being filled around it (FriendPopup's guildInformationMenu for its scout
         /// module's): the prefab links the part to its owner's, a sibling. Made for that owner if it has none
         /// yet. False when no owner around has such a field.
-        static bool SharedPart(FieldInfo field, Component part, List<GameObject> parts)
+        static bool SharedPart(FieldInfo field, Component part)
         {
             if (!(field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType)) || !HandedOver(field)) return false;
             for (int i = s_Filling.Count - 1; i >= 0; i--)
@@ -1409,21 +1480,21 @@ namespace UnityEngine
                 if (outer == part) continue;
                 var of = SerializedFields(outer.GetType()).FirstOrDefault(x => x.Name == field.Name && field.FieldType.IsAssignableFrom(x.FieldType));
                 if (of == null) continue;
-                return OwnersPart(field, part, outer, of, parts, "shared " + part.GetType().FullName + "." + field.Name,
+                return OwnersPart(field, part, outer, of, "shared " + part.GetType().FullName + "." + field.Name,
                     part.GetType().Name + "." + field.Name + ": shown while it hides itself, so it is its owner's: " + outer.GetType().Name + "." + of.Name);
             }
             return false;
         }
 
-        /// The part's field set to the owner's field's part, made for the owner if it has none yet; false when
-        /// none can be made.
-        static bool OwnersPart(FieldInfo field, Component part, Component outer, FieldInfo of, List<GameObject> parts, string key, string note)
+        /// The part's field set to the owner's field's part, made for the owner if it has none yet (one of the
+        /// owner's parts, which come alive in the scene as the owner's do); false when none can be made.
+        static bool OwnersPart(FieldInfo field, Component part, Component outer, FieldInfo of, string key, string note)
         {
             var value = of.GetValue(outer) as Object;
             if (value == null)
             {
                 string made;
-                value = Value(of.FieldType, of.Name, of, outer, parts, outer.GetType().Name + "." + of.Name, out made) as Object;
+                value = Value(of.FieldType, of.Name, of, outer, s_FillingParts[s_Filling.IndexOf(outer)], outer.GetType().Name + "." + of.Name, out made) as Object;
                 if (value == null) return false;
                 of.SetValue(outer, value);
             }
@@ -1437,7 +1508,7 @@ namespace UnityEngine
         /// that the part never calls but an owner around calls on its own field of that class
         /// (StageSelectFeatureModule.commonPlate.Show): the prefab links the part to the owner's, which the
         /// owner shows. Made for that owner if it has none yet. False when no owner around has such a field.
-        static bool OwnersShownPart(FieldInfo field, Component part, List<GameObject> parts)
+        static bool OwnersShownPart(FieldInfo field, Component part)
         {
             var type = field.FieldType;
             if (!typeof(Component).IsAssignableFrom(type) || type.Assembly == typeof(Object).Assembly) return false;
@@ -1457,7 +1528,7 @@ namespace UnityEngine
                     bool sets = CalledOn(outer.GetType(), of).Where(m => !used.Contains(m)).Any(m => Instructions(m).Any(op =>
                         op.Op == OpCodes.Stfld && ResolveField(m, op.Operand) is FieldInfo w && read.Contains(Key(w))));
                     if (!sets) continue;
-                    return OwnersPart(field, part, outer, of, parts, "owner's shown " + part.GetType().FullName + "." + field.Name,
+                    return OwnersPart(field, part, outer, of, "owner's shown " + part.GetType().FullName + "." + field.Name,
                         part.GetType().Name + "." + field.Name + ": its calls read what " + outer.GetType().Name + " sets on its " + of.Name + ", so it is that one");
                 }
             }
@@ -1552,11 +1623,12 @@ namespace UnityEngine
             }
             var parts = new List<GameObject>();
             s_Filling.Add(c);
+            s_FillingParts.Add(parts);
             // A choice's key names only the choice's own part, not the parts of that part.
             var key = s_Key;
             s_Key = null;
             try { FillObject(c, c, parts, c.GetType().Name); }
-            finally { s_Filling.RemoveAt(s_Filling.Count - 1); s_Key = key; }
+            finally { s_Filling.RemoveAt(s_Filling.Count - 1); s_FillingParts.RemoveAt(s_FillingParts.Count - 1); s_Key = key; }
             TypedTexts(c);
             MultiSelect(c);
             if (!c.gameObject.m_IsAsset)
@@ -1589,13 +1661,18 @@ namespace UnityEngine
                 bool empty = value is IList && ((IList)value).Count == 0 && ElementType(f.FieldType) != null;
                 if (value != null && !empty && !(value is Object && (Object)value == null)) continue;
                 if (typeof(Object).IsAssignableFrom(f.FieldType) && Optional(f)) continue;
+                if (owner != null && typeof(Component).IsAssignableFrom(f.FieldType) && ProjectAssemblies().Contains(f.FieldType.Assembly) && !Used(f))
+                {
+                    Note("unused " + f.DeclaringType.FullName + "." + f.Name, origin + "." + f.Name + ": no code uses it, so it holds no " + f.FieldType.Name);
+                    continue;
+                }
                 // A field hidden from the inspector is one no prefab sets: a reference stays unset, a list empty.
                 if (f.IsDefined(typeof(HideInInspector), true) && (typeof(Object).IsAssignableFrom(f.FieldType) || ElementType(f.FieldType) != null))
                 {
                     if (value == null && ElementType(f.FieldType) != null) f.SetValue(target, f.FieldType.IsArray ? (object)Array.CreateInstance(ElementType(f.FieldType), 0) : Activator.CreateInstance(f.FieldType));
                     continue;
                 }
-                if (owner != null && target == owner && (SharedPart(f, owner, parts) || OwnersShownPart(f, owner, parts))) continue;
+                if (owner != null && target == owner && (SharedPart(f, owner) || OwnersShownPart(f, owner))) continue;
                 var v = Value(f.FieldType, f.Name, f, owner, parts, origin + "." + f.Name, out made);
                 if (v == null || (empty && ((IList)v).Count == 0)) continue;
                 f.SetValue(target, v);
@@ -1633,6 +1710,8 @@ namespace UnityEngine
         {
             made = null;
             if (type == typeof(string)) return "";
+            // A value of a list: a colour blank is white (a tint that leaves the art as it is), another its default.
+            if (type.IsValueType) return type == typeof(Color) ? Color.white : Activator.CreateInstance(type);
             var element = ElementType(type);
             if (element != null)
             {
@@ -1640,7 +1719,7 @@ namespace UnityEngine
                 var keys = key == null || Appended(field) ? null : Keys(element, key);
                 int matched = field == null || !typeof(Object).IsAssignableFrom(element) ? 0 : MatchedCount(field);
                 int count = keys != null ? keys.Count : matched > 0 ? matched : field == null ? 0
-                    : typeof(Object).IsAssignableFrom(element) && (Indexed(field) || Wired(field)) ? IndexedParts : Queried(field) ? 1 : 0;
+                    : typeof(Object).IsAssignableFrom(element) && (Indexed(field) || Wired(field)) ? IndexedParts : Queried(field) || IndexedValues(field) ? 1 : 0;
                 var items = new List<object>();
                 for (int i = 0; i < count; i++)
                 {

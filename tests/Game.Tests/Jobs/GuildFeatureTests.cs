@@ -138,6 +138,12 @@ namespace Game.Tests.Jobs
 			Run("tap TabButtonController.SelectTab 2 in " + Friend + "guildInformationModuleScript/tabButtonController");
 			Assert.Contains("guildInformationModuleScript/scrollListController/scrollList/scrollRect/m_Content/Node0/nameLabel: text \"" + server.FindUser(founder).Nickname + "\"", Run("screen"));
 			Assert.DoesNotContain("guildInformationModuleScript/scrollListController/scrollList/scrollRect/m_Content/Node1/", Run("screen"));
+			// A member's row opens that member's profile (user/profile).
+			int profiles = server.Requests.Count(r => r.Path == "user/profile");
+			Run("tap " + Friend + "guildInformationModuleScript/scrollListController/scrollList/scrollRect/m_Content/Node0/selectButton");
+			Assert.Equal(profiles + 1, server.Requests.Count(r => r.Path == "user/profile"));
+			Assert.Contains("UserProfilePopup(Clone)/nicknameText: text \"" + server.FindUser(founder).Nickname + "\"", Run("screen"));
+			Run("tap UserProfilePopup.OnClickClose");
 
 			// Board: the terms first, then a message.
 			Run("tap GuildInformationModule.OnBoardButton");

@@ -132,14 +132,16 @@ namespace Game.Tests.Jobs
 			Assert.Equal(5, u.Ap);
 			Assert.NotNull(u.Battle);
 
-			// Given up from the pause: battle/lose, back to quest select.
+			// Given up from the pause: battle/lose, back to quest select; nothing thrown on the way (EngineLoop.Exceptions).
 			int loses = Requests("battle/lose");
 			JobRun.UntilShown("pauseButton/button: button, interactable");
+			int thrown = UnityEngine.EngineLoop.Exceptions.Count;
 			Run("tap PauseButton.OnClick");
 			Run("tap PausePopup.OnClickGiveUp");
 			Run("tap RetirePopup.OnClickOK");
 			Run("until QuestSelect");
 			Assert.Equal(loses + 1, Requests("battle/lose"));
+			Assert.Empty(UnityEngine.EngineLoop.Exceptions.Skip(thrown));
 
 			// 7 AP with 5 left: the recovery popup, not the battle.
 			int coins = u.FreeCoin + u.PayCoin;

@@ -397,10 +397,13 @@ namespace Game.Tests.Jobs
 			var screen = Look();
 			Assert.Equal(UnitName(baseRow), Text(screen, "RiderDiffPopup(Clone)/oldUnitStatus/unitName"));
 			Assert.Equal(evolvedName, Text(screen, "RiderDiffPopup(Clone)/evolveUnitStatus/unitName"));
+			int thrown = UnityEngine.EngineLoop.Exceptions.Count;
 			Go("tap RiderDiffPopup(Clone)/evolveButton");
 			Go("until RiderEvolutionPlay");
 			Go("tap RiderEvolutionPlayPackage.OnClickOverallButton");
 			Go("until RiderEvolutionResult");
+			// The evolution's play threw nothing (the engine keeps what it caught: EngineLoop.Exceptions).
+			Assert.Empty(UnityEngine.EngineLoop.Exceptions.Skip(thrown));
 
 			screen = Look();
 			Assert.Equal(evolvedName, Text(screen, "resultStatus/unitName"));
