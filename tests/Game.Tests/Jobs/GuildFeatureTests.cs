@@ -141,8 +141,8 @@ namespace Game.Tests.Jobs
 			// A member's row opens that member's profile (user/profile).
 			int profiles = server.Requests.Count(r => r.Path == "user/profile");
 			Run("tap " + Friend + "guildInformationModuleScript/scrollListController/scrollList/scrollRect/m_Content/Node0/selectButton");
-			Assert.Equal(profiles + 1, server.Requests.Count(r => r.Path == "user/profile"));
 			Assert.Contains("UserProfilePopup(Clone)/nicknameText: text \"" + server.FindUser(founder).Nickname + "\"", Run("screen"));
+			Assert.Equal(profiles + 1, server.Requests.Count(r => r.Path == "user/profile"));
 			Run("tap UserProfilePopup.OnClickClose");
 
 			// Board: the terms first, then a message.
