@@ -296,6 +296,7 @@ public class PatrolPackage : PackageBase
 		{
 			yield break;
 		}
+		App.Receivable.Receive(service.ResponseComplete.patrol_rewards);
 		UserData.OwnUser.UpdateCoins(service.ResponseComplete.coin, service.ResponseComplete.free_coin, service.ResponseComplete.pay_coin);
 		UserData.NotifyChangeOwnUser();
 
@@ -447,6 +448,8 @@ public class PatrolPackage : PackageBase
 	
 	private IEnumerator ResultAnimation(int resourceId, List<ResponseComplete> results)
 	{
+		foreach (var result in results) App.Receivable.Receive(result.patrol_rewards);
+		UserData.NotifyChangeOwnUser();
 		if (this.dummyPopup == null)
 		{
 			this.dummyPopup = ModuleFactory.CreateModule<DummyPopup>() as DummyPopup;
