@@ -15,8 +15,8 @@ public class GuildActivityStyleNode : ScrollListNode {
 
 	// Use this for initialization
 	void Awake () {
-		// Shows only this node's marker; this listener turns off no other node.
-		this.button.onClick.AddListener(() => this.SelectNode(true));
+		// Selects the row: the popup's OnClickNode moves the marker to it and keeps its index.
+		this.button.onClick.AddListener(this.SelectNode);
 	}
 
 	// UIの更新
