@@ -98,9 +98,10 @@ namespace Game.Tests.Jobs
 
 		/// <summary>
 		/// Guild: the founder's blank name is refused as the code checks it (no request); a named guild
-		/// is founded and its information and members show; a message goes on its board; a second
-		/// user, found by id, is scouted, sees the guild among the scouts and accepts. The server keeps
-		/// the guild, its master, board and new member.
+		/// is founded with the activity style picked in its popup, and its information and members
+		/// show; a message goes on its board; a second user, found by id, is scouted, sees the guild
+		/// among the scouts and accepts. The server keeps the guild, its style, master, board and new
+		/// member.
 		/// </summary>
 		[Fact]
 		public void AGuildIsFoundedWithAName_InformedOnItsBoard_AndAScoutedUserJoins()
@@ -120,11 +121,16 @@ namespace Game.Tests.Jobs
 
 			Run("type " + Friend + "guildEstablishModuleScript/guildNameInput/inputField Riders");
 			Run("type " + Friend + "guildEstablishModuleScript/guildCommentInput/inputField Ride together");
+			// The activity style: the third row of the style select popup.
+			Run("tap GuildActivityStyleSelect.OnClickSelectButton");
+			Run("tap Canvas4_ForeFront/GuildStyleSelectPopup(Clone)/scrollListController/scrollList/scrollRect/m_Content/Node2/button");
+			Run("tap GuildStyleSelectPopup.OnClickClose");
 			Run("tap GuildEstablishModule.OnClickEstablishButton");
 			Run("tap ConfirmPopup.OnClickYesButton");
 			var guild = server.Guilds.Single();
 			Assert.Equal("Riders", guild.Name);
 			Assert.Equal("Ride together", guild.Comment);
+			Assert.Equal(3, guild.StyleId);
 			Assert.Equal("master", guild.Members.Single(m => m.Uid == founder).Type);
 			Assert.Equal(guild.Id, UserData.OwnUser.guild_id);
 			// Information: the popup goes on to the guild's tab.

@@ -137,6 +137,7 @@ namespace Game.Tests.Jobs
 			Assert.Contains("PatrolResultPopup(Clone)/levelText: text \"1\"", screen);
 			Assert.Equal("complete", Patrol(u, 1).Status);
 			Assert.Equal(coins + 10, u.FreeCoin);
+			Assert.Contains("HeaderMenu/coinText: text \"" + u.FreeCoin + "\"", screen);
 			Assert.Equal(items + 1, ItemCount(u, 2));
 			Assert.Equal(0, Searching(u, 1));
 			NavigationNext();
