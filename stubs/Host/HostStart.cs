@@ -73,7 +73,8 @@ namespace HostStandIn
 			// version checks leave them on a new version (their statics hold what the last run loaded).
 			AssetBundleManager.ResetInitialized();
 			AssetBundleManager.UnloadAssetBundleAll();
-			typeof(App.AdxAssetLoader).GetProperty("IsInitialized").SetValue(null, false);
+			var resources = Singleton<ResourceManager>.CachedInstance;
+			if (resources != null) resources.AdxAssetLoader.ResetInitialized();
 			EngineLoop.Reset(runFolder);
 			// The platform SDK's settings file, a text asset of the build's Resources.
 			EngineLoop.AddResource(Sollevik.ConfigUtility.SdkConfigResource, new TextAsset(Sollevik.SollevikNative.ConfigJson));

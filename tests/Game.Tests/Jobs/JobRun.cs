@@ -11,8 +11,8 @@
 //                           JobRun.Log (the host's log of the run) stay set.
 //   JobRun.AtMyPage(device: name)   the same on a new phone of that name (the device command
 //                           `device <name>`; the class's first device is main), against the same server.
-//   JobRun.Restart()        starts the program anew on the same device (its folder: its account
-//                           and downloads kept) and boots it to the title.
+//   JobRun.Restart()        the device command restart: the program started anew on the same
+//                           device (its account, downloads and settings kept), booted to the title.
 //   JobRun.Run(command)     one device command (HostDevice.Run), JobRun.Screen() the read-out.
 //
 // Cost: one boot and one tutorial run for each AtMyPage call (about 25 s: the boot 3 s, the
@@ -124,7 +124,7 @@ namespace Game.Tests.Jobs
 		/// <summary>A new device (or the new phone of that name: `device <name>`) through the tutorial to My page; the user's uid.</summary>
 		public static long AtMyPage(Action<string> atStage = null, string device = null)
 		{
-			if (device == null) Boot(Path.Combine(Path.GetTempPath(), "job-run-" + Guid.NewGuid().ToString("N")), true);
+			if (device == null) Boot(Path.Combine(Path.GetTempPath(), "job-run-" + Guid.NewGuid().ToString("N")));
 			else Run("device " + device);
 			Uid = UserData.OwnUser.uid;
 			foreach (var line in TutorialScript)
@@ -146,12 +146,13 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>The program started anew on the same device, booted to the title.</summary>
-		public static void Restart(string folder = null)
+		public static void Restart()
 		{
-			Boot(folder ?? Folder, false);
+			Run("restart");
 		}
 
-		static void Boot(string folder, bool newDevice)
+		/// <summary>A new device: the program started on a new folder, the platform's state forgotten.</summary>
+		static void Boot(string folder)
 		{
 			Log = new StringBuilder();
 			var log = Log;
@@ -159,8 +160,8 @@ namespace Game.Tests.Jobs
 			Sollevik.Service.Initialize();
 			HostStart.StallFrames = 60;
 			HostStart.Begin(folder);
-			// After Begin points the app's data at this device's folder: a device used before keeps its account.
-			if (newDevice) Sollevik.SollevikNative.Reset();
+			// After Begin points the app's data at this device's folder.
+			Sollevik.SollevikNative.Reset();
 			Assert.True(HostStart.Run(3000), "the boot did not end: " + HostStart.Where() + "\n" + LogTail());
 			Assert.False(InitializeSequence.Instance.IsError, "the boot erred: " + HostStart.StopReason + "\n" + LogTail());
 		}
