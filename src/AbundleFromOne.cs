@@ -147,7 +147,7 @@ public class AssetBundleLoadLevelOperation : AssetBundleLoadOperation, IDownload
         return request != null && request.isDone;
     }
 
-    public override bool IsError() { return false; }
+    public override bool IsError() { return !string.IsNullOrEmpty(downloadingError); }
 
     public ErrorCode GetError()
     {
@@ -320,7 +320,7 @@ public class AssetBundleLoadAssetOperationSimulation : AssetBundleLoadOperation,
     }
     public string GetAssetBundleName()
     {
-        return simulatedObject.name;
+        return simulatedObject != null ? simulatedObject.name : string.Empty;
     }
 
     public T GetAsset<T>() where T : UnityEngine.Object
