@@ -370,8 +370,8 @@ namespace App
 				zipResult = www.bytes;
 			}));
 
-			// The success callback always runs, so a failed request can still yield bytes; the CRC
-			// check below catches bad data.
+			// The success callback runs only for requests without an error; the CRC check below
+			// catches bad data.
 			if (zipResult == null)
 			{
 				// エラーログを流して、通信終了
@@ -580,8 +580,12 @@ namespace App
 		{
 			using (var www = new WWW(url))
 			{
-				// Errors are not checked; the caller sees whatever text or bytes WWW produced.
+				// A request that reports an error does not reach the success callback.
 				yield return new WaitUntil(() => www.isDone);
+				if (!string.IsNullOrEmpty(www.error))
+				{
+					yield break;
+				}
 				OnSuccess(www);
 			}
 		}
