@@ -84,6 +84,9 @@ namespace App {
             tex.Apply();     // テクスチャを適用する
             captchaCamera.enabled = false;      // カメラを無効化
             RenderTexture.active = null;        // 描画先を元に戻しておく
+            captchaCamera.targetTexture = null;
+            rTex.Release();   // スプライト画像描画用につくったRenderTextureを解放
+            Destroy(rTex);
 
             return tex;
         }
