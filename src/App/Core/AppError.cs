@@ -89,7 +89,7 @@ namespace App.Core
 			Action onDispose = null)
 		{
 			this.message = messageString;
-			var enumerable = Enum.GetNames(typeof(ErrorCode));
+			var enumerable = Enum.GetValues(typeof(ErrorCode)).Cast<ErrorCode>().Select(e => ((int)e).ToString());
 			this.code = enumerable.Contains(code.ToString()) ?
 				(ErrorCode)Enum.Parse(
 								typeof(ErrorCode), code.ToString()
