@@ -37,7 +37,7 @@ namespace App.Error.Action
             yield return Coroutine.BeginCoroutine(service.Download(bundleName, "", null, null, res, false, false, true));
             // res is never null at this point; a failed download shows up in res.Value, which can
             // stay null if Download bailed out early.
-            if (res == null)
+            if (res.Value == null)
             {
                 isError = true;
                 yield break;
