@@ -74,6 +74,8 @@ namespace App
             // Polls once per frame until the load operation completes.
             while (!loadOperation.IsDone())
                 yield return null;
+            var bundle = loadOperation.GetResult<AssetBundle>();
+            loadData.GameObject = bundle != null ? bundle.LoadAsset<GameObject>(assetRelativePath) : null;
 
             // Success is judged only by the GameObject property on the load data.
             if ( loadData.GameObject == null )
@@ -112,7 +114,7 @@ namespace App
             string error;
 
             var bundle = AssetBundleManager.GetLoadedAssetBundle(goAssetLoadData.AbRelativePath, out error);
-            if( bundle == null )
+            if( bundle != null )
 			{
                 IsDownloadedAb = true;
 			}
