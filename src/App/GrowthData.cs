@@ -56,9 +56,9 @@ namespace App
 
             if ( !list.Any( model => model.value <= value ) ) //それよりも低い値がなかったら
             { 
-                // When the target is below every value, the highest level is returned. For values
-                // {1:10, 2:20} and a target of 5, the result is 2. An empty or unknown id throws.
-                return list.First().level;
+                // When the target is below every value, the lowest level is returned. For values
+                // {1:10, 2:20} and a target of 5, the result is 1. An empty or unknown id throws.
+                return list.Last().level;
             }
 
             return list.First( model => model.value <= value ).level;
