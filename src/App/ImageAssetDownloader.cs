@@ -71,6 +71,22 @@ namespace App
 					sp = op.GetAsset<Sprite>();
 #endif
 				}
+				else
+				{
+					var ab = op.GetResult<AssetBundle>();
+					if (ab != null && string.IsNullOrEmpty(subSpriteName))
+					{
+						sp = ab.LoadAsset<Sprite>(spriteName);
+					}
+					else if (ab != null)
+					{
+						foreach (var spTmp in ab.LoadAssetWithSubAssets<Sprite>(spriteName))
+						{
+							if (spTmp.name != subSpriteName) continue;
+							sp = spTmp;
+						}
+					}
+				}
 			}
 
 			if (sp == null)
