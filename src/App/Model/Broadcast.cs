@@ -129,9 +129,9 @@ namespace App.Model
         public int ComparePriority(Broadcast their)
         {
             // The sign carries the order. With the same viewed state, higher priority is positive,
-            // so it sorts later in an ascending sort: priority 5 against 3 returns 5. With mixed
-            // states, the viewed one is positive. A priority of 0 returns 0 and ties, and negative
-            // priorities flip the sign.
+            // so it sorts later in an ascending sort: priority 5 against 3 returns 1. With mixed
+            // states, the viewed one is positive. Equal priorities return 0 and tie, whatever
+            // their sign.
             if(Viewed && their.Viewed || !Viewed && !their.Viewed)
             {
                 if(this.priority == their.priority)
@@ -140,12 +140,12 @@ namespace App.Model
                 }
                 else
                 {
-                    return (this.priority > their.priority) ? this.priority : - this.priority;
+                    return (this.priority > their.priority) ? 1 : -1;
                 }
             }
             else
             {
-                return Viewed ? this.priority : - this.priority;
+                return Viewed ? 1 : -1;
             }
         }
 
