@@ -56,8 +56,8 @@ namespace App.Model
         /// </summary>
         public void SubCreateCount()
         {
-            // Can go down to 0, not 1. At 0 the cost and the item requirements are zero.
-            createCount = Mathf.Max(this.createCount - 1, 0);
+            // Does not go below 1.
+            createCount = Mathf.Max(this.createCount - 1, 1);
         }
 
         /// <summary>
