@@ -342,8 +342,9 @@ namespace App.Model
 
 				// レベルに応じたデッキ数までデッキスロットを解放する
 				UserData.Deck.ExpandToDeckNum(changeLevel.max_deck_num);
+				return true;
 			}
-			// This always returns false, even after a level-up.
+			// This returns false when no level-up happened.
 			return false;
 		}
 
