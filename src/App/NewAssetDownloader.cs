@@ -27,10 +27,13 @@ namespace App
                 yield return 0;
             }
 
-            // With no onSuccess, even a successful load reaches onFail with an empty message.
-            if (!op.IsError() && onSuccess != null)
+            // A successful load reaches only onSuccess; onFail is called only on error.
+            if (!op.IsError())
             {
-                onSuccess(op);
+                if (onSuccess != null)
+                {
+                    onSuccess(op);
+                }
             }
             else if (onFail != null)
             {
