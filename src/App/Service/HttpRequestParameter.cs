@@ -233,7 +233,7 @@ namespace App.Service
 			this.headers = GenerateHttpHeader(
 				this.contentType,
 				this.userAgent,
-				uri.urlPath,
+				uri.oauthUrlPath,
 				this.method,
 				this.postData,
 				this.progressIds,
