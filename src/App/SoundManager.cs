@@ -69,9 +69,9 @@ namespace App
 			CriWareInitializer initializer = Instantiate(this.criWareInitializer) as CriWareInitializer;
             if (initializer != null)
             {
-                this.criWareInitializer.atomConfig.usesInGamePreview = Core.Core.LevelConfig.useInGamePreview;
-                this.criWareInitializer.atomConfig.acfFileName = Core.Core.LevelConfig.useInGamePreview ? previewAcfFilePath : commonAcfFilePath;
-                this.criWareInitializer.Initialize();
+                initializer.atomConfig.usesInGamePreview = Core.Core.LevelConfig.useInGamePreview;
+                initializer.atomConfig.acfFileName = Core.Core.LevelConfig.useInGamePreview ? previewAcfFilePath : commonAcfFilePath;
+                initializer.Initialize();
             }
             initializer.transform.SetParent(this.transform);
 
