@@ -61,8 +61,8 @@ namespace App
 		}
 
 		/// <summary>
-		/// Resolves the sprite from an already loaded bundle. The bundle lookup result is used
-		/// without a null check.
+		/// Resolves the sprite from an already loaded bundle. A missing bundle is reported through
+		/// the failure action.
 		/// </summary>
 		private IEnumerator Load(SpriteLoadData loadData)
 		{
@@ -72,10 +72,17 @@ namespace App
 
 			string error;
 			LoadedAssetBundle bundle = AssetBundleManager.GetLoadedAssetBundle(loadData.AbRelativePath, out error);
+			if(bundle == null)
+			{
+				LoadAssetFailureAction(loadData, "AssetBundle not loaded.");
+				yield break;
+			}
 
 			{
 				AssetBundle ab = bundle.assetBundle;
-				AssetBundleRequest request = ab.LoadAssetAsync<Sprite>(loadData.AssetRelativePath);
+				AssetBundleRequest request = string.IsNullOrEmpty(loadData.SubAssetName)
+					? ab.LoadAssetAsync<Sprite>(loadData.AssetRelativePath)
+					: ab.LoadAssetWithSubAssetsAsync<Sprite>(loadData.AssetRelativePath);
 
 				// With no sub-asset name, the main asset is taken. Otherwise every sub-asset is
 				// scanned for a sprite with that exact name, and the first match wins.
@@ -88,8 +95,8 @@ namespace App
 					var objects = request.allAssets;
 					foreach(var obj in objects)
 					{
-						// Each object is cast to Sprite and its name read directly, so a sub-asset
-						// of another type would not be skipped.
+						// Each object is cast to Sprite and its name read directly; the request
+						// only holds sprite sub-assets.
 						Sprite s = obj as Sprite;
 						if(s.name == loadData.SubAssetName)
 						{
