@@ -93,6 +93,7 @@ namespace App.Util
 
 				if (go != null)
 				{
+					go.SetActive(true);
 					XffectComponent[] eft1 = go.GetComponentsInChildren<XffectComponent>(true);
 
 					if (eft1.Length > 0)
