@@ -94,7 +94,9 @@ namespace App.View.Direction
         void LateUpdate()
         {
             if (skip) {
-                CameraTransform.GetComponent<Constraint>().targetObj = fixCamera;
+                Constraint constraint = CameraTransform.GetComponent<Constraint>();
+                constraint.targetObj = fixCamera;
+                constraint.targetCangeUpdate = true;
 
                 Vector3 pos = cameraFxPos.transform.localPosition;
                 Vector3 angle = cameraFxPos.transform.localEulerAngles;
