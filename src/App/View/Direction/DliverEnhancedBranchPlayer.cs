@@ -227,7 +227,7 @@ namespace App.View.Direction
                             // 0.25.
                             float passage = this.thisTime - (this.whiteStartTime + this.delay);
                             float returnVal = Mathf.Sin(180f * (passage / this.whiteChangeTime) * Mathf.Deg2Rad);
-                            returnVal = returnVal < 1f ? 0f : returnVal;
+                            returnVal = returnVal < 0f ? 0f : returnVal;
 
                             // ガンガンホワイトな光が出てくる用
                             foreach (var r in riderMaterial)
