@@ -37,6 +37,7 @@ namespace App.View.Direction
         /// </summary>
         private List<MeshRenderer> meshRenderer = new List<MeshRenderer>();
         private List<Material> riderMaterial = new List<Material>();
+        private bool riderMaterialReplaced = false;
 
         protected GameObject riderModel;
 
@@ -106,6 +107,7 @@ namespace App.View.Direction
         /// <param name="forAppear">出現特殊効果用にする場合true</param>
         private void InitializeRiderMaterialForEffect(bool forAppear)
         {
+            riderMaterialReplaced = true;
             for (var i = 0; i < riderMaterial.Count; i++)
             {
                 // Index 0 is the skinned body mesh. Later indices are shifted down by one into
@@ -235,14 +237,14 @@ namespace App.View.Direction
         }
 
         /// <summary>
-        /// Destroys every material held in riderMaterial and also the rider model, so this
-        /// component owns the model passed to SetRiderModel.
+        /// Destroys the effect materials held in riderMaterial once they have been created, and
+        /// also the rider model, so this component owns the model passed to SetRiderModel.
         /// </summary>
         private void OnDestroy()
         {
             for (var i = 0; i < riderMaterial.Count; i++)
             {
-                if (riderMaterial[i] != null)
+                if (riderMaterialReplaced && riderMaterial[i] != null)
                 {
                     Destroy(riderMaterial[i]);
                     riderMaterial[i] = null;
