@@ -315,8 +315,8 @@ public class AssetBundleManager : MonoBehaviour
 		
 		for (int i = 0; i < dependencies.Length; i++) dependencies[i] = RemapVariantName(dependencies[i]);
 		
-		// The list is stored only the first time. Each dependency still goes through
-		// LoadAssetBundleInternal, so its reference count rises with every load of the parent.
+		// Runs only on the parent's first load (LoadAssetBundle), so each dependency holds one
+		// reference for the parent; UnloadAssetBundle releases it once the parent is unloaded.
 		if (!AssetBundleManager.dependencies.ContainsKey(assetBundleName)) AssetBundleManager.dependencies.Add(assetBundleName, dependencies);
 		var baseUrl = GetDownloadUrl(assetBundleName);
 		for (int i = 0; i < dependencies.Length; i++) AssetBundleManager.LoadAssetBundleInternal(dependencies[i], baseUrl, false);
@@ -329,7 +329,7 @@ public class AssetBundleManager : MonoBehaviour
 	public static void UnloadAssetBundle(string assetBundleName)
 	{
 		UnloadAssetBundleInternal(assetBundleName);
-		UnloadDependencies(assetBundleName);
+		if (!AssetBundleManager.loadedAssetBundles.ContainsKey(assetBundleName)) UnloadDependencies(assetBundleName);
 	}
 
 	/// <summary>
