@@ -65,8 +65,8 @@ public class BattlePreloadPackage : PackageBase, IBattleSaveDataReadWriter
             //ロード
             yield return Singleton<BattleSaveDataController>.Instance.Load();
 
-            // A save file that exists but fails to load stops here without setting isLoadFailed,
-            // so OnStart still goes toward the battle scene.
+            // A save file that exists but fails to load stops here and sets isLoadFailed, so
+            // OnStart leaves the battle scene out.
             if (Singleton<BattleSaveDataController>.Instance.IsLoaded())
             {
                 yield return OnResumePreload(hash);
@@ -74,6 +74,7 @@ public class BattlePreloadPackage : PackageBase, IBattleSaveDataReadWriter
             else
             {
                 Debug.LogError("Resume data Loading ... failed.");
+                isLoadFailed = true;
                 yield break;
             }
         }
@@ -254,6 +255,7 @@ public class BattlePreloadPackage : PackageBase, IBattleSaveDataReadWriter
             Debug.LogError("invalid battle id or stage.");
             // Clears unusable resume data so the next preload takes the fresh-start path.
             Singleton<BattleSaveDataController>.Instance.Clear();
+            isLoadFailed = true;
             yield break;
         }
 
@@ -294,8 +296,8 @@ public class BattlePreloadPackage : PackageBase, IBattleSaveDataReadWriter
     {
         base.OnStart();
         
-        // isLoadFailed is set only on API failures; validation breaks leave it false and still
-        // enter the battle scene.
+        // isLoadFailed is set on API failures and on resume load or validation failures; fresh-start
+        // validation breaks leave it false and still enter the battle scene.
         if (isLoadFailed == false)
         {
             // BattleSceneに遷移
