@@ -33,6 +33,8 @@ namespace BattleScene.Logic
 
 		private List<BattleAbilityInstance> termList;
 
+		private Dictionary<BattleAbility, object> hpListenerTokens = new Dictionary<BattleAbility, object>();
+
 		private bool bResumeOnFile = false;
 
 		// 範囲対象.
@@ -234,6 +236,7 @@ namespace BattleScene.Logic
 			RegisterCondition.Invoke(1);
 			
 			// 発動条件を設定する
+			hpListenerTokens[ability] = new object();
 			SetupConditionChecker(ability, 0);
 			SetupConditionChecker(ability, 1);
 
@@ -278,6 +281,7 @@ namespace BattleScene.Logic
 					// Deactivation happens before the reference count is taken. By then
 					// CheckAbilities has terminated what it could, so only instances that are
 					// still live keep the ability as a zombe.
+					hpListenerTokens.Remove(ability);
 					DeactivateAbility(ability, -1);
 				}
 
@@ -350,9 +354,17 @@ namespace BattleScene.Logic
 			return count;
 		}
 
+		// Whether an HP listener still belongs to the current registration of the ability.
+		private bool IsHpListenerCurrent(BattleAbility ability, object token)
+		{
+			object current;
+			return hpListenerTokens.TryGetValue(ability, out current) && current == token;
+		}
+
 		// 発動条件を設定する
 		private void SetupConditionChecker(BattleAbility ability, int conditionNo)
 		{
+			object hpToken = hpListenerTokens[ability];
 			switch (ability.GetConditionType(conditionNo))
 			{
 			case ConditionType.Permanent:			// 常に.
@@ -363,6 +375,7 @@ namespace BattleScene.Logic
 			case ConditionType.LessHpRate:		// HP以下.
 				ability.Character.OnHpChangeEvent += (BattleObject obj, int prev, int current) =>
 				{
+					if (!IsHpListenerCurrent(ability, hpToken)) return;
 					// The HP rate is a percentage. For example, 30 HP of 120 gives 25.0, so a
 					// condition value of 25 grants the flag, and healing to 31 HP revokes it.
 					float currentHpRate = 100f * obj.GetHp() / obj.GetMaxHp();
@@ -380,6 +393,7 @@ namespace BattleScene.Logic
 			case ConditionType.LessHpValue:		// HP以下.
 				ability.Character.OnHpChangeEvent += (BattleObject obj, int prev, int current) =>
 				{
+					if (!IsHpListenerCurrent(ability, hpToken)) return;
 					// The flag is re-evaluated on every HP change, so it can switch on and off
 					// many times during a battle.
 					if (obj.GetHp() <= ability.GetConditionValue(conditionNo))
@@ -439,6 +453,7 @@ namespace BattleScene.Logic
 			case ConditionType.MoreHpRate:
 				ability.Character.OnHpChangeEvent += (BattleObject obj, int prev, int current) =>
 				{
+					if (!IsHpListenerCurrent(ability, hpToken)) return;
 					float currentHpRate = 100f * obj.GetHp() / obj.GetMaxHp();
 					if (currentHpRate >= ability.GetConditionValue(conditionNo))
 					{
@@ -454,6 +469,7 @@ namespace BattleScene.Logic
 			case ConditionType.MoreHpValue:
 				ability.Character.OnHpChangeEvent += (BattleObject obj, int prev, int current) =>
 				{
+					if (!IsHpListenerCurrent(ability, hpToken)) return;
 					if (obj.GetHp() >= ability.GetConditionValue(conditionNo))
 					{
 						PermitActivateAbility(ability, conditionNo);
