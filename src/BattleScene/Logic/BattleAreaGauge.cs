@@ -201,6 +201,7 @@ namespace BattleScene.Logic
 			BattleAreaGauge newEnemy = enemy;
 			BattleAreaGauge newTop = next;
 			RemoveArea(false);
+			ConnectNext(null, newTop);
 
 			// つながっている状態を更新する
 			if (newTop != null)
