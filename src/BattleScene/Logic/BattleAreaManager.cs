@@ -157,7 +157,7 @@ namespace BattleScene.Logic
 			chara.SetSlotIndex(slotIndex);
 			// The spawn cell is the carrier's cell plus the slot offset. For example, a carrier at
 			// (10, 3) with slot 2 (2, -1) spawns at (12, 2).
-			chara.SetupFormation(carrierIndexes + offsetIndexes);
+			chara.SetupFormation(carrierIndexes + (offsetIndexes ?? appearIndexOffset[slotIndex]));
 		}
 
 		/// <summary>
