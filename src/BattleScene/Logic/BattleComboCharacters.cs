@@ -194,7 +194,7 @@ namespace BattleScene.Logic
             // 対象のユニットがいないと発動不可
             foreach (var seqIndex in SeqIndexes)
             {
-                if (userCharacters[seqIndex].IsDefeat())
+                if (userCharacters[seqIndex] == null || userCharacters[seqIndex].IsDefeat())
                 {
                     return false;
                 }
