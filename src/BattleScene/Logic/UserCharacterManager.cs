@@ -356,7 +356,7 @@ namespace BattleScene.Logic
 			
 			this.frontierLine = null;
 			float max = float.MinValue;
-			float maxChar = float.MinValue;
+			float maxChar = 0.0f;
 			foreach (UserCharacter chara in this.characters)
 			{
 				if (chara == null)
