@@ -94,6 +94,7 @@ namespace BattleScene.UI {
             var prefab = assets.Background;
             if (prefab == null) {
                 Release();
+                bgName = null;
                 return;
             }
             if (prefab.name == bgName) {
