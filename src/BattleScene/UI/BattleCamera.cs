@@ -734,7 +734,7 @@ namespace BattleScene.UI
 				// x and y are stored relative to the camera, so the range follows camera movement
 				// without being recalculated. z is the Zmove used, not a position.
 				float cx = MainCamera.transform.position.x;
-				return new Vector3(_viewRange.x + cx, _viewRange.y + cx, 0.0f);
+				return new Vector3(_viewRange.x + cx, _viewRange.y + cx, _viewRange.z);
 			}
 			private set
 			{
