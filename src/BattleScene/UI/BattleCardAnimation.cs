@@ -236,7 +236,14 @@ namespace BattleScene.UI
 				if (animationOperator != null)
 				{
 					//	アニメーション用コルーチンの実行
-					yield return currentCoroutine = parent.StartCoroutine(animationOperator());
+					Coroutine operatorCoroutine;
+					yield return operatorCoroutine = currentCoroutine = parent.StartCoroutine(animationOperator());
+
+					//	停止または再生し直された場合は何もしない
+					if (currentCoroutine != operatorCoroutine)
+					{
+						yield break;
+					}
 				}
 
 				//	コルーチン終了
