@@ -261,11 +261,16 @@ namespace BattleScene.UI
                 }
             }
 
+            var visibleInfo = new List<AuraInfo>(auraRef.Values).Find((info) => { return info.IsVisible(); });
             // 全部無効なので戻す.
-            if (auraRef.Count == 0 && isUsedShader)
+            if (visibleInfo == null && isUsedShader)
             {
                 isUsedShader = false;
                 shaderManager.ResetShader();
+            }
+            else if (visibleInfo != null && isUsedShader && colorDics.ContainsKey(visibleInfo.EffetcId))
+            {
+                shaderManager.SetOutLineColor(colorDics[visibleInfo.EffetcId]);
             }
         }
 
