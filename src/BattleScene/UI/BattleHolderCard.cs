@@ -41,9 +41,9 @@ namespace BattleScene.UI
             hpGaugeImage.sprite = data.hpGaugeImage.sprite;
             hpGaugeImage.fillAmount = data.hpGaugeImage.fillAmount;
             gaugeBgImage.sprite = data.gaugeBgSprite;
-            // This replaces the serialized reference rather than copying the text, so the card's
-            // own cost label is no longer the one held here.
-            costText = data.costText;
+            // Only the text is copied from the data's Text; the data's Text itself is not shown
+            // by this card.
+            costText.text = data.costText.text;
             index = data.index;
         }
 
