@@ -96,10 +96,13 @@ namespace Effect
             }
 
             // Original near, far, FOV and local z, restored in OnDisable.
-            camAttr.x = mCamera.nearClipPlane;
-            camAttr.y = mCamera.farClipPlane;
-            camAttr.z = mCamera.fieldOfView;
-            camAttr.w = myTransform.localPosition.z;
+            if (mAnimation == null)
+            {
+                camAttr.x = mCamera.nearClipPlane;
+                camAttr.y = mCamera.farClipPlane;
+                camAttr.z = mCamera.fieldOfView;
+                camAttr.w = myTransform.localPosition.z;
+            }
         }
         public bool Play(bool isAfterDisabled = true)
         {
