@@ -139,9 +139,11 @@ namespace Effect
 			{
 				// Camera.main must exist when no obj and no usable xffectComponent camera are set,
 				// or this throws.
-				mainCamTransform = Camera.main.transform;
 				if(xffectComponent != null && MyCamera != null){
 					mainCamTransform = MyCamera.transform;
+				}
+				else {
+					mainCamTransform = Camera.main.transform;
 				}
 			}
 			else 
