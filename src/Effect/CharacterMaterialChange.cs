@@ -171,6 +171,7 @@ namespace Effect
 				meshRendererMaterials.Clear ();
 				for (int i = 0; i < meshRenderers.Length; i++) {
 					if (meshRenderers [i] == null) {
+						meshRendererMaterials.Add (null);
 						continue;
 					}
 					meshRendererMaterials.Add (meshRenderers [i].sharedMaterial);
@@ -184,6 +185,7 @@ namespace Effect
 				skinnedMeshRendererMaterial.Clear ();
 				for (int i = 0; i < skinnedMeshRenderers.Length; i++) {
 					if (skinnedMeshRenderers [i] == null) {
+						skinnedMeshRendererMaterial.Add (null);
 						continue;
 					}
 					skinnedMeshRendererMaterial.Add (skinnedMeshRenderers [i].sharedMaterial);
