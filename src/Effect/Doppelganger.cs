@@ -181,9 +181,9 @@ namespace Effect
             // Normalized offset, for example motionOffsetTime 0.5 with motionTime 2 gives 0.25.
             motionOffsetTimeTemp = (motionOffsetTime / motionTimeTemp);
 
-            // This subtracts the normalized offset from a value in seconds, so with 2 and 0.25 the
-            // run lasts 1.75 seconds after startTime.
-            motionTimeTemp -= motionOffsetTimeTemp;
+            // This subtracts the offset in seconds, so with 2 and 0.5 the
+            // run lasts 1.5 seconds after startTime.
+            motionTimeTemp -= motionOffsetTime;
 
 
         }
@@ -280,9 +280,9 @@ namespace Effect
                 pos = posOffset * posOffsetCurve.Evaluate(percentage);
 
 
-                // thisTime counts from enable, not from startTime. With startTime 0, motion 1.75
-                // and convergence 1, convergence begins at 0.75.
-                float convergenceStartTime = (motionTimeTemp - convergenceTimeTemp);
+                // thisTime counts from enable, so startTime is added. With startTime 0, motion 1.5
+                // and convergence 1, convergence begins at 0.5.
+                float convergenceStartTime = (startTime + motionTimeTemp - convergenceTimeTemp);
                 if (convergenceStartTime <= thisTime)
                 {
                     float thisConvergenceTime = (thisTime - convergenceStartTime);
