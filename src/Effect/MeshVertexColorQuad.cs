@@ -40,8 +40,8 @@ namespace Effect
 				// Rate 0 at the max edge and 1 at the min edge; a vertex halfway gets an even mix.
 				var rateX = (maxV.x - vertex.x) / sizeV.x;
 				var rateY = (maxV.y - vertex.y) / sizeV.y;
-				var rgb1 = color_LT * (1.0f - rateX) + color_RT * rateX;
-				var rgb2 = color_LB * (1.0f - rateX) + color_RB * rateX;
+				var rgb1 = color_LT * rateX + color_RT * (1.0f - rateX);
+				var rgb2 = color_LB * rateX + color_RB * (1.0f - rateX);
 				var rgb = rgb2 * rateY + rgb1 * (1.0f - rateY);
 				rgba[a] = rgb;
 				oriRGB[a] = rgb;
