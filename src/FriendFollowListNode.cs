@@ -73,7 +73,8 @@ public class FriendFollowListNode : ScrollListNode
 
         friendSymbol.gameObject.SetActive(friendModel.IsMutual());
 
-        // This is never reset to false here, so a reused node keeps true from an earlier row.
+        // Reset first, so a reused node does not keep true from an earlier row.
+        isFollowerSave = false;
         if (friendModel.IsFollower() || friendModel.IsMutual())
         {
             isFollowerSave = true;
