@@ -50,6 +50,7 @@ public class GachaBoxPlayManager : MonoBehaviour
 		
 		meshAnime = this.haloFx.GetComponent<MeshAnime>();
 		Destroy(meshAnime);
+		this.haloFx.SetActive(true);
 		this.haloFx.transform.localPosition = new Vector3(0.0f, 0.12f, 0.0f);
 		this.haloFx.transform.localEulerAngles = new Vector3(0.0f, 0.12f, 0.0f);
 		this.haloFx.transform.localScale = new Vector3(1.0f, 0.3f, 1.0f);
@@ -71,7 +72,7 @@ public class GachaBoxPlayManager : MonoBehaviour
 
 	public bool IsEndAnimation()
 	{
-		// The end also depends on the halo being visible, which Skip does not change here.
+		// The end also depends on the halo being visible, which Skip also sets.
 		if (!this.haloFx.activeSelf)
 		{
 			return false;
