@@ -803,6 +803,7 @@ public class GashaPackage : PackageBase
         if (gashaResult == null || gashaResult.IsError)
         {
             ToggleOverlayColliderAndAndroidBackKeyEnabled(false);
+            clickActive = true;
             // Only errors marked for return reload the list; other errors just restore input.
             if (gashaResult != null && gashaResult.IsErrorReturn)
             {
@@ -876,9 +877,15 @@ public class GashaPackage : PackageBase
         }
 
         var datas = new Hashtable();
-        // GetGashaPlayData can return null on bad rider data, in which case setting GashaCost
-        // would fail.
+        // GetGashaPlayData can return null on bad rider data, in which case input is restored
+        // and the scene stays.
         var gashaPlayData = GetGashaPlayData(gashaRequestData, gashaResult, boxResults);
+        if (gashaPlayData == null)
+        {
+            ToggleOverlayColliderAndAndroidBackKeyEnabled(false);
+            clickActive = true;
+            yield break;
+        }
         gashaPlayData.GashaCost = gashaCost;
         datas.Add(GashaPlayPackage.Keys.GashaPlayData, gashaPlayData);
 
