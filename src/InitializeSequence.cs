@@ -663,6 +663,7 @@ public class InitializeSequence {
             // Stops after the first failed table. MasterLoaded is never reached, so a later call
             // loads everything again.
             if (HasLoadMasterError()) {
+                IsError = true;
                 yield break;
             }
         }
