@@ -90,8 +90,8 @@ public class ListController<TData> : Controller where TData : class
             return;
         }
 
-        // Initialize is idempotent: SetPrefab, CreateList and SetList all call it first, so the
-        // lists and pool are built once and later calls return early.
+        // Initialize is idempotent: SetPrefab (once the prefab is set), CreateList and SetList all
+        // call it, so the lists and pool are built once and later calls return early.
         this.list = new List<GameObject>();
         this.datas = new List<TData>();
 
@@ -131,8 +131,8 @@ public class ListController<TData> : Controller where TData : class
 
     public void SetPrefab(GameObject prefab)
     {
-        this.Initialize();
         this.prefabObject = prefab;
+        this.Initialize();
     }
 
     /// <summary>
@@ -446,7 +446,7 @@ public class ListController<TData> : Controller where TData : class
     /// <returns></returns>
     public bool IsFull()
     {
-        return this.listParent.childCount >= this.canUseObjectNum;
+        return this.canUseObjectNum != 0 && this.listParent.childCount >= this.canUseObjectNum;
     }
 
     /// <summary>
@@ -456,7 +456,7 @@ public class ListController<TData> : Controller where TData : class
     /// <returns></returns>
     public bool IsOverToAdd(int addNum)
     {
-        return (this.listParent.childCount + addNum) > this.canUseObjectNum;
+        return this.canUseObjectNum != 0 && (this.listParent.childCount + addNum) > this.canUseObjectNum;
     }
 
     /// <summary>
@@ -534,10 +534,10 @@ public class ListController<TData> : Controller where TData : class
     /// <returns>indexが範囲内だったらオブジェクト(範囲外はnull)</returns>
     public GameObject GetChild(int idx)
     {
-        var _idx = idx - 1;
-        // The 1-based id is shifted to a child index, but the bound is checked against the data
-        // count, not the child count.
-        return this.datas.Count >= _idx ? this.listParent.GetChild(_idx).gameObject : null;
+        var _idx = idx - 1 - this.firstIdx;
+        // The 1-based id is shifted by the window start to a child index, and the bound is checked
+        // against the child count.
+        return _idx >= 0 && _idx < this.listParent.childCount ? this.listParent.GetChild(_idx).gameObject : null;
     }
 
     /// <summary>
