@@ -36,7 +36,7 @@ public class ListPaginateDragListener : MonoBehaviour, IBeginDragHandler, IEndDr
 	{
 		var position = scrollRect.horizontal ? scrollRect.horizontalNormalizedPosition : scrollRect.verticalNormalizedPosition;
 		// Only a drag that ends pulled past either end pages, e.g. a position of 1.02 or -0.03.
-		if (-PullBuffer < position && position < (1f + PullBuffer)) { return; }
+		if (-PullBuffer <= position && position <= (1f + PullBuffer)) { return; }
 
 		var dragTimeSec = Time.time - dragStartTime;
 		if (dragTimeSec < DragThresholdSec) { return; }
