@@ -9,11 +9,11 @@ public class ModuleFactory
     /// </summary>
     public static GameObject Create(Type moduleType)
     {
-        string moduleComponentTypeName = moduleType.Namespace + "." + moduleType.Name;
+        string moduleComponentTypeName = string.IsNullOrEmpty(moduleType.Namespace) ? moduleType.Name : moduleType.Namespace + "." + moduleType.Name;
 
         Match match = Regex.Match(moduleType.Name, @"(Module)");
         int moduleStringIndex = match.Index != 0 ? match.Index : moduleType.Name.Length;
-        string prefabPath = moduleType.Namespace.Replace(".", "/") + "/" + moduleType.Name.Substring(0, moduleStringIndex);
+        string prefabPath = (string.IsNullOrEmpty(moduleType.Namespace) ? "" : moduleType.Namespace.Replace(".", "/") + "/") + moduleType.Name.Substring(0, moduleStringIndex);
         string path = "Prefab/" + prefabPath;
         var prefab = (GameObject)Resources.Load(path);
         var module = GameObject.Instantiate(prefab) as GameObject;
