@@ -62,6 +62,14 @@ public class NetManager : Singleton<NetManager>
                     downloadFromS3Success();
                 }
             }
+            else if (downloadFromS3Failure != null)
+            {
+                downloadFromS3Failure("texture is empty");
+            }
+        }
+        else if (downloadFromS3Failure != null)
+        {
+            downloadFromS3Failure(www.error);
         }
         www.Dispose();
         www = null;
