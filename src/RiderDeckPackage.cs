@@ -789,6 +789,7 @@ public class RiderDeckPackage : PackageBase
 	// デッキ編集APIの呼び出し
 	private IEnumerator RequestUpdateDeck()
 	{
+		Deck requestDeck = editDeck;
 		List<int> paramList = new List<int>();
 		foreach(int id in editDeck.rider_ids)
 		{
@@ -804,14 +805,14 @@ public class RiderDeckPackage : PackageBase
 		// so the server codes must match the enum values.
 		if(response != null && response.result == 0)
 		{
-			var deck = UserData.Deck.GetByIndex(editDeck.DeckIndex);
+			var deck = UserData.Deck.GetByIndex(requestDeck.DeckIndex);
 			// Does not update local data when the saved team is missing or has no slots.
 			if(deck == null || deck.RidersLen == 0)
 			{
 				yield break;
 			}
 
-			deck.Edit(this.editDeck.Riders);
+			deck.Edit(requestDeck.Riders);
 
 			// Refreshing the copy turns the saved state into the new baseline for later restores.
 			this.editDeckCopy = this.editDeck.Copy();
