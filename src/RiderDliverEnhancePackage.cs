@@ -115,9 +115,9 @@ public class RiderDliverEnhancePackage : PackageBase {
 	public override void OnFinish() {
 		base.OnFinish();
 
-		unitSelect.Destroy();
-		// This second Destroy only runs if the module is still initialized after the unconditional
-		// call above.
+		if (unitStatus.IsInitialize) {
+			unitStatus.Destroy();
+		}
 		if (unitSelect.IsInitialize) {
 			unitSelect.Destroy();
 		}
