@@ -446,7 +446,7 @@ public class SceneManager : Singleton<SceneManager> {
 	/// with C current becomes [A,B], and NextScene(B) leaves [A,B].
 	/// </summary>
 	public void PrevScene(bool isPrevSceneDestroy) {
-		if (executionOrder.Count <= 1 || nowSceneLabel == SceneLabel.None) {
+		if (IsSceneChanging || executionOrder.Count <= 1 || nowSceneLabel == SceneLabel.None) {
 			return;
 		}
 		if (executionOrder.Contains(nowSceneLabel)) {
