@@ -284,13 +284,14 @@ namespace Sollevik
 			isProcessing = true;
 			SoundManager.Instance.PlaySE(SeId.Sortie);
 			// The terms popup runs first; if acceptance failed on the server, the routine stops
-			// here and isProcessing stays true.
+			// here and isProcessing is released.
 			if (!UserData.OwnUser.term_accepted)
 			{
 				yield return StartCoroutine(ShowAndWaitTermConfirmPopup());
 				if (!UserData.OwnUser.term_accepted)
 				{
 					Debug.LogError("term not accepted");
+					isProcessing = false;
 					yield break;
 				}
 			}
@@ -476,6 +477,11 @@ namespace Sollevik
 				yield return StartCoroutine(ShowAndWaitDownloadSizeConfirmPopup(size));
 				if (!downloadSizeConfirmPopup.IsYes())
 				{
+					if (isBattleResume)
+					{
+						isBattleResume = false;
+						SetTapEnablbe();
+					}
 					isProcessing = false;
 					yield break;
 				}
