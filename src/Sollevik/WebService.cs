@@ -42,7 +42,7 @@ namespace Sollevik
 
 					go.hideFlags = HideFlags.HideInHierarchy;;
 
-					behaviour = go.AddComponent<MonoBehaviour>();
+					behaviour = go.AddComponent<CoroutineHost>();
 				}
 				else
 				{
@@ -51,6 +51,10 @@ namespace Sollevik
 
 				return behaviour;
 			}
+		}
+
+		private class CoroutineHost : MonoBehaviour
+		{
 		}
 
 		protected SdkConfig ConfigSdk
@@ -211,7 +215,7 @@ namespace Sollevik
 			{
 				sb.Append(item.Key);
 				sb.Append("=");
-				sb.Append(item.Value);
+				sb.Append(Uri.EscapeDataString(Convert.ToString(item.Value)));
 				sb.Append("&");
 			}
 			// Drops the trailing "&". At least five pairs were appended, so the builder is never
