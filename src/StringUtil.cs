@@ -148,7 +148,7 @@ public class StringUtil : MonoBehaviour
         // An empty string never enters the loop and counts as valid.
         bool result = false;
 
-        for (var i = 0; i < stringInfo.LengthInTextElements; i++)
+        for (var i = 0; i < text.Length; i++)
         {
             var charString = text[i].ToString();
             var bytes = unicode.GetBytes(charString);
