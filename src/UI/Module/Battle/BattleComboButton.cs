@@ -86,9 +86,12 @@ namespace UI.Module.Battle
 			foreach (BattleScene.UI.BattleComboButtonPageNode pageNode in this.pageNodeList)
 			{
 				pageNode.OnClickBattleComboButton -= this.OnClickBattleComboButton;
+				Destroy(pageNode.gameObject);
 			}
 
 			this.pageNodeList.Clear();
+			this.leftButton.onClick.RemoveListener(this.OnClickLeftButton);
+			this.rightButton.onClick.RemoveListener(this.OnClickRightButton);
 		}
 
 		/// <summary>コンボ進行ごとのデータを更新する.</summary>
