@@ -549,7 +549,7 @@ namespace UI.Module.Battle
 			BattleResourceManager.Instance.PlaySE(BattleResourceManager.SystemAndBattleCommonSEId.BattleResultLevelup);
             levelUpAnim.AnimationPlay();
             // When playback ends the effect is hidden and stopped, the gauge redraws at its reset
-            // value and the exp fill continues.
+            // value and, if still in the level-up stage, the exp fill continues.
             levelUpAnim.FunctionPlayEnd = (Script_SpriteStudio_Root root, GameObject obj) =>
             {
                 root.transform.localPosition = Vector3.zero;
@@ -557,7 +557,10 @@ namespace UI.Module.Battle
                 root.AnimationStop();
 
                 this.SetExpGauge(this.gauge);
-                this.SetState(AnimState.UpdateExp);
+                if (this.state == AnimState.LevelUp)
+                {
+                    this.SetState(AnimState.UpdateExp);
+                }
 
                 return true;
             };
@@ -621,6 +624,10 @@ namespace UI.Module.Battle
         {
             foreach (var mission in listMissionCondition)
             {
+                if (mission == null)
+                {
+                    continue;
+                }
                 mission.StartMissionAnimation();
             };
 
