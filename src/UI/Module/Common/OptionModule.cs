@@ -70,7 +70,7 @@ namespace UI.Module.Common
 		protected void GetOption()
 		{
 			SetInteractible(true);
-			option = UserData.OwnUser.option;
+			option = UserData.OwnUser.option ?? new App.Model.Option();
 			// With no saved option every switch stays off and the comparison baseline stays an
 			// all-zero option.
 			if (option != null)
