@@ -72,12 +72,6 @@ namespace UI.Module.Common {
 
 		// パブリック化
 		public void SelectTab(int tabId){
-			// When a position is already saved for the current tab, this returns early and nothing
-			// changes.
-			if( scrollListController != null && tabScrollPos[lastSelectedButtonId] >= 0) {
-				return;
-			}
-
 			// 状態全ボタン変更
 			if( scrollListController != null ) {
 				tabScrollPos[lastSelectedButtonId] = scrollListController.GetScrollPos();
