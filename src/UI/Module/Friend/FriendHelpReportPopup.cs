@@ -120,6 +120,7 @@ namespace UI.Module.Friend
                 Destroy(child.gameObject);
             }
 
+            remainThankUserList.Clear();
             if (supportUsers.Count > 0)
             {
 	            for (int i = 0; i < supportUsers.Count; i++)
@@ -129,9 +130,9 @@ namespace UI.Module.Friend
 		            item.UpdateView(supportUsers[i]);
 		            item.friendHelperReportPopup = this;
 		            item.onFinishThank = OnRemoveRemainUser;
-		            // Add throws if a uid appears twice in support_users or is already present
-		            // from an earlier UpdateView, because the dictionary is never cleared here.
-		            remainThankUserList.Add(supportUsers[i].uid, item);
+		            // A uid listed twice in support_users keeps the later node; entries from an
+		            // earlier UpdateView are cleared above.
+		            remainThankUserList[supportUsers[i].uid] = item;
 	            }
             }
             else
