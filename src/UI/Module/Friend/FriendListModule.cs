@@ -137,7 +137,8 @@ namespace UI.Module.Friend
 			int page = 1;
 			int lastPage = -1;
 
-			return () =>
+			Action pagination = null;
+			pagination = () =>
 			{
 				// Past the last page, a pull only ends the refresh.
 				if (lastPage != -1 && page > lastPage)
@@ -148,6 +149,8 @@ namespace UI.Module.Friend
 
 				StartCoroutine(this.service.RequestFollows(page, order, (App.Service.ResponseFriendList response) =>
 					{
+						// A response for a list that has since been replaced is dropped.
+						if (this.currentPagination != pagination) return;
 						if (response != null && !response.IsError)
 						{
 							this.scrollListController.AddList(response.list, true);
@@ -173,6 +176,7 @@ namespace UI.Module.Friend
 						this.scrollListController.isPullToRefresh = false;
 					}));
 			};
+			return pagination;
 		}
 		#endregion
 
@@ -191,7 +195,8 @@ namespace UI.Module.Friend
 			int page = 1;
 			int lastPage = -1;
 
-			return () =>
+			Action pagination = null;
+			pagination = () =>
 			{
 				if (lastPage != -1 && page > lastPage)
 				{
@@ -201,6 +206,8 @@ namespace UI.Module.Friend
 
 				StartCoroutine(this.service.RequestFollowers(page, (App.Service.ResponseFriendList response) =>
 					{
+						// A response for a list that has since been replaced is dropped.
+						if (this.currentPagination != pagination) return;
 						if (response != null && !response.IsError)
 						{
 							this.scrollListController.AddList(response.list, true);
@@ -223,6 +230,7 @@ namespace UI.Module.Friend
 						this.scrollListController.isPullToRefresh = false;
 					}));
 			};
+			return pagination;
 		}
 		#endregion
 
@@ -236,6 +244,8 @@ namespace UI.Module.Friend
 			// Reuses the cache until ClearListCaches sets it to null.
 			if (recommendListCache == null) {
 				yield return StartCoroutine (service.RequestRecommend ());
+				if (this.mode != Mode.Recommend)
+					yield break;
 				if (service.RecommendFriend == null || service.RecommendFriend.IsError) {
 					// On failure the list is left as it was and no empty message is shown.
 					yield break;
