@@ -84,10 +84,10 @@ namespace UI.Module.Friend
             // request.
             if (!textSearchId.StartsWith("0"))
             {
-                // long.Parse throws on text that is not a number or is too large for a long, so
-                // the input must be digits only.
-                long uid = long.Parse(textSearchId);
-                if (uid != 0)
+                // long.TryParse fails on text that is not a number or is too large for a long;
+                // such input is treated as not found.
+                long uid;
+                if (long.TryParse(textSearchId, out uid) && uid != 0)
                 {
                     // ID保持性の為にsearchではなくlongに変換してリクエスト.
                     yield return this.service.RequestSearch(uid);
