@@ -75,6 +75,13 @@ namespace UI.Module.Gasha
     private Button lumpButton;
 
     /// <summary>
+    /// 無効表示前の各表示色.
+    /// </summary>
+    private Color oneTextColor, onePriceColor, oneFPIconColor, lumpTextColor, lumpPriceColor, lumpFPIconColor;
+
+    private bool defaultColorsSaved;
+
+    /// <summary>
     /// 一括引きガシャの最大回数.
     /// </summary>
     protected const int MaxLumpNum = 10;
@@ -105,6 +112,16 @@ namespace UI.Module.Gasha
 
       this.fpLabel.text = user.friend_point.ToString();
       this.description.text = gasha.description;
+
+      if (!this.defaultColorsSaved) {
+        this.oneTextColor = this.oneText.color;
+        this.onePriceColor = this.onePrice.color;
+        this.oneFPIconColor = this.oneFPIcon.color;
+        this.lumpTextColor = this.lumpText.color;
+        this.lumpPriceColor = this.lumpPrice.color;
+        this.lumpFPIconColor = this.lumpFPIcon.color;
+        this.defaultColorsSaved = true;
+      }
 
       this.UpdateOneButton(remainNum);
       this.UpdateLumpButton(remainNum);
@@ -143,6 +160,11 @@ namespace UI.Module.Gasha
         var tmpColor = this.oneFPIcon.color;
         // Keeps the icon's RGB and only lowers alpha to 0.5.
         this.oneFPIcon.color = new Color(tmpColor.r, tmpColor.g, tmpColor.b, DisabledFPIconAlpha);
+      } else if (this.defaultColorsSaved) {
+        this.oneButton.interactable = true;
+        this.oneText.color = this.oneTextColor;
+        this.onePrice.color = this.onePriceColor;
+        this.oneFPIcon.color = this.oneFPIconColor;
       }
       
       this.onePrice.text = "x" + this.gasha.price.ToString();
@@ -157,6 +179,11 @@ namespace UI.Module.Gasha
         this.lumpPrice.color = Color.gray;
         var tmpColor = this.oneFPIcon.color;
         this.lumpFPIcon.color = new Color(tmpColor.r, tmpColor.g, tmpColor.b, DisabledFPIconAlpha);
+      } else if (this.defaultColorsSaved) {
+        this.lumpButton.interactable = true;
+        this.lumpText.color = this.lumpTextColor;
+        this.lumpPrice.color = this.lumpPriceColor;
+        this.lumpFPIcon.color = this.lumpFPIconColor;
       }
       
       // GASHA_LUMP is formatted with remainNum as its first argument.
