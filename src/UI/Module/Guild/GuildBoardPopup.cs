@@ -291,9 +291,9 @@ namespace UI.Module.Guild
                 this.scrollListController.AddList<GuildBoard>(reverseList, true);
             }
 
-            // lastId comes from the filtered list, so if the active tab filters out every new
-            // message, lastId keeps its old value.
-            GuildBoard lastData = reverseList.LastOrDefault();
+            // lastId comes from the unfiltered cache, so it advances even if the active tab
+            // filters out every new message.
+            GuildBoard lastData = this.guildBoardList.LastOrDefault();
             if (lastData != null)
             {
                 this.lastId = lastData.id;
