@@ -70,7 +70,7 @@ namespace UI.Module.Inherit
 
             if (this.OnInheritCodeProcess != null)
             {
-				this.OnInheritCodeProcess.Invoke(this.passwordInput.text);
+				this.OnInheritCodeProcess.Invoke(this.passwordInput.text.Trim());
 			}
 
 			Singleton<SoundManager>.Instance.PlaySE(SeId.OkOrSkip);
@@ -93,7 +93,7 @@ namespace UI.Module.Inherit
 
 		/// <summary>
 		/// The password is trimmed before checking length and characters, so "  abc123  " passes
-		/// with 6 characters, yet the untrimmed text is what gets sent.
+		/// with 6 characters, and the trimmed text is what gets sent.
 		/// </summary>
 		private bool CheckValid()
 		{
