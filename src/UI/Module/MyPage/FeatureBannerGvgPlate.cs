@@ -46,6 +46,7 @@ namespace UI.Module.MyPage
 
   		private int featureId;
 		private Action onUpdateView;
+		private int rescueCount;
 
 		public override void Initialize()
 		{
@@ -60,18 +61,20 @@ namespace UI.Module.MyPage
 					Singleton<SceneManager>.Instance.NextScene(SceneLabel.QuestSelect, true, TransitionEffect.EffectType.Wipe, data);
 				});
 			});
-			downButton.onClick.AddListener(() =>
-			{
-				DoClickButton(() => {
-					Hashtable data = new Hashtable();
-					data.Add(FeaturePackage.Keys.FeatureId.ToString(), featureId);
-					Singleton<SceneManager>.Instance.NextScene(SceneLabel.Feature, true, TransitionEffect.EffectType.Wipe, data);
-				});
-			});
+			downButton.onClick.AddListener(OpenFeature);
 
 
 			//タイマーのフォーマットを設定
 			timer.SetFormat("{0:00}:{1:00}:{2:00}");
+		}
+
+		private void OpenFeature()
+		{
+			DoClickButton(() => {
+				Hashtable data = new Hashtable();
+				data.Add(FeaturePackage.Keys.FeatureId.ToString(), featureId);
+				Singleton<SceneManager>.Instance.NextScene(SceneLabel.Feature, true, TransitionEffect.EffectType.Wipe, data);
+			});
 		}
 
 		private void DoClickButton(Action callback)
@@ -105,6 +108,7 @@ namespace UI.Module.MyPage
 			// rescue_count >= 0の時に表示（api側で-1が返ってきているとき＝本月戦闘参加なし、レスキューできない)
 			rescueObj.SetActive(userFeature.rescue_count >= 0);
 			rescueNum.text = userFeature.rescue_count.ToString();
+			rescueCount = userFeature.rescue_count;
 
 			// The captured quest and round let the timer re-run the same view update when a
 			// countdown ends, moving to the next phase.
@@ -165,6 +169,9 @@ namespace UI.Module.MyPage
 				return;
 			}
 
+			downButton.onClick.RemoveAllListeners();
+			downButton.onClick.AddListener(OpenFeature);
+
 			string timerLabelText = string.Empty;
 			int limitSec = 0;
 			// ラウンド開催中フラグ
@@ -202,11 +209,14 @@ namespace UI.Module.MyPage
 
 			timerLabel.text = timerLabelText;
 			// Rescue count is shown only while a round is running.
-			rescueObj.SetActive(isEnded);
+			rescueObj.SetActive(isEnded && rescueCount >= 0);
 
 			// 残り時間が0より大きい場合のみタイマー起動する（定期的に呼ばれるので、マイナス表示を防ぐ）
 			if (limitSec > 0)
 			{
+				upButton.enabled = true;
+				downButton.enabled = true;
+				timer.gameObject.SetActive(true);
 				timer.Initialize(limitSec);
 				timer.PlayCallback(onUpdateView);
 				UpdateBanner(quest, isEnded);
