@@ -70,9 +70,9 @@ namespace UI.Module.Profile
 			// 持っているアイコンと持っていないアイコンで画像を切り替え
 			if(this.userIcon.IsOwn) {
 				this.iconContent.SetIconContent(this.userIcon.icon_id);
+				this.iconFrame.enabled = false;
 			} else {
-				// The frame is only ever enabled here, never disabled, so a recycled node that
-				// later shows an owned icon keeps it on.
+				// The frame is enabled only for unowned icons and disabled for owned ones.
 				this.iconFrame.enabled = true;
 			}
 			// 主に左の表示部分を更新
