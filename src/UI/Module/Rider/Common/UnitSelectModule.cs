@@ -314,9 +314,9 @@ namespace UI.Module.Rider.Common
                 }
             }
 
-            // Assumes every node's data is a UnitMaterial holding a unit, so item or dummy nodes
-            // in the list would break this lookup.
-            UnitScrollSelectListNode node = this.List.GetNodes().Where(n => (n.Data as UnitMaterial).unit.id == target.id).FirstOrDefault() as UnitScrollSelectListNode;
+            // Only nodes whose data is a UnitMaterial holding a unit are matched; item or dummy
+            // nodes in the list are skipped.
+            UnitScrollSelectListNode node = this.List.GetNodes().Where(n => n.Data is UnitMaterial && (n.Data as UnitMaterial).IsUnit && (n.Data as UnitMaterial).unit.id == target.id).FirstOrDefault() as UnitScrollSelectListNode;
 
             if (node != null)
             {
