@@ -65,6 +65,7 @@ namespace UI.Module.Rider.Deck
 		public override void SetIcon (UserRider rider)
 		{
 			base.SetIcon (rider);
+			this.rider = rider;
 
 
 			if (this.costText != null)
