@@ -26,7 +26,7 @@ namespace UI.Module.Rider.Evolution
 
         public override void UpdateView(App.Model.UnitUpdate.UpdateBase evolve)
         {
-            var titleKey = "UNIT_EVOLVE_RESOURCE";
+            var titleKey = evolve.HasBase() && evolve.GetBase().unit.IsFinalEvolve() ? "UNIT_FINAL_EVOLVE_RESOURCE" : "UNIT_EVOLVE_RESOURCE";
 
             // A rebuild happens only for a new base id, which keeps the current list while the
             // same base is kept.
@@ -54,8 +54,8 @@ namespace UI.Module.Rider.Evolution
                 baseUnitId = 0;
             }
 
-            // The title is refreshed every call, but titleKey only becomes the final key on a
-            // rebuild, so an unchanged final-evolve base gets the normal title.
+            // The title is refreshed every call from the current base, whether or not the list
+            // was rebuilt.
             title.text = Singleton<LocaleTextManager>.Instance.GetText(titleKey);
         }
     }
