@@ -122,6 +122,7 @@ namespace UI.Module.Tutorial
 		{
 			// The tween is stopped before the position is restored, otherwise a running tween
 			// would overwrite it.
+			this.StopAllCoroutines();
 			iTween.Stop(this.gameObject);
 			this.gameObject.GetComponent<RectTransform>().anchoredPosition = this.orgAnchoredPosition;
 			this.isAnimation = false;
