@@ -675,7 +675,7 @@ namespace UI.Module.UserRiderPopup
 				// 3Dモデル表示待ち
 				yield return new WaitUntil (
 					() => {
-						return !this.isLoadModel;
+						return this.isLoadModel;
 					}
 				);
 			}
