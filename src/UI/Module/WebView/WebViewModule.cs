@@ -323,7 +323,11 @@ namespace UI.Module.WebView
 
 		protected bool IsAppUrl(string url)
 		{
-			return url.Contains(App.Core.Core.LevelConfig.Domain.Trim(new char[]{'/'}));
+			int schemeEnd = url.IndexOf("://");
+			int hostStart = schemeEnd < 0 ? 0 : schemeEnd + 3;
+			int pathStart = url.IndexOfAny(new char[]{'/', '?', '#'}, hostStart);
+			string head = pathStart < 0 ? url : url.Substring(0, pathStart);
+			return head.Contains(App.Core.Core.LevelConfig.Domain.Trim(new char[]{'/'}));
 		}
 
 		/// <summary>
@@ -400,11 +404,13 @@ namespace UI.Module.WebView
                 // The in-app transition is chained onto the close callback so that it runs after
                 // the hide animation has finished.
                 Hide ();
-                // This adds to the callback each time and never removes it, so earlier actions run
-                // again on later closes.
-                onClickCloseCallback += () => {
+                // The handler removes itself when it runs, so each action runs only once.
+                Action transition = null;
+                transition = () => {
+                    onClickCloseCallback -= transition;
                     action.Transition ();
                 };
+                onClickCloseCallback += transition;
             }
 		}
 		
