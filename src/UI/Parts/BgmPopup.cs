@@ -76,7 +76,9 @@ namespace UI.Parts
                 this.scrollListController.AddList(sortedList, true);
             }
 
-            // With no current track, both indices keep their values from the previous opening.
+            // With no current track, both indices start from the first entry as on a fresh opening.
+            lastSelected = 0;
+            currentSelect = 0;
             Bgm currentBgm = userDeck.GetCurrentBgm();
             if (currentBgm != null)
             {
