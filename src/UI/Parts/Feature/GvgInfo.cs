@@ -101,7 +101,11 @@ namespace UI.Parts.Feature
                 return;
             }
 
-            // A new effect is created on every call and earlier ones are not removed.
+            // A new effect is created on every call and the previous one is removed.
+            if (ssGaugeEffect != null)
+            {
+                Destroy(ssGaugeEffect.gameObject);
+            }
             ssGaugeEffect = Instantiate(assets.ssVScore).GetComponent<Script_SpriteStudio_Root>();
             ssGaugeEffect.transform.SetParent(ssRootGaugeEffect.gameObject.transform, false);
 
