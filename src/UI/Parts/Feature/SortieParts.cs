@@ -141,7 +141,11 @@ namespace UI.Parts.Feature
 
             SortieAnimeNo animeNo = GetSortieAnimeNo();
 
-            // Each UpdateView adds another button instance and never removes the earlier one.
+            // Each UpdateView replaces the earlier button instance with a new one.
+            if (ssSortieButton != null)
+            {
+                Destroy(ssSortieButton.gameObject);
+            }
             ssSortieButton = Instantiate(assets.battleBtn).GetComponent<Script_SpriteStudio_Root>();
             ssSortieButton.transform.SetParent(ssRootSortieButton.gameObject.transform, false);
             ssSortieButton.AnimationPlay((int)animeNo, GetAnimationPlayTimes(animeNo), -1, 0f, Script_SpriteStudio_Root.PlayStyle.NO_CHANGE);
