@@ -36,10 +36,11 @@ namespace UI.Parts.Tutorial
         /// </summary>
         public void Init()
         {
-            // Hides the navigator and restores the default positions; Exit calls this only after
-            // its tween finishes.
+            // Hides the navigator and restores the default positions and color; Exit calls this
+            // only after its tween finishes.
             this.gameObject.SetActive(false);
             chara.transform.localPosition = charaDefaultPos;
+            chara.color = Color.white;
             ballon.transform.localPosition = ballonDefaultPos;
         }
 
