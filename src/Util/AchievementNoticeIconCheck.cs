@@ -32,8 +32,8 @@ namespace Util
             set
             {
                 dailyAchievementLookedDate = value;
-                // Stored through DateTime.ToString and parsed back with DateTime.Parse, so both
-                // rely on the current culture's date format.
+                // Stored through DateTime.ToString in the current culture's format; Initialize falls
+                // back to the default when the stored text no longer parses.
                 PlayerPrefs.SetString(DailyAchievementLookedDateKey, value.ToString());
                 PlayerPrefs.Flush();
             }
@@ -44,7 +44,14 @@ namespace Util
             AchievementDailyUnlockLevel = App.Data.Constant.GetIntValue("achievement_daily_unlock_level", 0);
             // The default is yesterday, so on first launch the date differs from today and the
             // notice can show.
-            DailyAchievementLookedDate = DateTime.Parse(PlayerPrefs.GetString(DailyAchievementLookedDateKey, App.Util.AppTime.Now.AddDays(-1).ToString()));
+            // A stored date that does not parse (e.g. saved under another culture's format) is
+            // treated as missing.
+            DateTime lookedDate;
+            if (!DateTime.TryParse(PlayerPrefs.GetString(DailyAchievementLookedDateKey, string.Empty), out lookedDate))
+            {
+                lookedDate = App.Util.AppTime.Now.AddDays(-1);
+            }
+            DailyAchievementLookedDate = lookedDate;
         }
 
         public static bool CanShowNoticeIcon()
