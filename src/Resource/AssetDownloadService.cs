@@ -155,12 +155,11 @@ namespace Resource
             var result = objects != null && objects.Length > 0 ? objects.FirstOrDefault(o => o != null && o.name == subAssetName) : null;
             ReplaceShader<T>(result);
 
-            // A missing onSuccess is treated as a failure and onFail is called even though the
-            // asset was found.
-            if(result != null && onSuccess != null) {
+            // A found asset reaches only onSuccess; onFail is called only when none was found.
+            if(result != null) {
                 // The report counts all sub assets loaded, not just the one returned.
                 FinishTimeReport(reportKey, objects.Length);
-                onSuccess.Invoke(result);
+                onSuccess?.Invoke(result);
             } else {
                 var errMsg = string.Format("[DownloadAndGetWithSubAsset] Unknown Load Error AssetBundleName:{0} Resource:{1} SubAssetName:{2}", bundleName, resourcePath, subAssetName);
                 Debug.LogError(errMsg);
@@ -204,14 +203,14 @@ namespace Resource
             foreach(var o in objects) {
                 ReplaceShader(o);
             }
-            if(objects != null && onSuccess != null) {
+            if(objects != null) {
                 var results = new List<T>();
                 foreach(var o in objects) {
                     var obj = (T)o;
                     results.Add(obj);
                 }
                 FinishTimeReport(reportKey, results.Count);
-                onSuccess.Invoke(results.ToArray());
+                onSuccess?.Invoke(results.ToArray());
             } else if(onFail != null) {
                 var errMsg = string.Format("[DownloadAndGetAll] Unknown Load Error AssetBundleName:{0}", bundleName);
                 Debug.LogError(errMsg);
