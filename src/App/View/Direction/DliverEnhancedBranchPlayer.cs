@@ -150,7 +150,9 @@ namespace App.View.Direction
             if (skip)
             {
                 // スキップ中はカメラ固定
-                this.CameraTransform.GetComponent<Constraint>().targetObj = this.fixCamera;
+                Constraint constraint = this.CameraTransform.GetComponent<Constraint>();
+                constraint.targetObj = this.fixCamera;
+                constraint.targetCangeUpdate = true;
                 // スキップ中は追従するカメラエフェクトを固定camの位置に移動
                 Vector3 localPosition = this.cameraFxPos.transform.localPosition;
                 Vector3 localEulerAngles = this.cameraFxPos.transform.localEulerAngles;
