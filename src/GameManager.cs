@@ -345,7 +345,7 @@ public class GameManager : Singleton<GameManager> {
 		GrowthbeatManager.Instance.SetTag("Level", UserData.OwnUser.level.ToString());
 		var value = (UserData.OwnUser.purchased_coin) ? "1" : "0";
 		GrowthbeatManager.Instance.SetTag("Charge", value);
-		value = (UserData.OwnUser.option.push_system == 1) ? "1" : "0";
+		value = (UserData.OwnUser.option != null && UserData.OwnUser.option.push_system == 1) ? "1" : "0";
 		GrowthbeatManager.Instance.SetTag("Permit", value);
 		GrowthbeatManager.Instance.SetEventLaunch();
 		LogBootAction();
