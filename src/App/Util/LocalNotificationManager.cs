@@ -73,7 +73,7 @@ namespace App.Util
         public void RegistRecoverAp(long fireWaitSecond)
         {
             // No reminder is scheduled when the player has turned the stamina option off (0).
-            if (UserData.OwnUser.option.push_ap != 0)
+            if (UserData.OwnUser.option != null && UserData.OwnUser.option.push_ap != 0)
             {
                 Regist(NotifyType.RecoverAp, Singleton<LocaleTextManager>.Instance.GetText("NOTIFICATION_RECOVER_AP"), fireWaitSecond);
             }
@@ -87,7 +87,7 @@ namespace App.Util
         // 適正度調査終了
         public void RegistFinishPatrol(int patrolId, long fireWaitSecond)
         {
-            if (UserData.OwnUser.option.push_patrol != 0)
+            if (UserData.OwnUser.option != null && UserData.OwnUser.option.push_patrol != 0)
             {
                 // The id is cast from the base value plus patrolId, so it can be a number with no
                 // named enum member.
