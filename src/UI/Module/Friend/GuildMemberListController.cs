@@ -156,7 +156,8 @@ namespace UI.Module.Friend
             int lastPage = -1;
             
             // ページネーションを行うAction.
-            return () =>
+            System.Action pagination = null;
+            pagination = () =>
             {
                 // lastPage stays -1 until the first response arrives, so the first request always
                 // goes out.
@@ -169,6 +170,8 @@ namespace UI.Module.Friend
 
                 StartCoroutine(this.guildService.RequestGuildMembers(guildId, page, status, response =>
                 {
+                    // A response for a list that has since been replaced is dropped.
+                    if (this.paginationAction != pagination) return;
                     if (response != null && !response.IsError)
                     {
                         // Page moves forward only on a successful response, so a failed request
@@ -185,6 +188,7 @@ namespace UI.Module.Friend
                     this.isPullToRefresh = false;
                 }));
             };
+            return pagination;
         }
 
         /// <summary>
