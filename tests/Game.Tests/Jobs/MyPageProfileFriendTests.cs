@@ -265,7 +265,7 @@ namespace Game.Tests.Jobs
 		}
 
 		[Fact]
-		public void FriendsRecommendAnotherUserToFollowAndUnfollowFindHimByIdAndAnEmptySearchIdAsksForOne()
+		public void FriendsRecommendAnotherUserToFollowAndUnfollowFindHimByIdAnEmptySearchIdAsksForOneAndAnOverlongIdFindsNoOne()
 		{
 			// The user to find: the one this program made (the main phone); a second phone makes the one who looks.
 			var other = User;
@@ -295,6 +295,12 @@ namespace Game.Tests.Jobs
 			Run("tap TabButtonController.SelectTab 4");
 			OnScreen("friendSearchModuleScript/textMyId: text \"" + user.Uid + "\"");
 			before = HostStart.Server.Requests.Count;
+			Run("tap FriendSearchModule.OnClickSearchUserButton");
+			Sent(before, "friend/search", false);
+			Assert.True(GameObject.Find("textNoUser").activeInHierarchy);
+
+			// Mistake: an id too long for any user finds no one, sending nothing.
+			Run("type textSearchID 99999999999999999999");
 			Run("tap FriendSearchModule.OnClickSearchUserButton");
 			Sent(before, "friend/search", false);
 			Assert.True(GameObject.Find("textNoUser").activeInHierarchy);
