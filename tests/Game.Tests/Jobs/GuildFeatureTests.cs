@@ -91,9 +91,9 @@ namespace Game.Tests.Jobs
 		/// <summary>
 		/// Guild: the founder's blank name is refused as the code checks it (no request); a named guild
 		/// is founded with the activity style picked in its popup, and its information and members
-		/// show; a message goes on its board; a second user, found by id, is scouted, sees the guild
-		/// among the scouts and accepts. The server keeps the guild, its style, master, board and new
-		/// member.
+		/// show; messages go on its board (those posted on its Activity tab show once each on its All
+		/// tab); a second user, found by id, is scouted, sees the guild among the scouts and accepts.
+		/// The server keeps the guild, its style, master, board and new member.
 		/// </summary>
 		[Fact]
 		public void AGuildIsFoundedWithAName_InformedOnItsBoard_AndAScoutedUserJoins()
@@ -151,6 +151,15 @@ namespace Game.Tests.Jobs
 			Assert.Contains("/myMessage/messageText: text \"Hello riders\"", Run("screen"));
 			Assert.Contains(guild.Board, p => p.Uid == founder && p.Message == "Hello riders");
 			Assert.True(server.FindUser(founder).TermBbsAccepted);
+			// Messages posted on the Activity tab, which hides them, show once each on the All tab.
+			const string Board = "Canvas4_ForeFront/GuildBoardPopup(Clone)/";
+			Run("tap TabButtonController.SelectTab 3 in " + Board + "tabButtonController");
+			Run("type " + Board + "inputField First ride");
+			Run("tap " + Board + "submitButton");
+			Run("type " + Board + "inputField Second ride");
+			Run("tap " + Board + "submitButton");
+			Run("tap TabButtonController.SelectTab 1 in " + Board + "tabButtonController");
+			Assert.Single(Run("screen").Split('\n'), l => l.Contains("/messageText: text \"First ride\""));
 
 			// A second phone makes the second user; the founder finds it by id and scouts it.
 			second = JobRun.AtMyPage(device: "second");
