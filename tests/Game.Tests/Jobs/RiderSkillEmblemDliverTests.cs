@@ -197,9 +197,9 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>
-		/// Dliver enhance: a rider with a dliver picks growth tree 1 (dliver/setGrowthTree: its level
-		/// 1), the diff popup shows level 2, and the level-up charges that level's recipe (cash and
-		/// items). The level after wants an item the user lacks: the enhance button stays disabled
+		/// Dliver enhance: a rider with a dliver shows its detail (the popup goes when the screen is
+		/// left), picks growth tree 1 (dliver/setGrowthTree: its level 1), the diff popup shows level 2,
+		/// and the level-up charges that level's recipe (cash and items). The level after wants an item the user lacks: the enhance button stays disabled
 		/// and a tap sends nothing.
 		/// </summary>
 		[Fact]
@@ -219,6 +219,12 @@ namespace Game.Tests.Jobs
 			string screen = Look();
 			Assert.Equal(UnitName(rider), Text(screen, status + "unitName"));
 			int hp = int.Parse(Text(screen, status + "hp"));
+			// The rider's detail from the status panel; its popup goes when the screen is left (below).
+			Func<int> riderPopups = () => UnityEngine.EngineLoop.GameObjects.Count(g => g.GetComponent<UI.Module.UserRiderPopup.UserRiderPopup>() != null);
+			int popups = riderPopups();
+			Go("tap " + status + "detailButton");
+			Assert.Contains("UserRiderPopup", Popups(Look()));
+			Go("tap UserRiderPopup.OnClickClose");
 			Go("tap DliverUnitSelectModule.OnClickSelectButton");
 			Assert.Contains("DliverGrowthTreeSelectPopup", Popups(Look()));
 			Go("tap DliverGrowthTreeSelectPopup(Clone)/selects0/button");
@@ -239,6 +245,7 @@ namespace Game.Tests.Jobs
 			Assert.Equal((hp + Long(growth(2), "health")).ToString(), Text(screen, "RiderDiffPopup(Clone)/updateUnitStatus/hp"));
 			Go("tap updateButton");
 			Go("until RiderDliverEnhancePlay");
+			Assert.Equal(popups, riderPopups());
 			Go("tap RiderDliverEnhancePlayPackage.OnClickOverallButton");
 			Go("until RiderDliverEnhanceResult");
 			screen = Look();
