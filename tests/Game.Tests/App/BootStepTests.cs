@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using App.Service;
 using Game.Tests.Net;
@@ -10,7 +11,8 @@ namespace Game.Tests.AppLayer
 {
 	/// <summary>
 	/// The LoadMasterForTitle boot step, run through the frame loop as the game runs it: it loads
-	/// the constant, book unit and banner tables, and stops at the first table that fails.
+	/// the constant, book unit and banner tables, and stops at the first table that fails. And the
+	/// start's reading of the date the daily achievements were last looked at (GameManager).
 	/// </summary>
 	public class BootStepTests
 	{
@@ -55,6 +57,26 @@ namespace Game.Tests.AppLayer
 			{
 				server.Maintenance = false;
 				HttpClient.CoroutineCommonResponseSequence = common;
+			}
+		}
+
+		[Fact]
+		public void ALookedDateStoredInAnotherCulturesFormatCountsAsYesterday()
+		{
+			NetTestServer.ResetEngine();
+			var culture = CultureInfo.CurrentCulture;
+			// Stored day/month (as on an en-GB device), read back month/day.
+			UnityEngine.PlayerPrefs.SetString(Util.AchievementNoticeIconCheck.DailyAchievementLookedDateKey, "31/12/2025 10:00:00");
+			try
+			{
+				CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+				Util.AchievementNoticeIconCheck.Initialize();
+				Assert.Equal(App.Util.AppTime.Now.AddDays(-1).Date, Util.AchievementNoticeIconCheck.DailyAchievementLookedDate.Date);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+				UnityEngine.PlayerPrefs.DeleteKey(Util.AchievementNoticeIconCheck.DailyAchievementLookedDateKey);
 			}
 		}
 	}
