@@ -33,6 +33,14 @@ namespace Game.Tests.Net
 			}
 		}
 
+		[Fact]
+		public void AnErrorFromAKnownCodeNumberKeepsThatCode()
+		{
+			// The code as a number, as an error handler's OnErrorRoutine builds it: 408, a request's timeout.
+			var error = new AppError(408, "", ErrorActionType.Return);
+			Assert.Equal(ErrorCode.RequestTimeout, error.code);
+		}
+
 		private static System.Collections.IEnumerator EnumerateExecute(HttpClient client)
 		{
 			yield return client.Execute(null, false, false);
