@@ -27,5 +27,21 @@ namespace Game.Tests.Net
 			Assert.NotNull(held);
 			Assert.Equal(held.Guid, UserData.OwnUser.guid);
 		}
+
+		[Fact]
+		public void AMasterTableThatFailsPutsTheSequenceInError()
+		{
+			var server = NetTestServer.Server;
+			NetTestServer.ResetEngine();
+			var sequence = InitializeSequence.Instance;
+			sequence.Init();
+			// In a maintenance the server refuses the tables.
+			server.Maintenance = true;
+			try { Assert.True(NetTestServer.Run(sequence.ExecuteSequences(new List<Seq> { Seq.LoadMaster }))); }
+			finally { server.Maintenance = false; }
+
+			Assert.True(sequence.HasLoadMasterError());
+			Assert.True(sequence.IsError);
+		}
 	}
 }
