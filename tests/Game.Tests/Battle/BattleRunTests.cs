@@ -159,4 +159,16 @@ public class BattleRunTests : System.IDisposable
         Assert.True(enemy.IsRetreated());
         Assert.Empty(EngineLoop.Exceptions.Skip(bootExceptions));
     }
+
+    [Fact]
+    public void ARoundClearedWithNoRiderOutPutsTheCarrierBackOnTheStartLine()
+    {
+        var package = OpenBattle(OneEnemyRound(Round.WinCondition.TimeLimit, 30), new App.Model.Battle { id = 1 });
+        var battle = typeof(BattlePackage).GetField("battleManager", Fields).GetValue(package);
+        var riders = (UserCharacterManager)typeof(BattleManager).GetField("characterManager", Fields).GetValue(battle);
+
+        // The battle is opened, not started: no rider has come out.
+        riders.OnRoundClearReset(BattleConditionNotifier.BattleConditionType.RoundCleared, 1);
+        Assert.Equal(0f, riders.GetUserCarrier().GetPos().x);
+    }
 }
