@@ -6,7 +6,8 @@ using Xunit;
 // BattleAbilityList (src/BattleScene/Logic/BattleAbilityList.cs) with Character's buff table: an
 // ability whose condition is "HP at or below n%" and whose term is "while the condition holds"
 // is switched on by the hit that crosses the line, raises the stat the character reads through
-// AddBufValue, and is switched off again when a heal lifts the HP back over the line.
+// AddBufValue, and is switched off again when a heal lifts the HP back over the line. Once the
+// ability is removed, a hit that crosses the line no longer switches it on.
 public class BattleAbilityStateTests : System.IDisposable
 {
     /// A fighter as Character builds it from its unit row (the concrete fighters also need a
@@ -85,5 +86,31 @@ public class BattleAbilityStateTests : System.IDisposable
         Assert.Equal(700, fighter.GetHp());
         Assert.Equal(100, fighter.AddBufValue(attackUp, 100));
         Assert.False(fighter.IsBufState(AbilityDetail.BufType.Buf));
+    }
+
+    [Fact]
+    public void RemovedLowHpAbilityIsNotSwitchedOnByALaterHit()
+    {
+        var fighter = new Fighter(new Unit { id = 1, health = 1000, attribute = 1 });
+        var abilities = Singleton<BattleAbilityList>.Instance;
+        var attackUp = new BattleAbility.UniqueType(AbilityDetail.Type.AttackUp);
+        // HP at or below 30%, and still standing (at least 1 HP).
+        var detail = new AbilityDetail
+        {
+            id = 501, level = 1, type = (int)AbilityDetail.Type.AttackUp, value_1 = 50,
+            condition_type = (int)AbilityDetail.ConditionType.LessHpRate, condition_value = 30,
+            additional_condition_type = (int)AbilityDetail.ConditionType.MoreHpValue, additional_condition_value = 1,
+            term_type = (int)AbilityDetail.TermType.InCondition,
+            target_type = (int)AbilityDetail.TargetType.Self,
+        };
+        var ability = abilities.AddAbility(new UnitAbilityOwner(fighter), detail, fighter);
+        abilities.CheckAbilities();
+        abilities.RemoveAbility();
+
+        Hit(fighter, 800);
+        abilities.CheckAbilities();
+        Assert.Equal(200, fighter.GetHp());
+        Assert.False(ability.IsActive);
+        Assert.Equal(100, fighter.AddBufValue(attackUp, 100));
     }
 }
