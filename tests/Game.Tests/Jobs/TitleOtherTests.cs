@@ -8,9 +8,8 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
 	/// <summary>
-	/// The title's own jobs (issues 14 and 16), driven through the host's device from the start on
-	/// a new device each (the boot ends at the title): the options popup, the reset token, and
-	/// loading all assets. The inherit code entered on the title is OtherMenuTests', where it is issued.
+	/// The title's own jobs, driven through the host's device from the start on a new device each
+	/// (the boot ends at the title): the options popup, the reset token, and loading all assets. The inherit code entered on the title is OtherMenuTests', where it is issued.
 	/// </summary>
 	public class TitleOtherTests : IDisposable
 	{
@@ -143,9 +142,9 @@ namespace Game.Tests.Jobs
 	}
 
 	/// <summary>
-	/// The Other menu's jobs (issue 16 jobs 7 and 8, and the inherit code of issue 14) on one
-	/// program that a new user's tutorial run brought to My page: each test goes to Other from the
-	/// screen the one before left.
+	/// The Other menu's jobs (its web views, options and opening movie, loading all assets, and the
+	/// inherit code) on one program that a new user's tutorial run brought to My page: each test
+	/// goes to Other from the screen the one before left.
 	/// </summary>
 	public class OtherMenuTests : IClassFixture<JobRun.AtMyPageFixture>
 	{
