@@ -5,18 +5,16 @@ using System.Text.RegularExpressions;
 using GameServerStandIn;
 using HostStandIn;
 using Xunit;
-using Xunit.Abstractions;
-using Xunit.Sdk;
 
 namespace Game.Tests.Jobs
 {
 	/// <summary>
-	/// Issue 17's jobs 4, 6 and 7 on one program started from the host and led to My page as a new
-	/// user (JobRun): the patrol, the sound, and the errors the server answers. The tests run in the
-	/// order of their names: the patrol's lock needs the new user below the patrol's level, which the
-	/// patrol job then raises by battles as the game does.
+	/// The patrol, the sound, and the errors the server answers, on one program started from the
+	/// host and led to My page as a new user (JobRun). The tests run in the order written
+	/// (GuildFeatureTests.WrittenOrder): the patrol's lock needs the new user below the patrol's
+	/// level, which the patrol test then raises by battles as the game does.
 	/// </summary>
-	[TestCaseOrderer("Game.Tests.Jobs.PatrolSoundErrorTests+ByName", "Game.Tests")]
+	[TestCaseOrderer("Game.Tests.Jobs.GuildFeatureTests+WrittenOrder", "Game.Tests")]
 	public class PatrolSoundErrorTests : IClassFixture<JobRun.AtMyPageFixture>
 	{
 		readonly long uid;
@@ -24,15 +22,6 @@ namespace Game.Tests.Jobs
 		public PatrolSoundErrorTests(JobRun.AtMyPageFixture program)
 		{
 			uid = program.Uid;
-		}
-
-		/// <summary>Runs a class's tests in the order of their names.</summary>
-		public class ByName : ITestCaseOrderer
-		{
-			public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
-			{
-				return testCases.OrderBy(t => t.TestMethod.Method.Name, StringComparer.Ordinal);
-			}
 		}
 
 		UserState User { get { return HostStart.Server.FindUser(uid); } }
@@ -95,13 +84,13 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>
-		/// Job 4: below patrol_unlock_level the My page patrol button shows the lock popup (the
-		/// mistake); at that level the patrol navigation leads to the patrol list, whose first
+		/// The patrol: below patrol_unlock_level the My page patrol button shows the lock popup and
+		/// goes nowhere; at that level the patrol navigation leads to the patrol list, whose first
 		/// patrol comes back at once with its rewards; then a patrol of the user's own goes out, is
 		/// brought back by the shortcut for coins with its rewards, and another is called back.
 		/// </summary>
 		[Fact]
-		public void Job4_PatrolLockedBelowItsLevelThenStartedShortcutAndCancelled()
+		public void PatrolLockedBelowItsLevelThenStartedShortcutAndCancelled()
 		{
 			ToMyPage();
 			var u = User;
@@ -185,12 +174,12 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>
-		/// Job 6: each scene plays its SceneTable BGM and the buttons their SE, through the sound
+		/// The sound: each scene plays its SceneTable BGM and the buttons their SE, through the sound
 		/// manager and the CRI stand-in, from the cue sheets of the ADX files downloaded from the
 		/// server; the log names each cue that plays and the screen the BGM playing.
 		/// </summary>
 		[Fact]
-		public void Job6_ScenesPlayTheirBgmAndButtonsTheirSe()
+		public void ScenesPlayTheirBgmAndButtonsTheirSe()
 		{
 			ToMyPage();
 			// The cue sheets come from the sound zips the server's resource server handed out.
@@ -212,14 +201,14 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>
-		/// Job 7: the server's refusals go through CommonResponseRoutine, ErrorHandler, AppError,
+		/// The errors: the server's refusals go through CommonResponseRoutine, ErrorHandler, AppError,
 		/// ErrorActionFactory and ErrorManager to the ErrorPopup, and each action runs. A maintenance
 		/// refuses My page's what's-new poll (Title: back to the title), then the title's sign-in
 		/// (Retry: sent again, refused again, and once the maintenance is over, sent again and
 		/// answered); a patrol sent with a deck holding no rider is refused (Return: the popup closes).
 		/// </summary>
 		[Fact]
-		public void Job7_RefusalsRetryReturnAndGoBackToTheTitle()
+		public void RefusalsRetryReturnAndGoBackToTheTitle()
 		{
 			ToMyPage();
 			var u = User;

@@ -8,12 +8,12 @@ using Xunit;
 namespace Game.Tests.Jobs
 {
 	/// <summary>
-	/// Issue 17's jobs 1–3 on one program started from the host and led to My page as a new user
-	/// (JobRun): quest select and the sortie with its AP recovery, the battle from the sortie played by
-	/// frames to a win and to a defeat, and the stage's stories. The tests run in the order of their
-	/// names (PatrolSoundErrorTests.ByName): each goes on from the screen and AP the one before left.
+	/// Quest select and the sortie with its AP recovery, the battle from the sortie played by frames
+	/// to a win and to a defeat, and the stage's stories, on one program started from the host and led
+	/// to My page as a new user (JobRun). The tests run in the order written
+	/// (GuildFeatureTests.WrittenOrder): each goes on from the screen and AP the one before left.
 	/// </summary>
-	[TestCaseOrderer("Game.Tests.Jobs.PatrolSoundErrorTests+ByName", "Game.Tests")]
+	[TestCaseOrderer("Game.Tests.Jobs.GuildFeatureTests+WrittenOrder", "Game.Tests")]
 	public class QuestBattleTests : IClassFixture<JobRun.AtMyPageFixture>
 	{
 		const string Areas = "listAreas/scrollList/scrollRect/m_Content/";
@@ -92,14 +92,14 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>
-		/// Job 1 with job 3's story before the battle: quest select lists the user's areas, an area its
+		/// The sortie, its stage's story first: quest select lists the user's areas, an area its
 		/// stages, a stage its battles' plates (battle/list); the sortie of stage 20101 plays its story
 		/// first (adv/get, skipped: adv/done) and starts the battle (AP charged). The battle given up
-		/// from the pause, a plate costing more AP than is left opens the recovery (the mistake); the AP
+		/// from the pause, a plate costing more AP than is left opens the recovery instead; the AP
 		/// bought with coins (shop/recoverap), the sortie goes on, and is given up again.
 		/// </summary>
 		[Fact]
-		public void Job1_SortieTooLittleApOpensTheRecovery()
+		public void SortieTooLittleApOpensTheRecovery()
 		{
 			var u = User;
 			Run("tap Canvas3_HeaderFooter/FooterMenu/battleButtonObject/button");
@@ -171,15 +171,15 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>
-		/// Job 2: the battle from the sortie (stage 20101, its story before already done) played by
+		/// The battle from the sortie (stage 20101, its story before already done) played by
 		/// frames to a win: battle/win clears the stage on the server and gives exp (a level up), the
 		/// level-up, win and bonus popups, then OnStateEnd plays the after-story and returns to quest
 		/// select. Then stage 30101's hard battle (a 30 s time limit) is lost: a continue is charged
 		/// battle_continue_coin (battle/continue), the second defeat with too few coins opens the
-		/// payment (the mistake), and giving up sends battle/lose and returns to quest select.
+		/// payment instead, and giving up sends battle/lose and returns to quest select.
 		/// </summary>
 		[Fact]
-		public void Job2_BattleWonByFramesThenLostAndContinuedForCoins()
+		public void BattleWonByFramesThenLostAndContinuedForCoins()
 		{
 			var u = User;
 			ToQuestSelect();
@@ -235,11 +235,11 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>
-		/// Job 3: a stage whose story before the battle is done goes from the sortie straight to the
+		/// A stage whose story before the battle is done goes from the sortie straight to the
 		/// battle (no Adv, no adv/get), as UserStage.IsDoneBeforeAdv reads the flag adv/done set.
 		/// </summary>
 		[Fact]
-		public void Job3_StoryDoneIsNotPlayedAgain()
+		public void StoryDoneIsNotPlayedAgain()
 		{
 			var u = User;
 			ToQuestSelect();
