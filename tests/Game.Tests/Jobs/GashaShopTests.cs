@@ -4,17 +4,16 @@ using System.Linq;
 using GameServerStandIn;
 using HostStandIn;
 using Xunit;
-using Xunit.Abstractions;
-using Xunit.Sdk;
 
 namespace Game.Tests.Jobs
 {
 	/// <summary>
-	/// Issue 16's jobs 2 (gasha) and 3 (shop) on one program started from the host and led to My page
-	/// as a new user (JobRun). The shop's job runs first: the box and key it buys are the box draw's,
-	/// and what it spends leaves the coins short of the pay gasha's lump draw.
+	/// The gasha and the shop on one program started from the host and led to My page as a new user
+	/// (JobRun). The tests run in the order written (GuildFeatureTests.WrittenOrder), the shop's
+	/// first: the box and key it buys are the box draw's, and what it spends leaves the coins short
+	/// of the pay gasha's lump draw.
 	/// </summary>
-	[TestCaseOrderer("Game.Tests.Jobs.GashaShopTests+ShopFirst", "Game.Tests")]
+	[TestCaseOrderer("Game.Tests.Jobs.GuildFeatureTests+WrittenOrder", "Game.Tests")]
 	public class GashaShopTests : IClassFixture<JobRun.AtMyPageFixture>
 	{
 		const string ShopRows = "Canvas1_PackageMain/Shop/scrollListController/scrollList/scrollRect/m_Content/";
@@ -26,15 +25,6 @@ namespace Game.Tests.Jobs
 		public GashaShopTests(JobRun.AtMyPageFixture program)
 		{
 			uid = program.Uid;
-		}
-
-		/// <summary>The shop's job (Job3) before the gasha's (Job2).</summary>
-		public class ShopFirst : ITestCaseOrderer
-		{
-			public IEnumerable<TTestCase> OrderTestCases<TTestCase>(IEnumerable<TTestCase> testCases) where TTestCase : ITestCase
-			{
-				return testCases.OrderBy(t => t.TestMethod.Method.Name.StartsWith("Job3") ? 0 : 1);
-			}
 		}
 
 		UserState User { get { return HostStart.Server.FindUser(uid); } }
@@ -85,13 +75,13 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>
-		/// Job 3: the shop lists the server's items; buying the box and key charges and delivers on the
-		/// server; the start-dash rider's buy button is disabled while the coins are short (the mistake),
+		/// The shop lists the server's items; buying the box and key charges and delivers on the
+		/// server; the start-dash rider's buy button is disabled while the coins are short,
 		/// as is the BGM's with no medals; the present box's medals buy the BGM, once; a coin purchase goes through the age check to the store's
 		/// product list and the billing stand-in's unpaid answer: the error popup, and no coin added.
 		/// </summary>
 		[Fact]
-		public void Job3_ShopChargesAndDeliversOnTheServerAndTheCoinStoreStaysUnpaid()
+		public void ShopChargesAndDeliversOnTheServerAndTheCoinStoreStaysUnpaid()
 		{
 			ToGasha();
 			var u = User;
@@ -119,7 +109,7 @@ namespace Game.Tests.Jobs
 			Assert.Contains(HeaderCoins(coins - 20), screen);
 			Run("tap ShopPurchaseResultPopup.OnClickOK");
 
-			// The mistake: the 30-coin start-dash rider with fewer coins: its buy button takes no touch.
+			// Mistake: the 30-coin start-dash rider with fewer coins: its buy button takes no touch.
 			Assert.True(Coins(u) < 30, "the shop's purchase left " + Coins(u) + " coins");
 			Run("tap " + ShopRows + "Node3/button");
 			Run("tap Canvas4_ForeFront/ShopStartDashUnitPopup(Clone)/listController/scrollList/scrollRect/m_Content/Node0/button");
@@ -166,7 +156,7 @@ namespace Game.Tests.Jobs
 			Assert.Equal(medals.Count - 5, u.Medal);
 			Assert.Contains(3, u.Bgms);
 			Run("tap ShopPurchaseResultPopup.OnClickOK");
-			// The mistake again: a second buy of the BGM held, with the medals spent.
+			// Mistake: a second buy of the BGM held, with the medals spent.
 			Run("tap " + ShopRows + "Node1/button");
 			Assert.Contains("ShopBgmConfirmPopup(Clone)/purchaseButton: button, not interactable", Screen());
 			Assert.Equal(purchases + 2, Requests("shop/purchase"));
@@ -198,13 +188,13 @@ namespace Game.Tests.Jobs
 		}
 
 		/// <summary>
-		/// Job 2: the gasha screen lists the server's summons; the pay gasha's lump draw with too few
-		/// coins opens the store instead (the mistake); a single draw plays and opens its rider's
+		/// The gasha screen lists the server's summons; the pay gasha's lump draw with too few
+		/// coins opens the store instead; a single draw plays and opens its rider's
 		/// popup; the premium draw with its fixed rider opens the result list; the box draw opens the
 		/// box result. Each is charged and delivered on the server.
 		/// </summary>
 		[Fact]
-		public void Job2_GashaDrawsChargedOnTheServerOpenTheirResults()
+		public void GashaDrawsChargedOnTheServerOpenTheirResults()
 		{
 			ToGasha();
 			var u = User;
@@ -215,7 +205,7 @@ namespace Game.Tests.Jobs
 			Assert.DoesNotContain(GashaRows + "Node4/button", screen);
 			Assert.Contains(GashaRows + "Node2/lotCount: text \"1\"", screen);
 
-			// The mistake: the lump draw with fewer coins than it costs opens the store (the age was
+			// Mistake: the lump draw with fewer coins than it costs opens the store (the age was
 			// registered by the shop's coin purchase, so its product list) and draws nothing.
 			int coins = Coins(u), units = u.Units.Count, draws = Requests("gasha/purchase");
 			int lumpPrice = Convert.ToInt32(Row("pay_gasha", "id", 1)["lump_price"]);
