@@ -80,7 +80,8 @@ namespace Game.Tests.Jobs
 			Run("tap TitlePackage.OnTapScreen");
 			Run("tap ConfirmPopup.OnClickYesButton");
 			Run("until MyPage");
-			// The last run's login bonus shows again (gaps.md: the statics a restart keeps).
+			// The last run's login bonus shows again: the program starts again in the same process, whose
+			// statics (UserData.LoginBonus) keep it.
 			if (Run("screen").Contains("LoginBonusAnimation"))
 			{
 				Run("tap LoginBonusAnimation.OnClickEvent");
