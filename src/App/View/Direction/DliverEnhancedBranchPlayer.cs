@@ -150,7 +150,9 @@ namespace App.View.Direction
             if (skip)
             {
                 // スキップ中はカメラ固定
-                this.CameraTransform.GetComponent<Constraint>().targetObj = this.fixCamera;
+                Constraint constraint = this.CameraTransform.GetComponent<Constraint>();
+                constraint.targetObj = this.fixCamera;
+                constraint.targetCangeUpdate = true;
                 // スキップ中は追従するカメラエフェクトを固定camの位置に移動
                 Vector3 localPosition = this.cameraFxPos.transform.localPosition;
                 Vector3 localEulerAngles = this.cameraFxPos.transform.localEulerAngles;
@@ -227,7 +229,7 @@ namespace App.View.Direction
                             // 0.25.
                             float passage = this.thisTime - (this.whiteStartTime + this.delay);
                             float returnVal = Mathf.Sin(180f * (passage / this.whiteChangeTime) * Mathf.Deg2Rad);
-                            returnVal = returnVal < 1f ? 0f : returnVal;
+                            returnVal = returnVal < 0f ? 0f : returnVal;
 
                             // ガンガンホワイトな光が出てくる用
                             foreach (var r in riderMaterial)
