@@ -67,7 +67,7 @@ public class AdvPackage : PackageBase
 			yield break;
 		}
 
-		AdvStageModule advStage = ModuleFactory.CreateModule<AdvStageModule>() as AdvStageModule;
+		AdvStageModule advStage = ModuleFactory.CreateModule<AdvStageModule>();
 		advStage.ShowFinishCallBack = OnShowAdvStage;
 		advStage.onSystemCallback = OnSystemCallbackRoutine;
 		addObject(advStage.gameObject, "AdvStage");

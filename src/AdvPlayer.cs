@@ -155,7 +155,7 @@ public class AdvPlayer : MonoBehaviour
         // The popup is created once and reused on later opens. Finish destroys it.
         if (this.logPopup == null)
         {
-            this.logPopup = ModuleFactory.CreateModule<UI.Module.Adv.AdvLogPopup>() as UI.Module.Adv.AdvLogPopup;
+            this.logPopup = ModuleFactory.CreateModule<UI.Module.Adv.AdvLogPopup>();
         }
 
         Hashtable options = new Hashtable();

@@ -28,7 +28,7 @@ public class DeckExtendModule {
 
 	public void ShowDeckExtendPopup(Hashtable datas) {
 		if (deckExtendPopup == null) {
-			deckExtendPopup = ModuleFactory.CreateModule<UI.Parts.DeckExtendPopup>() as UI.Parts.DeckExtendPopup;
+			deckExtendPopup = ModuleFactory.CreateModule<UI.Parts.DeckExtendPopup>();
 			deckExtendPopup.OnSuccessDeckExtend = OnSuccessDeckExtendAction;
 			deckExtendPopup.OnRequirePayment = ShowPaymentPopup;
 		}
@@ -41,7 +41,7 @@ public class DeckExtendModule {
 
 	public void ShowDeckExtendResultPopup() {
 		if (deckExtendResultPopup == null) {
-			deckExtendResultPopup = ModuleFactory.CreateModule<UI.Parts.DeckExtendResultPopup>() as UI.Parts.DeckExtendResultPopup;
+			deckExtendResultPopup = ModuleFactory.CreateModule<UI.Parts.DeckExtendResultPopup>();
 			// From the result popup, the player can open the extend popup again.
 			deckExtendResultPopup.OnDeckExtend = ShowDeckExtendPopup;
 		}

@@ -304,7 +304,7 @@ public class FeaturePackage : PackageBase
 			return;
 		}
 
-		var popup = ModuleFactory.CreateModule<FeatureGvgMatchResultPopup> () as FeatureGvgMatchResultPopup;
+		var popup = ModuleFactory.CreateModule<FeatureGvgMatchResultPopup> ();
 
 		var popupParams = new Hashtable ();
 		popupParams.Add (FeatureGvgMatchResultPopup.Keys.Sprite, prevMatchSprite);
@@ -331,7 +331,7 @@ public class FeaturePackage : PackageBase
 
 		if (this.gvgInfoPopup == null)
 		{
-			this.gvgInfoPopup = ModuleFactory.CreateModule<FeatureGvgInfoPopup> () as FeatureGvgInfoPopup;
+			this.gvgInfoPopup = ModuleFactory.CreateModule<FeatureGvgInfoPopup> ();
 		}
 
 		var popupParam = new Hashtable () {
@@ -348,7 +348,7 @@ public class FeaturePackage : PackageBase
 	{
 		if (this.guildAbilityPopup == null)
 		{
-			this.guildAbilityPopup = ModuleFactory.CreateModule<GuildAbilityPopup> () as GuildAbilityPopup;
+			this.guildAbilityPopup = ModuleFactory.CreateModule<GuildAbilityPopup> ();
 		}
 
 		var popupParam = new Hashtable () {
@@ -374,7 +374,7 @@ public class FeaturePackage : PackageBase
 		// 規約同意出来ていなければ、規約ポップアップ表示
 		if (this.guildBoardTermsPopup == null)
 		{
-			this.guildBoardTermsPopup = ModuleFactory.CreateModule<GuildBoardTermsPopup> () as GuildBoardTermsPopup;
+			this.guildBoardTermsPopup = ModuleFactory.CreateModule<GuildBoardTermsPopup> ();
 		}
 
 		// The flag is set only locally after agreement; closing the terms popup without agreeing
@@ -397,7 +397,7 @@ public class FeaturePackage : PackageBase
 	{
 		if (this.guildBoardPopup == null)
 		{
-			this.guildBoardPopup = ModuleFactory.CreateModule<GuildBoardPopup> () as GuildBoardPopup;
+			this.guildBoardPopup = ModuleFactory.CreateModule<GuildBoardPopup> ();
 		}
 
 		Singleton<SceneManager>.Instance.AddPopup (guildBoardPopup, string.Empty, null, null);
@@ -416,7 +416,7 @@ public class FeaturePackage : PackageBase
 	{
 		if (this.confirmPopup == null)
 		{
-			this.confirmPopup = ModuleFactory.CreateModule<ConfirmPopup> () as ConfirmPopup;
+			this.confirmPopup = ModuleFactory.CreateModule<ConfirmPopup> ();
 		}
 
 		string messageKey = isGvGOpen ? "FEATURE_GVG_CONFIRM_POPUP_GVG_END" : "FEATURE_GVG_CONFIRM_POPUP_GVG_START";

@@ -255,7 +255,7 @@ public class GameManager : Singleton<GameManager> {
 				return;
 			}
 			int checkPermissionCount = 0;
-			var module = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+			var module = ModuleFactory.CreateModule<ConfirmPopup>();
 			Hashtable preset = ConfirmPopup.GetPreset( ConfirmPopup.PresetKey.SimpleMessage );
 			preset[ ConfirmPopup.keys.Note ] = Singleton<LocaleTextManager>.Instance.GetText( "ERROR_PERMISSION" );
 			Singleton<SceneManager>.Instance.AddPopup( module, Singleton<LocaleTextManager>.Instance.GetText( "ERROR_POPUP_TITLE" ), ( p ) => {

@@ -293,7 +293,7 @@ public class GashaPackage : PackageBase
 
         if (gashaPlayData.GashaRequestData.GashaType == App.Model.GashaType.Box)
         {
-            gashaBoxResultPopup = ModuleFactory.CreateModule<UI.Module.Gasha.GashaBoxResultPopup>() as UI.Module.Gasha.GashaBoxResultPopup;
+            gashaBoxResultPopup = ModuleFactory.CreateModule<UI.Module.Gasha.GashaBoxResultPopup>();
             gashaBoxResultPopup.SetGashaPlayData(gashaPlayData);
             gashaBoxResultPopup.SetGashaExist(isGashaExist);
             SceneManager.Instance.AddPopup(gashaBoxResultPopup, string.Empty, null, null);
@@ -340,7 +340,7 @@ public class GashaPackage : PackageBase
                 }
             }
 
-            gashaResultPopup = ModuleFactory.CreateModule<UI.Module.Gasha.GashaResultPopup>() as UI.Module.Gasha.GashaResultPopup;
+            gashaResultPopup = ModuleFactory.CreateModule<UI.Module.Gasha.GashaResultPopup>();
             gashaResultPopup.SetGashaPlayData(gashaPlayData);
             gashaResultPopup.SetGashaExist(isGashaExist);
 
@@ -351,7 +351,7 @@ public class GashaPackage : PackageBase
         else
         {
             // A single result opens the rider detail popup directly instead of the result list.
-            var userRiderPopup = ModuleFactory.CreateModule<UI.Module.UserRiderPopup.UserRiderPopup>() as UI.Module.UserRiderPopup.UserRiderPopup;
+            var userRiderPopup = ModuleFactory.CreateModule<UI.Module.UserRiderPopup.UserRiderPopup>();
             Hashtable datas = new Hashtable();
             datas.Add(UI.Module.UserRiderPopup.UserRiderPopup.Keys.Rider, userRiders[0]);
             datas.Add(UI.Module.UserRiderPopup.UserRiderPopup.Keys.Unit, userRiders[0].unit);
@@ -510,7 +510,7 @@ public class GashaPackage : PackageBase
         // The select popup is created once and reused for later clicks.
         if (payGashaSelectPopup == null)
         {
-            payGashaSelectPopup = ModuleFactory.CreateModule<UI.Module.Gasha.PayGashaSelectPopup>() as UI.Module.Gasha.PayGashaSelectPopup;
+            payGashaSelectPopup = ModuleFactory.CreateModule<UI.Module.Gasha.PayGashaSelectPopup>();
         }
         Hashtable data = new Hashtable();
         data["gasha"] = gasha;
@@ -534,7 +534,7 @@ public class GashaPackage : PackageBase
 
         if (premiumGashaSelectPopup == null)
         {
-            premiumGashaSelectPopup = ModuleFactory.CreateModule<UI.Module.Gasha.PremiumGashaSelectPopup>() as UI.Module.Gasha.PremiumGashaSelectPopup;
+            premiumGashaSelectPopup = ModuleFactory.CreateModule<UI.Module.Gasha.PremiumGashaSelectPopup>();
         }
         Hashtable data = new Hashtable();
         data["gasha"] = gasha;
@@ -557,7 +557,7 @@ public class GashaPackage : PackageBase
 
         if (freeGashaSelectWindow == null)
         {
-            freeGashaSelectWindow = ModuleFactory.CreateModule<UI.Module.Gasha.FreeGashaSelectPopup>() as UI.Module.Gasha.FreeGashaSelectPopup;
+            freeGashaSelectWindow = ModuleFactory.CreateModule<UI.Module.Gasha.FreeGashaSelectPopup>();
         }
         Hashtable data = new Hashtable();
         data["gasha"] = gasha;
@@ -578,7 +578,7 @@ public class GashaPackage : PackageBase
 
         if (boxGashaSelectWindow == null)
         {
-            boxGashaSelectWindow = ModuleFactory.CreateModule<UI.Module.Gasha.BoxGashaSelectPopup>() as UI.Module.Gasha.BoxGashaSelectPopup;
+            boxGashaSelectWindow = ModuleFactory.CreateModule<UI.Module.Gasha.BoxGashaSelectPopup>();
         }
         Hashtable data = new Hashtable();
         data["gasha"] = gasha;
@@ -624,7 +624,7 @@ public class GashaPackage : PackageBase
     {
         if (gashaBounsPopup == null)
         {
-            gashaBounsPopup = ModuleFactory.CreateModule<UI.Module.Gasha.GashaBounsPopup>() as UI.Module.Gasha.GashaBounsPopup;
+            gashaBounsPopup = ModuleFactory.CreateModule<UI.Module.Gasha.GashaBounsPopup>();
         }
         SceneManager.Instance.AddPopup(gashaBounsPopup, datas, null);
 
@@ -963,7 +963,7 @@ public class GashaPackage : PackageBase
     {
         if (confirmPopup == null)
         {
-            confirmPopup = ModuleFactory.CreateModule<UI.Module.Common.ConfirmPopup>() as UI.Module.Common.ConfirmPopup;
+            confirmPopup = ModuleFactory.CreateModule<UI.Module.Common.ConfirmPopup>();
         }
         return confirmPopup;
     }

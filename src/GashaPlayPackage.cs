@@ -227,7 +227,7 @@ public class GashaPlayPackage : GashaPlayBasePackage
 
         if (this.choicePopup == null)
         {
-            this.choicePopup = ModuleFactory.CreateModule<GashaChoicePopup>() as GashaChoicePopup;
+            this.choicePopup = ModuleFactory.CreateModule<GashaChoicePopup>();
             this.choicePopup.onChose = this.OnChoseRoutine;
             // The callback is set only when the popup is created, so a reused popup keeps the
             // isHide flag of the first call.

@@ -301,7 +301,7 @@ public class InitializeSequence {
         // succeeds, so a run cannot get past this step while offline.
         while(!authService.IsLogin) {
             if (popup == null) {
-                popup = ModuleFactory.CreateModule<ErrorPopup>() as ErrorPopup;
+                popup = ModuleFactory.CreateModule<ErrorPopup>();
             }
             bool isClose = false;
             // Falls back to 520 when no response arrived.

@@ -37,7 +37,7 @@ public class LoadAllPackage : PackageBase
     {
         if (downloadFinishPopup == null)
         {
-            downloadFinishPopup = ModuleFactory.CreateModule<CommonPopup>() as CommonPopup;
+            downloadFinishPopup = ModuleFactory.CreateModule<CommonPopup>();
         }
 
         var popData = new Hashtable();

@@ -275,7 +275,7 @@ public class MyPagePackage : PackageBase
 				// hunt features below; the loop ends once both kinds are shown.
 				if (isShowFeature == false)
 				{
-					var module = ModuleFactory.CreateModule<FeatureBannerModule>() as FeatureBannerModule;
+					var module = ModuleFactory.CreateModule<FeatureBannerModule>();
 					module.onErrorPopup = this.ShowErrorPopup;
 					ObjectUtil.AddChild(featureBannerRoot, module.gameObject);
 					module.UpdateView(quest, userFeature);
@@ -287,7 +287,7 @@ public class MyPagePackage : PackageBase
 			{
 				if (!isShowFeatureHunt)
 				{
-					var module = ModuleFactory.CreateModule<FeatureHuntBannerModule>() as FeatureHuntBannerModule;
+					var module = ModuleFactory.CreateModule<FeatureHuntBannerModule>();
 					ObjectUtil.AddChild(featureHuntBannerRoot, module.gameObject);
 					module.UpdateView(userFeature);
 					module.Show();
@@ -683,7 +683,7 @@ public class MyPagePackage : PackageBase
 		UpdatePremiumEffect(items);
 		if (itemPopup == null)
 		{
-			itemPopup = ModuleFactory.CreateModule<ItemPopup>() as ItemPopup;
+			itemPopup = ModuleFactory.CreateModule<ItemPopup>();
 		}
 		Hashtable datas = new Hashtable();
 		datas.Add(ItemPopup.Keys.Items, items);
@@ -728,7 +728,7 @@ public class MyPagePackage : PackageBase
 	/// </summary>
 	private void ShowPatrolLockedPopup()
 	{
-		var popup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+		var popup = ModuleFactory.CreateModule<ConfirmPopup>();
 		var data = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleConfirm);
 		data[ConfirmPopup.keys.Note] = string.Format(LocaleTextManager.Instance.GetText("PATROL_LOCK_POPUP_NOTE"), PatrolUnlockLevel);
 		data[ConfirmPopup.keys.Type] = ConfirmPopup.ButtonType.OK;
@@ -760,7 +760,7 @@ public class MyPagePackage : PackageBase
 
 		if (presentPopup == null)
 		{
-			presentPopup = ModuleFactory.CreateModule<PresentPopup>() as PresentPopup;
+			presentPopup = ModuleFactory.CreateModule<PresentPopup>();
 		}
 		SceneManager.Instance.AddPopup(presentPopup, LocaleTextManager.Instance.GetText("PRESENT_POPUP_TITLE"), this.OnClosePresentPopup);
 	}
@@ -822,7 +822,7 @@ public class MyPagePackage : PackageBase
 
 			if (friendHelpReportPopup == null)
 			{
-				friendHelpReportPopup = ModuleFactory.CreateModule<FriendHelpReportPopup>() as FriendHelpReportPopup;
+				friendHelpReportPopup = ModuleFactory.CreateModule<FriendHelpReportPopup>();
 			}
 			Hashtable data = new Hashtable();
 			data.Add("FriendReport", report);
@@ -858,7 +858,7 @@ public class MyPagePackage : PackageBase
 
 		if (friendPopup == null)
 		{
-			friendPopup = ModuleFactory.CreateModule<FriendPopup>() as FriendPopup;
+			friendPopup = ModuleFactory.CreateModule<FriendPopup>();
 		}
 		SceneManager.Instance.AddPopup(friendPopup, LocaleTextManager.Instance.GetText("FRIEND_POPUP_TITLE"), null, datas);
 	}
@@ -884,7 +884,7 @@ public class MyPagePackage : PackageBase
 
 		if (dummyPopup == null)
 		{
-			dummyPopup = ModuleFactory.CreateModule<DummyPopup>() as DummyPopup;
+			dummyPopup = ModuleFactory.CreateModule<DummyPopup>();
 		}
 		// A blank popup is kept open for the whole bonus sequence and closed after the last
 		// reward.
@@ -894,7 +894,7 @@ public class MyPagePackage : PackageBase
 
 		if (loginBonusAnimation == null)
 		{
-			loginBonusAnimation = ModuleFactory.CreateModule<LoginBonusAnimation>() as LoginBonusAnimation;
+			loginBonusAnimation = ModuleFactory.CreateModule<LoginBonusAnimation>();
 			loginBonusAnimation.Initialize(ssLoginBonusAnimations, (_) => { isAnimFinish = true; });
 		}
 
@@ -939,7 +939,7 @@ public class MyPagePackage : PackageBase
 	{
 		if (loginBonusItemPopup == null)
 		{
-			loginBonusItemPopup = ModuleFactory.CreateModule<ItemConfirmPopup>() as ItemConfirmPopup;
+			loginBonusItemPopup = ModuleFactory.CreateModule<ItemConfirmPopup>();
 		}
 		Hashtable datas = new Hashtable();
 		datas.Add("Reward", reward);
@@ -965,7 +965,7 @@ public class MyPagePackage : PackageBase
 
 		if (gashaChoicePopup == null)
 		{
-			gashaChoicePopup = ModuleFactory.CreateModule<GashaChoicePopup>() as GashaChoicePopup;
+			gashaChoicePopup = ModuleFactory.CreateModule<GashaChoicePopup>();
 		}
 		SceneManager.Instance.AddPopup(gashaChoicePopup, "", null, datas);
 		yield return new WaitWhile(() => gashaChoicePopup.IsShow);
@@ -1093,7 +1093,7 @@ public class MyPagePackage : PackageBase
 	{
 		var isOpen = true;
 
-		var popup = ModuleFactory.CreateModule<ReviewPopup>() as ReviewPopup;
+		var popup = ModuleFactory.CreateModule<ReviewPopup>();
 
 		SceneManager.Instance.AddPopup(
 			popup,
@@ -1143,7 +1143,7 @@ public class MyPagePackage : PackageBase
 
 		if (this.carouselPopup == null)
 		{
-			this.carouselPopup = ModuleFactory.CreateModule<CarouselPopup>() as CarouselPopup;
+			this.carouselPopup = ModuleFactory.CreateModule<CarouselPopup>();
 		}
 
 		var slides = result.list.Select(x => new ImgTxtCarouselData(x.img_path, x.description)).ToList();
@@ -1200,7 +1200,7 @@ public class MyPagePackage : PackageBase
 		{
 			if (publicityPopup == null)
 			{
-				publicityPopup = ModuleFactory.CreateModule<PublicityPopup>() as PublicityPopup;
+				publicityPopup = ModuleFactory.CreateModule<PublicityPopup>();
 			}
 
 			foreach (Banner publicity in bannerList)
@@ -1303,7 +1303,7 @@ public class MyPagePackage : PackageBase
 	{
 		if (confirmPopup == null)
 		{
-			confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+			confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 		}
 
 		return confirmPopup;

@@ -290,7 +290,7 @@ public class OtherPackage : PackageBase
         
         if (optionPopup == null)
         {
-            optionPopup = ModuleFactory.CreateModule<OptionPopup>() as OptionPopup;
+            optionPopup = ModuleFactory.CreateModule<OptionPopup>();
         }
 
         Singleton<SceneManager>.Instance.AddPopup(optionPopup);
@@ -306,7 +306,7 @@ public class OtherPackage : PackageBase
        
         if (inheritCodePopup == null)
         {
-            inheritCodePopup = ModuleFactory.CreateModule<InheritCodePopup>() as InheritCodePopup;
+            inheritCodePopup = ModuleFactory.CreateModule<InheritCodePopup>();
         }
 
         inheritCodePopup.OnInheritCodeProcess = OnInheritCodeProcess;
@@ -464,7 +464,7 @@ public class OtherPackage : PackageBase
     {
         if (inheritCodeCompletePopup == null)
         {
-            inheritCodeCompletePopup = ModuleFactory.CreateModule<InheritCodeCompletePopup>() as InheritCodeCompletePopup;
+            inheritCodeCompletePopup = ModuleFactory.CreateModule<InheritCodeCompletePopup>();
         }
 
         var data = new Hashtable();
@@ -530,7 +530,7 @@ public class OtherPackage : PackageBase
     {
         if (otherSiteConfirmPopup == null)
         {
-            otherSiteConfirmPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+            otherSiteConfirmPopup = ModuleFactory.CreateModule<ConfirmPopup>();
         }
         var isClose = false;
         var datas = new Hashtable();

@@ -194,7 +194,7 @@ public class PatrolPackage : PackageBase
 		{
 			if (this.statusWindow == null)
 			{
-				this.statusWindow = ModuleFactory.CreateModule<UI.Module.Patrol.PatrolStatusPopup>() as UI.Module.Patrol.PatrolStatusPopup;
+				this.statusWindow = ModuleFactory.CreateModule<UI.Module.Patrol.PatrolStatusPopup>();
 				this.statusWindow.OnShortcutPatrol = PatrolShortcut;
 				this.statusWindow.OnCancelPatrol = PatrolCancelRoutine;
 			}
@@ -204,7 +204,7 @@ public class PatrolPackage : PackageBase
 		{
 			if (this.startConfirmWindow == null)
 			{
-				this.startConfirmWindow = ModuleFactory.CreateModule<UI.Module.Patrol.PatrolStartConfirmPopup>() as UI.Module.Patrol.PatrolStartConfirmPopup;
+				this.startConfirmWindow = ModuleFactory.CreateModule<UI.Module.Patrol.PatrolStartConfirmPopup>();
 			}
 			// OnStart is set again on every open, unlike the status popup callbacks, which are set
 			// only when that popup is created.
@@ -253,7 +253,7 @@ public class PatrolPackage : PackageBase
 
 		if (this.dummyPopup == null)
 		{
-			this.dummyPopup = ModuleFactory.CreateModule<DummyPopup>() as DummyPopup;
+			this.dummyPopup = ModuleFactory.CreateModule<DummyPopup>();
 		}
 		// The dummy popup stays up while the start animation plays and is closed only after the
 		// local state has been updated.
@@ -308,7 +308,7 @@ public class PatrolPackage : PackageBase
 		// リザルトポップアップ出した後にアニメーションがないとおかしいので、ダミーを表示しておく
 		if (this.dummyPopup == null)
 		{
-			this.dummyPopup = ModuleFactory.CreateModule<DummyPopup>() as DummyPopup;
+			this.dummyPopup = ModuleFactory.CreateModule<DummyPopup>();
 		}
 		SceneManager.Instance.AddPopup(this.dummyPopup);
 
@@ -452,7 +452,7 @@ public class PatrolPackage : PackageBase
 		UserData.NotifyChangeOwnUser();
 		if (this.dummyPopup == null)
 		{
-			this.dummyPopup = ModuleFactory.CreateModule<DummyPopup>() as DummyPopup;
+			this.dummyPopup = ModuleFactory.CreateModule<DummyPopup>();
 		}
 
 		var res = new CoroutineResponse<Texture2D>();
@@ -504,7 +504,7 @@ public class PatrolPackage : PackageBase
 	{
 		if (this.resultWindow == null)
 		{
-			this.resultWindow = ModuleFactory.CreateModule<PatrolResultPopup>() as PatrolResultPopup;
+			this.resultWindow = ModuleFactory.CreateModule<PatrolResultPopup>();
 		}
 
 		var hash = new Hashtable()
@@ -528,7 +528,7 @@ public class PatrolPackage : PackageBase
 	{
 		if (this.confirmPopup == null)
 		{
-			this.confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+			this.confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 		}
 		var hash = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.ErrorExpired);
 		SceneManager.Instance.AddPopup(this.confirmPopup, LocaleTextManager.Instance.GetText("ERROR"), null, hash);
@@ -567,7 +567,7 @@ public class PatrolPackage : PackageBase
 	{
 		if (this.noDataPopup == null)
 		{
-			this.noDataPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+			this.noDataPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 		}
 
 		var hash = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);

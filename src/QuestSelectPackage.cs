@@ -76,19 +76,19 @@ public partial class QuestSelectPackage : PackageBase
 
 	protected void CreateModules()
 	{
-		areaSelectWindow = ModuleFactory.CreateModule<AreaSelectWindowModule>() as AreaSelectWindowModule;
+		areaSelectWindow = ModuleFactory.CreateModule<AreaSelectWindowModule>();
 		addObject(areaSelectWindow.gameObject, "AreaSelectWindow");
 		areaSelectWindow.onSelectArea = OnSelectArea;
 		// Every window gets the same slide width so their slide animations line up.
 		areaSelectWindow.SlideWidth = SlideWindowWidth;
 
-		stageSelectWindow = ModuleFactory.CreateModule<StageSelectWindowModule>() as StageSelectWindowModule;
+		stageSelectWindow = ModuleFactory.CreateModule<StageSelectWindowModule>();
 		addObject(stageSelectWindow.gameObject, "StageSelectWindow");
 		stageSelectWindow.onSelectStage = OnSelectStage;
 		stageSelectWindow.returnButtonCallBack = OnClickStageSelectReturn;
 		stageSelectWindow.SlideWidth = SlideWindowWidth;
 
-		confirmWindow = ModuleFactory.CreateModule<SortieConfirmationWindowModule>() as SortieConfirmationWindowModule;
+		confirmWindow = ModuleFactory.CreateModule<SortieConfirmationWindowModule>();
 		addObject(confirmWindow.gameObject, "SortieConfirmationWindow");
 		confirmWindow.returnButtonCallBack = OnClickSortieConfirmReturn;
 		// The confirm window reports through these callbacks; the popups themselves are owned and
@@ -478,7 +478,7 @@ public partial class QuestSelectPackage : PackageBase
 		// One error popup instance is shared by all error messages.
 		if(errorPopup == null)
 		{
-			errorPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+			errorPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 		}
 
 		Singleton<SceneManager>.Instance.AddPopup(errorPopup, Singleton<LocaleTextManager>.Instance.GetText(titleKey), onClose, datas);
@@ -519,7 +519,7 @@ public partial class QuestSelectPackage : PackageBase
 	{
 		if(consumeResourcePopup == null)
 		{
-			consumeResourcePopup = ModuleFactory.CreateModule<ConsumeResourcePopup>() as ConsumeResourcePopup;
+			consumeResourcePopup = ModuleFactory.CreateModule<ConsumeResourcePopup>();
 		}
 		Hashtable datas = new Hashtable();
 		datas.Add(ConsumeResourcePopup.Keys.Receivable, receivable);
@@ -541,7 +541,7 @@ public partial class QuestSelectPackage : PackageBase
 
 		if(checkReleaseConditionPopup == null)
 		{
-			checkReleaseConditionPopup = ModuleFactory.CreateModule<CheckReleaseConditionPopup>() as CheckReleaseConditionPopup;
+			checkReleaseConditionPopup = ModuleFactory.CreateModule<CheckReleaseConditionPopup>();
 		}
 		Hashtable datas = new Hashtable();
 		datas.Add(CheckReleaseConditionPopup.Keys.ReleaseConditions, releaseConditionInformationList);
@@ -559,7 +559,7 @@ public partial class QuestSelectPackage : PackageBase
 
 		if(userRiderPopup == null)
 		{
-			userRiderPopup = ModuleFactory.CreateModule<UI.Module.UserRiderPopup.UserRiderPopup>() as UI.Module.UserRiderPopup.UserRiderPopup;
+			userRiderPopup = ModuleFactory.CreateModule<UI.Module.UserRiderPopup.UserRiderPopup>();
 		}
 
 		Hashtable datas = new Hashtable();
@@ -573,7 +573,7 @@ public partial class QuestSelectPackage : PackageBase
 	{
 		if(stageRewardPopup == null)
 		{
-			stageRewardPopup = ModuleFactory.CreateModule<StageRewardPopup>() as StageRewardPopup;
+			stageRewardPopup = ModuleFactory.CreateModule<StageRewardPopup>();
 		}
 
 		var datas = new Hashtable();

@@ -50,7 +50,7 @@ public class RewardScrollListNode : ScrollListNode {
 		
 		// The popup module is created once and reused on later clicks.
 		if(informationPopup == null){
-			informationPopup = ModuleFactory.CreateModule<UI.Module.Rider.Common.ItemDropPlacePopup>() as UI.Module.Rider.Common.ItemDropPlacePopup;
+			informationPopup = ModuleFactory.CreateModule<UI.Module.Rider.Common.ItemDropPlacePopup>();
 		}
 		Hashtable ht = new Hashtable();
 		ht.Add("Item", item);

@@ -383,7 +383,7 @@ public class RiderDeckPackage : PackageBase
 	{
 		if(this.leavingPopup == null)
 		{
-			this.leavingPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+			this.leavingPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 		}
 
 		Hashtable args = new Hashtable();
@@ -623,7 +623,7 @@ public class RiderDeckPackage : PackageBase
 
 		if(this.userRiderPopup == null)
 		{
-			this.userRiderPopup = ModuleFactory.CreateModule<UserRiderPopup>() as UserRiderPopup;
+			this.userRiderPopup = ModuleFactory.CreateModule<UserRiderPopup>();
 		}
 
 		this.userRiderPopup.SetComboInfomationList(this.comboInfoList);
@@ -653,7 +653,7 @@ public class RiderDeckPackage : PackageBase
 	{
 		if(this.confirmPopup == null)
 		{
-			this.confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+			this.confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 			this.confirmPopup.name = "ConfirmPopup";
 		}
 
@@ -681,7 +681,7 @@ public class RiderDeckPackage : PackageBase
 	{
 		if(this.errorPopup == null)
 		{
-			this.errorPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+			this.errorPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 			this.errorPopup.name = "ErrorPopup";
 		}
 
@@ -1200,7 +1200,7 @@ public class RiderDeckPackage : PackageBase
 	{
 		// ポップアップの生成
 		if( sortFilterPopupScript == null ) {
-			sortFilterPopupScript = ModuleFactory.CreateModule<SortFilterPopup>() as SortFilterPopup;
+			sortFilterPopupScript = ModuleFactory.CreateModule<SortFilterPopup>();
 
 			sortFilterPopupScript.onFilterAndSort = OnFilterAndSort;
 		}
@@ -1214,7 +1214,7 @@ public class RiderDeckPackage : PackageBase
 	private void OnClickRecommandButton()
 	{
 		if( recommendPopup == null ) {
-			recommendPopup = ModuleFactory.CreateModule<RecommendPopup>() as RecommendPopup;
+			recommendPopup = ModuleFactory.CreateModule<RecommendPopup>();
 			recommendPopup.SetClickRecommendButtonCallback(OnRecommandRiderList);
 		}
 

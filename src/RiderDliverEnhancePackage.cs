@@ -223,7 +223,7 @@ public class RiderDliverEnhancePackage : PackageBase {
 		// server confirms it.
 		if (!baseRider.IsSelectDliverGrowthTree()) {
 			if (growthTreeSelectPopup == null) {
-				growthTreeSelectPopup = ModuleFactory.CreateModule<DliverGrowthTreeSelectPopup>() as DliverGrowthTreeSelectPopup;
+				growthTreeSelectPopup = ModuleFactory.CreateModule<DliverGrowthTreeSelectPopup>();
 				growthTreeSelectPopup.OnSelectedCallback = OnGrowthTreeSelectedCallback;
 			}
 			System.Collections.Hashtable param = new System.Collections.Hashtable();
@@ -296,7 +296,7 @@ public class RiderDliverEnhancePackage : PackageBase {
 		if (!updateData.HasBase()) return;
 
 		if (diffPopup == null) {
-			diffPopup = ModuleFactory.CreateModule<RiderDiffPopup>() as RiderDiffPopup;
+			diffPopup = ModuleFactory.CreateModule<RiderDiffPopup>();
 			diffPopup.ConfirmButtonCallBack = this.OnClickDiffConfirmButton;
 			diffPopup.SetUpdateProtectCallback(UpdateProtect);
 		}
@@ -377,7 +377,7 @@ public class RiderDliverEnhancePackage : PackageBase {
 	)
 	{
 		if (confirmPopup == null) {
-			confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+			confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 		}
 
 		System.Collections.Hashtable param = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);

@@ -474,7 +474,7 @@ public class RiderPowerupPackage : PackageBase {
 		// match the current selection.
 		if (this.enhanceConfirmPopup == null)
 		{
-			this.enhanceConfirmPopup = (ModuleFactory.CreateModule<UnitEnhanceConfirmPopup>() as UnitEnhanceConfirmPopup);
+			this.enhanceConfirmPopup = (ModuleFactory.CreateModule<UnitEnhanceConfirmPopup>());
 			this.enhanceConfirmPopup.EnhanceButtonCallBack = new UnityAction(this.OnEnhanceConfirmOkButton);
 			this.enhanceConfirmPopup.HideFinishCallBack = null;
 		}
@@ -521,7 +521,7 @@ public class RiderPowerupPackage : PackageBase {
 		// One ConfirmPopup instance is shared by every message on this screen.
 		if (this.confirmPopup == null)
 		{
-			this.confirmPopup = (ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup);
+			this.confirmPopup = (ModuleFactory.CreateModule<ConfirmPopup>());
 		}
 		Hashtable hashtable = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);
 		hashtable.Add(ConfirmPopup.keys.Note, textNote);

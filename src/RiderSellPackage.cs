@@ -113,7 +113,7 @@ public class RiderSellPackage : PackageBase
 			{
 				// Popups are created once and reused on later clicks; OnFinish destroys whichever
 				// were created.
-				warningPopup = ModuleFactory.CreateModule<UI.Module.Common.ConfirmPopup>() as UI.Module.Common.ConfirmPopup;
+				warningPopup = ModuleFactory.CreateModule<UI.Module.Common.ConfirmPopup>();
 			}
 			Hashtable addParams = UI.Module.Common.ConfirmPopup.GetPreset(UI.Module.Common.ConfirmPopup.PresetKey.SimpleWideMessage);
 			addParams[UI.Module.Common.ConfirmPopup.keys.Note] = confirmNotice;
@@ -133,7 +133,7 @@ public class RiderSellPackage : PackageBase
 	{
 		if (confirmPopup == null)
 		{
-			confirmPopup = ModuleFactory.CreateModule<UI.Module.Rider.Sell.ConfirmPopup>() as UI.Module.Rider.Sell.ConfirmPopup;
+			confirmPopup = ModuleFactory.CreateModule<UI.Module.Rider.Sell.ConfirmPopup>();
 			// The sell callback is bound only at creation, so the reused popup keeps calling
 			// SellExecute.
 			confirmPopup.SellButtonCallBack = SellExecute;
@@ -175,7 +175,7 @@ public class RiderSellPackage : PackageBase
 	{
 		if (resultPopup == null)
 		{
-			resultPopup = ModuleFactory.CreateModule<UnitSellResultPopup>() as UnitSellResultPopup;
+			resultPopup = ModuleFactory.CreateModule<UnitSellResultPopup>();
 		}
 		Hashtable hashtable = new Hashtable();
 		hashtable.Add(UnitSellResultPopup.Keys.Result, sellResult);

@@ -330,7 +330,7 @@ public class RiderSpecialSkillEvolutionPackage : PackageBase
 	{
 		if (evolutionConfirmPopup == null)
 		{
-			evolutionConfirmPopup = ModuleFactory.CreateModule<SpecialSkillEvolutionConfirmPopup>() as SpecialSkillEvolutionConfirmPopup;
+			evolutionConfirmPopup = ModuleFactory.CreateModule<SpecialSkillEvolutionConfirmPopup>();
 			evolutionConfirmPopup.EvolutionButtonCallBack = OnEvolutionConfirmOkButton;
 			evolutionConfirmPopup.HideFinishCallBack = null;
 		}
@@ -347,7 +347,7 @@ public class RiderSpecialSkillEvolutionPackage : PackageBase
 	{
 		if (confirmPopup == null)
 		{
-			confirmPopup = ModuleFactory.CreateModule<UI.Module.Common.ConfirmPopup>() as UI.Module.Common.ConfirmPopup;
+			confirmPopup = ModuleFactory.CreateModule<UI.Module.Common.ConfirmPopup>();
 		}
 		Hashtable preset = UI.Module.Common.ConfirmPopup.GetPreset(UI.Module.Common.ConfirmPopup.PresetKey.SimpleMessage);
 		preset.Add(UI.Module.Common.ConfirmPopup.keys.Note, textNote);

@@ -49,7 +49,7 @@ public class RiderSpecialSkillEvolutionResultPackage : PackageBase
 		evolution = (sceneParams["Update"] as App.Model.UnitUpdate.SpecialSkill.Evolution);
 		if (sceneParams.ContainsKey("Revert"))
 		{
-			ConfirmPopup item = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+			ConfirmPopup item = ModuleFactory.CreateModule<ConfirmPopup>();
 			Hashtable preset = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);
 			preset.Add(ConfirmPopup.keys.Note, Singleton<LocaleTextManager>.Instance.GetText("EVOLUTION_REVERT"));
 			Singleton<SceneManager>.Instance.AddPopup(item, Singleton<LocaleTextManager>.Instance.GetText("EVOLUTION_RESULT"), null, preset);
@@ -135,7 +135,7 @@ public class RiderSpecialSkillEvolutionResultPackage : PackageBase
 	{
 		if (evolutionConfirmPopup == null)
 		{
-			evolutionConfirmPopup = (ModuleFactory.CreateModule<SpecialSkillEvolutionConfirmPopup>() as SpecialSkillEvolutionConfirmPopup);
+			evolutionConfirmPopup = (ModuleFactory.CreateModule<SpecialSkillEvolutionConfirmPopup>());
 			evolutionConfirmPopup.EvolutionButtonCallBack = OnEvolutionOkButton;
 			evolutionConfirmPopup.HideFinishCallBack = null;
 		}

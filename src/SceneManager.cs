@@ -399,7 +399,7 @@ public class SceneManager : Singleton<SceneManager> {
 	}
 
 	void CreateBackground(GameObject root) {
-		background = ModuleFactory.CreateModule<MainMenuBackgroundModule>() as MainMenuBackgroundModule;
+		background = ModuleFactory.CreateModule<MainMenuBackgroundModule>();
 		background.name = "Background";
 		background.transform.SetParent(root.transform, false);
 	}
@@ -753,7 +753,7 @@ public class SceneManager : Singleton<SceneManager> {
 
 	protected void InitWebview() {
 		if (webviewModule == null) {
-			webviewModule = ModuleFactory.CreateModule<WebViewModule>() as WebViewModule;
+			webviewModule = ModuleFactory.CreateModule<WebViewModule>();
 			webviewModule.transform.SetParent(Singleton<SceneManager>.Instance.GetCanvas(CanvasLabel.ForeFront).transform);
 
 			var rt = webviewModule.RectTransform ?? webviewModule.GetComponent<RectTransform>();
@@ -1072,11 +1072,11 @@ public class SceneManager : Singleton<SceneManager> {
 
 	public void CreateHeaderFooterMenu() {
 		GameObject parent = GetCanvas(CanvasLabel.HeaderFooter);
-		header = ModuleFactory.CreateModule<HeaderMenuModule>() as HeaderMenuModule;
+		header = ModuleFactory.CreateModule<HeaderMenuModule>();
 		header.name = "HeaderMenu";
 		header.transform.SetParent(parent.transform, false);
 
-		footer = ModuleFactory.CreateModule<FooterMenuModule>() as FooterMenuModule;
+		footer = ModuleFactory.CreateModule<FooterMenuModule>();
 		footer.name = "FooterMenu";
 		footer.transform.SetParent(parent.transform, false);
 	}
@@ -1173,7 +1173,7 @@ public class SceneManager : Singleton<SceneManager> {
 		}
 
 		if (gameEndPopup == null) {
-			gameEndPopup = ModuleFactory.CreateModule<GameEndPopup>() as GameEndPopup;
+			gameEndPopup = ModuleFactory.CreateModule<GameEndPopup>();
 		} else {
 			if (gameEndPopup.IsShow) {
 				return;
@@ -1194,7 +1194,7 @@ public class SceneManager : Singleton<SceneManager> {
 
 	public void ShowDateChangeConfirmPopup() {
 		if (dateChangeConfirmPopup == null) {
-			dateChangeConfirmPopup = ModuleFactory.CreateModule<DateChangeConfirmPopup>() as DateChangeConfirmPopup;
+			dateChangeConfirmPopup = ModuleFactory.CreateModule<DateChangeConfirmPopup>();
 		}
 		// Closing this popup sends the game back to Title and destroys the previous package. The
 		// startup time is reset at that point.
@@ -1208,7 +1208,7 @@ public class SceneManager : Singleton<SceneManager> {
 
 	public void ShowApRecoverConfirmPopup() {
 		if (apRecoverConfirmPopup == null) {
-			apRecoverConfirmPopup = ModuleFactory.CreateModule<APRecoverConfirmPopup>() as APRecoverConfirmPopup;
+			apRecoverConfirmPopup = ModuleFactory.CreateModule<APRecoverConfirmPopup>();
 		}
 		var closeAction = new Hashtable();
 
@@ -1220,7 +1220,7 @@ public class SceneManager : Singleton<SceneManager> {
 
 	public void ShowTeamInPatrolConfirmPopup() {
 		if (confirmPopup == null) {
-			confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+			confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 		}
 		var popupAction = new Hashtable();
 		popupAction.Add(ConfirmPopup.keys.Type, ConfirmPopup.ButtonType.OK);

@@ -244,7 +244,7 @@ public class TutorialManager
     /// </summary>
     public IEnumerator ShowNameInputPopup()
     {
-        TutorialNickNamePopup popup = ModuleFactory.CreateModule<TutorialNickNamePopup>() as TutorialNickNamePopup;
+        TutorialNickNamePopup popup = ModuleFactory.CreateModule<TutorialNickNamePopup>();
         bool isClosed = false;
         SceneManager.Instance.AddPopup(
             popup,
@@ -419,7 +419,7 @@ public class TutorialManager
             yield return new WaitUntil(() => ErrorHandler.IsShowError == false);
         }
         // UI作成
-        navi = ModuleFactory.CreateModule<TutorialNavigation>() as TutorialNavigation;
+        navi = ModuleFactory.CreateModule<TutorialNavigation>();
         navi.onSystemCallback = OnNavigationSystemCallback;
         navi.onFinishCallback = OnNavigationFinish;
         ObjectUtil.AddChild(SceneManager.Instance.GetCanvas(CanvasLabel.Navigation), navi.gameObject);

@@ -517,7 +517,7 @@ public class UnitEmblemEquipPackage : PackageBase
 	{
 		if (this.replacePopup == null)
 		{
-			this.replacePopup = ModuleFactory.CreateModule<EmblemEquipReplacePopup>() as EmblemEquipReplacePopup;
+			this.replacePopup = ModuleFactory.CreateModule<EmblemEquipReplacePopup>();
 			// Equip is bound only when the popup is first created; that works because this.equip
 			// is never reassigned.
 			this.replacePopup.Equip = this.equip;
@@ -592,7 +592,7 @@ public class UnitEmblemEquipPackage : PackageBase
 	{
 		if (this.confirmPopup == null)
 		{
-			this.confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+			this.confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 		}
 
 		Hashtable datas = new Hashtable();
@@ -696,7 +696,7 @@ public class UnitEmblemEquipPackage : PackageBase
 	{
 		if (this.unequipAllConfirmPopup == null)
 		{
-			this.unequipAllConfirmPopup = ModuleFactory.CreateModule<EmblemUnequipAllConfirmPopup>() as EmblemUnequipAllConfirmPopup;
+			this.unequipAllConfirmPopup = ModuleFactory.CreateModule<EmblemUnequipAllConfirmPopup>();
 			this.unequipAllConfirmPopup.UnitSelectModule = this.unitSelect;
 		}
 
@@ -738,7 +738,7 @@ public class UnitEmblemEquipPackage : PackageBase
 	{
 		if (this.confirmPopup == null)
 		{
-			this.confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+			this.confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 		}
 		var prame = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);
 		prame.Add(ConfirmPopup.keys.Type, ConfirmPopup.ButtonType.OK);

@@ -203,7 +203,7 @@ namespace Sollevik
 			{
 				optionButtonObj.SetActive(false);
 			}
-			TitleBannerModule titleBannerModule = ModuleFactory.CreateModule<TitleBannerModule>() as TitleBannerModule;
+			TitleBannerModule titleBannerModule = ModuleFactory.CreateModule<TitleBannerModule>();
 			titleBannerModule.SetOnTapCallback(delegate(string r)
 			{
 				// Banner links go through the external-site confirm in action mode, so they open
@@ -525,7 +525,7 @@ namespace Sollevik
 		/// </summary>
 		protected IEnumerator ShowAndWaitTermConfirmPopup()
 		{
-			termConfirmPopup = (ModuleFactory.CreateModule<TermConfirmPopup>() as TermConfirmPopup);
+			termConfirmPopup = (ModuleFactory.CreateModule<TermConfirmPopup>());
 			bool isTermClose = false;
 			SceneManager.Instance.AddPopup(termConfirmPopup, null, delegate(PopupBase p)
 			{
@@ -550,7 +550,7 @@ namespace Sollevik
 		/// </summary>
 		protected IEnumerator ShowAndWaitDownloadSizeConfirmPopup(string size)
 		{
-			downloadSizeConfirmPopup = (ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup);
+			downloadSizeConfirmPopup = (ModuleFactory.CreateModule<ConfirmPopup>());
 			bool isClose = false;
 			Hashtable datas = new Hashtable();
 			datas.Add(ConfirmPopup.keys.Size, new Vector2(802f, 472f));
@@ -575,7 +575,7 @@ namespace Sollevik
 		/// </summary>
 		protected IEnumerator ShowAndWaitOtherSiteConfirmPopup(string link, bool isAction = false)
 		{
-			otherSiteConfirmPopup = (ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup);
+			otherSiteConfirmPopup = (ModuleFactory.CreateModule<ConfirmPopup>());
 			bool isClose = false;
 			Hashtable datas = new Hashtable();
 			datas.Add(ConfirmPopup.keys.Size, new Vector2(802f, 472f));
@@ -642,7 +642,7 @@ namespace Sollevik
 				SoundManager.Instance.PlaySE(SeId.OkOrSkip);
 				if (optionPopup == null)
 				{
-					optionPopup = (ModuleFactory.CreateModule<OptionPopup>() as OptionPopup);
+					optionPopup = (ModuleFactory.CreateModule<OptionPopup>());
 				}
 				SceneManager.Instance.AddPopup(optionPopup, string.Empty, null, null);
 			}
@@ -703,7 +703,7 @@ namespace Sollevik
 				SoundManager.Instance.PlaySE(SeId.OkOrSkip);
 				if (inheritSubmitPopup == null)
 				{
-					inheritSubmitPopup = (ModuleFactory.CreateModule<InheritSubmitPopup>() as InheritSubmitPopup);
+					inheritSubmitPopup = (ModuleFactory.CreateModule<InheritSubmitPopup>());
 				}
 				inheritSubmitPopup.OnDataInheritProcess = OnDataInheritProcess;
 				SceneManager.Instance.AddPopup(inheritSubmitPopup, string.Empty, null, null);
@@ -792,7 +792,7 @@ namespace Sollevik
 		{
 			if (inheritSubmitCompletePopup == null)
 			{
-				inheritSubmitCompletePopup = (ModuleFactory.CreateModule<InheritSubmitCompletePopup>() as InheritSubmitCompletePopup);
+				inheritSubmitCompletePopup = (ModuleFactory.CreateModule<InheritSubmitCompletePopup>());
 			}
 			SceneManager.Instance.AddPopup(inheritSubmitCompletePopup, string.Empty, null, null);
 		}
@@ -804,7 +804,7 @@ namespace Sollevik
 		{
 			if (errorPopup == null)
 			{
-				errorPopup = (ModuleFactory.CreateModule<ErrorPopup>() as ErrorPopup);
+				errorPopup = (ModuleFactory.CreateModule<ErrorPopup>());
 			}
 			AppError error = new AppError(errorCode, errorMessage, ErrorActionType.Return);
 			Hashtable datas = new Hashtable();
@@ -826,7 +826,7 @@ namespace Sollevik
 		{
 			if (resetTokenPopup == null)
 			{
-				resetTokenPopup = (ModuleFactory.CreateModule<ResetTokenPopup>() as ResetTokenPopup);
+				resetTokenPopup = (ModuleFactory.CreateModule<ResetTokenPopup>());
 			}
 			SceneManager.Instance.AddPopup(resetTokenPopup, string.Empty, delegate(PopupBase popup)
 			{
@@ -909,7 +909,7 @@ namespace Sollevik
 		{
 			if (cacheClearConfirmPopup == null)
 			{
-				cacheClearConfirmPopup = (ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup);
+				cacheClearConfirmPopup = (ModuleFactory.CreateModule<ConfirmPopup>());
 			}
 			Hashtable datas = new Hashtable();
 			datas.Add(ConfirmPopup.keys.Size, new Vector2(802f, 472f));
@@ -976,7 +976,7 @@ namespace Sollevik
 		{
 			if (cacheClearCompPopup == null)
 			{
-				cacheClearCompPopup = (ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup);
+				cacheClearCompPopup = (ModuleFactory.CreateModule<ConfirmPopup>());
 			}
 			Hashtable datas = new Hashtable();
 			datas.Add(ConfirmPopup.keys.Size, new Vector2(802f, 472f));
@@ -1001,7 +1001,7 @@ namespace Sollevik
 		{
 			if (battleResumeConfirmPopup == null)
 			{
-				battleResumeConfirmPopup = (ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup);
+				battleResumeConfirmPopup = (ModuleFactory.CreateModule<ConfirmPopup>());
 			}
 			Hashtable datas = new Hashtable();
 			datas.Add(ConfirmPopup.keys.Size, new Vector2(802f, 472f));

@@ -56,7 +56,7 @@ namespace BattleScene.UI
             // instance rather than one stored earlier.
             BattleUserState state = Singleton<BattleUserState>.Instance;
             sceneParams["UserState"] = state;
-            T popupModule = ModuleFactory.CreateModule<T>() as T;
+            T popupModule = ModuleFactory.CreateModule<T>();
             Singleton<SceneManager>.Instance.AddPopup(popupModule, sceneParams);
 
             return popupModule;

@@ -181,7 +181,7 @@ namespace UI.Parts
         private void BgmErrorPopup(string note) {
             if (errorPopup == null)
             {
-                errorPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+                errorPopup = ModuleFactory.CreateModule<ConfirmPopup>();
             }
             var args = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);
             args[ConfirmPopup.keys.Note] = note;

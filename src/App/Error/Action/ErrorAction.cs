@@ -81,7 +81,7 @@ namespace App.Error.Action
 		{
 			if (this.errorPopup == null)
 			{
-				this.errorPopup = ModuleFactory.CreateModule<ErrorPopup>() as ErrorPopup;
+				this.errorPopup = ModuleFactory.CreateModule<ErrorPopup>();
 			}
 			this.errorPopup.OnClickConfirmCallback = ErrorPopupConfirm;
 			this.errorPopup.OnClickRetryCallback = ErrorPopupRetry;

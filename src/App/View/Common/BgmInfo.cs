@@ -45,7 +45,7 @@ namespace App.View.Common
             if (bgmPopup == null) {
                 // Created once and reused on later clicks; it is updated with the deck passed in
                 // the arguments.
-                bgmPopup = ModuleFactory.CreateModule<BgmPopup>() as BgmPopup;
+                bgmPopup = ModuleFactory.CreateModule<BgmPopup>();
             }
 
             var args = new Hashtable();

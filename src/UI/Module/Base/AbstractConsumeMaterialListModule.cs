@@ -73,7 +73,7 @@ namespace UI.Module.Base
          if (this.informationPopup == null)
          {
             // The popup is created on the first click and reused for later clicks.
-            this.informationPopup = ModuleFactory.CreateModule<ItemDropPlacePopup>() as ItemDropPlacePopup;
+            this.informationPopup = ModuleFactory.CreateModule<ItemDropPlacePopup>();
          }
 
          var param = new Hashtable();

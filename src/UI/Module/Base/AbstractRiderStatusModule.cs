@@ -429,7 +429,7 @@ namespace UI.Module.Base
         {
             if (this.detailPopup == null)
             {
-                this.detailPopup = ModuleFactory.CreateModule<DetailPopup>() as DetailPopup;
+                this.detailPopup = ModuleFactory.CreateModule<DetailPopup>();
             }
             return this.detailPopup;
         }

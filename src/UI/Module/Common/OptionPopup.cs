@@ -182,7 +182,7 @@ namespace UI.Module.Common
 
 			if (downloadPopup == null)
 			{
-				downloadPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+				downloadPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 			}
 
 			// Input stays off while the size is fetched and the prompt is shown; OnClickDownloadOK

@@ -140,7 +140,7 @@ namespace UI.Module.Emblem
             }
             if (emblemCreateResultPopup == null)
             {
-                emblemCreateResultPopup = ModuleFactory.CreateModule<EmblemCreateResultPopup>() as EmblemCreateResultPopup;
+                emblemCreateResultPopup = ModuleFactory.CreateModule<EmblemCreateResultPopup>();
             }
             Hashtable datas = new Hashtable();
             // Only the first created emblem is shown. First() throws if user_emblems is empty.
@@ -167,7 +167,7 @@ namespace UI.Module.Emblem
         {
             if (emblemFilterPopup == null)
             {
-                emblemFilterPopup = ModuleFactory.CreateModule<EmblemFilterPopup>() as EmblemFilterPopup;
+                emblemFilterPopup = ModuleFactory.CreateModule<EmblemFilterPopup>();
                 emblemFilterPopup.onFilterCallback = OnFilter;
             }
             Hashtable datas = new Hashtable();
@@ -217,7 +217,7 @@ namespace UI.Module.Emblem
             datas.Add(EmblemCreatePopup.Keys.EmblemCreate, emblemCreate);
             if (emblemCreatePopup == null)
             {
-                emblemCreatePopup = ModuleFactory.CreateModule<EmblemCreatePopup>() as EmblemCreatePopup;
+                emblemCreatePopup = ModuleFactory.CreateModule<EmblemCreatePopup>();
                 emblemCreatePopup.onCreateEmblem = OnCreateEmblem;
             }
             emblemCreatePopup.SetIsTutorial(isTutorial);

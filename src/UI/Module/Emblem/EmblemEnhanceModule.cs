@@ -240,7 +240,7 @@ namespace UI.Module.Emblem
 			
 			
 			if (emblemEnhanceResultPopup == null)
-				emblemEnhanceResultPopup = ModuleFactory.CreateModule<EmblemEnhanceResultPopup>() as EmblemEnhanceResultPopup;
+				emblemEnhanceResultPopup = ModuleFactory.CreateModule<EmblemEnhanceResultPopup>();
 				
 			emblemEnhanceResultPopup.ShowFinishCallBack = (() =>
 			{
@@ -264,7 +264,7 @@ namespace UI.Module.Emblem
 		{
 			if (emblemFilterPopup == null)
 			{
-				emblemFilterPopup = ModuleFactory.CreateModule<EmblemFilterPopup>() as EmblemFilterPopup;
+				emblemFilterPopup = ModuleFactory.CreateModule<EmblemFilterPopup>();
 				emblemFilterPopup.onFilterCallback = OnFilter;
 			}
 			
@@ -316,7 +316,7 @@ namespace UI.Module.Emblem
 			{
 				if (emblemEnhanceUnitPopup == null)
 				{
-					emblemEnhanceUnitPopup = ModuleFactory.CreateModule<EmblemEnhanceUnitPopup>() as EmblemEnhanceUnitPopup;
+					emblemEnhanceUnitPopup = ModuleFactory.CreateModule<EmblemEnhanceUnitPopup>();
 					emblemEnhanceUnitPopup.onSelectUnit = OnSelectUnit;
 				}
 					
@@ -337,7 +337,7 @@ namespace UI.Module.Emblem
 			
 			if (emblemEnhancePopup == null)
 			{
-				emblemEnhancePopup = ModuleFactory.CreateModule<EmblemEnhancePopup>() as EmblemEnhancePopup;
+				emblemEnhancePopup = ModuleFactory.CreateModule<EmblemEnhancePopup>();
 				emblemEnhancePopup.onEnhanceEmblem = OnEnhanceEmblem;
 			}
 				

@@ -155,7 +155,7 @@ namespace UI.Module.Emblem {
 
 			// popup
 			if (itemCreateResultPopup == null) {
-				itemCreateResultPopup = ModuleFactory.CreateModule<ItemCreateResultPopup>() as ItemCreateResultPopup;
+				itemCreateResultPopup = ModuleFactory.CreateModule<ItemCreateResultPopup>();
 			}
 			Hashtable datas = new Hashtable();
 			datas.Add(ItemCreateResultPopup.Keys.ItemCreate, itemCreate);
@@ -179,7 +179,7 @@ namespace UI.Module.Emblem {
 
 		public void FilterPopup() {
 			if (itemFilterPopup == null) {
-				itemFilterPopup = ModuleFactory.CreateModule<ItemFilterPopup>() as ItemFilterPopup;
+				itemFilterPopup = ModuleFactory.CreateModule<ItemFilterPopup>();
 				itemFilterPopup.onFilterCallback = OnFilter;
 			}
 
@@ -247,7 +247,7 @@ namespace UI.Module.Emblem {
 			Hashtable datas = new Hashtable();
 			datas.Add(ItemCreatePopup.Keys.ItemCreate, itemCreate);
 			if (itemCreatePopup == null) {
-				itemCreatePopup = ModuleFactory.CreateModule<ItemCreatePopup>() as ItemCreatePopup;
+				itemCreatePopup = ModuleFactory.CreateModule<ItemCreatePopup>();
 				itemCreatePopup.onCreateItem = OnCreateItem;
 				// After the unit limit is expanded, the list is reloaded so counts and enabled
 				// states are refreshed.

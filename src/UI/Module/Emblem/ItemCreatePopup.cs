@@ -162,7 +162,7 @@ namespace UI.Module.Emblem {
 
 		private void ShowErrorPopup() {
 			if (errorPopup == null) {
-				errorPopup = ModuleFactory.CreateModule<UI.Module.Common.Popup.UnitEnhanceItemMaxPopup>() as UI.Module.Common.Popup.UnitEnhanceItemMaxPopup;
+				errorPopup = ModuleFactory.CreateModule<UI.Module.Common.Popup.UnitEnhanceItemMaxPopup>();
 			}
 			Singleton<SceneManager>.Instance.AddPopup(errorPopup, null, (p) =>{
 				createButton.interactable = true;			
@@ -171,7 +171,7 @@ namespace UI.Module.Emblem {
 
 		private void ShowUnitExtendConfirmPopup() {
 			if (deckExtendConrimfPopup == null) {
-				deckExtendConrimfPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+				deckExtendConrimfPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 			}
 
 			bool canExpand = UserData.OwnUser.CanExpandMaxUnit();

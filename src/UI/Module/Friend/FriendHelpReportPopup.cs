@@ -190,7 +190,7 @@ namespace UI.Module.Friend
 		{
 			if (null == friendLimitPopup)
 			{
-				friendLimitPopup = ModuleFactory.CreateModule<FriendLimitPopup>() as FriendLimitPopup;
+				friendLimitPopup = ModuleFactory.CreateModule<FriendLimitPopup>();
 			}
             Singleton<SceneManager>.Instance.AddPopup(friendLimitPopup, string.Empty, null, null);
         }
@@ -229,7 +229,7 @@ namespace UI.Module.Friend
 	        nowProcessFriendRiderPopup = false;
 	        if (null == friendRiderPopup)
 	        {
-                friendRiderPopup = ModuleFactory.CreateModule<FriendRiderPopup>() as FriendRiderPopup;
+                friendRiderPopup = ModuleFactory.CreateModule<FriendRiderPopup>();
 	        }
 
 	        var hashData = new Hashtable();
@@ -242,7 +242,7 @@ namespace UI.Module.Friend
         {
 	        if (null == noSupportPopup)
 	        {
-		        noSupportPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+		        noSupportPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 	        }
 
 	        var hashtable = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);

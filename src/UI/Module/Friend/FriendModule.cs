@@ -102,7 +102,7 @@ namespace UI.Module.Friend
                 {
                     if (friendLimitPopup == null)
                     {
-                        friendLimitPopup = ModuleFactory.CreateModule<FriendLimitPopup>() as FriendLimitPopup;
+                        friendLimitPopup = ModuleFactory.CreateModule<FriendLimitPopup>();
                         friendLimitPopup.funcCheckGuildScout = funcCheckGuildScout;
                         friendLimitPopup.HideFinishCallBack = () => { bClickFollow = false; };
                     }
@@ -200,7 +200,7 @@ namespace UI.Module.Friend
 
             if (friendRiderPopup == null)
             {
-                friendRiderPopup = ModuleFactory.CreateModule<FriendRiderPopup>() as FriendRiderPopup;
+                friendRiderPopup = ModuleFactory.CreateModule<FriendRiderPopup>();
                 // bClickIcon is released only when the rider popup finishes hiding, so only one
                 // popup can be opening at a time.
                 friendRiderPopup.HideFinishCallBack = () => { bClickIcon = false; };
@@ -233,7 +233,7 @@ namespace UI.Module.Friend
 
             if (userProfilePopup == null)
             {
-                userProfilePopup = ModuleFactory.CreateModule<UserProfilePopup>() as UserProfilePopup;
+                userProfilePopup = ModuleFactory.CreateModule<UserProfilePopup>();
             }
             // Sets the scout check again for each profile, because the popup is reused and a null
             // check hides the scout button.

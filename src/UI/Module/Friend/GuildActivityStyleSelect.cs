@@ -163,7 +163,7 @@ namespace UI.Module.Friend
             // ポップアップ作成
             if (this.guildStyleSelectPopup == null)
             {
-                this.guildStyleSelectPopup = ModuleFactory.CreateModule<GuildStyleSelectPopup>() as GuildStyleSelectPopup;
+                this.guildStyleSelectPopup = ModuleFactory.CreateModule<GuildStyleSelectPopup>();
             }
 
             var hash = new Hashtable()

@@ -365,7 +365,7 @@ namespace UI.Module.Friend
 
             if (commonPopup == null)
             {
-                commonPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+                commonPopup = ModuleFactory.CreateModule<ConfirmPopup>();
             }
 
             string popupNote = Singleton<LocaleTextManager>.Instance.GetText("GUILD_INFORMATION_LEAVE_CONFIRM_POPUP_TEXT");
@@ -504,7 +504,7 @@ namespace UI.Module.Friend
 
 			if (userProfilePopup == null)
 			{
-				userProfilePopup = ModuleFactory.CreateModule<UserProfilePopup>() as UserProfilePopup;
+				userProfilePopup = ModuleFactory.CreateModule<UserProfilePopup>();
 			}
 
 			Hashtable datas = new Hashtable();
@@ -541,7 +541,7 @@ namespace UI.Module.Friend
 
             if (commonPopup == null)
             {
-                commonPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+                commonPopup = ModuleFactory.CreateModule<ConfirmPopup>();
             }
 
             Hashtable popup_dat = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleConfirm);
@@ -720,7 +720,7 @@ namespace UI.Module.Friend
 			{
 				if (commonPopup == null)
 				{
-					commonPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+					commonPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 				}
 
 				Hashtable popup_dat = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);
@@ -814,7 +814,7 @@ namespace UI.Module.Friend
 
 			if (commonPopup == null)
 			{
-				commonPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+				commonPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 			}
 
 			Hashtable attachData = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleConfirm);

@@ -171,7 +171,7 @@ namespace UI.Module.Friend
             // One popup instance is created lazily and reused for both error and confirm messages;
             // Release destroys it.
             if (commonPopup == null) {
-                commonPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+                commonPopup = ModuleFactory.CreateModule<ConfirmPopup>();
             }
             Hashtable args = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);
             args.Add(ConfirmPopup.keys.Note, Singleton<LocaleTextManager>.Instance.GetText("GUILD_ESTABLISH_CONFIRM_POPUP_TEXT"));
@@ -192,7 +192,7 @@ namespace UI.Module.Friend
         private void ShowErrorPopup(string textKey)
         {
             if (commonPopup == null) {
-                commonPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+                commonPopup = ModuleFactory.CreateModule<ConfirmPopup>();
             }
             Hashtable args = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);
             args.Add(ConfirmPopup.keys.Note, Singleton<LocaleTextManager>.Instance.GetText(textKey));

@@ -286,7 +286,7 @@ namespace UI.Module.Friend
 			isRequest = true;
 
 			if (commonPopup == null) {
-				commonPopup = ModuleFactory.CreateModule<ConfirmPopup> () as ConfirmPopup;
+				commonPopup = ModuleFactory.CreateModule<ConfirmPopup> ();
 			}
 
 			Hashtable data = ConfirmPopup.GetPreset (ConfirmPopup.PresetKey.SimpleConfirm);
@@ -420,7 +420,7 @@ namespace UI.Module.Friend
 		private void ShowApplyConfirmPopup ()
 		{
 			if (commonPopup == null) {
-				commonPopup = ModuleFactory.CreateModule<ConfirmPopup> () as ConfirmPopup;
+				commonPopup = ModuleFactory.CreateModule<ConfirmPopup> ();
 			}
 
 			Hashtable data = ConfirmPopup.GetPreset (ConfirmPopup.PresetKey.SimpleMessage);
@@ -441,7 +441,7 @@ namespace UI.Module.Friend
 		private void ShowJoinConfirmPopup (GuildCommon joinGuild)
 		{
 			if (commonPopup == null) {
-				commonPopup = ModuleFactory.CreateModule<ConfirmPopup> () as ConfirmPopup;
+				commonPopup = ModuleFactory.CreateModule<ConfirmPopup> ();
 			}
 
 			Hashtable data = ConfirmPopup.GetPreset (ConfirmPopup.PresetKey.SimpleMessage);
@@ -511,7 +511,7 @@ namespace UI.Module.Friend
 			{
 				if (guildBoardTermsPopup == null)
 				{
-					guildBoardTermsPopup = ModuleFactory.CreateModule<GuildBoardTermsPopup>() as GuildBoardTermsPopup;
+					guildBoardTermsPopup = ModuleFactory.CreateModule<GuildBoardTermsPopup>();
 				}
 				
 				SceneManager.Instance.AddPopup(guildBoardTermsPopup, string.Empty,
@@ -538,7 +538,7 @@ namespace UI.Module.Friend
 		{
 			if (guildBoardPopup == null)
 			{
-				guildBoardPopup = ModuleFactory.CreateModule<GuildBoardPopup>() as GuildBoardPopup;
+				guildBoardPopup = ModuleFactory.CreateModule<GuildBoardPopup>();
 			}
 
 			SceneManager.Instance.AddPopup(guildBoardPopup, string.Empty,
@@ -573,7 +573,7 @@ namespace UI.Module.Friend
 			}
 
 			if (userProfilePopup == null) {
-				userProfilePopup = ModuleFactory.CreateModule<UserProfilePopup> () as UserProfilePopup;
+				userProfilePopup = ModuleFactory.CreateModule<UserProfilePopup> ();
 			}
 
 			var datas = new Hashtable ();

@@ -151,7 +151,7 @@ namespace UI.Module.Friend
             // ポップアップ作成
             if (this.iconSelectPopup == null)
             {
-                this.iconSelectPopup = ModuleFactory.CreateModule<IconSelectPopup>() as IconSelectPopup;
+                this.iconSelectPopup = ModuleFactory.CreateModule<IconSelectPopup>();
                 this.iconSelectPopup.createIconListCallback = this.CreateIconList;
                 this.iconSelectPopup.confirmIconRequestCallback = this.ConfirmIconRequest;
             }

@@ -119,7 +119,7 @@ namespace UI.Module.Friend
         private void ShowErrorPopup(string title, string text)
         {
             if (commonPopup == null) {
-                commonPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+                commonPopup = ModuleFactory.CreateModule<ConfirmPopup>();
             }
             Hashtable args = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);
             args.Add(ConfirmPopup.keys.Note, text);

@@ -136,7 +136,7 @@ namespace UI.Module.Friend
 
             if (this.friendRiderPopup == null)
             {
-                this.friendRiderPopup = ModuleFactory.CreateModule<FriendRiderPopup>() as FriendRiderPopup;
+                this.friendRiderPopup = ModuleFactory.CreateModule<FriendRiderPopup>();
                 // Set only when the popup is first created, so later calls keep the first
                 // closeCallBack.
                 this.friendRiderPopup.HideFinishCallBack = () =>

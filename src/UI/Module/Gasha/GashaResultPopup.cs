@@ -74,7 +74,7 @@ namespace UI.Module.Gasha {
 		public void ShowUserRiderPopup(UserRider userRider){
 			// The rider popup is created once and reused for later clicks.
 			if (userRiderPopup == null){
-				userRiderPopup = ModuleFactory.CreateModule<UserRiderPopup.UserRiderPopup>() as UserRiderPopup.UserRiderPopup;
+				userRiderPopup = ModuleFactory.CreateModule<UserRiderPopup.UserRiderPopup>();
 			}
 			var popupData = new Hashtable();
 			popupData.Add(UserRiderPopup.UserRiderPopup.Keys.Rider, userRider);

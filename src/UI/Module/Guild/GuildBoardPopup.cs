@@ -338,7 +338,7 @@ namespace UI.Module.Guild
             // created.
             if (this.deletePopup == null)
             {
-                this.deletePopup = ModuleFactory.CreateModule<GuildBoardDeletePopup>() as GuildBoardDeletePopup;
+                this.deletePopup = ModuleFactory.CreateModule<GuildBoardDeletePopup>();
                 this.deletePopup.onDeleteSuccess = OnDeleteSuccess;
                 this.deletePopup.onDeleteFailure = () =>
                 {
@@ -385,7 +385,7 @@ namespace UI.Module.Guild
             // The error popup is created once and reused for every message.
             if (this.errorPopup == null)
             {
-                this.errorPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+                this.errorPopup = ModuleFactory.CreateModule<ConfirmPopup>();
             }
             var data = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);
             data[ConfirmPopup.keys.Note] = Singleton<LocaleTextManager>.Instance.GetText(textKey);

@@ -42,7 +42,7 @@ namespace UI.Module.Inherit
 		{
 			if (this.inheritTermPopup == null)
 			{
-				this.inheritTermPopup = ModuleFactory.CreateModule<InheritTermPopup>() as InheritTermPopup;
+				this.inheritTermPopup = ModuleFactory.CreateModule<InheritTermPopup>();
 			}
 
 			Singleton<SceneManager>.Instance.AddPopup(inheritTermPopup, string.Empty);

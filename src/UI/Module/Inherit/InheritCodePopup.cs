@@ -53,7 +53,7 @@ namespace UI.Module.Inherit
 			{
 				if (this.inheritCodeErrorPopup == null)
 				{
-					this.inheritCodeErrorPopup = ModuleFactory.CreateModule<ErrorPopup>() as ErrorPopup;
+					this.inheritCodeErrorPopup = ModuleFactory.CreateModule<ErrorPopup>();
 				}
 
 				string message = Singleton<LocaleTextManager>.Instance.GetText("DATA_INHERIT_ERROR_SETTING_PW");
@@ -85,7 +85,7 @@ namespace UI.Module.Inherit
 		{
 			if (this.inheritTermPopup == null)
 			{
-				this.inheritTermPopup = ModuleFactory.CreateModule<InheritTermPopup>() as InheritTermPopup;
+				this.inheritTermPopup = ModuleFactory.CreateModule<InheritTermPopup>();
 			}
 
 			Singleton<SceneManager>.Instance.AddPopup(inheritTermPopup, string.Empty);

@@ -53,7 +53,7 @@ namespace UI.Module.Inherit
 			{
 				if (this.inheritCodeErrorPopup == null)
 				{
-					this.inheritCodeErrorPopup = ModuleFactory.CreateModule<InheritCodeErrorPopup>() as InheritCodeErrorPopup;
+					this.inheritCodeErrorPopup = ModuleFactory.CreateModule<InheritCodeErrorPopup>();
                 }
 
 				Singleton<SceneManager>.Instance.AddPopup(this.inheritCodeErrorPopup, string.Empty);
@@ -63,7 +63,7 @@ namespace UI.Module.Inherit
 
 			if (this.inheritConfirmPopup == null)
 			{
-				this.inheritConfirmPopup = ModuleFactory.CreateModule<InheritConfirmPopup>() as InheritConfirmPopup;
+				this.inheritConfirmPopup = ModuleFactory.CreateModule<InheritConfirmPopup>();
 			}
 
 			// The transfer runs only after confirmation; this popup closes right away and stays

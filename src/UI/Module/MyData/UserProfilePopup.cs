@@ -121,7 +121,7 @@ namespace UI.Module.MyData
 
             if (commonPopup == null)
             {
-                commonPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+                commonPopup = ModuleFactory.CreateModule<ConfirmPopup>();
             }
             Hashtable datas = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);
             datas.Add(ConfirmPopup.keys.Type, ConfirmPopup.ButtonType.OK);

@@ -273,7 +273,7 @@ namespace UI.Module.Profile
             {
                 // The popup is created once and reused; its close callback is bound only at
                 // creation.
-                this.categoryFilterPopup = ModuleFactory.CreateModule<AchievementCategoryFilterPopup>() as AchievementCategoryFilterPopup;
+                this.categoryFilterPopup = ModuleFactory.CreateModule<AchievementCategoryFilterPopup>();
                 this.categoryFilterPopup.OnCloseCallback = this.OnCloseFilterOrSortPopup;
             }
 
@@ -311,7 +311,7 @@ namespace UI.Module.Profile
         {
             if (this.achievementDetailPopup == null)
             {
-                this.achievementDetailPopup = ModuleFactory.CreateModule<AchievementDetailPopup>() as AchievementDetailPopup;
+                this.achievementDetailPopup = ModuleFactory.CreateModule<AchievementDetailPopup>();
             }
 
             Hashtable tableData = new Hashtable()

@@ -102,7 +102,7 @@ namespace UI.Module.Profile
 		void DeleteItemConfirm(int index, UserItem itemModel)
 		{
 			if (this.deleteConfirmPopup == null) {
-				this.deleteConfirmPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+				this.deleteConfirmPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 			}
 			Hashtable param = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleWideMessage);
 			//内容
@@ -164,7 +164,7 @@ namespace UI.Module.Profile
 		void DeleteItemNotice(UserItem itemModel)
 		{
 			if (this.deleteNoticePopup == null) {
-				this.deleteNoticePopup = ModuleFactory.CreateModule<CommonPopup>() as CommonPopup;
+				this.deleteNoticePopup = ModuleFactory.CreateModule<CommonPopup>();
 			}
 			Hashtable param = new Hashtable();
 			// The item is already removed from the list, but the model still holds its name and

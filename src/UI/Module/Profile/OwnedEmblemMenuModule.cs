@@ -105,7 +105,7 @@ namespace UI.Module.Profile
 		{
 			// Detail用のポップアップを初回呼び出し時に初期化
 			if (this.detailPopup == null) {
-				this.detailPopup = ModuleFactory.CreateModule<EmblemDetailPopup>() as EmblemDetailPopup;
+				this.detailPopup = ModuleFactory.CreateModule<EmblemDetailPopup>();
 			}
 
 			EmblemEquip emblemEquip = obj as EmblemEquip;
@@ -158,7 +158,7 @@ namespace UI.Module.Profile
 			// Filter用のポップアップを初回呼び出し時に初期化
 			if (this.filterPopup == null)
 			{
-				this.filterPopup = ModuleFactory.CreateModule<OwnedEmblemFilterPopup>() as OwnedEmblemFilterPopup;
+				this.filterPopup = ModuleFactory.CreateModule<OwnedEmblemFilterPopup>();
 				this.filterPopup.OnCloseCallback = OnCloseFilterOrSortPopup;
 			}
 

@@ -257,7 +257,7 @@ namespace UI.Module.Profile
 
 			// 初回起動時
 			if (this.iconSelectPopup == null) {
-				this.iconSelectPopup = ModuleFactory.CreateModule<IconSelectPopup>() as IconSelectPopup;
+				this.iconSelectPopup = ModuleFactory.CreateModule<IconSelectPopup>();
 				// Callbacks are wired only when the popup is first made; later openings reuse the
 				// same instance.
 				this.iconSelectPopup.createIconListCallback =CreateIconList;
@@ -286,7 +286,7 @@ namespace UI.Module.Profile
 			// 初回起動時
 			if (this.unitSelectPopup == null)
 			{
-				this.unitSelectPopup = ModuleFactory.CreateModule<UnitSelectPopup>() as UnitSelectPopup;
+				this.unitSelectPopup = ModuleFactory.CreateModule<UnitSelectPopup>();
 				this.unitSelectPopup.onChangeFavorite = OnChangeFavorite;
 			}
 			Singleton<SceneManager>.Instance.AddPopup(
@@ -341,7 +341,7 @@ namespace UI.Module.Profile
 		private void ShowConfirmPopup(string noteKey)
 		{
 			if (this.confirmPopup == null) {
-				this.confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+				this.confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>();
 			}
 			Hashtable param = new Hashtable();
 			param.Add(ConfirmPopup.keys.Size, new Vector2(802f, 472f));

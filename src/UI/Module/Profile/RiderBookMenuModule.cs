@@ -298,7 +298,7 @@ namespace UI.Module.Profile
 			if (this.riderBookDetailPopup == null)
 			{
 				// The popup is created lazily and reused until the close callback destroys it.
-				this.riderBookDetailPopup = ModuleFactory.CreateModule<RiderBookDetailPopup>() as RiderBookDetailPopup;
+				this.riderBookDetailPopup = ModuleFactory.CreateModule<RiderBookDetailPopup>();
 			}
 
 			Hashtable hashParam = new Hashtable();

@@ -250,7 +250,7 @@ namespace UI.Module.QuestSelect
 
             if (this.rivalInfoPopup == null)
             {
-                this.rivalInfoPopup = ModuleFactory.CreateModule<FeatureRivalInfoPopup>() as FeatureRivalInfoPopup;
+                this.rivalInfoPopup = ModuleFactory.CreateModule<FeatureRivalInfoPopup>();
             }
 
             // 撃破HP更新 自クラン貢献 or 自分貢献
@@ -284,7 +284,7 @@ namespace UI.Module.QuestSelect
         {
             if (this.contributionRewardPopup == null)
             {
-                this.contributionRewardPopup = ModuleFactory.CreateModule<FeatureContributionRewardPopup>() as FeatureContributionRewardPopup;
+                this.contributionRewardPopup = ModuleFactory.CreateModule<FeatureContributionRewardPopup>();
             }
 
             var data = new Hashtable();
@@ -339,7 +339,7 @@ namespace UI.Module.QuestSelect
             {
                 if (this.guildBoardTermsPopup == null)
                 {
-                    this.guildBoardTermsPopup = ModuleFactory.CreateModule<GuildBoardTermsPopup>() as GuildBoardTermsPopup;
+                    this.guildBoardTermsPopup = ModuleFactory.CreateModule<GuildBoardTermsPopup>();
                 }
                 Singleton<SceneManager>.Instance.AddPopup(this.guildBoardTermsPopup, string.Empty, (p) =>
                 {
@@ -365,7 +365,7 @@ namespace UI.Module.QuestSelect
         {
             if (this.guildBoardPopup == null)
             {
-                this.guildBoardPopup = ModuleFactory.CreateModule<GuildBoardPopup>() as GuildBoardPopup;
+                this.guildBoardPopup = ModuleFactory.CreateModule<GuildBoardPopup>();
             }
             Singleton<SceneManager>.Instance.AddPopup(this.guildBoardPopup, string.Empty, _ =>
             {
@@ -386,7 +386,7 @@ namespace UI.Module.QuestSelect
         {
             if (this.confirmPopup == null)
             {
-                this.confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+                this.confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>();
             }
             var data = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);
             data[ConfirmPopup.keys.Note] = Singleton<LocaleTextManager>.Instance.GetText(noteKey);

@@ -696,7 +696,7 @@ namespace UI.Module.QuestSelect
 
             if (rivalInfoPopup == null)
             {
-                rivalInfoPopup = ModuleFactory.CreateModule<FeatureRivalInfoPopup>() as FeatureRivalInfoPopup;
+                rivalInfoPopup = ModuleFactory.CreateModule<FeatureRivalInfoPopup>();
             }
 
             var datas = new Hashtable();

@@ -270,7 +270,7 @@ namespace UI.Module.Shop
             if (apRecoverUsePopup == null)
             {
                 // Created once and reused; OnDestroy destroys it.
-                apRecoverUsePopup = ModuleFactory.CreateModule<APRecoverUsePopup>() as APRecoverUsePopup;
+                apRecoverUsePopup = ModuleFactory.CreateModule<APRecoverUsePopup>();
             }
             // インスタンスを登録
             Hashtable datas = new Hashtable();
@@ -308,7 +308,7 @@ namespace UI.Module.Shop
             // インスタンスが空
             if (commonPopup == null)
             {
-                commonPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+                commonPopup = ModuleFactory.CreateModule<ConfirmPopup>();
             }
 
             // プリセット
@@ -413,7 +413,7 @@ namespace UI.Module.Shop
         {
             if (apRecoverFinishPopup == null)
             {
-                apRecoverFinishPopup = ModuleFactory.CreateModule<APRecoverFinishPopup>() as APRecoverFinishPopup;
+                apRecoverFinishPopup = ModuleFactory.CreateModule<APRecoverFinishPopup>();
             }
             SceneManager.Instance.AddPopup(apRecoverFinishPopup, Singleton<LocaleTextManager>.Instance.GetText("SHOP_AP_RECOVER_FINISH"), (popup) => {
                 // 非表示にしている場合は、スルー

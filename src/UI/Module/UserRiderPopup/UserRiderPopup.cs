@@ -856,7 +856,7 @@ namespace UI.Module.UserRiderPopup
 			}
 
 			if (this.abilitiesPopup == null) {
-				this.abilitiesPopup = ModuleFactory.CreateModule<UI.Module.Rider.Common.UnitAbilitiesPopup> () as UI.Module.Rider.Common.UnitAbilitiesPopup;
+				this.abilitiesPopup = ModuleFactory.CreateModule<UI.Module.Rider.Common.UnitAbilitiesPopup> ();
 			}
 			var title = Singleton<LocaleTextManager>.Instance.GetText ("SPECIALSKILL");
 
@@ -876,7 +876,7 @@ namespace UI.Module.UserRiderPopup
 			}
 
 			if (this.emblemPopup == null) {
-				this.emblemPopup = ModuleFactory.CreateModule<UI.Module.Rider.Emblem.UnitEmblemDetailPopup> () as UI.Module.Rider.Emblem.UnitEmblemDetailPopup;
+				this.emblemPopup = ModuleFactory.CreateModule<UI.Module.Rider.Emblem.UnitEmblemDetailPopup> ();
 			}
 
 			var data = new Hashtable ();
@@ -895,7 +895,7 @@ namespace UI.Module.UserRiderPopup
 			}
 
 			if (this.comboDetailPopup == null) {
-				this.comboDetailPopup = ModuleFactory.CreateModule<UI.Module.Rider.Common.ComboDetailPopup> () as UI.Module.Rider.Common.ComboDetailPopup;
+				this.comboDetailPopup = ModuleFactory.CreateModule<UI.Module.Rider.Common.ComboDetailPopup> ();
 			}
 			var title = Singleton<LocaleTextManager>.Instance.GetText ("COMBO_DETAIL_POPUP_TITLE");
 
@@ -945,7 +945,7 @@ namespace UI.Module.UserRiderPopup
 		private void ShowDetailPopup (string title, string contentTitle, string contentBody)
 		{
 			if (this.detailPopup == null) {
-				this.detailPopup = ModuleFactory.CreateModule<UI.Module.Common.DetailPopup> () as UI.Module.Common.DetailPopup;
+				this.detailPopup = ModuleFactory.CreateModule<UI.Module.Common.DetailPopup> ();
 			}
 			Hashtable data = new Hashtable () {
 				{ UI.Module.Common.DetailPopup.Keys.ContentTitle, contentTitle },

@@ -377,7 +377,7 @@ namespace UI.Module.Common.Header
             {
                 if (this.recoverNoneApPopup == null)
                 {
-                    recoverNoneApPopup = (ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup);
+                    recoverNoneApPopup = (ModuleFactory.CreateModule<ConfirmPopup>());
                     recoverNoneApPopup.name = "recoverNoneApPopup";
                 }
 
@@ -389,7 +389,7 @@ namespace UI.Module.Common.Header
             {
                 if (this.recoverApPopup == null)
                 {
-                    recoverApPopup = (ModuleFactory.CreateModule<APRecoverConfirmPopup>() as APRecoverConfirmPopup);
+                    recoverApPopup = (ModuleFactory.CreateModule<APRecoverConfirmPopup>());
                 }
                 SceneManager.Instance.AddPopup(this.recoverApPopup, LocaleTextManager.Instance.GetText("SHOP_AP_RECOVER_CONFIRM"), null);
             }
@@ -421,7 +421,7 @@ namespace UI.Module.Common.Header
 
             if (this.myDataPopup == null)
             {
-                myDataPopup = (ModuleFactory.CreateModule<MyDataPopup>() as MyDataPopup);
+                myDataPopup = (ModuleFactory.CreateModule<MyDataPopup>());
                 // The icon is refreshed after my-data closes because the player may have changed
                 // it there.
                 myDataPopup.HideFinishCallBack = new CallbackEvent(() => {

@@ -102,7 +102,7 @@ namespace UI.Module.Rider.Common
 		protected UserRiderPopup.UserRiderPopup GetUserRiderPopup ()
 		{
 			if (userRiderPopup == null) {
-				userRiderPopup = ModuleFactory.CreateModule<UserRiderPopup.UserRiderPopup> () as UserRiderPopup.UserRiderPopup;
+				userRiderPopup = ModuleFactory.CreateModule<UserRiderPopup.UserRiderPopup> ();
 				// The callback is copied once, so a later change to UpdateProtectCallback does not
 				// reach an existing popup.
 				userRiderPopup.UpdateProtectCallback = UpdateProtectCallback;

@@ -187,7 +187,7 @@ namespace UI.Module.Rider.Common
         {
             if (this.filterPopup == null)
             {
-                this.filterPopup = ModuleFactory.CreateModule<UnitFilterPopup>() as UnitFilterPopup;
+                this.filterPopup = ModuleFactory.CreateModule<UnitFilterPopup>();
                 this.filterPopup.OnCloseCallback = this.OnCloseFilterOrSortPopup;
                 this.filterPopup.SetDefaultFilter(this.GetInitializeFilterKeys());
             }
@@ -200,7 +200,7 @@ namespace UI.Module.Rider.Common
         {
             if (this.sortPopup == null)
             {
-                this.sortPopup = ModuleFactory.CreateModule<UnitSortPopup>() as UnitSortPopup;
+                this.sortPopup = ModuleFactory.CreateModule<UnitSortPopup>();
                 this.sortPopup.OnCloseCallback = this.OnCloseFilterOrSortPopup;
             }
 

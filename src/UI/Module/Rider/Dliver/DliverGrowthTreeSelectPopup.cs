@@ -155,7 +155,7 @@ namespace UI.Module.Rider.Dliver
             if (confirmPopup == null)
             {
                 // Reused across clicks; created once on first decide.
-                confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+                confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>();
             }
 
             var contents = ConfirmPopup.GetPreset(ConfirmPopup.PresetKey.SimpleMessage);

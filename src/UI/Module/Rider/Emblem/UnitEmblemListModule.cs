@@ -43,7 +43,7 @@ namespace UI.Module.Rider.Emblem {
 			list.Initialize(equip);
 			list.onClickNode = OnClickListNode;
 
-			sortPopup = ModuleFactory.CreateModule<UnitEmblemSortPopup>() as UnitEmblemSortPopup;
+			sortPopup = ModuleFactory.CreateModule<UnitEmblemSortPopup>();
 			sortPopup.onChangeSortCallback = OnChangeSortCallback;
 
 			// Reloads new-mark state after the owned-data popup closes, since it may have changed

@@ -105,7 +105,7 @@ namespace UI.Module.Rider.Emblem
         {
             // 確認モーダル
             if (confirmPopup == null)
-                confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>() as ConfirmPopup;
+                confirmPopup = ModuleFactory.CreateModule<ConfirmPopup>();
             // The popup is reused, so the parameters are rebuilt on every open.
             var dataParams = new Hashtable();
             dataParams.Add(ConfirmPopup.keys.Type, ConfirmPopup.ButtonType.OK);
@@ -129,7 +129,7 @@ namespace UI.Module.Rider.Emblem
         {
             // エンブレム詳細モーダル
             if (detailPopup == null)
-                detailPopup = ModuleFactory.CreateModule<UnitEmblemDetailPopup>() as UnitEmblemDetailPopup;
+                detailPopup = ModuleFactory.CreateModule<UnitEmblemDetailPopup>();
             var dataParams = new Hashtable();
             dataParams.Add("Emblems", equip.GetTmpEmblemList());
             Singleton<SceneManager>.Instance.AddPopup(detailPopup, string.Empty, null, CanvasLabel.ForeFront,

@@ -81,7 +81,7 @@ namespace UI.Module.Rider.Powerup
 		public void OnClickAbilitiesDetailButton ()
 		{
 			if (abilitiesPopup == null) {
-				abilitiesPopup = ModuleFactory.CreateModule<UnitAbilitiesPopup>() as UnitAbilitiesPopup;
+				abilitiesPopup = ModuleFactory.CreateModule<UnitAbilitiesPopup>();
 			}
 
 			var title = Singleton<LocaleTextManager>.Instance.GetText ("SPECIALSKILL");
@@ -101,7 +101,7 @@ namespace UI.Module.Rider.Powerup
 			}
 
 			if (emblemPopup == null) {
-				emblemPopup = ModuleFactory.CreateModule<UnitEmblemDetailPopup>() as UnitEmblemDetailPopup;
+				emblemPopup = ModuleFactory.CreateModule<UnitEmblemDetailPopup>();
 			}
 
 			var param = new Hashtable ();
