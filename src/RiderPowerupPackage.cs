@@ -232,32 +232,32 @@ public class RiderPowerupPackage : PackageBase {
 		switch (this.nowState)
 		{
 		case RiderPowerupPackage.eState.SelectBase:
-			this.SildeModule(this.baseSelect.gameObject, -266f, false, isAnimation);
-			this.SildeModule(this.baseStatus.gameObject, 222f, false, isAnimation);
+			this.SildeModule(this.baseSelect.gameObject, BaseSelectPos, false, isAnimation);
+			this.SildeModule(this.baseStatus.gameObject, BaseStatusPos1, false, isAnimation);
 			// The material stock only needs hiding when returning from CheckPowerUp, the only
 			// state that shows it alongside base selection.
 			if (this.oldState == RiderPowerupPackage.eState.CheckPowerUp)
 			{
-				this.SildeModule(this.materialStock.gameObject, 1000f, true, isAnimation);
+				this.SildeModule(this.materialStock.gameObject, MaterialStockSlideR, true, isAnimation);
 			}
 			break;
 		case RiderPowerupPackage.eState.CheckPowerUp:
-			this.SildeModule(this.baseSelect.gameObject, -1000f, true, isAnimation);
-			this.SildeModule(this.baseStatus.gameObject, -211f, false, isAnimation);
-			this.SildeModule(this.materialStock.gameObject, 273f, false, isAnimation);
+			this.SildeModule(this.baseSelect.gameObject, SlideBaseSelectL, true, isAnimation);
+			this.SildeModule(this.baseStatus.gameObject, BaseStatusPos2, false, isAnimation);
+			this.SildeModule(this.materialStock.gameObject, MaterialStockPos, false, isAnimation);
 			// The material panels are only visible when coming back from SelectMaterial, so they
 			// are hidden only in that case.
 			if (this.oldState == RiderPowerupPackage.eState.SelectMaterial)
 			{
-				this.SildeModule(this.materialSelect.gameObject, 1000f, true, isAnimation);
-				this.SildeModule(this.materialStatus.gameObject, 1482f, true, isAnimation);
+				this.SildeModule(this.materialSelect.gameObject, MaterkalSelectSlideR, true, isAnimation);
+				this.SildeModule(this.materialStatus.gameObject, MaterialStatusSlideR, true, isAnimation);
 			}
 			break;
 		case RiderPowerupPackage.eState.SelectMaterial:
-			this.SildeModule(this.baseStatus.gameObject, -1484f, true, isAnimation);
-			this.SildeModule(this.materialStock.gameObject, -1000f, true, isAnimation);
-			this.SildeModule(this.materialSelect.gameObject, -260f, false, isAnimation);
-			this.SildeModule(this.materialStatus.gameObject, 222f, false, isAnimation);
+			this.SildeModule(this.baseStatus.gameObject, BaseStatusSlideL, true, isAnimation);
+			this.SildeModule(this.materialStock.gameObject, MaterialStockSlideL, true, isAnimation);
+			this.SildeModule(this.materialSelect.gameObject, MaterialSelectPos, false, isAnimation);
+			this.SildeModule(this.materialStatus.gameObject, MaterialStatusPos, false, isAnimation);
 			break;
 		}
 		// Refreshes only the modules that are active at this point. Modules still sliding out stay

@@ -158,19 +158,19 @@ public class RiderSpecialSkillEvolutionPackage : PackageBase
 		case ViewState.SelectBase:
 			// Positions are anchored x values: -266 on screen, -1000 and 1000 fully off screen to
 			// the left and right.
-			SildeModule(baseSelect.gameObject, -266f, false, isAnimation);
-			SildeModule(baseStatus.gameObject, 218f, false, isAnimation);
+			SildeModule(baseSelect.gameObject, BaseSelectPos, false, isAnimation);
+			SildeModule(baseStatus.gameObject, BaseStatusPos1, false, isAnimation);
 			// The material panel only needs to slide out when leaving the evolution view; at
 			// startup it is already hidden.
 			if (oldState == ViewState.Evolution)
 			{
-				SildeModule(materialItem.gameObject, 1000f, true, isAnimation);
+				SildeModule(materialItem.gameObject, MaterialStockSlideR, true, isAnimation);
 			}
 			break;
 		case ViewState.Evolution:
-			SildeModule(baseSelect.gameObject, -1000f, true, isAnimation);
-			SildeModule(baseStatus.gameObject, -211f, false, isAnimation);
-			SildeModule(materialItem.gameObject, 273f, false, isAnimation);
+			SildeModule(baseSelect.gameObject, SlideBaseSelectL, true, isAnimation);
+			SildeModule(baseStatus.gameObject, BaseStatusPos2, false, isAnimation);
+			SildeModule(materialItem.gameObject, MaterialStockPos, false, isAnimation);
 			break;
 		}
 		UpdateModuleViews();

@@ -23,15 +23,15 @@ namespace UI
 				iTween.MoveTo(base.gameObject, iTween.Hash(new object[]
 				{
 					"x",
-					0f,
+					destinationX,
 					"time",
-					0.5f,
+					moveTime,
 					"isAnchors",
 					true,
 					"easetype",
 					iTween.EaseType.linear
 				}));
-				yield return new WaitForSeconds(0.5f);
+				yield return new WaitForSeconds(moveTime);
 				yield break;
 			}
 			public override IEnumerator Hide()
@@ -42,15 +42,15 @@ namespace UI
 				iTween.MoveTo(base.gameObject, iTween.Hash(new object[]
 				{
 					"x",
-					-4800f,
+					endPosX,
 					"time",
-					0.5f,
+					moveTime,
 					"isAnchors",
 					true,
 					"easetype",
 					iTween.EaseType.linear
 				}));
-				yield return new WaitForSeconds(0.5f);
+				yield return new WaitForSeconds(moveTime);
 				combImage.enabled = false;
 				base.transform.Rotate(new Vector3(0f, 0f, 180f));
 				yield break;

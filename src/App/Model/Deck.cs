@@ -195,8 +195,7 @@ namespace App.Model
         /// <returns></returns>
         public static Deck NewDeck(int deckId)
         {
-            // Uses the literal 7, which matches MaxRiderNum.
-            return new Deck() { deck_id = deckId, rider_ids = new int[7] };
+            return new Deck() { deck_id = deckId, rider_ids = new int[MaxRiderNum] };
         }
 
         /// <summary>

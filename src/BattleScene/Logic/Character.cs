@@ -882,7 +882,7 @@ namespace BattleScene.Logic
                 {
                     // The push advances 3 units per second until the offset reaches the length.
                     // For example, length 1.5 takes 0.5 s.
-                    knockBackOffset += (3.0f) * elapsedTime;
+                    knockBackOffset += KnockBackSpeed * elapsedTime;
                     if (knockBackOffset >= knockBackLength)
                     {
                         this.knockBackState = KnockBackState.KnockBacked;

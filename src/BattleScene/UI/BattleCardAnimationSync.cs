@@ -198,11 +198,11 @@ namespace BattleScene.UI
 			/// Every tween here ignores time scale, to match the UnScaled waits in the coroutine.
 			/// Tweens and waits then share one clock, even when battle time is slowed or paused.
 			/// </summary>
-			private static readonly Hashtable PlayCardReadyLoopScaleToHash = iTween.Hash("x", 1.15f, "y", 1.15f, "time", 1f, "easetype", iTween.EaseType.easeOutCirc, "ignoretimescale", true);
+			private static readonly Hashtable PlayCardReadyLoopScaleToHash = iTween.Hash("x", PlayCardReadyLoopScaleToValue, "y", PlayCardReadyLoopScaleToValue, "time", 1f, "easetype", iTween.EaseType.easeOutCirc, "ignoretimescale", true);
 
-			private static readonly Hashtable PlayCardReadyLoopFadeInHash = iTween.Hash("a", 1f, "time", 0.1f, "ignoretimescale", true);
+			private static readonly Hashtable PlayCardReadyLoopFadeInHash = iTween.Hash("a", 1f, "time", PlayCardReadyLoopFadeInTime, "ignoretimescale", true);
 
-			private static readonly Hashtable PlayCardReadyLoopFadeOutHash = iTween.Hash("a", 0f, "time", 0.9f, "easetype", iTween.EaseType.easeOutCirc, "ignoretimescale", true);
+			private static readonly Hashtable PlayCardReadyLoopFadeOutHash = iTween.Hash("a", 0f, "time", PlayCardReadyLoopFadeOutTime, "easetype", iTween.EaseType.easeOutCirc, "ignoretimescale", true);
 
 			public PlayCardReadyLoopSync(BattleCardAnimationSync parent)
 			{
@@ -278,12 +278,12 @@ namespace BattleScene.UI
 					iTween.ColorTo(playCardReadyLoopParamRoot.LightFrameObj, PlayCardReadyLoopFadeInHash);
 					// 0.1s fade-in plus 0.9s fade-out is 1.0s, the same as the scale tween's time.
 					// Each cycle therefore ends just as the scale reaches 1.15.
-					yield return new BattleWaitForSecond(0.1f, BattleWaitForSecond.Type.UnScaled);
+					yield return new BattleWaitForSecond(PlayCardReadyLoopFadeInTime, BattleWaitForSecond.Type.UnScaled);
 					// Forces full alpha so the fade-out always starts from 1, even if the fade-in
 					// fell short of it.
 					playCardReadyLoopParamRoot.LightFrameImage.color = BattleCardAnimation.AnimationGroupBase.InitialColorVisibleValue;
 					iTween.ColorTo(playCardReadyLoopParamRoot.LightFrameObj, PlayCardReadyLoopFadeOutHash);
-					yield return new BattleWaitForSecond(0.9f, BattleWaitForSecond.Type.UnScaled);
+					yield return new BattleWaitForSecond(PlayCardReadyLoopFadeOutTime, BattleWaitForSecond.Type.UnScaled);
 					// Stops any tween still running on the reference before the next reset, so an
 					// old tween cannot pull against the new cycle's values.
 					iTween.Stop(playCardReadyLoopParamRoot.LightFrameObj);
@@ -320,11 +320,11 @@ namespace BattleScene.UI
 			/// </summary>
 			private static readonly Color PlayCardDangerLightFrameInitialColor = new Color(1f, 0.29411766f, 0.32941177f, 0f);
 
-			private static readonly Hashtable PlayCardDangerLightFadeInHash = iTween.Hash("a", 0.7f, "time", 0.5f, "ignoretimescale", true);
+			private static readonly Hashtable PlayCardDangerLightFadeInHash = iTween.Hash("a", PlayCardDangerLightColorToValue, "time", PlayCardDangerFadeInOutTime, "ignoretimescale", true);
 
-			private static readonly Hashtable PlayCardDangerFlashFadeInHash = iTween.Hash("a", 1f, "time", 0.5f, "ignoretimescale", true);
+			private static readonly Hashtable PlayCardDangerFlashFadeInHash = iTween.Hash("a", 1f, "time", PlayCardDangerFadeInOutTime, "ignoretimescale", true);
 
-			private static readonly Hashtable PlayCardDangerFadeOutHash = iTween.Hash("a", 0f, "time", 0.5f, "ignoretimescale", true);
+			private static readonly Hashtable PlayCardDangerFadeOutHash = iTween.Hash("a", 0f, "time", PlayCardDangerFadeInOutTime, "ignoretimescale", true);
 
 			public PlayCardDangerSync(BattleCardAnimationSync parent)
 			{
@@ -389,11 +389,11 @@ namespace BattleScene.UI
 					iTween.ColorTo(playCardDangerParamRoot.DangerFlashObj, PlayCardDangerFlashFadeInHash);
 					// The wait matches the 0.5s fade-in, so the fade-outs start from the peak
 					// alpha.
-					yield return new BattleWaitForSecond(0.5f, BattleWaitForSecond.Type.UnScaled);
+					yield return new BattleWaitForSecond(PlayCardDangerFadeInOutTime, BattleWaitForSecond.Type.UnScaled);
 					iTween.ColorTo(playCardDangerParamRoot.LightFrameObj, PlayCardDangerFadeOutHash);
 					iTween.ColorTo(playCardDangerParamRoot.DangerLightObj, PlayCardDangerFadeOutHash);
 					iTween.ColorTo(playCardDangerParamRoot.DangerFlashObj, PlayCardDangerFadeOutHash);
-					yield return new BattleWaitForSecond(0.5f, BattleWaitForSecond.Type.UnScaled);
+					yield return new BattleWaitForSecond(PlayCardDangerFadeInOutTime, BattleWaitForSecond.Type.UnScaled);
 				}
 				while (!playCardDangerParams.IsNullOrEmpty());
 				playCardDangerCoroutine = null;

@@ -67,7 +67,7 @@ namespace UI.Module.Battle
 		public override void Initialize()
 		{
 			ChangeLayoutSupportedWidth();
-			Vector3 startOffset = new Vector3(0f, -300f);
+			Vector3 startOffset = new Vector3(0f, ButtonSlideAnimationStartPosYD);
 			BattleUIUtilitity.InitialAnimation(rtFooterBG, startOffset);
 			BattleUIUtilitity.InitialAnimation(rtBattleSummonButton, startOffset);
 			foreach (RectTransform rtDeck in listRtDeck)

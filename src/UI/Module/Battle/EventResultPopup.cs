@@ -648,8 +648,7 @@ namespace UI.Module.Battle
             // is invoked directly.
             if (eventRewardDispCount + nextRewardsMax < eventPointRewardList.Count)
             {
-                // The literal 2 here equals nextRewardsMax, and the two must stay in step.
-                eventPointRewardList[eventRewardDispCount + 2].nextRewardItem.ChangeAnimState(UIEventResultNextRewardItem.AnimState.ItemEntry, callBack);
+                eventPointRewardList[eventRewardDispCount + nextRewardsMax].nextRewardItem.ChangeAnimState(UIEventResultNextRewardItem.AnimState.ItemEntry, callBack);
                 callBack = null;
             }
             if (eventRewardDispCount + 1 < eventPointRewardList.Count)
