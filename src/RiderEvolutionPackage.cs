@@ -104,8 +104,7 @@ public class RiderEvolutionPackage : PackageBase {
     private void ShowDiffPopup() {
         // The popup is built once and reused. Its callbacks are wired only at creation.
         if (diffPopup == null) {
-            diffPopup = ModuleFactory.CreateModule<RiderDiffPopup>()
-                as RiderDiffPopup;
+            diffPopup = ModuleFactory.CreateModule<RiderDiffPopup>();
             diffPopup.ConfirmButtonCallBack = OnClickDiffConfirmButton;
             diffPopup.SetUpdateProtectCallback(UpdateProtect);
         }
