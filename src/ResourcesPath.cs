@@ -43,7 +43,7 @@ public class ResourcesPath
 	public static string GetRiderBGImagePath (int rank)
 	{
 		int index = rank - 1;
-		index = (int)Mathf.Max (0, index);
+		index = Mathf.Max (0, index);
 		return SlotBGPath + index;
 	}
 
@@ -56,7 +56,7 @@ public class ResourcesPath
 			return SlotEmptyFramePath;
 		}
 		int index = rank - 1;
-		index = (int)Mathf.Max (0, index);
+		index = Mathf.Max (0, index);
 		return SlotFramePath + index;
 	}
 
@@ -66,14 +66,14 @@ public class ResourcesPath
 	public static string GetBattleStyleImagePath (int battleStyle)
 	{
 		int index = battleStyle - 1;
-		index = (int)Mathf.Max (0, index);
+		index = Mathf.Max (0, index);
 		return SlotBattleStylePath + index;
 	}
 
 	public static string GetAttributeImagePath (int attribute)
 	{
 		int index = attribute - 1;
-		index = (int)Mathf.Max (0, index);
+		index = Mathf.Max (0, index);
 		return AttributePath + index;
 	}
 }

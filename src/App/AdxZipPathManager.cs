@@ -11,14 +11,12 @@ namespace App
 		/// </summary>
 		public static string GetRiderTrans(string cueName)
 		{
-			string path = PathManager.Combine("Rider/SE", cueName);
-			return path;
+			return PathManager.Combine("Rider/SE", cueName);
 		}
 
 		public static string GetRiderSp(string cueName)
 		{
-			string path = PathManager.Combine("Rider/Trans", cueName);
-			return path;
+			return PathManager.Combine("Rider/Trans", cueName);
 		}
 	}
 }

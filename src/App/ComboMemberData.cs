@@ -169,13 +169,13 @@ namespace App
                 foreach ( var comboId in comboIdList )
                 {
                     //既に検査済みのIDは飛ばす
-                    if ( validComboIdList.Contains((int)comboId)
-                        || (invalidComboIdDic != null &&  invalidComboIdDic.ContainsKey( (int)comboId ) ))
+                    if ( validComboIdList.Contains(comboId)
+                        || (invalidComboIdDic != null &&  invalidComboIdDic.ContainsKey( comboId ) ))
                     {
                         continue;
                     }
 
-                    var comboMemberList = Data.ComboMember.GetByKey((int)comboId);
+                    var comboMemberList = Data.ComboMember.GetByKey(comboId);
                     var missingMemberList = new List<ComboMember>();
                     bool isSucceeded = true;
                     foreach (var comboMember in comboMemberList)
@@ -217,13 +217,13 @@ namespace App
 
                     if ( isSucceeded )
                     {
-                        validComboIdList.Add((int)comboId);
+                        validComboIdList.Add(comboId);
                     } else {
                         if ( invalidComboIdDic != null )
                         {
                             // The invalid dictionary is filled only when the caller passes one in.
                             // Otherwise failures leave no trace.
-                            invalidComboIdDic.Add((int)comboId, missingMemberList);
+                            invalidComboIdDic.Add(comboId, missingMemberList);
                         }
                     }
                 }

@@ -124,8 +124,7 @@ namespace App
         {
             // Reads through the shared Data.Constant instance rather than this object, and returns
             // an empty string when the key is absent.
-            string Url =  Data.Constant.GetStringValue("webview_url_cs_android");
-            return Url;
+            return Data.Constant.GetStringValue("webview_url_cs_android");
         }
     }
 }

@@ -24,8 +24,7 @@ namespace Resource
             // name.
             get
             {
-                string bundleName = "effect/effectprefab/{0}";
-                return bundleName;
+                return "effect/effectprefab/{0}";
             }
         }
 

@@ -389,7 +389,7 @@ namespace App.Model {
 
 			// Percentage of the way between the current and next level thresholds, e.g. exp 150
 			// between 100 and 300 gives 25.
-			return (int)Mathf.FloorToInt((exp / range) * 100);
+			return Mathf.FloorToInt((exp / range) * 100);
 		}
 
 		public int GetMaterialExp(UserRider baseUnit) {

@@ -13,8 +13,7 @@ namespace App.Service
             var datas = new Dictionary<string, string>();
             datas.Add("uid", uid.ToString());
             datas.Add("type", string.Empty);
-            var response = SendRequest<ResponseHousingList>("housing/list", datas);
-            return response;
+            return SendRequest<ResponseHousingList>("housing/list", datas);
         }
     }
 

@@ -678,7 +678,7 @@ namespace BattleScene.Logic
 
 				// Snapshots are indexed in parallel with targetRenderers; index i of one always
 				// matches index i of the other.
-				int iTargetCount = (int)targetRenderers.Length;
+				int iTargetCount = targetRenderers.Length;
 				orgMaterialProps = new Material[iTargetCount];
 				for (int i = 0; i < iTargetCount; i++)
 				{
@@ -721,7 +721,7 @@ namespace BattleScene.Logic
 
 			private void ForEachTargets(Action<Material,Material> action , Func<Material, bool> filter = null )
 			{
-				int iTargetCount = (int)targetRenderers.Length;
+				int iTargetCount = targetRenderers.Length;
 
 				for (int i = 0; i < iTargetCount; i++)
 				{
@@ -754,7 +754,7 @@ namespace BattleScene.Logic
                 if (BattleResourceManager.CachedInstance != null)
                 {
                     Shader shader = BattleResourceManager.Instance.GetShader(type);
-                    int iTargetCount = (int)targetRenderers.Length;
+                    int iTargetCount = targetRenderers.Length;
 
                     for (int i = 0; i < iTargetCount; i++)
                     {

@@ -97,7 +97,7 @@ namespace UI.Module.Gasha
           selectTab = (int)Tab.ModeFixed;
           this.tabButtonEnable = true;
         }
-        this.tabButtonController.SelectTab((int)selectTab);
+        this.tabButtonController.SelectTab(selectTab);
       }
     }
 

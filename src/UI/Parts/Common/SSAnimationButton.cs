@@ -39,7 +39,7 @@ namespace UI.Parts.Common
 
 			if(goSSAnimSupportButton != null)
 			{
-				partsRootSupportButton = goSSAnimSupportButton.GetComponent<Script_SpriteStudio_Root>() as Script_SpriteStudio_Root;
+				partsRootSupportButton = goSSAnimSupportButton.GetComponent<Script_SpriteStudio_Root>();
 				if(partsRootSupportButton != null)
 				{
 					partsRootSupportButton.AnimationPlay(type);
