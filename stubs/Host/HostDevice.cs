@@ -132,7 +132,7 @@ namespace HostStandIn
 				case "drag": Drag(rest); break;
 				case "type": TypeText(rest); break;
 				case "back": Back(); break;
-				case "wait": Frames(Count(rest)); break;
+				case "wait": if (rest.EndsWith("s")) Seconds(rest.TrimEnd('s')); else Frames(Count(rest)); break;
 				case "until": Until(rest); break;
 				case "restart": Restart(); break;
 				case "device": Device(rest); break;
@@ -184,6 +184,16 @@ namespace HostStandIn
 		{
 			RunFrames(() => false, count);
 			Say("ran " + count + " frames");
+		}
+
+		/// <summary>Frames run for seconds of the clock: the code that reads the time (AppTime.Now), not frames.</summary>
+		static void Seconds(string seconds)
+		{
+			int count;
+			if (!int.TryParse(seconds, out count) || count < 0) throw new HostDeviceException("'" + seconds + "' is no count of seconds");
+			var end = DateTime.Now.AddSeconds(count);
+			RunFrames(() => DateTime.Now >= end, int.MaxValue);
+			Say("ran frames for " + count + " s");
 		}
 
 		static void LogSceneChange()
