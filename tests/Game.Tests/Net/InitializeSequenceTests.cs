@@ -39,9 +39,12 @@ namespace Game.Tests.Net
 			server.Maintenance = true;
 			try { Assert.True(NetTestServer.Run(sequence.ExecuteSequences(new List<Seq> { Seq.LoadMaster }))); }
 			finally { server.Maintenance = false; }
+			bool tableFailed = sequence.HasLoadMasterError(), failed = sequence.IsError;
+			// The error held stays on the sequence, which the next boot in this process reuses.
+			sequence.Init();
 
-			Assert.True(sequence.HasLoadMasterError());
-			Assert.True(sequence.IsError);
+			Assert.True(tableFailed);
+			Assert.True(failed);
 		}
 	}
 }
