@@ -51,19 +51,25 @@ public class BattleAbilityStateTests : System.IDisposable
         target.SetDamage(context);
     }
 
-    [Fact]
-    public void LowHpAbilityRaisesAttackWhileHpStaysUnderItsLine()
+    /// <summary>Attack up by 50% while HP is at or below 30%.</summary>
+    static AbilityDetail LowHpAttackUp()
     {
-        var fighter = new Fighter(new Unit { id = 1, health = 1000, attribute = 1 });
-        var abilities = Singleton<BattleAbilityList>.Instance;
-        var attackUp = new BattleAbility.UniqueType(AbilityDetail.Type.AttackUp);
-        var detail = new AbilityDetail
+        return new AbilityDetail
         {
             id = 501, level = 1, type = (int)AbilityDetail.Type.AttackUp, value_1 = 50,
             condition_type = (int)AbilityDetail.ConditionType.LessHpRate, condition_value = 30,
             term_type = (int)AbilityDetail.TermType.InCondition,
             target_type = (int)AbilityDetail.TargetType.Self,
         };
+    }
+
+    [Fact]
+    public void LowHpAbilityRaisesAttackWhileHpStaysUnderItsLine()
+    {
+        var fighter = new Fighter(new Unit { id = 1, health = 1000, attribute = 1 });
+        var abilities = Singleton<BattleAbilityList>.Instance;
+        var attackUp = new BattleAbility.UniqueType(AbilityDetail.Type.AttackUp);
+        var detail = LowHpAttackUp();
         var ability = abilities.AddAbility(new UnitAbilityOwner(fighter), detail, fighter);
         abilities.CheckAbilities();
         Assert.False(ability.IsActive);
@@ -95,14 +101,9 @@ public class BattleAbilityStateTests : System.IDisposable
         var abilities = Singleton<BattleAbilityList>.Instance;
         var attackUp = new BattleAbility.UniqueType(AbilityDetail.Type.AttackUp);
         // HP at or below 30%, and still standing (at least 1 HP).
-        var detail = new AbilityDetail
-        {
-            id = 501, level = 1, type = (int)AbilityDetail.Type.AttackUp, value_1 = 50,
-            condition_type = (int)AbilityDetail.ConditionType.LessHpRate, condition_value = 30,
-            additional_condition_type = (int)AbilityDetail.ConditionType.MoreHpValue, additional_condition_value = 1,
-            term_type = (int)AbilityDetail.TermType.InCondition,
-            target_type = (int)AbilityDetail.TargetType.Self,
-        };
+        var detail = LowHpAttackUp();
+        detail.additional_condition_type = (int)AbilityDetail.ConditionType.MoreHpValue;
+        detail.additional_condition_value = 1;
         var ability = abilities.AddAbility(new UnitAbilityOwner(fighter), detail, fighter);
         abilities.CheckAbilities();
         abilities.RemoveAbility();
