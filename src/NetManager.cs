@@ -47,13 +47,11 @@ public class NetManager : Singleton<NetManager>
         yield return www;
         if (string.IsNullOrEmpty(www.error))
         {
-            // The sprite rect uses the Image's sizeDelta, not the texture size, so the texture is
-            // expected to be at least that large.
+            // The sprite covers the whole downloaded texture.
             var _tex = www.texture;
             if (_tex != null && image != null)
             {
-                var rectTransform = image.rectTransform;
-                var rect = new Rect(0, 0, rectTransform.sizeDelta.x, rectTransform.sizeDelta.y);
+                var rect = new Rect(0, 0, _tex.width, _tex.height);
                 var sprite = Sprite.Create(_tex, rect, Vector2.zero);
                 image.color = Color.white;
                 image.sprite = sprite;

@@ -288,14 +288,12 @@ public class PatrolPackage : PackageBase
 		var service = new PatrolService();
 
 		yield return StartCoroutine(service.RequestShortcut(statusPopup.Patrol.id, useCoin));
-		// Local state is reset to finished even when the shortcut request fails. Only the coins,
-		// notification and result depend on success.
-		this.UpdatePatrolToFinish(statusPopup.Patrol);
-
+		// A failed shortcut leaves the patrol out, as the server still has it.
 		if (service.ResponseComplete == null || service.ResponseComplete.IsError)
 		{
 			yield break;
 		}
+		this.UpdatePatrolToFinish(statusPopup.Patrol);
 		App.Receivable.Receive(service.ResponseComplete.patrol_rewards);
 		UserData.OwnUser.UpdateCoins(service.ResponseComplete.coin, service.ResponseComplete.free_coin, service.ResponseComplete.pay_coin);
 		UserData.NotifyChangeOwnUser();

@@ -6,17 +6,17 @@ namespace App
 	public class AdxZipPathManager: MonoBehaviour
 	{
 		/// <summary>
-		/// Both helpers only join a folder with the cue name; GetRiderTrans joins Rider/SE and
-		/// GetRiderSp joins Rider/Trans.
+		/// Both helpers only join a folder with the cue name; GetRiderTrans joins Rider/Trans and
+		/// GetRiderSp joins Rider/SE.
 		/// </summary>
 		public static string GetRiderTrans(string cueName)
 		{
-			return PathManager.Combine("Rider/SE", cueName);
+			return PathManager.Combine("Rider/Trans", cueName);
 		}
 
 		public static string GetRiderSp(string cueName)
 		{
-			return PathManager.Combine("Rider/Trans", cueName);
+			return PathManager.Combine("Rider/SE", cueName);
 		}
 	}
 }

@@ -27,9 +27,9 @@ namespace App
             {
                 yield return null;
             }
+            var bundle = op.GetResult<AssetBundle>();
+            asset = bundle != null ? bundle.LoadAsset<T>(assetName) : null;
 
-            // asset stays null here, so this method always reports failure once the load finishes
-            // and never calls loadSuccess.
             if (asset == null)
             {
                 if(loadFailure != null)

@@ -230,9 +230,9 @@ namespace App
 		
 		public IEnumerator DownloadAndLoadRiderIcon(string unitId, LoadSpriteSuccessDelegate loadSuccess, LoadSpriteFailureDelegate loadFailure)
 		{
-			// Uses the same rider deck load data as DownloadAndLoadRiderDeck, so both return the
-			// same sprite.
+			// The icon is in the rider deck's bundle; only its asset differs.
 			SpriteLoadData loadData = SpriteLoadData.CreateRiderDeckLoadData(unitId, loadSuccess, loadFailure);
+			loadData.AssetRelativePath = AssetPathManager.GetSpriteRiderIcon(unitId);
 			yield return StartCoroutine(DownloadAndLoad(loadData));
 		}
 		
@@ -247,7 +247,7 @@ namespace App
 			loadData.LoadSpriteSuccessCallback = loadSuccess;
 			loadData.LoadSpriteFailureCallback = loadFailure;
 			
-			yield return StartCoroutine(Load(loadData));
+			yield return StartCoroutine(DownloadAndLoad(loadData));
 		}
 		
 		public IEnumerator DownloadAndLoadAdvChar(string abName, LoadSpriteSuccessDelegate loadSuccess, LoadSpriteFailureDelegate loadFailure)
@@ -260,7 +260,7 @@ namespace App
 			loadData.LoadSpriteSuccessCallback = loadSuccess;
 			loadData.LoadSpriteFailureCallback = loadFailure;
 			
-			yield return StartCoroutine(Load(loadData));
+			yield return StartCoroutine(DownloadAndLoad(loadData));
 		}
 	}
 }

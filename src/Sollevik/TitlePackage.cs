@@ -883,14 +883,14 @@ namespace Sollevik
 			}
 			SceneManager.Instance.HideLoadingMeter();
 			// Only a returned session triggers the server-side reset and a certificate reload; a
-			// cancelled reset ends with no further step.
+			// cancelled reset goes on with the current account.
 			if (resetSession != null)
 			{
 				UserService userService = new UserService();
 				yield return StartCoroutine(userService.RequestReset());
 				yield return StartCoroutine(GameManager.Instance.ReloadUserCert(resetSession));
-				yield return StartCoroutine(OnCreateAction());
 			}
+			yield return StartCoroutine(OnCreateAction());
 		}
 
 		/// <summary>

@@ -265,7 +265,7 @@ namespace App.Model
                 break;
             case TypeFloat:
                 float dummy_f;
-                if( float.TryParse( value, out dummy_f ) ) return dummy_f;
+                if( float.TryParse( value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dummy_f ) ) return dummy_f;
                 break;
             case TypeString:
                 return value;

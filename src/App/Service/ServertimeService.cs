@@ -13,8 +13,8 @@ namespace App.Service
             var client = new HttpClient<CommonResponse>("servertime/index");
             yield return client.Execute();
             CommonResponse result = client.GetResult();
-            // result is read without a null check.
-            ServerTime = result.server_time;
+            if (result != null)
+                ServerTime = result.server_time;
         }
     }
 }

@@ -453,10 +453,8 @@ namespace BattleScene.Logic
 		
 		public bool CheckGvgTimeLimit()
 		{
-			// Rival and FeatureQuest are dereferenced before the IsGvg check, so this throws
-			// outside feature battles, where both are null.
-			int remainFeatureSec = Mathf.Min(Rival.CalcRemainingSec(), FeatureQuest.EndRemainingTime);
 			if (this.IsGvg) {
+				int remainFeatureSec = Mathf.Min(Rival.CalcRemainingSec(), FeatureQuest.EndRemainingTime);
 				if (this.Rival.IsTimeLimit ()|| remainFeatureSec == 0) {
 
 				return true;

@@ -278,7 +278,7 @@ namespace Game.Tests.AppLayer
 	/// <summary>
 	/// A constant key may hold several rows: the one read is the in-session row (its date window,
 	/// and its time window if any, hold now) with the lowest priority; with none in session the
-	/// caller's default is returned.
+	/// caller's default is returned. A float is read with its point on any device.
 	/// </summary>
 	public class ConstantRuleTests
 	{
@@ -313,6 +313,26 @@ namespace Game.Tests.AppLayer
 		{
 			Assert.False(Data.Constant.IsExist(Constant.CoinMax));
 			Assert.Equal(7, Data.Constant.GetIntValue(Constant.CoinMax, 7));
+		}
+
+		[Fact]
+		public void AFloatKeepsItsPointOnADeviceThatWritesDecimalsWithAComma()
+		{
+			Data.Constant.InitFromArray(new[] { new Constant { id = 5, key = "battle_carrier_speed", value = "0.5", type = Constant.TypeFloat,
+				start_date = DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss") } });
+			var culture = System.Globalization.CultureInfo.CurrentCulture;
+			var comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+			comma.NumberFormat.NumberDecimalSeparator = ",";
+			comma.NumberFormat.NumberGroupSeparator = ".";
+			try
+			{
+				System.Globalization.CultureInfo.CurrentCulture = comma;
+				Assert.Equal(0.5f, Data.Constant.GetFloatValue("battle_carrier_speed"));
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
 		}
 	}
 }

@@ -160,12 +160,21 @@ namespace Game.Tests.Jobs
 			Run("wait 60");
 			Assert.Contains("popups: none", Screen());
 
-			// Another goes out and is called back: no rewards, the deck is free again.
+			// Another goes out; with too few coins its shortcut is refused and it stays out. It is called
+			// back: no rewards, the deck is free again.
 			coins = u.FreeCoin;
 			Tap("PatrolListNode.OnClick in List_1");
 			Tap("PatrolStartConfirmPopup.OnClickStart");
 			Assert.Equal("start", Patrol(u, 1).Status);
 			Tap("PatrolListNode.OnClick in List_1");
+			u.FreeCoin = 0;
+			Tap("PatrolStatusPopup.OnClickShortcut");
+			Tap("ErrorPopup.OnClickConfirm");
+			u.FreeCoin = coins;
+			Assert.Equal("start", Patrol(u, 1).Status);
+			Tap("PatrolStatusPopup.OnClickClose");
+			Tap("PatrolListNode.OnClick in List_1");
+			Assert.Contains("popups: PatrolStatusPopup", Screen());
 			Tap("PatrolStatusPopup.OnClickCancel");
 			Assert.Contains("popups: none", Screen());
 			Assert.Equal("cancel", Patrol(u, 1).Status);

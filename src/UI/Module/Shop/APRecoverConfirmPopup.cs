@@ -346,17 +346,16 @@ namespace UI.Module.Shop
 
             // レスポンス結果を判定
             ResponseShopRecoverAp response = shopService.ResponseShopRecoverAp;
-            // On an error without IsErrorReturn, this popup stays open with isRequest still set,
-            // so it keeps blocking input until the next UpdateView.
+            // On an error without IsErrorReturn, this popup stays open for another try.
             if (response == null || response.IsError)
             {
                 // エラーが発生した場合の遷移先
                 if (response != null && response.IsErrorReturn)
                 {
                     this.Hide();
-                    // リクエストフラグをオフにする
-                    isRequest = false;
                 }
+                // リクエストフラグをオフにする
+                isRequest = false;
                 yield break;
             }
             // AP回復
@@ -389,9 +388,9 @@ namespace UI.Module.Shop
                 if (response != null && response.IsErrorReturn)
                 {
                     this.Hide();
-                    // リクエストフラグをオフにする
-                    isRequest = false;
                 }
+                // リクエストフラグをオフにする
+                isRequest = false;
                 yield break;
             }
             // AP回復
