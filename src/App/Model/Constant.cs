@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using UnityEngine;
 using App.Util;
@@ -265,7 +266,7 @@ namespace App.Model
                 break;
             case TypeFloat:
                 float dummy_f;
-                if( float.TryParse( value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dummy_f ) ) return dummy_f;
+                if( float.TryParse( value, NumberStyles.Float, CultureInfo.InvariantCulture, out dummy_f ) ) return dummy_f;
                 break;
             case TypeString:
                 return value;

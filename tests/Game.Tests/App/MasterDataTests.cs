@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using App.Model;
 using Game.Tests.Net;
@@ -320,18 +321,18 @@ namespace Game.Tests.AppLayer
 		{
 			Data.Constant.InitFromArray(new[] { new Constant { id = 5, key = "battle_carrier_speed", value = "0.5", type = Constant.TypeFloat,
 				start_date = DateTime.Now.AddDays(-10).ToString("yyyy-MM-dd HH:mm:ss") } });
-			var culture = System.Globalization.CultureInfo.CurrentCulture;
-			var comma = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
+			var culture = CultureInfo.CurrentCulture;
+			var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
 			comma.NumberFormat.NumberDecimalSeparator = ",";
 			comma.NumberFormat.NumberGroupSeparator = ".";
 			try
 			{
-				System.Globalization.CultureInfo.CurrentCulture = comma;
+				CultureInfo.CurrentCulture = comma;
 				Assert.Equal(0.5f, Data.Constant.GetFloatValue("battle_carrier_speed"));
 			}
 			finally
 			{
-				System.Globalization.CultureInfo.CurrentCulture = culture;
+				CultureInfo.CurrentCulture = culture;
 			}
 		}
 	}
